@@ -1,0 +1,10 @@
+namespace FengShenServer
+{
+    /// <summary>
+    /// Empty base type with no members.
+    /// </summary>
+    public class BaseObject 
+    {
+       
+    }
+}

@@ -1,0 +1,7 @@
+using System.Xml.Serialization;
+using ServerUtility;
+using FengShenServer.Game;
+
+namespace FengShenServer
+{
+}

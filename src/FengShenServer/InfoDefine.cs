@@ -1,0 +1,13 @@
+namespace FengShenServer
+{
+    /// <summary>
+    /// Empty types with no members.
+    /// </summary>
+    public class ReservedTypeA
+    {
+    }
+
+    public class ReservedTypeB
+    {
+    }
+}

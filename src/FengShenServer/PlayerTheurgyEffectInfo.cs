@@ -1,0 +1,21 @@
+using System;
+using ServerUtility;
+
+namespace FengShenServer
+{
+    /// <summary>
+    /// 道法效果
+    /// </summary>
+    public class PlayerTheurgyEffectInfo
+    {
+        public int GroupID = 0;                 //叠加组
+        public int userID = 0;                 //用户
+        public CumulateGroupInfo CumulateGroup = null;  //叠加效果
+        /// <summary>
+        /// A default of 1900-01-01 marks an effect with no expiry set.
+        /// </summary>
+        public DateTime ExpireTime = Convert.ToDateTime("1900-01-01");  //过期时间，有些物品没时间设置的
+        public int UseType = 0;                //使用类型
+        public string Target = "";              //对象(竞技场可能会用到)        
+    }
+}
