@@ -1,10 +1,6 @@
 //this is auto-generated file don't modify it!
 using VirtualWorld;
-using FengShenServer.MysqlNet;
 using FengShenServer;
-using UtilityLib;
-using ProtocolBuffers;
-using ProtocolBuffers.Reflection;
 namespace BattleProtocolServer
 {
     public struct MagicItem

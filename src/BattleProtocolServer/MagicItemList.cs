@@ -3,11 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using VirtualWorld;
-using FengShenServer.MysqlNet;
 using FengShenServer;
-using UtilityLib;
-using ProtocolBuffers;
-using ProtocolBuffers.Reflection;
 namespace BattleProtocolServer
 {
     public class MagicItemList : ArrayList

@@ -1,5 +1,4 @@
 using System.Web;
-using System.Data.SqlClient;
 using ServerUtility;
 using VirtualWorld;
 using FengShenServer;

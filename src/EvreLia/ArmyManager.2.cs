@@ -3,7 +3,7 @@ using System.Collections;
 using System.Text;
 using ServerUtility;
 
-namespace EvreLia
+namespace FengShenServer
 {
     /// <summary>
     /// 管理所有军队
@@ -308,7 +308,7 @@ namespace EvreLia
             army.TargetPos = city.Position;
             // Both durations are zero and the arrival time equals the start time, so the army
             // counts as already present.
-            army.TaskStartTime = LanbeTiaNetwork.Instance.GetTime(0);
+            army.TaskStartTime = FengShenNetwork.Instance.GetTime(0);
             army.EncampmentTimeSpend = new TimeSpendInfo();
             army.GeneralLeadList = generalLeadList;
             army.TakeResourceList = new Hashtable();

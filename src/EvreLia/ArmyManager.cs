@@ -4,7 +4,7 @@ using System.Text;
 using System.Collections;
 using ServerUtility;
 
-namespace EvreLia
+namespace FengShenServer
 {
 	/// <summary>
 	/// 部队管理类
@@ -212,7 +212,7 @@ namespace EvreLia
 			army.Task = EnumArmyTask.Transit;
 			army.Status = EnumArmyStatus.GoUpTo;
 			army.TargetPos = targetPos;
-			army.TaskStartTime = LanbeTiaNetwork.Instance.GetTime(0);
+			army.TaskStartTime = FengShenNetwork.Instance.GetTime(0);
 			army.EncampmentTimeSpend = encampmentTimeSpend;
 			army.GeneralLeadList = new Hashtable();
 			army.TakeResourceList = resourceTakeList;
@@ -635,7 +635,7 @@ namespace EvreLia
 			army.Task = EnumArmyTask.Translate;
 			army.Status = EnumArmyStatus.GoUpTo;
 			army.TargetPos = targetPos;
-			army.TaskStartTime = LanbeTiaNetwork.Instance.GetTime(0);
+			army.TaskStartTime = FengShenNetwork.Instance.GetTime(0);
 			army.EncampmentTimeSpend = encampmentTimeSpend;
 			army.GeneralLeadList = generalLeadList;
 			army.TakeResourceList = resourceTakeList;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using ServerUtility;
 
-namespace EvreLia
+namespace FengShenServer
 {
     public partial class DbAccess
     {

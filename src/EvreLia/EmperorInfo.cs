@@ -4,13 +4,10 @@ using System.Collections.Generic;
 using System.Text;
 using System.Web;
 using ServerUtility;
-using RuntimeInterface;
-using LanbeTiaNetwork;
-using LanbeTiaProtocolClient;
-using LanbeTiaProtocolServer;
-using LanbeTiaProtocolPara;
+using FengShenProtocolServer;
+using MallCallback = FengShenProtocolServer.MallCallback;
 
-namespace EvreLia
+namespace FengShenServer
 {
     public partial class EmperorInfo
     {
@@ -53,7 +50,7 @@ namespace EvreLia
                     {
                         foreach (PlayerBagGoodsInfo bagGoods in goodsList)
                         {
-                            ptGoodsList.Add(LanbeTiaNetwork.Instance.ConvertBagGoodsInfo(bagGoods));
+                            ptGoodsList.Add(FengShenNetwork.Instance.ConvertBagGoodsInfo(bagGoods));
                             // 藏宝图广播
                             if (bagGoods.Goods != null && bagGoods.Goods.NeedBroad == (int)EnumReturn.Yes)
                             {
@@ -68,7 +65,7 @@ namespace EvreLia
 
                     // 通知发生变化的领主
                     PlayerInfo player = PlayerManager.Instance.GetPlayer(army.City.Emperor.UserID);
-                    if (player != null) LanbeTiaNetwork.Instance.SvSendMsg(player.SessionID, MallCallback.SendCallback.OnReceiveBagGoods(ptGoodsList));
+                    if (player != null) FengShenNetwork.Instance.SvSendMsg(player.SessionID, MallCallback.SendCallback.OnReceiveBagGoods(ptGoodsList));
 
                     // 调用成功
                     string desc = StringConfig.Instance.GetString("350");
@@ -83,8 +80,8 @@ namespace EvreLia
                             army.City.Emperor.EmperorName, targetField.Level, targetField.FieldTypeName, fallGoodsMsg, desc);
 
                         // 广播世界公告
-                        if (LanbeTiaNetwork.Instance.GetChatServerSessionID() >= 0)
-                            LanbeTiaNetwork.Instance.SvSendMsg(LanbeTiaNetwork.Instance.GetChatServerSessionID(), ChatProtocolClient.ChatRequest.SendRequest.OnSendChat(StringConfig.Instance.GetString("1"), -1, "0" + fallGoodsMsg));
+                        if (FengShenNetwork.Instance.GetChatServerSessionID() >= 0)
+                            FengShenNetwork.Instance.SvSendMsg(FengShenNetwork.Instance.GetChatServerSessionID(), ChatProtocolClient.ChatRequest.SendRequest.OnSendChat(StringConfig.Instance.GetString("1"), -1, "0" + fallGoodsMsg));
                     }
                 }
 
@@ -195,7 +192,7 @@ namespace EvreLia
                 {
                     // A timer is scheduled when the end time is still in the future, or when
                     // immediate finishing is not allowed even though the end time has passed.
-                    if (army.WorkEndTime > LanbeTiaNetwork.Instance.GetTime(0) || !canImmediateFinish)
+                    if (army.WorkEndTime > FengShenNetwork.Instance.GetTime(0) || !canImmediateFinish)
                     {
                         // The timer receives the city, the whole-hour duration and the army, in
                         // that order.

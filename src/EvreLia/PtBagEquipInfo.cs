@@ -4,9 +4,9 @@ using System;
 using System.Collections;
 using System.Net.Sockets;
 using ServerUtility;
-using EvreLia;
+using FengShenServer;
 
-namespace EvreLia
+namespace FengShenServer
 {
     /// <summary>
     /// Pt BagEquipList

@@ -6,7 +6,7 @@ using System.Net.Sockets;
 using ServerUtility;
 
 
-namespace EvreLia
+namespace FengShenServer
 {
     /// <summary>
     /// Pt MallGoodsList

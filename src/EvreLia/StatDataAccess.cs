@@ -6,16 +6,16 @@ using System;
 using System.Diagnostics;
 using System.Net.Sockets;
 using ServerUtility;
-using EvreLia;
-using EvreLia.Game;
+using FengShenServer;
+using FengShenServer.Game;
 #endregion
 
-namespace EvreLia
+namespace FengShenServer
 {
     /// <summary>
     /// 该类用于将服务器的一些统计数据存入web数据库
     /// </summary>
-    public class StatDataAccess : EvreLia.Game.Singleton<StatDataAccess>
+    public class StatDataAccess : FengShenServer.Game.Singleton<StatDataAccess>
     {
         #region 数据
         /// <summary>
@@ -309,7 +309,7 @@ namespace EvreLia
         /// </summary>
         public void UpdateFightRecord(FightRecordInfo p)
         {
-            DbAccessPool.LongOperationDbAccess.Push(new EvreLia.Game.Action(delegate()
+            DbAccessPool.LongOperationDbAccess.Push(new FengShenServer.Game.Action(delegate()
             {
                 this.UpdateFightRecord_Exec(p);
             }));
@@ -349,11 +349,11 @@ namespace EvreLia
         /// </summary>
         public void SaveOperationLog(int userID, int operateType, string operateName, DateTime operateTime)
         {
-            EvreLia.Game.Action action = null;
+            FengShenServer.Game.Action action = null;
             if (ConfigInfo.Instance.RecOperLog && DbAccessPool.StatDbAccess.IsAvailable)
             {
                 if (action == null)
-                    action = new EvreLia.Game.Action(delegate() { this.SaveOperationLog_Exec(userID, operateType, operateName, operateTime); });
+                    action = new FengShenServer.Game.Action(delegate() { this.SaveOperationLog_Exec(userID, operateType, operateName, operateTime); });
                 DbAccessPool.StatDbAccess.Push(action);
             }
         }

@@ -15,7 +15,7 @@ namespace MilitaryRequest
 		/// CityName is read before ObjName, and both are strings. Swapping them would decode
 		/// cleanly but store the names reversed.
 		/// </summary>
-		public static void __parseCollectMapPos(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseCollectMapPos(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			int __param_CollectionType = os.ReadInt();
@@ -29,7 +29,7 @@ namespace MilitaryRequest
 		/// This request has the same field layout as collecting a map position. Only the request id
 		/// selects the handler.
 		/// </summary>
-		public static void __parseModifyFavorite(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseModifyFavorite(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			int __param_CollectionType = os.ReadInt();
@@ -39,7 +39,7 @@ namespace MilitaryRequest
 			receiver.OnModifyFavorite(__param_StandType, __param_CollectionType, __param_ObjID, __param_CityName, __param_ObjName, sessionID);
 		}
 
-		public static void __parseDeleteFavorite(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseDeleteFavorite(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			int __param_CollectionType = os.ReadInt();
@@ -47,13 +47,13 @@ namespace MilitaryRequest
 			receiver.OnDeleteFavorite(__param_StandType, __param_CollectionType, __param_ObjID, sessionID);
 		}
 
-		public static void __parseTreatInjuredSoldier(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseTreatInjuredSoldier(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_bankID = os.ReadInt();
 			receiver.OnTreatInjuredSoldier(__param_bankID, sessionID);
 		}
 
-		public static void __parseSuasiveFleeSoldier(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseSuasiveFleeSoldier(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_bankID = os.ReadInt();
 			receiver.OnSuasiveFleeSoldier(__param_bankID, sessionID);
@@ -63,7 +63,7 @@ namespace MilitaryRequest
 		/// Two self-decoding lists follow the city id back to back. The generals list starts where
 		/// the tactics list ends, so their order must match the sender's.
 		/// </summary>
-		public static void __parseSetDefenceTactics(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseSetDefenceTactics(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_cityID = os.ReadInt();
 			FengShenServer.PtCityDefenceTacticsList __param_tacticsList = null;
@@ -73,33 +73,33 @@ namespace MilitaryRequest
 			receiver.OnSetDefenceTactics(__param_cityID, __param_tacticsList, __param_generalList, sessionID);
 		}
 
-		public static void __parseResumeSpyQueue(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseResumeSpyQueue(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_queueID = os.ReadInt();
 			receiver.OnResumeSpyQueue(__param_queueID, sessionID);
 		}
 
-		public static void __parseAllowLeagueResidenceIn(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseAllowLeagueResidenceIn(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_cityid = os.ReadInt();
 			bool __param_IsAllow = os.ReadBool();
 			receiver.OnAllowLeagueResidenceIn(__param_cityid, __param_IsAllow, sessionID);
 		}
 
-		public static void __parseBuildCity(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseBuildCity(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_type = os.ReadInt();
 			int __param_tid = os.ReadInt();
 			receiver.OnBuildCity(__param_type, __param_tid, sessionID);
 		}
 
-		public static void __parseGiveupCity(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGiveupCity(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_cityId = os.ReadInt();
 			receiver.OnGiveupCity(__param_cityId, sessionID);
 		}
 
-		public static void __parseGiveupField(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGiveupField(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_backPackID = os.ReadInt();
 			int __param_posx = os.ReadInt();
@@ -111,7 +111,7 @@ namespace MilitaryRequest
 		/// EnslaveType is a single byte. The same cityID, fieldID, byte layout is used by the
 		/// almsgiving request.
 		/// </summary>
-		public static void __parseEnslaveLevyUpon(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseEnslaveLevyUpon(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_cityID = os.ReadInt();
 			int __param_fieldID = os.ReadInt();
@@ -119,7 +119,7 @@ namespace MilitaryRequest
 			receiver.OnEnslaveLevyUpon(__param_cityID, __param_fieldID, __param_EnslaveType, sessionID);
 		}
 
-		public static void __parseEnslaveAlmsgiving(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseEnslaveAlmsgiving(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_cityID = os.ReadInt();
 			int __param_fieldID = os.ReadInt();
@@ -127,26 +127,26 @@ namespace MilitaryRequest
 			receiver.OnEnslaveAlmsgiving(__param_cityID, __param_fieldID, __param_EnslaveType, sessionID);
 		}
 
-		public static void __parseEnslaveRansom(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseEnslaveRansom(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_recruitID = os.ReadInt();
 			receiver.OnEnslaveRansom(__param_recruitID, sessionID);
 		}
 
-		public static void __parseEnslaveRelease(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseEnslaveRelease(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_cityID = os.ReadInt();
 			int __param_fieldID = os.ReadInt();
 			receiver.OnEnslaveRelease(__param_cityID, __param_fieldID, sessionID);
 		}
 
-		public static void __parseFrozenTimeExtension(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseFrozenTimeExtension(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_type = os.ReadInt();
 			receiver.OnFrozenTimeExtension(__param_type, sessionID);
 		}
 
-		public static void __parseUnFrozenCity(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseUnFrozenCity(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_cityID = os.ReadInt();
 			receiver.OnUnFrozenCity(__param_cityID, sessionID);
@@ -155,7 +155,7 @@ namespace MilitaryRequest
 		/// <summary>
 		/// This request has no fields after the id.
 		/// </summary>
-		public static void __parseRequestFreeSlave(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseRequestFreeSlave(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			receiver.OnRequestFreeSlave(sessionID);
 		}
@@ -164,7 +164,7 @@ namespace MilitaryRequest
 		/// The four ints are read as backPackID, unOpenLairdChestID, keyChestID and operationType,
 		/// followed by the bool isSure.
 		/// </summary>
-		public static void __parseRequestLairdQuest(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseRequestLairdQuest(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_backPackID = os.ReadInt();
 			int __param_unOpenLairdChestID = os.ReadInt();
@@ -178,7 +178,7 @@ namespace MilitaryRequest
 		/// Here the bool comes first, ahead of the three ints. The field order differs from the
 		/// quest request even though the fields overlap.
 		/// </summary>
-		public static void __parseRequestShowLairdQuest(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseRequestShowLairdQuest(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			bool __param_isSure = os.ReadBool();
 			int __param_backPackID = os.ReadInt();
@@ -191,7 +191,7 @@ namespace MilitaryRequest
 		/// Reads the request id and dispatches. It returns false without calling the receiver when
 		/// the id is not listed here.
 		/// </summary>
-		public static bool Parse(FengShenProtocolServer.IReceiveRequest receiver, byte[] stream, Int16 sessionID)
+		public static bool Parse(IReceiveRequest receiver, byte[] stream, Int16 sessionID)
 		{
 			OutStream os = new OutStream(stream);
 			int pid = 0;

@@ -17,13 +17,13 @@ namespace GeneralRequest
 		/// Each reads only its own fields and then hands them, plus the session id, to the
 		/// receiver.
 		/// </summary>
-		public static void __parseRequestGetGeneralsInHotel(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseRequestGetGeneralsInHotel(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			receiver.OnRequestGetGeneralsInHotel(__param_StandType, sessionID);
 		}
 
-		public static void __parseRequestRefreshGeneralsInHotel(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseRequestRefreshGeneralsInHotel(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			receiver.OnRequestRefreshGeneralsInHotel(__param_StandType, sessionID);
@@ -33,35 +33,35 @@ namespace GeneralRequest
 		/// The body is an int followed by a string. Reading the string first would misread the
 		/// stand type from the string's bytes.
 		/// </summary>
-		public static void __parseRequestRecruitInHotelGeneral(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseRequestRecruitInHotelGeneral(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
 			receiver.OnRequestRecruitInHotelGeneral(__param_StandType, __param_GeneralID, sessionID);
 		}
 
-		public static void __parseRequestRecruitCaptivedGeneral(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseRequestRecruitCaptivedGeneral(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_CaptivedGeneralID = os.ReadString();
 			receiver.OnRequestRecruitCaptivedGeneral(__param_StandType, __param_CaptivedGeneralID, sessionID);
 		}
 
-		public static void __parseRequestFireGeneral(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseRequestFireGeneral(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
 			receiver.OnRequestFireGeneral(__param_StandType, __param_GeneralID, sessionID);
 		}
 
-		public static void __parseRequestReleaseCaptivedGeneral(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseRequestReleaseCaptivedGeneral(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
 			receiver.OnRequestReleaseCaptivedGeneral(__param_StandType, __param_GeneralID, sessionID);
 		}
 
-		public static void __parseRequestSetCityGuard(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseRequestSetCityGuard(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_CarbonCopyGeneralID = os.ReadString();
@@ -72,7 +72,7 @@ namespace GeneralRequest
 		/// Both strings are read back to back, so the id must come before the new name. Swapping
 		/// them would pass the name as the id without any error.
 		/// </summary>
-		public static void __parseChangeGeneralName(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseChangeGeneralName(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
@@ -80,27 +80,27 @@ namespace GeneralRequest
 			receiver.OnChangeGeneralName(__param_StandType, __param_GeneralID, __param_Name, sessionID);
 		}
 
-		public static void __parseRequestGetGenerals(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseRequestGetGenerals(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			receiver.OnRequestGetGenerals(__param_StandType, sessionID);
 		}
 
-		public static void __parseGeneralUpgrade(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralUpgrade(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
 			receiver.OnGeneralUpgrade(__param_StandType, __param_GeneralID, sessionID);
 		}
 
-		public static void __parseGeneralWashPoint(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralWashPoint(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
 			receiver.OnGeneralWashPoint(__param_StandType, __param_GeneralID, sessionID);
 		}
 
-		public static void __parseGeneralWashLevel(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralWashLevel(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
@@ -108,7 +108,7 @@ namespace GeneralRequest
 			receiver.OnGeneralWashLevel(__param_StandType, __param_GeneralID, __param_AttributeCimeliaID, sessionID);
 		}
 
-		public static void __parseGeneralAdvWashLevel(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralAdvWashLevel(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
@@ -120,7 +120,7 @@ namespace GeneralRequest
 		/// Three ints follow the id, in the order SolId, Count, PropID. They share the same type,
 		/// so a reordering would compile and decode without error but give wrong values.
 		/// </summary>
-		public static void __parseGeneralSavePoint(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralSavePoint(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
@@ -134,7 +134,7 @@ namespace GeneralRequest
 		/// Unlike its neighbours, this method reads a string that is not a general id after the
 		/// stand type. It is passed on unchanged as computeParam.
 		/// </summary>
-		public static void __parseGeneralChangeGengu(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralChangeGengu(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_computeParam = os.ReadString();
@@ -146,13 +146,13 @@ namespace GeneralRequest
 		/// This body has no leading stand type, and the string is the first field. Adding a stand
 		/// type read here would misalign it with what the sender writes.
 		/// </summary>
-		public static void __parseRequestGeneralCumulateEffect(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseRequestGeneralCumulateEffect(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			string __param_GeneralID = os.ReadString();
 			receiver.OnRequestGeneralCumulateEffect(__param_GeneralID, sessionID);
 		}
 
-		public static void __parseGeneralUseCimelia(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralUseCimelia(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
@@ -160,7 +160,7 @@ namespace GeneralRequest
 			receiver.OnGeneralUseCimelia(__param_StandType, __param_GeneralID, __param_AttrCimeliaTempleteID, sessionID);
 		}
 
-		public static void __parseGeneralLargess(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralLargess(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
@@ -172,7 +172,7 @@ namespace GeneralRequest
 		/// The int fields are SoldierID and then SoldierNum, with the bool last. The bool is the
 		/// flag the handler receives as IsAllot.
 		/// </summary>
-		public static void __parseGeneralAllotSoldier(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralAllotSoldier(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
@@ -186,7 +186,7 @@ namespace GeneralRequest
 		/// The list decodes itself from the same stream through its static Read. It owns its own
 		/// length and element layout, so this method only fixes where the list starts.
 		/// </summary>
-		public static void __parseGeneralAllotSoldierElfland(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralAllotSoldierElfland(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			string __param_GeneralID = os.ReadString();
 			// Initialised to null only to satisfy definite assignment. Read assigns it through the
@@ -200,7 +200,7 @@ namespace GeneralRequest
 		/// MaterType is a single byte and not an int. Reading it with ReadInt would consume three
 		/// bytes too many.
 		/// </summary>
-		public static void __parseGeneralEquip(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralEquip(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
@@ -209,7 +209,7 @@ namespace GeneralRequest
 			receiver.OnGeneralEquip(__param_StandType, __param_GeneralID, __param_BagID, __param_MaterType, sessionID);
 		}
 
-		public static void __parseGeneralUnEquip(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralUnEquip(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
@@ -222,7 +222,7 @@ namespace GeneralRequest
 		/// This request works on bag slots and carries no general id. The two bools are read as
 		/// IsAutoBuy and then IsReplace.
 		/// </summary>
-		public static void __parseBagEquipInlayGem(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseBagEquipInlayGem(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			int __param_EquipBagID = os.ReadInt();
@@ -233,7 +233,7 @@ namespace GeneralRequest
 			receiver.OnBagEquipInlayGem(__param_StandType, __param_EquipBagID, __param_GemBagID, __param_HoleID, __param_IsAutoBuy, __param_IsReplace, sessionID);
 		}
 
-		public static void __parseRepairGeneralEquip(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseRepairGeneralEquip(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
@@ -241,14 +241,14 @@ namespace GeneralRequest
 			receiver.OnRepairGeneralEquip(__param_StandType, __param_GeneralID, __param_EquipBagID, sessionID);
 		}
 
-		public static void __parseRepairAllGeneralEquip(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseRepairAllGeneralEquip(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
 			receiver.OnRepairAllGeneralEquip(__param_StandType, __param_GeneralID, sessionID);
 		}
 
-		public static void __parseRevampGeneralEquip(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseRevampGeneralEquip(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
@@ -256,7 +256,7 @@ namespace GeneralRequest
 			receiver.OnRevampGeneralEquip(__param_StandType, __param_GeneralID, __param_EquipBagID, sessionID);
 		}
 
-		public static void __parseRevampAllGeneralEquip(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseRevampAllGeneralEquip(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
@@ -267,7 +267,7 @@ namespace GeneralRequest
 		/// The three bools must stay in the order IsAutoBuy, IsUseSilver, IsShowTip. They are
 		/// indistinguishable on the wire.
 		/// </summary>
-		public static void __parseBagEquipForging(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseBagEquipForging(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			int __param_EquipBagID = os.ReadInt();
@@ -278,7 +278,7 @@ namespace GeneralRequest
 			receiver.OnBagEquipForging(__param_StandType, __param_EquipBagID, __param_StoneBagID, __param_IsAutoBuy, __param_IsUseSilver, __param_IsShowTip, sessionID);
 		}
 
-		public static void __parseGeneralRefine(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralRefine(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
@@ -289,7 +289,7 @@ namespace GeneralRequest
 		/// DriverGeneralID is a string, but DestinyGeneralID is read as an int. The two ids are not
 		/// interchangeable in the layout.
 		/// </summary>
-		public static void __parseGeneralMetempsychosis(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralMetempsychosis(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_DriverGeneralID = os.ReadString();
@@ -300,7 +300,7 @@ namespace GeneralRequest
 			receiver.OnGeneralMetempsychosis(__param_StandType, __param_DriverGeneralID, __param_DriverCardType, __param_DriverBagID, __param_DestinyGeneralStandType, __param_DestinyGeneralID, sessionID);
 		}
 
-		public static void __parseGeneralTransformWork(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralTransformWork(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
@@ -311,35 +311,35 @@ namespace GeneralRequest
 		/// <summary>
 		/// This request has no stand type. The position index is the first field.
 		/// </summary>
-		public static void __parseHorseInStable(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseHorseInStable(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_PosIndex = os.ReadInt();
 			bool __param_IsInStable = os.ReadBool();
 			receiver.OnHorseInStable(__param_PosIndex, __param_IsInStable, sessionID);
 		}
 
-		public static void __parseBuyHorseInStable(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseBuyHorseInStable(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_PosIndex = os.ReadInt();
 			int __param_Price = os.ReadInt();
 			receiver.OnBuyHorseInStable(__param_PosIndex, __param_Price, sessionID);
 		}
 
-		public static void __parseReflashElflandField(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseReflashElflandField(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_type = os.ReadInt();
 			int __param_soldierType = os.ReadInt();
 			receiver.OnReflashElflandField(__param_type, __param_soldierType, sessionID);
 		}
 
-		public static void __parseRequestGeneralFavorName(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseRequestGeneralFavorName(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_FavorType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
 			receiver.OnRequestGeneralFavorName(__param_FavorType, __param_GeneralID, sessionID);
 		}
 
-		public static void __parseGeneralRefineGoodsList(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralRefineGoodsList(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralId = os.ReadString();
@@ -349,20 +349,20 @@ namespace GeneralRequest
 		/// <summary>
 		/// This body carries only the general id, with no stand type in front of it.
 		/// </summary>
-		public static void __parseGeneralRefineCheck(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralRefineCheck(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			string __param_GeneralId = os.ReadString();
 			receiver.OnGeneralRefineCheck(__param_GeneralId, sessionID);
 		}
 
-		public static void __parseGeneralMoneyExchangePotential(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralMoneyExchangePotential(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
 			receiver.OnGeneralMoneyExchangePotential(__param_StandType, __param_GeneralID, sessionID);
 		}
 
-		public static void __parseGeneralExchangePotentialInfo(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralExchangePotentialInfo(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			int __param_StandType = os.ReadInt();
 			string __param_GeneralID = os.ReadString();
@@ -373,7 +373,7 @@ namespace GeneralRequest
 		/// The string comes before the int here, which is the reverse of most requests in this
 		/// class.
 		/// </summary>
-		public static void __parseGetGeneralListInfo(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGetGeneralListInfo(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			string __param_InfoID = os.ReadString();
 			int __param_QueryType = os.ReadInt();
@@ -384,12 +384,12 @@ namespace GeneralRequest
 		/// This request has no fields after the id, so os is not read. Any trailing bytes are
 		/// ignored.
 		/// </summary>
-		public static void __parseGeneralFavor(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralFavor(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			receiver.OnGeneralFavor(sessionID);
 		}
 
-		public static void __parseGeneralPotential(FengShenProtocolServer.IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
+		public static void __parseGeneralPotential(IReceiveRequest receiver, VirtualWorld.OutStream os, Int16 sessionID)
 		{
 			string __param_InfoID = os.ReadString();
 			receiver.OnGeneralPotential(__param_InfoID, sessionID);
@@ -400,7 +400,7 @@ namespace GeneralRequest
 		/// when the id is known and false for any other id. On false, only the 4-byte id has been
 		/// consumed, and the receiver is never called.
 		/// </summary>
-		public static bool Parse(FengShenProtocolServer.IReceiveRequest receiver, byte[] stream, Int16 sessionID)
+		public static bool Parse(IReceiveRequest receiver, byte[] stream, Int16 sessionID)
 		{
 			// This reader is local to the call, so each packet is decoded from its first byte and
 			// no position carries over between packets.

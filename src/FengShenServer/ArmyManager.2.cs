@@ -672,7 +672,7 @@ namespace FengShenServer
         /// </summary>
         /// <param name="transList"></param>
         /// <param name="army"></param>
-        public void SaveArmyInfoAsyncDeal(ArrayList transList, ArmyInfo army, DbAccessItem.OnFinishAsync finishDeal, object[] finishParam, bool onFinishOnlyDealError)
+        public void SaveArmyInfoAsyncDeal(ArrayList transList, ArmyInfo army, DbAccessItem.OnFinishAsync finishDeal, object[] finishParam, bool onFinishOnlyDealError = false)
         {
             // This only appends to transList. The caller pushes the whole batch, so the army and
             // its child rows are queued together. Every item shares the same callback and

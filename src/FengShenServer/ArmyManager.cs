@@ -3,18 +3,8 @@ namespace FengShenServer
     /// <summary>
     /// 野战军管理器
     /// </summary>
-    public class ArmyManager
+    public partial class ArmyManager
     {
-        // 归属军队列表 以坐标为键 保存以此坐标为基础坐标的野战军
-        private System.Collections.Hashtable _armyBelongList;
-        // 移动军队列表 以坐标为键 保存以此坐标为目标坐标的野战军
-        private System.Collections.Hashtable _armyGotoList;
-        // 步周山军队列表 以城池ID为键 保存以此城池前往步周山的野战军
-        private System.Collections.Hashtable _armyBuZhouMountainList;
-        // 野战军列表 以armyID为键 保存所有野战军
-        private System.Collections.Hashtable _armyList;
-
-        private static ArmyManager _instance;
 
         /// <summary>
         /// 取得野战军管理器Instance

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data;
 using VirtualWorld;
-using FengShenProtocolClient;
 using ServerUtility;
-using ServerUtility.Logs;
 
 namespace FengShenServer
 {

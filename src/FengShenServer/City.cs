@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using HT2008Commu;
 using System.Collections;
 using ServerUtility;
 

@@ -1,6 +1,5 @@
 using FengShenServer;using System;
 using System.Web;
-using System.Data.SqlClient;
 
 
 namespace FengShenServer {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using ServerUtility;
 using System.Data;
 using FengShenServer.Game;
-using FengShenServer.Dal;
 using FengShenServer.Stat;
 
 namespace FengShenServer

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Data;
 using FengShenServer.Game;
-using FengShenServer.Game.SlotMachine;
-using FengShenServer.Logger;
-using FengShenServer.Game.Listening;
+using static FengShenServer.Game.SlotMachine;
+using static FengShenServer.Game.Listening;
 
 namespace FengShenServer
 {

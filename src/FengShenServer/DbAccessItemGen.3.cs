@@ -1,6 +1,6 @@
 using System.Collections;
 using ServerUtility;
-using ServerUtility.HTDBBaseFunc;
+using static ServerUtility.HTDBBaseFunc;
 
 namespace FengShenServer
 {
@@ -438,7 +438,7 @@ namespace FengShenServer
         /// <summary>
         /// Fires the general identified by city and name.
         /// </summary>
-        public DbAccessItem GenSaveFireGeneralItem(PlayerCityInfo city, GeneralInfo general, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError)
+        public DbAccessItem GenSaveFireGeneralItem(PlayerCityInfo city, GeneralInfo general, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError = false)
         {
             ArrayList paramList = new ArrayList();
             StoredProcedureParam param = DbAccessPool.MainDbAccess.DbComponent.GenStoredProcedureParam("p_cityID", "int", city.CityID, false);
@@ -470,7 +470,7 @@ namespace FengShenServer
         /// <summary>
         /// Switches the city guard from oldCityGuard to newCityGuard. Either one may be null.
         /// </summary>
-        public DbAccessItem GenSaveSetCityGuardItem(PlayerCityInfo city, GeneralInfo oldCityGuard, GeneralInfo newCityGuard, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError)
+        public DbAccessItem GenSaveSetCityGuardItem(PlayerCityInfo city, GeneralInfo oldCityGuard, GeneralInfo newCityGuard, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError = false)
         {
             ArrayList paramList = new ArrayList();
             StoredProcedureParam param = DbAccessPool.MainDbAccess.DbComponent.GenStoredProcedureParam("p_cityID", "int", city.CityID, false);

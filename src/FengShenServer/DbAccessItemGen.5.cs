@@ -128,7 +128,7 @@ namespace FengShenServer
         /// <summary>
         /// Removes an army by ID and records the state its general goes into.
         /// </summary>
-        public DbAccessItem GenRemoveArmyInfoItem(ArmyInfo army, EnumGeneralStatus generalState, GeneralInfo cityGuard, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError)
+        public DbAccessItem GenRemoveArmyInfoItem(ArmyInfo army, EnumGeneralStatus generalState, GeneralInfo cityGuard, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError = false)
         {
             ArrayList parameters = new ArrayList();
             HTDBBaseFunc.StoredProcedureParam item = DbAccessPool.MainDbAccess.DbComponent.GenStoredProcedureParam("p_armyID", "varchar", army.ArmyID, false);

@@ -13,7 +13,7 @@ namespace FengShenServer
 		/// example, "3=100,5,2;7=40,0,0", in the form SoldierID=Num,InjuredNum,FleeNum. Empty lists
 		/// give empty strings.
 		/// </summary>
-		public DbAccessItem GenSaveArmySoldierAdjustItem( PlayerCityInfo city, ArrayList adjustSoldierList, ArrayList generalList, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError )
+		public DbAccessItem GenSaveArmySoldierAdjustItem( PlayerCityInfo city, ArrayList adjustSoldierList, ArrayList generalList, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError = false )
 		{
 			// A separator goes before every element after the first, so the string never has a
 			// leading or trailing ';'. The same pattern is used by every list-encoding method in
@@ -78,7 +78,7 @@ namespace FengShenServer
 		/// Name=cityID;... format. Only the element type of armyGeneralLeadList differs from the
 		/// method above.
 		/// </summary>
-		public DbAccessItem GenSaveArmyGeneralDispatchInItemAfterOcuppy( PlayerCityInfo city, PlayerCityInfo targetCity, Hashtable armyGeneralLeadList, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError )
+		public DbAccessItem GenSaveArmyGeneralDispatchInItemAfterOcuppy( PlayerCityInfo city, PlayerCityInfo targetCity, Hashtable armyGeneralLeadList, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError = false )
 		{
 			string generalDispatchStr = "";
 			if( armyGeneralLeadList != null )
@@ -107,7 +107,7 @@ namespace FengShenServer
 		/// saveType is passed straight through as a tinyint, and its meaning is left to
 		/// xsp_SaveArmyOccupySucc. city.Emperor must be non-null, since the user ID comes from it.
 		/// </summary>
-		public DbAccessItem GenSaveArmyOccupySuccItem( int saveType, PlayerCityInfo city, MapPosInfo targetPos, DateTime occupyTime, int fieldLevel, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError )
+		public DbAccessItem GenSaveArmyOccupySuccItem( int saveType, PlayerCityInfo city, MapPosInfo targetPos, DateTime occupyTime, int fieldLevel, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError = false )
 		{
 			ArrayList paramList = new ArrayList();
 			ServerUtility.HTDBBaseFunc.StoredProcedureParam param = DbAccessPool.MainDbAccess.DbComponent.GenStoredProcedureParam( "p_saveType", "tinyint", saveType, false );
@@ -183,7 +183,7 @@ namespace FengShenServer
 		/// lastSaveExpTime is sent separately from the per-general times inside generalStr. A null
 		/// table still queues the call, with an empty general string.
 		/// </summary>
-		public DbAccessItem GenSaveArmyGeneralExpAndDevotionItem( PlayerCityInfo city, Hashtable armyGeneralLeadList, DateTime lastSaveExpTime, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError )
+		public DbAccessItem GenSaveArmyGeneralExpAndDevotionItem( PlayerCityInfo city, Hashtable armyGeneralLeadList, DateTime lastSaveExpTime, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError = false )
 		{
 			string generalStr = "";
 			if( armyGeneralLeadList != null )
@@ -218,7 +218,7 @@ namespace FengShenServer
 		/// Each equipped item becomes UniqueID=Endure, as in "1001=45;1002=30". A general with a
 		/// null EquipList sends an empty string.
 		/// </summary>
-		public DbAccessItem GenSaveArmyGeneralEquipEndureItem( PlayerCityInfo city, GeneralInfo general, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError )
+		public DbAccessItem GenSaveArmyGeneralEquipEndureItem( PlayerCityInfo city, GeneralInfo general, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError = false )
 		{
             string equipEndureStr = "";
             if (general.EquipList != null)
@@ -242,7 +242,7 @@ namespace FengShenServer
 			return item2;
 		}
 
-		public DbAccessItem GenSaveArmyGeneralCaptivedItem( PlayerCityInfo city, PlayerCityInfo targetCity, GeneralInfo general, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError )
+		public DbAccessItem GenSaveArmyGeneralCaptivedItem( PlayerCityInfo city, PlayerCityInfo targetCity, GeneralInfo general, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError = false )
 		{
 			ArrayList paramList = new ArrayList();
 			// A null source city is allowed here and is sent as city ID 0. targetCity and general
@@ -317,7 +317,7 @@ namespace FengShenServer
 			return item;
 		}
 
-		public DbAccessItem GenSaveManageBuildOperDataItem( PlayerCityInfo city, CityManageBuildInfo manageBuild, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError )
+		public DbAccessItem GenSaveManageBuildOperDataItem( PlayerCityInfo city, CityManageBuildInfo manageBuild, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError = false )
 		{
 			ArrayList paramList = new ArrayList();
 			ServerUtility.HTDBBaseFunc.StoredProcedureParam param = DbAccessPool.MainDbAccess.DbComponent.GenStoredProcedureParam( "p_cityID", "int", city.CityID, false );
@@ -463,7 +463,7 @@ namespace FengShenServer
 			return item;
 		}
         #region 邮箱
-		public DbAccessItem GenLoadMailItem(int userid, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError )
+		public DbAccessItem GenLoadMailItem(int userid, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError = false )
 		{
 			ArrayList paramList = new ArrayList();
 			
@@ -476,7 +476,7 @@ namespace FengShenServer
 			return item;
 		}
 
-        public DbAccessItem GenLoadSendMailItem(int userid, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError)
+        public DbAccessItem GenLoadSendMailItem(int userid, DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError = false)
         {
             ArrayList paramList = new ArrayList();
 
@@ -543,7 +543,7 @@ namespace FengShenServer
         /// This call takes no parameters, so the parameter list is left empty. It must still be an
         /// empty list rather than null.
         /// </summary>
-        public DbAccessItem GenLoadSystemMailItem(DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError)
+        public DbAccessItem GenLoadSystemMailItem(DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishOnlyDealError = false)
         {
             ArrayList paramList = new ArrayList();
 

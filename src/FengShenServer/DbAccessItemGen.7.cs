@@ -3,7 +3,7 @@
 namespace FengShenServer
 {
     using System;
-    using ServerUtility.HTDBBaseFunc;
+    using static ServerUtility.HTDBBaseFunc;
     using System.Collections;
     
     public partial class DbAccessItemGen

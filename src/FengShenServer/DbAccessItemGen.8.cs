@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Data.Common;
 using ServerUtility;
-using ServerUtility.HTDBBaseFunc;
+using static ServerUtility.HTDBBaseFunc;
 using FengShenServer;
 
 namespace FengShenServer
@@ -161,7 +161,7 @@ namespace FengShenServer
         /// records can share one moment.
         /// </summary>
         public DbAccessItem SaveBzmOperate(int UserID, int ExploredFloor, int FightResult, DateTime dtNow
-            , DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishDeal)
+            , DbAccessItem.OnFinishAsync onFinish, object[] finishParam, bool onFinishDeal = false)
         {
             ArrayList storedParam = new ArrayList();
             StoredProcedureParam param = null;

@@ -9,13 +9,8 @@ namespace FengShenServer
     /// web account database (WebDbAccess). Each method only builds the item and does not run it.
     /// The order of parameters in each list must match the order the procedure declares.
     /// </summary>
-    public class DbAccessItemGen
+    public partial class DbAccessItemGen
     {
-        /// <summary>
-        /// Instance returns this field. Nothing in this class sets it, so Instance reads null until
-        /// it is set.
-        /// </summary>
-        private static DbAccessItemGen _instance;
         public static DbAccessItemGen Instance { get { return _instance; } }
 
         #region 统一存储过程调用

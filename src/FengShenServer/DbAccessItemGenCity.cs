@@ -19,7 +19,7 @@ namespace FengShenServer
         /// <param name="finishParam">完成回调参数</param>
         public DbAccessItem GenSaveCityInfoItem(PlayerCityInfo city,
             DbAccessItem.OnFinishAsync onFinish, object[] finishParam,
-            bool onFinishOnlyDealError)
+            bool onFinishOnlyDealError = false)
         {
             ArrayList p = new ArrayList();
             // Every city field is read when this method runs, so later changes to the city are not

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
 using System.Web;
 using FengShenServer.Game;
 using ServerUtility;
@@ -966,7 +965,7 @@ namespace FengShenServer
                             // History rows are attached by matching UserID to a member Id. This
                             // step must run after the members table has been read, and rows whose
                             // user is not among the members are dropped.
-                            Member member = guild.Members.Find(m=>m.Id==history.UserID);
+                            Member member = guild.Members.Find(m=>m.UserId==history.UserId);
                             if (member != null)
                             {
                                 member.ContributorHistory.Add(history);

@@ -3,7 +3,6 @@ namespace FengShenServer
 	using System;
 	using System.Collections;
 	using System.Xml;
-	using VirtualNet;
 	
 	/// <summary>
 	/// Singleton holding the profanity word lists and the exempt-player list, loaded from XML under
@@ -54,7 +53,7 @@ namespace FengShenServer
       {
         try
         {
-          LoadXml("Config\\DirtyWords.xml", "Config\\DirtyWords2.xml", "Config\\NonWallowList.xml");
+          LoadXml("Config/DirtyWords.xml", "Config/DirtyWords2.xml", "Config/NonWallowList.xml");
         }
         catch (Exception)
         {

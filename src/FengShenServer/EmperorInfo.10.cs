@@ -2,8 +2,6 @@ using System;
 using System.Text;
 using System.Collections;
 using ServerUtility;
-using RuntimeInterface;
-using RuntimeInterface.DataAccess.ConfigAccess;
 using FengShenServer.Game;
 using FengShenServer;
 

@@ -8,13 +8,6 @@ namespace FengShenServer
     //皇帝角色模型类
     public partial class EmperorInfo
     {
-        public int UserID;
-        public string EmperorName;
-
-        /// <summary>
-        /// 玩家状态
-        /// </summary>
-        public EnumPlayerStatus PlayerStatus { get; set; }
 
 
 

@@ -1,9 +1,6 @@
 using System;
 using System.Collections;
 using System.Data;
-using System.Data.SqlClient;
-using FengShenClientNetworkProtocol;
-using FengShenServerUtility;
 using FengShenServer.Game;
 
 
@@ -11,7 +8,7 @@ using FengShenServer.Game;
 
 namespace FengShenServer
 {
-    public class EmperorInfo
+    public partial class EmperorInfo
     {
         public void ArmyRobArriave(int times, long elapsed, long TimerID, object param)
         {

@@ -5,10 +5,10 @@ using System.Data;
 using System.Web;
 using FengShenProtocolServer;
 using System.Collections.Generic;
-using ServerUtility.RemotingBase;
 using FengShenServer.Game;
-using Transform;
 using System.Text;
+using ArmyCallback = FengShenProtocolServer.ArmyCallback;
+using GeneralCallback = FengShenProtocolServer.GeneralCallback;
 
 namespace FengShenServer
 {

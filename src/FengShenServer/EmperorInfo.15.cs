@@ -1,9 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Data;
-using RuntimeInterface;
 
-using HeroTalePacket;
 using ServerUtility;
 
 namespace FengShenServer

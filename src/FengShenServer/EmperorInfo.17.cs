@@ -306,7 +306,7 @@ namespace FengShenServer
         /// <param name="field">被查看的地图位置</param>
         public void RefreshMapFieldToPlayer(PlayerInfo player, MapFieldInfo field)
         {
-            Protocols.OnRefreshMapField pro = FengShenProtocolServer.MapCallback.SendCallback.OnRefreshMapField(FengShenNetwork.Instance.ConvertMapFieldInfo(field, player.Emperor));
+            byte[] pro = FengShenProtocolServer.MapCallback.SendCallback.OnRefreshMapField(FengShenNetwork.Instance.ConvertMapFieldInfo(field, player.Emperor));
             FengShenNetwork.Instance.SvSendMsg(player.SessionID, pro);  
         }
         private int GetCaptiveRate(GeneralInfo general, ArmyInfo srcArmy, ArmyInfo tgtArmy)

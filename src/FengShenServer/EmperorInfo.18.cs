@@ -3,11 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using ServerUtility;
 using FengShenProtocolServer;
-using FengShenServer.Army;
 using FengShenServer.Game;
-using FengShenServer.GameConfig;
 using FengShenServer.InfoDefine;
 using FengShenServer.Stat;
+using MallCallback = FengShenProtocolServer.MallCallback;
 
 namespace FengShenServer
 {
@@ -166,7 +165,7 @@ namespace FengShenServer
             }
 
             ///攻击更新过程
-            int injureRate_Def = GameConfig.ConfigInfo.Instance.ArmyInjureRate + (int)army.City.Emperor.GetCumulateEffect_BattleField(3, 100d);  //伤兵率
+            int injureRate_Def = ConfigInfo.Instance.ArmyInjureRate + (int)army.City.Emperor.GetCumulateEffect_BattleField(3, 100d);  //伤兵率
             foreach (ArmyGeneralLeadInfo armyGeneralLead in army.GeneralLeadList.Values)
             {
                 armyGeneralLead.InjuredRate = injureRate_Def;
@@ -255,13 +254,13 @@ namespace FengShenServer
                     int addExp = (int)(totalAttGetExp * (armyGeneralLead.General.Level * armyGeneralLead.General.Level) / totalAttGenLvl);
                     if (army.City != null && army.City.Emperor != null && army.City.Emperor.PlayerStatus == EnumPlayerStatus.New)
                     {
-                        addExp = addExp * GameConfig.ConfigInfo.Instance.NewBuffExperienceSpeedRate / 100;
+                        addExp = addExp * ConfigInfo.Instance.NewBuffExperienceSpeedRate / 100;
                     }
 
                     addExp = armyGeneralLead.General.TopExp(addExp);
 
                     //如果不记录数据，则不加经验
-                    if (GameConfig.ConfigInfo.Instance.NoSave)
+                    if (ConfigInfo.Instance.NoSave)
                         addExp = 0;
 
                     SvLogger.Debug("RobAttArmyGeneral ExpAllot Step : General = {0}, ShowName = {1}, Level = {2}, BeforeCurrExp = {3}, addExp = {4}.",
@@ -490,7 +489,7 @@ namespace FengShenServer
             targetArmy.WorkEndTime = currTime;
             if (targetArmy.City != null)
             {
-                int injureRate_Tar = GameConfig.ConfigInfo.Instance.ArmyInjureRate + (int)targetArmy.City.Emperor.GetCumulateEffect_BattleField(3, 100d);
+                int injureRate_Tar = ConfigInfo.Instance.ArmyInjureRate + (int)targetArmy.City.Emperor.GetCumulateEffect_BattleField(3, 100d);
                 foreach (ArmyGeneralLeadInfo armyGeneralLead in targetArmy.GeneralLeadList.Values)
                 {
                     armyGeneralLead.InjuredRate = injureRate_Tar;
@@ -584,13 +583,13 @@ namespace FengShenServer
                     int addExp = (int)(totalDefGetExp * (armyGeneralLead.General.Level * armyGeneralLead.General.Level) / totalDefGenLvl);
                     if (emperor != null && emperor.PlayerStatus == EnumPlayerStatus.New)
                     {
-                        addExp = addExp * GameConfig.ConfigInfo.Instance.NewBuffExperienceSpeedRate / 100;
+                        addExp = addExp * ConfigInfo.Instance.NewBuffExperienceSpeedRate / 100;
                     }
 
                     addExp = armyGeneralLead.General.TopExp(addExp);
 
                     //如果不记录数据，则不加经验
-                    if (GameConfig.ConfigInfo.Instance.NoSave)
+                    if (ConfigInfo.Instance.NoSave)
                         addExp = 0;
 
                     SvLogger.Debug("RobDefArmyGeneral ExpAllot Step : General = {0}, ShowName = {1}, Level = {2}, BeforeCurrExp = {3}, addExp = {4}.",
@@ -911,13 +910,13 @@ namespace FengShenServer
                 // complaint is capped at 100.
                 int[] complainmore = {(int)playerCity.BaseInfo.Morale, (int)playerCity.BaseInfo.Complain, 0, 0, 0, 0};
 
-                playerCity.BaseInfo.Morale -= field.HasBuildCity ? GameConfig.ConfigInfo.Instance.RobDelMorale : 0;
+                playerCity.BaseInfo.Morale -= field.HasBuildCity ? ConfigInfo.Instance.RobDelMorale : 0;
                 if (playerCity.BaseInfo.Morale < 0) playerCity.BaseInfo.Morale = 0;
-                complainmore[2] = field.HasBuildCity ? GameConfig.ConfigInfo.Instance.RobDelMorale : 0;
+                complainmore[2] = field.HasBuildCity ? ConfigInfo.Instance.RobDelMorale : 0;
 
-                playerCity.BaseInfo.Complain += field.HasBuildCity ? GameConfig.ConfigInfo.Instance.RobAddComplain : 0;
+                playerCity.BaseInfo.Complain += field.HasBuildCity ? ConfigInfo.Instance.RobAddComplain : 0;
                 if (playerCity.BaseInfo.Complain > 100) playerCity.BaseInfo.Complain = 100;
-                complainmore[3] = field.HasBuildCity ? GameConfig.ConfigInfo.Instance.RobAddComplain : 0;
+                complainmore[3] = field.HasBuildCity ? ConfigInfo.Instance.RobAddComplain : 0;
                 complainmore[4] = (int)playerCity.BaseInfo.Morale;
                 complainmore[5] = (int)playerCity.BaseInfo.Complain;
                 strReport += String.Format("\n<Complain OldMorale=\"{0}\" OldComplain=\"{1}\" DelMorale=\"{2}\" AddComplain=\"{3}\" NewMorale=\"{4}\" NewComplain=\"{5}\"/>", complainmore[0], complainmore[1], complainmore[2], complainmore[3], complainmore[4], complainmore[5]);
@@ -1144,7 +1143,7 @@ namespace FengShenServer
                         if (targetArmy.City != null)
                         {
                             Singleton<ReportTable>.Instance.AddReport(targetArmy.City.Emperor.UserID, "4", StringConfig.Instance.GetString(titleKey), field.FieldTypeName, fieldPos,
-                                field.FieldTypeName + String.Format(GameConfig.ConfigInfo.Instance.FieldLevelFmtStrInReport, field.Level, StringConfig.Instance.GetString("4018")), fieldPos, strGatherReport);
+                                field.FieldTypeName + String.Format(ConfigInfo.Instance.FieldLevelFmtStrInReport, field.Level, StringConfig.Instance.GetString("4018")), fieldPos, strGatherReport);
                             SvLogger.Debug("SendReport : {0}, UserID = {1}, TargetFieldPosX = {2}, TargetFieldPosY = {3}.",
                                 stopName, targetArmy.City.Emperor.UserID, army.MapPos.X, army.MapPos.Y);
                         }
@@ -1170,7 +1169,7 @@ namespace FengShenServer
             Dictionary<int, int> fallDownDict = new Dictionary<int, int>();
             // Drops from several tables are merged by goods ID, and the counts for the same ID are
             // summed.
-            Action<Dictionary<int, int>> addFallDown = delegate(Dictionary<int, int> fallList)
+            System.Action<Dictionary<int, int>> addFallDown = delegate(Dictionary<int, int> fallList)
             {
                 foreach (KeyValuePair<int, int> fall in fallList)
                 {
@@ -1493,7 +1492,7 @@ namespace FengShenServer
                     ErrInfo err;
                     // With NoSave set, nothing is handed out and err keeps its default, so the
                     // broadcast path still runs with an empty list.
-                    if (GameConfig.ConfigInfo.Instance.NoSave)
+                    if (ConfigInfo.Instance.NoSave)
                     {
                         fallDownGoodsList = new ArrayList();
                         err = new ErrInfo();
@@ -1746,8 +1745,8 @@ namespace FengShenServer
 
             string reportSourcePos = army.MapPos.X.ToString() + "," + army.MapPos.Y.ToString();
             string reportTargetPos = army.TargetPos.X.ToString() + "," + army.TargetPos.Y.ToString();
-            string reportTargetName = (field.HasBuildCity && playerCity != null) ? playerCity.CityName : field.FieldTypeName + string.Format(GameConfig.ConfigInfo.Instance.FieldLevelFmtStrInReport, field.Level, StringConfig.Instance.GetString("4018"));
-            string reportTargetNameAdv = (field.HasBuildCity && playerCity != null) ? playerCity.CityName : (advField != null ? advField.AdvFieldName : field.FieldTypeName + string.Format(GameConfig.ConfigInfo.Instance.FieldLevelFmtStrInReport, field.Level, StringConfig.Instance.GetString("4018")));
+            string reportTargetName = (field.HasBuildCity && playerCity != null) ? playerCity.CityName : field.FieldTypeName + string.Format(ConfigInfo.Instance.FieldLevelFmtStrInReport, field.Level, StringConfig.Instance.GetString("4018"));
+            string reportTargetNameAdv = (field.HasBuildCity && playerCity != null) ? playerCity.CityName : (advField != null ? advField.AdvFieldName : field.FieldTypeName + string.Format(ConfigInfo.Instance.FieldLevelFmtStrInReport, field.Level, StringConfig.Instance.GetString("4018")));
 
             // When the sender is in a league, the report also carries the opposing user ID.
             if (emperor != null && army.City.Emperor.League != "")
@@ -1793,10 +1792,10 @@ namespace FengShenServer
                 }
                 int advDefRestoreTime = 0;
                 //复活时间
-                if (currTime.Hour < GameConfig.ConfigInfo.Instance.AdvFieldRefreshTime)
-                    advDefRestoreTime = GameConfig.ConfigInfo.Instance.AdvFieldRefreshTime - currTime.Hour;
+                if (currTime.Hour < ConfigInfo.Instance.AdvFieldRefreshTime)
+                    advDefRestoreTime = ConfigInfo.Instance.AdvFieldRefreshTime - currTime.Hour;
                 else
-                    advDefRestoreTime = 24 - currTime.Hour + GameConfig.ConfigInfo.Instance.AdvFieldRefreshTime;
+                    advDefRestoreTime = 24 - currTime.Hour + ConfigInfo.Instance.AdvFieldRefreshTime;
                 string strTemp = StringConfig.Instance.GetString("2120");
                 string showStr = String.Format(strTemp, army.City.Emperor.EmperorName, advField.AdvFieldName, advField.MapPos.X, advField.MapPos.Y, fallDownStr2, advDefRestoreTime);
                 if (FengShenNetwork.Instance.GetChatServerSessionID() >= 0)

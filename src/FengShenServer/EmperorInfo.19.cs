@@ -1,7 +1,3 @@
-using Engine;
-using Engine.Utility;
-using Engine.Server;
-using Engine.ClientServer;
 
 namespace FengShenServer
 {

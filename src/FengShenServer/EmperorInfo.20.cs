@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using ServerUtility;
-using FengShenProtocolShared;
-using FengShenProtocolClient;
 using FengShenProtocolServer;
 using FengShenServer.Game;
 using FengShenServer.Stat;

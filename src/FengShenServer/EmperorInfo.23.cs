@@ -4,7 +4,6 @@ using System.Collections;
 using System.Data;
 
 using ServerUtility;
-using RuntimeInterface;
 using FengShenServer.Game;
 
 namespace FengShenServer
@@ -406,7 +405,7 @@ namespace FengShenServer
 
                 army.TaskStartTime = now;
                 double s = ArmyManager.Instance.GetArmyGoWarSpeed(army.City, army.TargetPos, army.GeneralLeadList);
-                army.TaskTimeSpend = ArmyManager.Instance.CalcArmyGoWarTimeSpend(army, s);
+                army.TaskTimeSpend = ArmyManager.Instance.CalcArmyGoWarTimeSpend(army, (int)s);
             }
             else if (army.FightResult == (int)EnumFightResult.defencerSuccessfully)
             {

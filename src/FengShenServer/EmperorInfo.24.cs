@@ -1,11 +1,6 @@
 using System;
 using System.Net.Sockets;
-using System.Data.SqlClient;
 using System.Collections.Generic;
-using Server;
-using Server.Data;
-using FengShenRuntimeInterface;
-using GameServerInterface;
 
 namespace FengShenServer
 {
@@ -23,7 +18,7 @@ namespace FengShenServer
             // Next(0, 3) excludes 3, so index is 0, 1 or 2; the floor's list must hold at least
             // three entries or the indexing below throws.
             int index = ra.Next(0, 3);//生成一个0到2的随机数
-            List<BuZhouMountainFallgeneralinfo> infolist = Server.BuZhouMountainFallgeneralinfoManager.Instance.GetFallGeneralInfo(floorId);//根据相应层数读取落武将表，不用判断返回列表是否为空
+            List<BuZhouMountainFallgeneralinfo> infolist = BuZhouMountainFallgeneralinfoManager.Instance.GetFallGeneralInfo(floorId);//根据相应层数读取落武将表，不用判断返回列表是否为空
             Baseinfo = infolist[index];
             FamousGeneralItemInfo Base = GeneralManager.Instance.GetFamousGeneralItemInfo(Baseinfo.generalName);//根据武将名读出武将基本信息。
             generalinfo = GeneralManager.Instance.GenFamousGeneralInfo(Base);//生成武将

@@ -4,8 +4,6 @@ using System.Text;
 using System.Collections;
 using System.Net.Sockets;
 using ServerUtility;
-using RuntimeInterface;
-using ChatProtocol;
 using ChatProtocolClient;
 using FengShenProtocolServer;
 using FengShenServer.Game;

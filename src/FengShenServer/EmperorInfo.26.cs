@@ -1,8 +1,5 @@
 using System;
 using ServerUtility;
-using ManagedShare.HjDB;
-using FengShenServer.Emperor;
-using LitJson;
 
 namespace FengShenServer
 {

@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Runtime.InteropServices;
 using FengShenServer.Game;
-using FengShenServer.Msg;
 
 namespace FengShenServer
 {

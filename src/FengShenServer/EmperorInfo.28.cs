@@ -2,12 +2,10 @@ using System;
 using System.Collections;
 
 using FengShenProtocolServer;
-using FengShenServerPlayerManager;
 
-using FengShenTable;
-using FengShenServerUtility;
 using FengShenServer.Game;
 using ServerUtility;
+using ArmyCallback = FengShenProtocolServer.ArmyCallback;
 
 
 namespace FengShenServer {

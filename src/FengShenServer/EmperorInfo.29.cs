@@ -5,7 +5,6 @@ using System.Data;
 using System.Text;
 using System.Security.Cryptography;
 using FengShenServer.Game;
-using FengShenServer.Net;
 using FengShenServer;
 
 namespace FengShenServer

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Data;
 
 using ServerUtility;
-using RuntimeInterface;
 
 namespace FengShenServer
 {

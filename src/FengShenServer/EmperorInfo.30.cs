@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Data;
 using System.Collections;
 using System.Collections.Generic;
-using FengShenServer.JsonSerializer;
 using FengShenServer.Game;
 
 namespace FengShenServer

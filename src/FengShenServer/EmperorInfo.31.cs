@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using ServerUtility;
-using FengShenServer.Data;
 using FengShenServer.Game;
 
 

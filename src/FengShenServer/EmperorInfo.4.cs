@@ -2,8 +2,6 @@
 using System;
 using System.Collections;
 using ServerUtility;
-using ServerUtility.NetworkAccess;
-using FengShenServer.DbOperate;
 using FengShenServer;
 #endregion
 namespace FengShenServer

@@ -3,11 +3,9 @@ using System.Collections;
 
 using ServerUtility;
 
-using FengShenProtocolEnum;
 using FengShenProtocolServer;
 using FengShenProtocolServer.BuildCallback;
 
-using PathGraph;
 
 namespace FengShenServer
 {

@@ -4,6 +4,8 @@ using System.Diagnostics;
 using FengShenProtocolServer;
 using ServerUtility;
 using FengShenServer.Game;
+using BuildCallback = FengShenProtocolServer.BuildCallback;
+using ChatCallback = FengShenProtocolServer.ChatCallback;
 
 namespace FengShenServer
 {

@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using System.Web;
 using System.Data;
-using System.Data.SqlClient;
 using ServerUtility;
 
 namespace FengShenServer

@@ -950,7 +950,7 @@ namespace FengShenServer
                 {
                     if (cumulate.ExpireTime > FengShenNetwork.Instance.GetTime())
                     {
-                        System.Collections.Hashtable goodsList = FengShenServer.Game.GoodsManager.Instance.GetGroupGoodsList(cumulate.GroupID);
+                        System.Collections.Hashtable goodsList = FengShenServer.GoodsManager.Instance.GetGroupGoodsList(cumulate.GroupID);
                         if (goodsList != null)
                         {
                             foreach (GoodsInfo goods in goodsList.Values)
@@ -985,7 +985,7 @@ namespace FengShenServer
                 {
                     if (cumulate.ExpireTime > FengShenNetwork.Instance.GetTime())
                     {
-                        System.Collections.Hashtable goodsList = FengShenServer.Game.GoodsManager.Instance.GetGroupGoodsList(cumulate.GroupID);
+                        System.Collections.Hashtable goodsList = FengShenServer.GoodsManager.Instance.GetGroupGoodsList(cumulate.GroupID);
                         if (goodsList != null)
                         {
                             foreach (GoodsInfo goods in goodsList.Values)
@@ -1037,7 +1037,7 @@ namespace FengShenServer
                 {
                     if (cumulate.ExpireTime > FengShenNetwork.Instance.GetTime())
                     {
-                        System.Collections.Hashtable goodsList = FengShenServer.Game.GoodsManager.Instance.GetGroupGoodsList(cumulate.GroupID);
+                        System.Collections.Hashtable goodsList = FengShenServer.GoodsManager.Instance.GetGroupGoodsList(cumulate.GroupID);
                         if (goodsList != null)
                         {
                             foreach (GoodsInfo goods in goodsList.Values)
@@ -1099,7 +1099,7 @@ namespace FengShenServer
                 {
                     if (cumulate.ExpireTime > FengShenNetwork.Instance.GetTime())
                     {
-                        System.Collections.Hashtable goodsList = FengShenServer.Game.GoodsManager.Instance.GetGroupGoodsList(cumulate.GroupID);
+                        System.Collections.Hashtable goodsList = FengShenServer.GoodsManager.Instance.GetGroupGoodsList(cumulate.GroupID);
                         if (goodsList != null)
                         {
                             foreach (GoodsInfo goods in goodsList.Values)
@@ -1163,7 +1163,7 @@ namespace FengShenServer
                     // GetCumulateEffect_AllGeneralAdd.
                     if (cumulate.ExpireTime > FengShenNetwork.Instance.GetTime() && cumulate.UseType == 1 && cumulate.Target == generalName)
                     {
-                        System.Collections.Hashtable goodsList = FengShenServer.Game.GoodsManager.Instance.GetGroupGoodsList(cumulate.GroupID);
+                        System.Collections.Hashtable goodsList = FengShenServer.GoodsManager.Instance.GetGroupGoodsList(cumulate.GroupID);
                         if (goodsList != null)
                         {
                             foreach (GoodsInfo goods in goodsList.Values)
@@ -1208,7 +1208,7 @@ namespace FengShenServer
                 {
                     if (cumulate.ExpireTime > FengShenNetwork.Instance.GetTime() && cumulate.UseType == 0)
                     {
-                        System.Collections.Hashtable goodsList = FengShenServer.Game.GoodsManager.Instance.GetGroupGoodsList(cumulate.GroupID);
+                        System.Collections.Hashtable goodsList = FengShenServer.GoodsManager.Instance.GetGroupGoodsList(cumulate.GroupID);
                         if (goodsList != null)
                         {
                             foreach (GoodsInfo goods in goodsList.Values)
@@ -1283,7 +1283,7 @@ namespace FengShenServer
 
             if (cumulate != null && cumulate.ExpireTime > FengShenNetwork.Instance.GetTime())
             {
-                System.Collections.Hashtable goodsList = FengShenServer.Game.GoodsManager.Instance.GetGroupGoodsList(cumulate.GroupID);
+                System.Collections.Hashtable goodsList = FengShenServer.GoodsManager.Instance.GetGroupGoodsList(cumulate.GroupID);
                 if (goodsList != null)
                 {
                     foreach (GoodsInfo goods in goodsList.Values)
@@ -1407,7 +1407,7 @@ namespace FengShenServer
                 {
                     if (cumulate.ExpireTime > FengShenNetwork.Instance.GetTime())
                     {
-                        System.Collections.Hashtable goodsList = FengShenServer.Game.GoodsManager.Instance.GetGroupGoodsList(cumulate.GroupID);
+                        System.Collections.Hashtable goodsList = FengShenServer.GoodsManager.Instance.GetGroupGoodsList(cumulate.GroupID);
                         if (goodsList != null)
                         {
                             foreach (GoodsInfo goods in goodsList.Values)

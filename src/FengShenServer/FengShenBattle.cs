@@ -2,13 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using RuntimeInterface;
-using RuntimeInterface.Cell;
-using RuntimeInterface.Global;
 using ServerUtility;
 
 using FengShenServer.Game;
-using FengShenServer.War;
 using FengShenProtocolServer.PointCallback;
 
 namespace FengShenServer

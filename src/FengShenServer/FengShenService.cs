@@ -2,11 +2,8 @@ using System;
 using VirtualWorld;
 using ServerUtility;
 using System.Diagnostics;
-using FengShenRPC.Runtime;
-using FengShenRPC.Compiler;
 using FengShenServer.Game;
 using FengShenServer.Game.AI;
-using FengShenServer.Protocol;
 
 namespace FengShenServer
 {  
@@ -34,7 +31,7 @@ namespace FengShenServer
             // With no argument, the config is taken from the process name with ".vshost" removed,
             // e.g. "GameServer.vshost" gives "Config\GameServer.exe.xml".
             if (args.Length == 0)
-                FengShenNetwork.Instance.InitInstance(this, "Config\\" + Process.GetCurrentProcess().ProcessName.Replace(".vshost", "") + ".exe.xml");
+                FengShenNetwork.Instance.InitInstance(this, "Config/" + Process.GetCurrentProcess().ProcessName.Replace(".vshost", "") + ".exe.xml");
             else
                 FengShenNetwork.Instance.InitInstance(this, args[0]);
         }

@@ -7,7 +7,6 @@ using System.Collections;
 
 using FengShenServer;
 using FengShenServer.Game;
-using FengShenNetwork;
 using BattleProtocolServer;
 using BattleProtocolServer.BattleRequest;
 using BattleProtocolServer.BattleCallback;

@@ -1,4 +1,3 @@
-using ClientDataCenter;
 using VirtualWorld;
 
 namespace FengShenServer

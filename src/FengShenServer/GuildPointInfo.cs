@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-using FengShenServerAPI;
-using FengShenNetworkAPI;
-using FengShenConfigAPI;
 
 using FengShenServer.Game;
 
-using GameTables;
 
 namespace FengShenServer
 {

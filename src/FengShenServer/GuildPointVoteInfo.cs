@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 
-using VirtualWorld.CSLib;
 using ServerUtility;
 using FengShenProtocolServer;
 using FengShenServer.Game;
-using FengShenServer.Game.TableEntity;
-using FengShenServer.Game.Threading;
 
 namespace FengShenServer
 {

@@ -5,7 +5,6 @@ using System.Text;
 using ServerUtility;
 using System.Data;
 using FengShenServer.Game;
-using ProtocolStructClient;
 
 namespace FengShenServer
 {

@@ -4,7 +4,7 @@ namespace FengShenServer
     {
         public EnumNamed NamedID = EnumNamed.Official;  // 官衙的ID
         public string Describe = "";
-        public TimeSpendInfo BuildSpend = null;
+        public TimeSpendInfo BuildSpend;
         public int NeedPopulation = 0;
         public int GoldUpperLimit = 0;      // 金钱上限
         public int TakeFieldLimit = 0; // 市场（店铺）上限

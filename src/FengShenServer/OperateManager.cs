@@ -4,9 +4,7 @@ using System.Data;
 
 using VirtualWorld;
 using ServerUtility;
-using ServerSystem;
 using FengShenServer.Game;
-using FengShenServer.InteriorGeneral;
 
 namespace FengShenServer
 {
@@ -94,7 +92,7 @@ namespace FengShenServer
         /// <summary>
         /// 增加操作
         /// </summary>
-        public void AddOperate(int userID, string operateID, string operateClass, string data)
+        public void AddOperate(int userID, string operateID, string operateClass, string data = "")
         {
             OperateInfo info = new OperateInfo();
             info.UserID = userID;

@@ -1731,7 +1731,7 @@ namespace FengShenServer
         /// </summary>
         /// <param name="general"></param>
         /// <returns></returns>
-        public bool RemoveGeneral(GeneralInfo general, bool nameSaved)
+        public bool RemoveGeneral(GeneralInfo general, bool nameSaved = true)
         {
             // The general is removed from the manager and from all three lists, so the caller need
             // not know which list held it.

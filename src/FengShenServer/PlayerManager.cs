@@ -6,7 +6,7 @@ using FengShenServer.Stat;
 using FengShenProtocolServer;
 using FengShenProtocolServer.LoginCallback;
 using FengShenProtocolServer.GeneralCallback;
-using FengShenProtocolServer.QuestCallback;
+using QuestProtocolServer.QuestCallback;
 
 namespace FengShenServer
 {
@@ -284,7 +284,7 @@ namespace FengShenServer
                     if (i == 1)
                     { 
                         //判断最新一晷已到消息
-                        String  sendMess = QuestProtocolServer.QuestCallback.SendCallback.UpdateHortationClue();
+                        byte[]  sendMess = QuestProtocolServer.QuestCallback.SendCallback.UpdateHortationClue();
                         FengShenNetwork.Instance.SvSendMsg(_player.SessionID, sendMess);
                         Singleton<QuestTable>.Instance.OnGetHortation(_player.SessionID);
                     }

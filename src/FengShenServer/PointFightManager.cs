@@ -7,6 +7,7 @@ namespace FengShenServer
     using System.Collections;
     using System.Collections.Generic;
     using System.Data;
+using PointCallback = FengShenProtocolServer.PointCallback;
 
     public class PointFightManager
     {

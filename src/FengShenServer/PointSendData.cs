@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using VirtualWorld.CSLib;
-using METHOD = FengShenProtocolServer.MethodsForProto;
 namespace FengShenServer
 {
 	#region PtStrongPointList

@@ -2,10 +2,7 @@ using System;
 using VirtualWorld;
 using ServerUtility;
 using System.Diagnostics;
-using FengShenRPC.Runtime;
-using FengShenRPC.Compiler;
 using FengShenServer.Game;
-using FengShenServer.Protocol;
 
 namespace FengShenServer
 {

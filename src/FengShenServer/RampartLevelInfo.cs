@@ -8,7 +8,7 @@ namespace FengShenServer
     {
         public EnumNamed NamedID = EnumNamed.Rampart;  // 城墙的ID
         public string Describe = "";
-        public TimeSpendInfo BuildSpend = null;
+        public TimeSpendInfo BuildSpend;
         public int NeedPopulation = 0;
         public int Endure = 0;       // 耐久度
         public int RecoveryAddRate = 0;      // 恢复增加率

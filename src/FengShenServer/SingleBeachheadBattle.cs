@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Collections;
 using System.Collections.Generic;
-using FengShenNetwork = ServerUtility.FengShenServer;
 using ServerUtility;
 using FengShenServer.Game;
 

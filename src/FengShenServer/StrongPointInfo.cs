@@ -1,5 +1,4 @@
 using System;
-using HT2008Commu;
 using System.Collections;
 using ServerUtility;
 using System.Collections.Generic;

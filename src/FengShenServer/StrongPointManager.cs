@@ -7,7 +7,6 @@ using System.Data;
 using System.Net.Sockets;
 using System.Timers;
 using ServerUtility;
-using Msg;
 
 #endregion
 

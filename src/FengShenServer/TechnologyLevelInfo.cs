@@ -5,7 +5,7 @@ namespace FengShenServer
 {
     public class TechnologyLevelInfo : LevelRequireBase
     {
-        public TimeSpendInfo BuildSpend = null;             // 升级所耗费的时间
+        public TimeSpendInfo BuildSpend;             // 升级所耗费的时间
         public Hashtable LevelAddList = null;
 
         /// <summary>

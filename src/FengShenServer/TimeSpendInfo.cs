@@ -4,15 +4,8 @@ using System.Web;
 
 using FengShenServer;
 using FengShenServer.Game;
-using FengShenServer.Data;
-using FengShenProtocolServer.BagRequest;
-using FengShenProtocolServer.BagCallback;
-using FengShenProtocolServer.FieldRequest;
-using FengShenProtocolServer.FieldCallback;
 using FengShenProtocolServer.MallRequest;
 using FengShenProtocolServer.MallCallback;
-using FengShenProtocolServer.EmperorRequest;
-using FengShenProtocolServer.EmperorCallback;
 using VirtualWorld;
 using VirtualWorld.SocketFramework;
 

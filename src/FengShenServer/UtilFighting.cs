@@ -4,7 +4,6 @@ using System.Web;
 using System.Collections;
 
 using FengShenServer.Game;
-using FengShenNetwork;
 using FengShenServer;
 using BattleProtocolServer;
 using BattleProtocolServer.BattleRequest;

@@ -6,7 +6,6 @@ using System.Collections;
 using VirtualWorld;
 using VirtualWorld.SocketFramework;
 
-using FengShenServer.Data;
 
 
 

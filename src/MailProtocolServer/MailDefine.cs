@@ -6,7 +6,8 @@ namespace MailProtocolServer
     public enum EnumLetterStatus
     {
         Receive,
-        Read
+        Read,
+        UnRead = Receive, LETTER_STATUS_NOT_READ = Receive, Picked = Read
     }
     /// <summary>
     /// Mirrors the order of Game.SendType: Normal 0, COD 1, System 2.

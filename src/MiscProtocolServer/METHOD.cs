@@ -1,11 +1,7 @@
 //this is auto-generated file don't modify it!
 using System;
 using VirtualWorld;
-using FengShenServer.MysqlNet;
 using FengShenServer;
-using UtilityLib;
-using ProtocolBuffers;
-using ProtocolBuffers.Reflection;
 namespace MiscProtocolServer
 {
     /// <summary>

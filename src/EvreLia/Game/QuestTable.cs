@@ -1,15 +1,16 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Threading;
-using LanbeTiaProtocolServer;
-using LanbeTiaProtocolServer.BuildCallback;
-using EvreLia;
+using FengShenProtocolServer;
+using FengShenProtocolServer.BuildCallback;
+using FengShenServer;
 using QuestProtocolServer;
 using QuestProtocolServer.QuestCallback;
-using RuntimeInterface;
 using System;
+using BuildCallback = FengShenProtocolServer.BuildCallback;
+using QuestCallback = QuestProtocolServer.QuestCallback;
 
-namespace EvreLia.Game
+namespace FengShenServer.Game
 {
     using _D = System.Collections.Generic.Dictionary<int, Quest>;
     using _DU = System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<UserQuest>>;
@@ -1668,7 +1669,7 @@ namespace EvreLia.Game
                         {
                             ConditionEmperorEffect ct = new ConditionEmperorEffect(condition);
                             PlayerCumulateEffectInfo pcu = PlayerManager.Instance.GetPlayer(userid).Emperor.GetCumulateEffect(ct.EffectId, "");
-                            if (pcu != null&& pcu.ExpireTime >LanbeTiaNetwork.Instance.GetTime())
+                            if (pcu != null&& pcu.ExpireTime >FengShenNetwork.Instance.GetTime())
                             {
                                 pass = true;
                             }
@@ -2316,7 +2317,7 @@ namespace EvreLia.Game
                 }
                 // The reward list goes to the client only when the quest defines rewards. A quest
                 // with none still counts as finished.
-                LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.RspRewardList(rewardlist));
+                FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.RspRewardList(rewardlist));
             }
 
             return true;
@@ -2529,7 +2530,7 @@ namespace EvreLia.Game
             // it failed with -1, the client gets an empty list.
             if (p.QuestLoaded != 1)
             {
-                LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.GetQuestsResult(qlist));
+                FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.GetQuestsResult(qlist));
 
                 SvLogger.Debug("OnGetQuests Fail : UserID = {0}, LoginName = {1}, Type = {2}, Reason = {3}.",
                  p.UserID, p.LoginName, Type, "Quest has not loaded");
@@ -2541,7 +2542,7 @@ namespace EvreLia.Game
 
             if (list == null)
             {
-                LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.GetQuestsResult(qlist));
+                FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.GetQuestsResult(qlist));
 
                 SvLogger.Debug("OnGetQuests Fail : UserID = {0}, LoginName = {1}, Type = {2}, Reason = {3}.",
                     p.UserID, p.LoginName, Type, "List is null");
@@ -2551,7 +2552,7 @@ namespace EvreLia.Game
 
             ConvertQuestList(p.UserID, list, qlist);
 
-            LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.GetQuestsResult(qlist));
+            FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.GetQuestsResult(qlist));
 
             SvLogger.Debug("OnGetQuests Done : UserID = {0}, LoginName = {1}, Type = {2}.",
                 p.UserID, p.LoginName, Type);
@@ -2622,7 +2623,7 @@ namespace EvreLia.Game
                 SvLogger.Debug("OnGetFinishQuests Done: UserID = {0}, LoginName = {1}, newquest.Count = {2}.",
                p.UserID, p.LoginName, newquest.Count);
 
-                LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.GetQuestsList(0, 0, qlist));
+                FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.GetQuestsList(0, 0, qlist));
                 return;
 
             }
@@ -2646,7 +2647,7 @@ namespace EvreLia.Game
             {
                 SvLogger.Debug("OnGetFinishQuests Done: UserID = {0}, LoginName = {1}, qlist.Count = {2}.",
                p.UserID, p.LoginName, "List is empty");
-                LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.GetQuestsList(0, 0, qlist));
+                FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.GetQuestsList(0, 0, qlist));
                 return;
             }
 
@@ -2679,7 +2680,7 @@ namespace EvreLia.Game
             SvLogger.Debug("OnGetFinishQuests Finish: UserID = {0}, LoginName = {1}, qlist.Count = {2}.",
                 p.UserID, p.LoginName, qlistPg.Count);
 
-            LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.GetQuestsList(page, TotalPage, qlistPg));
+            FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.GetQuestsList(page, TotalPage, qlistPg));
         }
 
 
@@ -2701,7 +2702,7 @@ namespace EvreLia.Game
                 if (limitState != 0)
                 {
                     SvLogger.Debug("Quest {0} was finished user {1}, but play time over today.", QuestId, p.UserID);
-                    LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.CompleteQuestResult(-2, QuestId));
+                    FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.CompleteQuestResult(-2, QuestId));
                     SvLogger.Debug("OnCompleteQuest Fail : UserID = {0}, LoginName = {1}, QuestId = {2}, ErrCode = {3}, ErrMsg = {4}.",
                      p.UserID, p.LoginName, QuestId, -2, "防沉迷");
                     return;
@@ -2711,9 +2712,9 @@ namespace EvreLia.Game
             if (FinishQuest(p.UserID, QuestId, sessionID))
             {
                 SvLogger.Info("Quest {0} was finished by user {1}.", QuestId, p.UserID);
-                LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.CompleteQuestResult(0, QuestId));
-                LanbeTiaNetwork.Instance.SvSendMsg(sessionID, BuildCallback.SendCallback.OnRefreshResource(
-                    LanbeTiaNetwork.Instance.ConvertCityRefreshInfo(p.Emperor.CurrentCity)));
+                FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.CompleteQuestResult(0, QuestId));
+                FengShenNetwork.Instance.SvSendMsg(sessionID, BuildCallback.SendCallback.OnRefreshResource(
+                    FengShenNetwork.Instance.ConvertCityRefreshInfo(p.Emperor.CurrentCity)));
 
                 SvLogger.Debug("OnCompleteQuest Done : UserID = {0}, LoginName = {1}, QuestId = {2}.",
                         p.UserID, p.LoginName, QuestId);
@@ -2724,13 +2725,13 @@ namespace EvreLia.Game
                 {
                     QuestList qlist = new QuestList();
                     ConvertQuestList(p.UserID, register, qlist);
-                    LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.NewQuests(qlist));
+                    FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.NewQuests(qlist));
                 }
             }
             else
             {
                 SvLogger.Info("Quest {0} was finished failed by user {1}.", QuestId, p.UserID);
-                LanbeTiaNetwork.Instance.SvSendMsg(sessionID, 
+                FengShenNetwork.Instance.SvSendMsg(sessionID, 
                     QuestCallback.SendCallback.CompleteQuestResult(-1, QuestId));
 
                 SvLogger.Debug("OnCompleteQuest Fail : UserID = {0}, LoginName = {1}, QuestId = {2}, ErrCode = {3}, ErrMsg = {4}.",
@@ -2749,7 +2750,7 @@ namespace EvreLia.Game
             {
                 SvLogger.Info("OnGetHortation Fail by user {1}.", sessionID);
                 string sb = string.Format(StringConfig.Instance.GetString("819"));
-                LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
+                FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
                     CompleteHortationResult(0, sb));
                 return;
             }
@@ -2761,7 +2762,7 @@ namespace EvreLia.Game
                 {
                     SvLogger.Info("OnGetHortation Fail by user {1}.", p.UserID);
                     string sb = string.Format(StringConfig.Instance.GetString("13016"));
-                    LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
+                    FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
                         CompleteHortationResult(0, sb));
                     return;
                 }
@@ -2780,7 +2781,7 @@ namespace EvreLia.Game
                     SvLogger.Info("OnGetHortation Fail by user {1}.", p.UserID);
 
                     string sb = "";
-                    LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
+                    FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
                         CompleteHortationResult(ltbortation.ComHortation, sb));
                 }
                 else if (ltbortation.ComHortation == 2)
@@ -2788,7 +2789,7 @@ namespace EvreLia.Game
                     SvLogger.Info("OnGetHortation Fail by user {1}.", p.UserID);
 
                     string sb = "";
-                    LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
+                    FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
                         CompleteHortationResult(ltbortation.ComHortation, sb));
                 }
                 else if (ltbortation.ComHortation == 3)
@@ -2796,7 +2797,7 @@ namespace EvreLia.Game
                     SvLogger.Info("OnGetHortation Fail by user {1}.", p.UserID);
 
                     string sb = "";
-                    LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
+                    FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
                         CompleteHortationResult(ltbortation.ComHortation, sb));
                 }
                 else if (ltbortation.ComHortation == 4)
@@ -2866,7 +2867,7 @@ namespace EvreLia.Game
                         SvLogger.Info("OnGetHortation Fail by user {1}.", p.UserID);
 
                         string sb = string.Format(StringConfig.Instance.GetString("843"));
-                        LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
+                        FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
                             CompleteHortationResult(ltbortation.ComHortation, sb));
                         return;
                     }
@@ -2877,7 +2878,7 @@ namespace EvreLia.Game
                     if (err.ErrCode != 0)
                     {
                         SvLogger.Info("OnGetHortation Fail by user {1}.", p.UserID);
-                        LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
+                        FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
                          CompleteHortationResult(ltbortation.ComHortation, err.ErrMsg));
                         return;
                     }
@@ -2886,7 +2887,7 @@ namespace EvreLia.Game
                     if (err.ErrCode != 0)
                     {
                         SvLogger.Info("OnGetHortation Fail by user {1}.", p.UserID);
-                        LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
+                        FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
                             CompleteHortationResult(ltbortation.ComHortation, err.ErrMsg));
                         return;
                     }
@@ -2895,7 +2896,7 @@ namespace EvreLia.Game
                     SvLogger.Info("OnGetHortation Succ: by user {0} , Goods1 ={1} ,Goods2 = {2}.", p.UserID, HortationLowID, HortationHighID);
 
                     string sbcomplete = string.Format(StringConfig.Instance.GetString("12013"), goodslow.GoodsName, goodshigh.GoodsName);
-                    LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
+                    FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
                         CompleteHortationResult(ltbortation.ComHortation, sbcomplete));
 
                     //保存未领励快
@@ -2951,7 +2952,7 @@ namespace EvreLia.Game
             {
                 SvLogger.Info("OnGetHortation Fail by user {1}.", sessionID);
 
-                LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
+                FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
                     GetGetHortationFail(0, 0));
                 return;
             }
@@ -3204,12 +3205,12 @@ namespace EvreLia.Game
 
                 SvLogger.Info("OnGetHortation Fail by user {1}.", p.UserID);
 
-                LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
+                FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
                     GetGetHortationFail(1, p.UserID));
 
             }
             else
-                LanbeTiaNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
+                FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
                     GetHortationResult(onlinehortationlist, addontime));
 
 

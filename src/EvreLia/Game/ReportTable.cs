@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.Collections;
 using ReportProtocolServer;
-using EvreLia;
+using FengShenServer;
 using System.Diagnostics;
 using ServerUtility;
 
-namespace EvreLia.Game
+namespace FengShenServer.Game
 {
     public class ReportTable : Singleton<ReportTable>, ReportProtocolServer.ReportRequest.IReceiveRequest
     {
@@ -205,7 +205,7 @@ namespace EvreLia.Game
 
                 foreach (int id in removeIds)
                 {
-                    EvreLia.DbAccess.Instance.RemoveReport(id);
+                    FengShenServer.DbAccess.Instance.RemoveReport(id);
                 }
                 // Assigning rather than adding replaces any list already cached for this user.
                 reports[userid] = nlist;
@@ -218,7 +218,7 @@ namespace EvreLia.Game
 
         public void LoadUserReports(int userid)
         {
-            List<Report> list = EvreLia.DbAccess.Instance.GetUserReports(userid);
+            List<Report> list = FengShenServer.DbAccess.Instance.GetUserReports(userid);
             if (list != null)
             {
                 List<Report> nlist = new List<Report>();
@@ -238,7 +238,7 @@ namespace EvreLia.Game
 
                 foreach (int id in removeIds)
                 {
-                    EvreLia.DbAccess.Instance.RemoveReport(id);
+                    FengShenServer.DbAccess.Instance.RemoveReport(id);
                 }
                 reports[userid] = nlist;
             }
@@ -530,7 +530,7 @@ namespace EvreLia.Game
                     }
                     reports[userid].Add(tmpReport);
                     if (player == null) return;
-                    LanbeTiaNetwork.Instance.SvSendMsg(player.SessionID, ReportProtocolServer.ReportCallback.SendCallback.NewReports());
+                    FengShenNetwork.Instance.SvSendMsg(player.SessionID, ReportProtocolServer.ReportCallback.SendCallback.NewReports());
                 }
             }
             else
@@ -688,7 +688,7 @@ namespace EvreLia.Game
             backs.A3 = rl;
             if (l == null || l.Count <= 0)
             {
-                LanbeTiaNetwork.Instance.SvSendMsg(sessionID,
+                FengShenNetwork.Instance.SvSendMsg(sessionID,
                     ReportProtocolServer.ReportCallback.SendCallback.ReportsPage(backs.A1, backs.A2, backs.A3));
             }
             else
@@ -723,7 +723,7 @@ namespace EvreLia.Game
                 backs.A2 = Page;
                 backs.A3 = rl;
                 if (backs != null)
-                    LanbeTiaNetwork.Instance.SvSendMsg(sessionID,
+                    FengShenNetwork.Instance.SvSendMsg(sessionID,
                         ReportProtocolServer.ReportCallback.SendCallback.ReportsPage(backs.A1, backs.A2, backs.A3));
 
                 //统计操作
@@ -746,7 +746,7 @@ namespace EvreLia.Game
             backs.A3 = rl;
             if (l == null || l.Count <= 0)
             {
-                LanbeTiaNetwork.Instance.SvSendMsg(sessionID,
+                FengShenNetwork.Instance.SvSendMsg(sessionID,
                     ReportProtocolServer.ReportCallback.SendCallback.ReportsPage(backs.A1, backs.A2, backs.A3));
                 SvLogger.Debug("OnGetReports Fail : UserID = {0}, LoginName = {1}, Category = {2}, Page = {3}, Reason = {4}.",
                     player.UserID, player.LoginName, Category, Page, "List is empty");
@@ -780,7 +780,7 @@ namespace EvreLia.Game
                 backs.A2 = Page;
                 backs.A3 = rl;
                 if (backs != null)
-                    LanbeTiaNetwork.Instance.SvSendMsg(sessionID,
+                    FengShenNetwork.Instance.SvSendMsg(sessionID,
                         ReportProtocolServer.ReportCallback.SendCallback.ReportsPage(backs.A1, backs.A2, backs.A3));
                 SvLogger.Debug("OnGetReports Done : UserID = {0}, LoginName = {1}, Category = {2}, Page = {3}, R = {4}.",
                 player.UserID, player.LoginName, Category, Page, backs == null ? "NULL" : backs.A3.Count.ToString());
@@ -814,7 +814,7 @@ namespace EvreLia.Game
                 DbAccessItem dbi = DbAccessItemGen.Instance.GenRemoveReportItem(removeIds[i], null, null, true);
                 DbAccessPool.SecdDbAccess.Push(dbi);
             }
-            LanbeTiaNetwork.Instance.SvSendMsg(sessionID,
+            FengShenNetwork.Instance.SvSendMsg(sessionID,
                     ReportProtocolServer.ReportCallback.SendCallback.RemoveReportsResult(0));
 
             Singleton<StatDataAccess>.Instance.SaveOperationLog(player.UserID, (int)ACTIONLOG.BATTLEREPORT,
@@ -881,13 +881,13 @@ namespace EvreLia.Game
             if (ConfigInfo.Instance.ClientDecompressReport)
             {
                 if (ServerUtility.HTBaseFunc.NullToStr(rp.Content) != "")
-                    LanbeTiaNetwork.Instance.SvSendMsg((ushort)player.SessionID,
+                    FengShenNetwork.Instance.SvSendMsg((ushort)player.SessionID,
                         ReportProtocolServer.ReportCallback.SendCallback.ReportContent(rp.ReportId, rp.Content));
                 else
                 {
                     PtReportBytes tpPtBytes = new PtReportBytes();
                     if (rp.BlobContent != null) tpPtBytes.AddRange(rp.BlobContent);
-                    LanbeTiaNetwork.Instance.SvSendMsg((ushort)player.SessionID,
+                    FengShenNetwork.Instance.SvSendMsg((ushort)player.SessionID,
                         ReportProtocolServer.ReportCallback.SendCallback.ReportBlobContent(rp.ReportId, tpPtBytes));
                 }
             }
@@ -904,7 +904,7 @@ namespace EvreLia.Game
                 }
                 else
                     content = ServerUtility.HTBaseFunc.NullToStr(rp.Content);
-                LanbeTiaNetwork.Instance.SvSendMsg((ushort)player.SessionID,
+                FengShenNetwork.Instance.SvSendMsg((ushort)player.SessionID,
                     ReportProtocolServer.ReportCallback.SendCallback.ReportContent(rp.ReportId, content));
             }
             //只取详细信息的战报的计时，到期后就删除Report的Content和BlobContent，并在终止后把词这个定时器移除
@@ -973,13 +973,13 @@ namespace EvreLia.Game
                 if (ConfigInfo.Instance.ClientDecompressReport)
                 {
                     if (ServerUtility.HTBaseFunc.NullToStr(report.Content) != "")
-                        LanbeTiaNetwork.Instance.SvSendMsg((ushort)sessionID,
+                        FengShenNetwork.Instance.SvSendMsg((ushort)sessionID,
                             ReportProtocolServer.ReportCallback.SendCallback.ReportContent(report.ReportId, report.Content));
                     else
                     {
                         PtReportBytes tpPtBytes = new PtReportBytes();
                         if (report.BlobContent != null) tpPtBytes.AddRange(report.BlobContent);
-                        LanbeTiaNetwork.Instance.SvSendMsg((ushort)sessionID,
+                        FengShenNetwork.Instance.SvSendMsg((ushort)sessionID,
                             ReportProtocolServer.ReportCallback.SendCallback.ReportBlobContent(report.ReportId, tpPtBytes));
                     }
                 }
@@ -995,7 +995,7 @@ namespace EvreLia.Game
                     }
                     else
                         content = ServerUtility.HTBaseFunc.NullToStr(report.Content);
-                    LanbeTiaNetwork.Instance.SvSendMsg((ushort)sessionID,
+                    FengShenNetwork.Instance.SvSendMsg((ushort)sessionID,
                         ReportProtocolServer.ReportCallback.SendCallback.ReportContent(report.ReportId, content));
                 }
                 
@@ -1037,7 +1037,7 @@ namespace EvreLia.Game
                     DbAccessPool.SecdDbAccess.Push(dbi);
                 }
             }
-            LanbeTiaNetwork.Instance.SvSendMsg(sessionID,
+            FengShenNetwork.Instance.SvSendMsg(sessionID,
                     ReportProtocolServer.ReportCallback.SendCallback.ClearResult(0));
         }
     }

@@ -1,6 +1,5 @@
 using System;
 using VirtualWorld;
-using VirtualWorld.CSLib;
 using ServerUtility;
  
 

@@ -282,7 +282,8 @@ namespace FengShenServer
         ExploreField,
         LookForField,
         CultivateField,
-        PayMoneyCultivateField
+        PayMoneyCultivateField,
+        Idle = Residence
     }
 
     public enum EnumArmyTask
@@ -299,7 +300,8 @@ namespace FengShenServer
         /// <summary>
         /// The member name is spelled BeachhendBattle; references must use that exact spelling.
         /// </summary>
-        BeachhendBattle
+        BeachhendBattle,
+        None = Idle, Defence = Idle
     }
 
     public enum EnumBuffType
@@ -371,7 +373,8 @@ namespace FengShenServer
         Warpath,
         ResidenceGuard,
         Fight,
-        Sale
+        Sale,
+        BeThere = Idle, NPCIdle = Idle
     }
 
     /// <summary>
@@ -531,7 +534,8 @@ namespace FengShenServer
         General,
         Morale,
         Complain,
-        Population
+        Population,
+        Ramparts = Rampart, HiGunneryTech = GrowTech, Stratagem = General
 	}
 
 	public enum EnumPeaceStatus
@@ -570,7 +574,8 @@ namespace FengShenServer
         /// <summary>
         /// 协助进攻
         /// </summary>
-        AssitAttack
+        AssitAttack,
+        DefenceMain = MainDefence, DefenceAlly = AssitDefence, AttackMain = MainAttack, AttackAlly = AssitAttack
     }
 
     public enum EnumRequireType
@@ -579,7 +584,9 @@ namespace FengShenServer
         Build,
         Resource,
         Technology,
-        Cimelia
+        Cimelia,
+        RequireProperity = Properity, RequireBuild = Build, RequireResource = Resource, RequireTechnology = Technology, RequireCimelia = Cimelia,
+        PropertyRequire = Properity, BuildRequire = Build, ResourceRequire = Resource, TechnologyRequire = Technology, CimeliaRequire = Cimelia
     }
 
     public enum EnumResearchStatus
@@ -628,7 +635,8 @@ namespace FengShenServer
         TaxRate,
         ChatInWorld,
         ChatInLeague,
-        ChatInPrivate
+        ChatInPrivate,
+        General = 1
     }
 
     /// <summary>

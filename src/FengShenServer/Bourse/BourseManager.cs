@@ -4,11 +4,11 @@ using System;
 using System.Collections;
 using System.Data;
 using ServerUtility;
-using FengShenNetwork;
 using FengShenProtocolServer;
-using RuntimeInterface;
 using FengShenServer.Game;
 using FengShenServer.InfoDefine;
+using EnumLetterStatus = MailProtocolServer.EnumLetterStatus;
+using BourseCallBack = FengShenProtocolServer.BourseCallBack;
 
 #endregion
 

@@ -1,6 +1,5 @@
 using FengShenServer.Game;
 using FengShenServer;
-using runtime;
 
 namespace FengShenServer.Game
 {

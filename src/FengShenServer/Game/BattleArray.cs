@@ -8,7 +8,7 @@ namespace FengShenServer.Game
     public class BattleArray : IEffectOperation<BattleEffect>
     {
         #region
-        public bool CheckAnyEffect(Func<BattleEffect, bool> d)
+        public bool CheckAnyEffect(Func<bool, BattleEffect> d)
         {
             // A null list counts as a match for both Any and All. The constructor always creates
             // the list.
@@ -22,7 +22,7 @@ namespace FengShenServer.Game
             }
             return false;
         }
-        public bool CheckAllEffect(Func<BattleEffect, bool> d)
+        public bool CheckAllEffect(Func<bool, BattleEffect> d)
         {
             if (effectsList == null)
                 return true;
@@ -263,7 +263,7 @@ namespace FengShenServer.Game
                 {
                     try
                     {
-                        FengShenServer.Player p = FengShenServer.PlayerManager.Instance.GetPlayer(_controlId);
+                        PlayerInfo p = FengShenServer.PlayerManager.Instance.GetPlayer(_controlId);
                         if (p == null)
                         {
                             LoseControl();

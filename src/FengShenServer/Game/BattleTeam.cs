@@ -777,7 +777,7 @@ namespace FengShenServer.Game
         {
             TeamInfo ti = new TeamInfo();
             ti.Hero = new HeroInfo();
-            ti.Army = new ArmyInfo();
+            ti.Army = new BattleProtocolServer.ArmyInfo();
             Convertor.HeroConvertor(team.hero, ref ti.Hero);
             ti.Hero.MagicItems = new MagicItemList();
             // A null slot 0 is sent as an empty item. Empty slots from 1 upward get ItemId -1.

@@ -2,7 +2,6 @@ namespace FengShenServer.Game
 {
     using System;
     using System.Web;
-    using Microsoft.Win32;
     using System.Text;
     using BattleProtocolServer;
     using MiscProtocolServer;
@@ -216,7 +215,7 @@ namespace FengShenServer.Game
             outD.RemainTime = Convert.ToInt64((inD.DealTime - DateTime.Now).TotalSeconds).ToString();
             outD.TotalPrice = (int)inD.TotalPrice;
             outD.Status = ((DealStatus)inD.Status);
-            outD.Type = ((DealType)inD.Type);
+            outD.Type = ((MiscProtocolServer.DealType)inD.Type);
             outD.Guild = inD.GuildDeal;
         }
 
@@ -239,7 +238,7 @@ namespace FengShenServer.Game
         }
 
         public static void ArmyConvertor(SoldierInfo inA,
-            ref ArmyInfo outA)
+            ref BattleProtocolServer.ArmyInfo outA)
         {
             // A null soldier gives an empty name and zero stats, and no exception is thrown.
             if (inA == null)

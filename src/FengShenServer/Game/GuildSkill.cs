@@ -1,9 +1,6 @@
 using System;
 using System.Net.Sockets;
 
-using MirAI;
-using FengShenServer.FileEngine;
-using DataEngine;
 using FengShenServer;
 
 namespace FengShenServer.Game

@@ -6,6 +6,7 @@ using System.Text;
 using ServerUtility;
 using FengShenServer;
 using GuildProtocolServer;
+using GuildCallback = GuildProtocolServer.GuildCallback;
 
 namespace FengShenServer.Game
 {
@@ -2027,7 +2028,7 @@ namespace FengShenServer.Game
             DbAccessPool.MainDbAccess.Push(dba);
         }
 
-        public void AdjustList<T>(List<T> list, Func<T, DateTime> p, Action<T> a)
+        public void AdjustList<T>(List<T> list, Func<DateTime, T> p, Action<T> a)
         {
             List<T> removed = new List<T>();
             if (!(list.Count < MAX))
@@ -2040,7 +2041,7 @@ namespace FengShenServer.Game
             list.RemoveAll((t) => (now - p(t)).TotalDays >= DURATIONDAYS);
             Action dba = delegate
             {
-                removed.ForEach(a);
+                removed.ForEach(x => a(x));
             };
             DbAccessPool.SecdDbAccess.Push(dba);
         }

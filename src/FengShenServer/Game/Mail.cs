@@ -3,6 +3,7 @@ using System.Data;
 using System.Collections.Generic;
 using ServerUtility;
 using MailProtocolServer;
+using MailCallback = MailProtocolServer.MailCallback;
 
 namespace FengShenServer.Game
 {
@@ -545,7 +546,7 @@ namespace FengShenServer.Game
                 // delete fails, only a log line records it, and the letter comes back on the next
                 // load.
                 l.RemoveAt(idx);
-                DbAccessItem dbAccessItem = DbAccessItemGen.Instance.GenDeleteMailItem(letterid, OnDeleteMailFinish, new object[] { userid, letterid }, exclusive: true);
+                DbAccessItem dbAccessItem = DbAccessItemGen.Instance.GenDeleteMailItem(letterid, OnDeleteMailFinish, new object[] { userid, letterid }, true);
                 DbAccessPool.SecdDbAccess.Push(dbAccessItem);
                 return true;
             }
@@ -559,7 +560,7 @@ namespace FengShenServer.Game
                 if (idx < 0)
                     return false;
                 l.RemoveAt(idx);
-                DbAccessItem dbAccessItem = DbAccessItemGen.Instance.GenDeleteSendMailItem(letterid, OnDeleteSendMailFinish, new object[] { userid, letterid }, exclusive: true);
+                DbAccessItem dbAccessItem = DbAccessItemGen.Instance.GenDeleteSendMailItem(letterid, OnDeleteSendMailFinish, new object[] { userid, letterid }, true);
                 DbAccessPool.SecdDbAccess.Push(dbAccessItem);
                 return true;
             }
@@ -927,7 +928,7 @@ namespace FengShenServer.Game
                     // The status is saved by its own queued item, and the reply is built straight
                     // from the cached letter.
                     l.Status = (int)MailProtocolServer.EnumLetterStatus.Read;
-                    DbAccessItem dbAccessItem = DbAccessItemGen.Instance.GenSaveMailStatusItem(MailId, l.Status, OnSaveMailStatusFinish, new object[] { MailId, l.Status }, exclusive: true);
+                    DbAccessItem dbAccessItem = DbAccessItemGen.Instance.GenSaveMailStatusItem(MailId, l.Status, OnSaveMailStatusFinish, new object[] { MailId, l.Status }, true);
                     DbAccessPool.SecdDbAccess.Push(dbAccessItem);
                 }
             }
@@ -1164,7 +1165,7 @@ namespace FengShenServer.Game
             {
                 // The status is set to Picked only in memory. No status save is queued here. The
                 // attachments are cleared from memory and deleted from the database even when
-                // InsertItem fails for an item, so any item that could not be placed in the bag is
+                // the receipt fails for an item, so any item that could not be placed in the bag is
                 // lost.
                 l.Status = (int)EnumLetterStatus.Picked;
 
@@ -1173,7 +1174,7 @@ namespace FengShenServer.Game
                 {
                     foreach (Attachment att in l.Attachments)
                     {
-                        if (!user.InsertItem(att.ItemId, 0, att.Count, "Mail item"))
+                        if (user.AsyncReceiptBagGoods(att.ItemId, att.Count, false, 5, false).ErrCode != 0)
                         {
                             SvLogger.Info("You can't get the attach to yourself, UserId = " + user.UserID.ToString());
                             continue;
@@ -1185,7 +1186,7 @@ namespace FengShenServer.Game
                         FengShenNetwork.Instance.SvSendMsg((ushort)sessionID, Goods.GoodsCallback.SendCallback.AddItem(item));
                     }
                     l.Attachments.Clear();
-                    DbAccessItem dbAccessItem = DbAccessItemGen.Instance.GenDeleteMailAttachmentsItem(MailId, OnDeleteMailAttachmentsFinish, new object[] { MailId }, exclusive: true);
+                    DbAccessItem dbAccessItem = DbAccessItemGen.Instance.GenDeleteMailAttachmentsItem(MailId, OnDeleteMailAttachmentsFinish, new object[] { MailId }, true);
                     DbAccessPool.SecdDbAccess.Push(dbAccessItem);
                 }
             }

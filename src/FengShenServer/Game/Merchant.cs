@@ -5,6 +5,7 @@ using System.Text;
 using ServerUtility;
 using FengShenProtocolServer;
 using System.Resources;
+using BuildCallback = FengShenProtocolServer.BuildCallback;
 
 namespace FengShenServer.Game
 {

@@ -5,6 +5,7 @@ using FengShenServer;
 using MiscProtocolServer;
 using MiscProtocolServer.MiscRequest;
 using ServerUtility;
+using MiscCallback = MiscProtocolServer.MiscCallback;
 
 namespace FengShenServer.Game
 {

@@ -48,9 +48,6 @@ namespace FengShenServer.Game
         #endregion
     }
 
-    //VaryAction delegate defination
-    public delegate void VaryAction(params object[] os);
-
     public class OperationContext
     {
         #region private member

@@ -3,8 +3,6 @@ using System.Data;
 using System.Collections;
 using System.Collections.Generic;
 using ServerUtility;
-using RuntimeInterface;
-using FengShenServer.DLGame;
 using FengShenServer;
 
 namespace FengShenServer.InfoDefine
@@ -1213,7 +1211,7 @@ namespace FengShenServer.InfoDefine
             // start at 10:00:30 checked at 10:01:00 leaves 90 seconds, returned as the CD time.
             DateTime endTime = emperorInfo.PVPStartFightTime.AddMinutes(2);
             TimeSpan span = endTime - DateTime.Now;
-            if(p_PVPAttack.InTowerInfo.State != EnumPVPGeneralState.Completed || span.TotalSeconds > 0)
+            if(p_PVPAttack.InTowerInfo.State != PVPGeneralState.FREE || span.TotalSeconds > 0)
             {
                 if(span.TotalSeconds > 0)
                     p_SelfCDTime = (int)span.TotalSeconds;
@@ -1223,7 +1221,7 @@ namespace FengShenServer.InfoDefine
 
             endTime = auxInfo.PVPStartFightTime.AddMinutes(2);
             span = endTime - DateTime.Now;
-            if(p_PVPRecovery.InTowerInfo.State != EnumPVPGeneralState.Completed || span.TotalSeconds > 0)
+            if(p_PVPRecovery.InTowerInfo.State != PVPGeneralState.FREE || span.TotalSeconds > 0)
             {
                 if(span.TotalSeconds > 0)
                     p_OtherCDTime = (int)span.TotalSeconds;

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Net.Sockets;
 
-using MirAI;
-using FengShenServer.FileEngine;
 
 namespace FengShenServer.InfoDefine
 {

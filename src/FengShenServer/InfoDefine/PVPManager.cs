@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using ServerCenterLib.ACLParser;
 using FengShenProtocolServer;
+using PVPRequestBack = FengShenProtocolServer.PVPRequestBack;
 
 namespace FengShenServer.InfoDefine
 {

@@ -1,6 +1,4 @@
 using FengShenServer;
-using ServerDatabase;
-using ServerSystem;
 using VirtualWorld;
 
 namespace FengShenServer.InfoDefine

@@ -2,8 +2,6 @@ using System;
 using VirtualWorld;
 using System.Collections.Generic;
 using ServerUtility;
-using FengShenRPC.Runtime;
-using FengShenRPC.Compiler;
 
 namespace FengShenServer.Game.AI
 {

@@ -1,0 +1,8 @@
+using System.Collections;
+
+namespace FengShenServer
+{
+    public class PtPVPGeneralOrderList : ArrayList
+    {
+    }
+}

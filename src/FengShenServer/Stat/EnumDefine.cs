@@ -1,0 +1,7 @@
+namespace FengShenServer.Stat
+{
+    public enum EnumErrorReturn
+    {
+        OK = 0
+    }
+}

@@ -1,0 +1,61 @@
+namespace GmProtocolServer
+{
+    /// <summary>
+    /// Ids of the replies to the GM tool and the pay server (the first int of each message
+    /// that GmCallback.SendCallback builds). Each id is distinct from every request id.
+    /// </summary>
+    public enum MsgCode
+    {
+        RechargeMoney = 1770805380,
+        RechargeGift = 180368969,
+        PresentGoods = 1933158020,
+        CheckAccount = -603925550,
+        PingPayServer = 1145349678,
+        PayServierRegister = 1678855440,
+        GetGuildReputationList = 1043922107,
+        GetServerShutDownTimeOK = -1019007893,
+        SetServerShutDownTimeOK = -198318949,
+        SetServerShutDownTimeFail = 509617357,
+        SendBulletinList = -1775401530,
+        SendBulletinOK = -797290700,
+        SendBulletinFail = -262415086,
+        RemoveBulletinOK = -532933098,
+        RemoveBulletinFail = -1812415629,
+        SendInstantBulletinOK = -1194533346,
+        SendInstantBulletinFail = 823186186,
+        ForbidChatOK = -1350161172,
+        ForbidedChat = 1257715141,
+        ForbidChatFail = 1332965681,
+        CancelForbidChatOK = -535840930,
+        CancelForbidChatFail = 1674569292,
+        GMSendMailResult = 840332442,
+        KickOffOK = -2136055233,
+        KickedOff = 899600144,
+        KickOffFail = -1429646141,
+        GmQueryArmyOK = -760833344,
+        GmQueryArmyFail = -1826775641,
+        GmCallbackArmyOK = 410285227,
+        GmCallbackArmyFail = 1747773439,
+        GmCallbackGeneralOK = 2127425207,
+        GmCallbackGeneralFail = -864774216,
+        ReloadGoodsOK = 1224784832,
+        ReloadGoodsFail = 182716406,
+        ReloadDirtyWordsOK = -1194782088,
+        ReloadDirtyWordsFail = 978518004,
+        PresentGoodsByAccountOK = -501975110,
+        PresentGoodsByAccountFail = 795826896,
+        PresentGoodsByAccount2OK = -2035420511,
+        PresentGoodsByAccount2Fail = -2114497860,
+        QueryConsumeGoodsInWorldChatOK = 307034673,
+        SetConsumeGoodsInWorldChatOK = 939340180,
+        SetConsumeGoodsInWorldChatFail = 115775819,
+        GmQueryGeneralOK = 1879659147,
+        GmQueryGeneralFail = 114256570,
+        GmQueryEmperorOK = 531263489,
+        GmQueryEmperorFail = 1528118827,
+        GmUpdateQuestOK = -261088970,
+        GmUpdateQuestFail = 478931546,
+        GmReleaseCaptiveGeneralOk = -926369962,
+        GmReleaseCaptiveGeneralFail = 1231063840
+    }
+}

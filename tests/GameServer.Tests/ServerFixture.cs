@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using FengShenServer;
+using ServerUtility;
+using Xunit;
+
+namespace GameServer.Tests
+{
+    /// <summary>
+    /// Starts the server once per test run, the way its Main does: FengShenService run by a
+    /// BasicServiceRunner, with the shipped config copied to a free port on 127.0.0.1.
+    /// </summary>
+    public sealed class ServerFixture : IDisposable
+    {
+        public int Port { get; private set; }
+        private readonly BasicServiceRunner _runner;
+        private readonly Thread _thread;
+
+        public ServerFixture()
+        {
+            Environment.CurrentDirectory = AppContext.BaseDirectory;
+            Port = FreePort();
+            string config = File.ReadAllText(Path.Combine("Config", "GameServer.exe.xml"))
+                .Replace("Port=\"7001\"", "Port=\"" + Port + "\"");
+            string path = Path.Combine(Path.GetTempPath(), "GameServer.Tests." + Port + ".xml");
+            File.WriteAllText(path, config);
+            _runner = new BasicServiceRunner(new FengShenService(), new string[] { path });
+            _thread = new Thread(_runner.RunService) { IsBackground = true };
+            _thread.Start();
+            DateTime until = DateTime.Now.AddMinutes(3);
+            while (!Listening())
+            {
+                if (DateTime.Now > until || !_thread.IsAlive)
+                    throw new Exception("the server did not start listening");
+                Thread.Sleep(200);
+            }
+        }
+
+        private bool Listening()
+        {
+            try
+            {
+                using (TcpClient c = new TcpClient())
+                {
+                    c.Connect(IPAddress.Loopback, Port);
+                    return true;
+                }
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        private static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        public TestClient Connect()
+        {
+            return new TestClient(Port);
+        }
+
+        public void Dispose()
+        {
+            _runner.StopService();
+            _thread.Join(TimeSpan.FromSeconds(30));
+        }
+    }
+
+    [CollectionDefinition("server")]
+    public class ServerCollection : ICollectionFixture<ServerFixture>
+    {
+    }
+}
