@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
-# Starts MariaDB on this machine when it is not running, then (re)creates the database `gameserver`,
-# its user, and loads every db/*.sql into it in file-name order.
+# Starts MariaDB on this machine when it is not running, then (re)creates the database (`gameserver`, or the
+# name in GAMESERVER_DB), the user `gameserver`, and loads every db/*.sql into it in file-name order.
 # Needs: root, and Debian's mariadb-server package (apt-get install -y mariadb-server).
 set -euo pipefail
 
@@ -9,6 +9,7 @@ CNF=/etc/mysql/mariadb.conf.d/99-gameserver.cnf
 DATADIR=/var/lib/mysql
 RUNDIR=/run/mysqld
 LOG=/var/log/mysql/gameserver-mariadb.log
+DB="${GAMESERVER_DB:-gameserver}"
 
 ROOT=(mariadb --protocol=socket -uroot --default-character-set=utf8mb4)
 
@@ -54,20 +55,20 @@ if ! server_up; then
 fi
 settings_ok || { echo "MariaDB settings are not the ones in $CNF" >&2; exit 1; }
 
-"${ROOT[@]}" <<'SQL'
-DROP DATABASE IF EXISTS gameserver;
-CREATE DATABASE gameserver CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
+"${ROOT[@]}" <<SQL
+DROP DATABASE IF EXISTS \`$DB\`;
+CREATE DATABASE \`$DB\` CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 CREATE USER IF NOT EXISTS 'gameserver'@'localhost' IDENTIFIED BY 'gameserver';
 CREATE USER IF NOT EXISTS 'gameserver'@'127.0.0.1' IDENTIFIED BY 'gameserver';
 ALTER USER 'gameserver'@'localhost' IDENTIFIED BY 'gameserver';
 ALTER USER 'gameserver'@'127.0.0.1' IDENTIFIED BY 'gameserver';
-GRANT ALL PRIVILEGES ON gameserver.* TO 'gameserver'@'localhost';
-GRANT ALL PRIVILEGES ON gameserver.* TO 'gameserver'@'127.0.0.1';
+GRANT ALL PRIVILEGES ON \`$DB\`.* TO 'gameserver'@'localhost';
+GRANT ALL PRIVILEGES ON \`$DB\`.* TO 'gameserver'@'127.0.0.1';
 SQL
 
 shopt -s nullglob
 export LC_ALL=C
 for f in "$DB_DIR"/*.sql; do
-    "${ROOT[@]}" gameserver < "$f" || { echo "Loading $(basename "$f") failed" >&2; exit 1; }
+    "${ROOT[@]}" "$DB" < "$f" || { echo "Loading $(basename "$f") failed" >&2; exit 1; }
 done
-echo "Database gameserver is ready"
+echo "Database $DB is ready"

@@ -11,7 +11,8 @@ namespace GameServer.Tests
 {
     /// <summary>
     /// Starts the server once per test run, the way its Main does: FengShenService run by a
-    /// BasicServiceRunner, with the shipped config copied to a free port on 127.0.0.1.
+    /// BasicServiceRunner, with the shipped config copied to a free port on 127.0.0.1 (and to the
+    /// database named by GAMESERVER_DB, when set, as db/setup.sh takes it).
     /// </summary>
     public sealed class ServerFixture : IDisposable
     {
@@ -24,7 +25,8 @@ namespace GameServer.Tests
             Environment.CurrentDirectory = AppContext.BaseDirectory;
             Port = FreePort();
             string config = File.ReadAllText(Path.Combine("Config", "GameServer.exe.xml"))
-                .Replace("Port=\"7001\"", "Port=\"" + Port + "\"");
+                .Replace("Port=\"7001\"", "Port=\"" + Port + "\"")
+                .Replace("Database=\"gameserver\"", "Database=\"" + (Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "\"");
             string path = Path.Combine(Path.GetTempPath(), "GameServer.Tests." + Port + ".xml");
             File.WriteAllText(path, config);
             _runner = new BasicServiceRunner(new FengShenService(), new string[] { path });
