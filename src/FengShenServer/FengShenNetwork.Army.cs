@@ -72,7 +72,8 @@ namespace FengShenServer
 
         /// <summary>
         /// The generals a client sends, as the deal methods take them (key = general name). A
-        /// general the city has not recruited or an unknown soldier type fails with 101.
+        /// general the city has not recruited, one that is not at home (idle or guarding the
+        /// city) or an unknown soldier type fails with 101.
         /// </summary>
         private Hashtable ConvertGeneralLeadList(PlayerCityInfo city, PtArmyGeneralLeadList ptList, out ErrInfo err)
         {
@@ -88,7 +89,8 @@ namespace FengShenServer
                 lead.ExpectLeadSoldier = SoldierInfoManager.Instance.GetItem(pt.SoldierID);
                 lead.MagicUse = pt.MagicUse;
                 lead.Num = pt.TakeNum;
-                if (lead.General == null || lead.ExpectLeadSoldier == null || lead.Num < 0 || leadList.Contains(pt.GeneralName))
+                if (lead.General == null || lead.ExpectLeadSoldier == null || lead.Num < 0 || leadList.Contains(pt.GeneralName)
+                    || (lead.General.State != EnumGeneralStatus.Idle && lead.General.State != EnumGeneralStatus.CityGuard))
                 {
                     err = NewErr(101, "1072"); // 非法操作！
                     return null;

@@ -623,17 +623,18 @@ namespace FengShenServer
                 foreach (ArmyGeneralLeadInfo lead in leads)
                 {
                     PtArmyGeneralLeadInfo g = new PtArmyGeneralLeadInfo();
-                    g.GeneralName = lead.General.Name;
-                    g.GeneralShowName = lead.General.ShowName;
-                    g.GeneralLevel = lead.General.Level;
-                    g.ProfessionType = (byte)lead.General.ProfessionType;
+                    GeneralInfo general = lead.General ?? new GeneralInfo();    // a Translate army moves soldiers without generals
+                    g.GeneralName = general.Name;
+                    g.GeneralShowName = general.ShowName;
+                    g.GeneralLevel = general.Level;
+                    g.ProfessionType = (byte)general.ProfessionType;
                     g.MagicUse = lead.MagicUse;
-                    SoldierInfo soldier = lead.ExpectLeadSoldier != null ? lead.ExpectLeadSoldier : lead.General.LeadSoldier;
+                    SoldierInfo soldier = lead.ExpectLeadSoldier != null ? lead.ExpectLeadSoldier : general.LeadSoldier;
                     g.SoldierID = soldier != null ? soldier.SoldierID : 0;
                     g.TakeNum = lead.Num;
                     g.BlearNum = ArmyManager.Instance.GetSoldierBlearNum(lead.Num);
-                    g.State = lead.General.State;
-                    g.TransWorkTimes = lead.General.TransformWorkTimes;
+                    g.State = general.State;
+                    g.TransWorkTimes = general.TransformWorkTimes;
                     pt.GeneralLeadList.Add(g);
                 }
             }
