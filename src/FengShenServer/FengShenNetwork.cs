@@ -344,6 +344,7 @@ namespace FengShenServer
             ei = db.LoadPVPWholeInfo(out ds); ok &= LoadStep("PVPWholeInfo", ei, ei.ErrCode == 0 && PVPManager.Instance.Init(ds));
             if (!ok)
                 return false;
+            StartWorldDeals();
 
             Singleton<QuestTable>.Instance.Init();
             Singleton<ReportTable>.Instance.Init();
@@ -374,6 +375,14 @@ namespace FengShenServer
             if (DbAccessPool.MainDbAccess != null)
                 DbAccessPool.DealFinishedItems(ConfigInfo.Instance.DbAccessPoolCallbackDealInterval);
             AsyncQueue.Instance.DealJobs(ConfigInfo.Instance.DbAccessPoolCallbackDealInterval);
+            try
+            {
+                DealServerJobs();
+            }
+            catch (Exception e)
+            {
+                SvLogger.Fatal(e, "DealServerJobs Fail.");
+            }
             if (_socket != null && _chatSessionID < 0 && _chatServerPort > 0 && GetTime() >= _chatRetryTime)
                 ConnectChatServer();
         }
