@@ -2871,8 +2871,21 @@ namespace FengShenServer.Game
             FengShenNetwork.Instance.SvSendMsg((ushort)sessionID, GuildProtocolServer.GuildCallback.SendCallback.GetGuildManifestResult(pages, Page, manifestlist));
         }
 
+        /// <summary>
+        /// The contributions of every member of the player's guild, newest first.
+        /// </summary>
         public void OnGetGuildContributeHistory(int Page, int Size, short sessionID)
         {
+            PlayerInfo player = PlayerManager.Instance.GetPlayer(sessionID);
+            if (player == null) return;
+            Singleton<StatDataAccess>.Instance.SaveOperationLog(player.UserID, (int)EnumFunction.Guild, "GetGuildContributeHistory", DateTime.Now);
+            Guild guild = GetUserGuild(player.UserID);
+            if (guild == null) return;
+            List<GuildContributorHistory> all = new List<GuildContributorHistory>();
+            foreach (Member m in guild.Members)
+                all.AddRange(m.ContributorHistory);
+            all.Sort((a, b) => b.CreateTime.CompareTo(a.CreateTime));
+            SendContributeHistory(all, Page, Size, sessionID);
         }
 
         public void OnGetGuildMemberContributeHistory(int UserId, int Page, int Size, short sessionID)
@@ -2883,8 +2896,13 @@ namespace FengShenServer.Game
             Guild guild = GetUserGuild(player.UserID);
             if (guild == null) return;
             Member mem = guild.Members.Find(mem1 => mem1.UserId == UserId);
+            SendContributeHistory(mem.ContributorHistory, Page, Size, sessionID);
+        }
+
+        private void SendContributeHistory(List<GuildContributorHistory> history, int Page, int Size, short sessionID)
+        {
             int pages;
-            List<GuildContributorHistory> list = Misc.Instance.GetPage<GuildContributorHistory>(ref Page, Size, mem.ContributorHistory, out pages);
+            List<GuildContributorHistory> list = Misc.Instance.GetPage<GuildContributorHistory>(ref Page, Size, history, out pages);
             GuildContributeHistoryList clientList = new GuildContributeHistoryList();
             foreach (GuildContributorHistory item in list)
             {
