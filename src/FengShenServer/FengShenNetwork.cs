@@ -410,7 +410,7 @@ namespace FengShenServer
             SvLogger.Debug("Session Disconnected : SessionID = {0}.", sessionID);
             PlayerInfo player = PlayerManager.Instance.GetPlayer(sessionID);
             if (player != null)
-                PlayerManager.Instance.OnLogout(player.UserID, true);
+                PlayerLogout(player, "Disconnected");
         }
 
         /// <summary>
