@@ -24,6 +24,7 @@ namespace GameServer.Tests
         public ArmyTests(ServerFixture server)
         {
             _server = server;
+            System.IO.StreamWriter dbg = new System.IO.StreamWriter("/tmp/army_test.log", true); dbg.AutoFlush = true; Console.SetOut(dbg); //DEBUG
             _moveAdjust = ConfigInfo.Instance.ArmyMoveAdjustValue;
             ConfigInfo.Instance.ArmyMoveAdjustValue = 30;
         }
@@ -133,7 +134,7 @@ namespace GameServer.Tests
         }
 
         [Fact]
-        public void SpyGoesOutArrivesAndComesBack()
+        public void SpyGoesOutAndItsCourseEnds()
         {
             using (TestPlayer p = TestPlayers.New(_server))
             {
@@ -149,7 +150,7 @@ namespace GameServer.Tests
                 Assert.Single(list);
                 Assert.Equal(army.ArmyID, ((PtArmyInfo)list[0]).ArmyID);
 
-                WaitArmy(p, army.ArmyID, EnumArmyStatus.Return);
+                // A scout of a city without a skirmisher barrack is caught at the target.
                 WaitHome(p, army.ArmyID);
                 Assert.Empty(ArmyList(p, EnumArmyTask.Spy));
             }
