@@ -17,6 +17,18 @@ namespace GameServer.Tests
         const int Callback = -1518890347, CallbackOK = 663824631, CallbackFail = -1243382589;
         const int Spy = -1977919485, SpyOK = -763352347, SpyFail = -1220748478;
         const int Transit = -1226724791, TransitOK = 8583270, TransitFail = -1561939906;
+        const int Occupy = 1978184257, OccupyOK = 577289684, OccupyFail = 1249460270;
+        const int LookFor = -633916935, LookForOK = 2009071515, LookForFail = -311284749;
+        const int AnnulLookFor = 1359195736, AnnulLookForOK = -1097116259, AnnulLookForFail = 1858454948;
+        const int ExploreField = 992931544, ExploreFieldOK = 1999377241, ExploreFieldFail = -1620385711;
+        const int AnnulExploreField = -2051054118, AnnulExploreFieldOK = -380476387, AnnulExploreFieldFail = 1977507205;
+        const int Cultivate = 805546466, CultivateOK = -1027703905, CultivateFail = -2004740470;
+        const int AnnulCultivate = 883933309, AnnulCultivateOK = 1501452360, AnnulCultivateFail = 804395704;
+        const int AnnulAllGather = 399109036, AnnulAllGatherOK = 915839625, AnnulAllGatherFail = 1011073108;
+        const int AllArmyBack = -1562170484, AllArmyBackOK = 630164884, AllArmyBackFail = 1592567123;
+        const int AllExploreField = 1226178614, AllExploreFieldOK = -758005774, AllExploreFieldFail = 231571843;
+        const int AllLookFor = 1077110018, AllLookForOK = -1693269762, AllLookForFail = 259953375;
+        const int AllCultivate = 2038409548, AllCultivateOK = 411655602, AllCultivateFail = 1950683187;
 
         private readonly ServerFixture _server;
         private readonly int _moveAdjust;
@@ -26,7 +38,7 @@ namespace GameServer.Tests
             _server = server;
             System.IO.StreamWriter dbg = new System.IO.StreamWriter("/tmp/army_test.log", true); dbg.AutoFlush = true; Console.SetOut(dbg); //DEBUG
             _moveAdjust = ConfigInfo.Instance.ArmyMoveAdjustValue;
-            ConfigInfo.Instance.ArmyMoveAdjustValue = 30;
+            ConfigInfo.Instance.ArmyMoveAdjustValue = 1;
         }
 
         public void Dispose()
@@ -90,6 +102,42 @@ namespace GameServer.Tests
                 if (army.ArmyID == armyID && army.Status == status)
                     return army;
             }
+        }
+
+        /// <summary>
+        /// The generals of an order: the emperor himself (the city's first general) leading
+        /// soldiers of type 1.
+        /// </summary>
+        private static void WriteGenerals(InStream ins, TestPlayer p, int num)
+        {
+            PtArmyGeneralLeadList list = new PtArmyGeneralLeadList();
+            PtArmyGeneralLeadInfo g = new PtArmyGeneralLeadInfo { GeneralName = "_" + p.EmperorName, GeneralShowName = "", SoldierID = 1, TakeNum = num, BlearNum = "" };
+            list.Add(g);
+            PtArmyGeneralLeadList.Write(ins, list);
+        }
+
+        /// <summary>
+        /// Rob / occupy / revolt: city, target, generals, encampment time, speed-up.
+        /// </summary>
+        private static InStream GoWar(int id, TestPlayer p, MapPosInfo target, int num = 0)
+        {
+            InStream ins = Request(id, p.CityID, target.X, target.Y);
+            WriteGenerals(ins, p, num);
+            PtTimeSpend.Write(ins, new PtTimeSpend());
+            ins.WriteBool(false);
+            return ins;
+        }
+
+        /// <summary>
+        /// Occupies the empty field beside the city and waits until the army stays there.
+        /// </summary>
+        private static PtArmyInfo OccupyField(TestPlayer p, MapPosInfo field)
+        {
+            OutStream os = Expect(p, GoWar(Occupy, p, field), OccupyOK, OccupyFail);
+            Assert.Equal(p.CityID, os.ReadInt());
+            PtArmyInfo army = ReadArmy(os);
+            Assert.Equal(EnumArmyTask.Occupy, army.Task);
+            return WaitArmy(p, army.ArmyID, EnumArmyStatus.Residence);
         }
 
         /// <summary>
@@ -179,7 +227,7 @@ namespace GameServer.Tests
                 OutStream os = Expect(p, Request(Spy, p.CityID, target.X, target.Y), SpyOK, SpyFail);
                 os.ReadInt();
                 string armyID = ReadArmy(os).ArmyID;
-                ConfigInfo.Instance.ArmyMoveAdjustValue = 30;
+                ConfigInfo.Instance.ArmyMoveAdjustValue = 1;
 
                 InStream cb = new InStream();
                 cb.WriteInt(Callback);
@@ -193,6 +241,36 @@ namespace GameServer.Tests
                 cb.WriteInt(Callback);
                 cb.WriteString(armyID);
                 Assert.Equal(101, ExpectFail(p, cb, CallbackOK, CallbackFail));
+            }
+        }
+        [Fact]
+        public void OccupiedFieldGathersAndTheArmyComesBack()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                MapPosInfo field = Beside(p, 1);
+                PtArmyInfo army = OccupyField(p, field);
+                int[] pos = { p.CityID, field.X, field.Y };
+
+                Expect(p, Request(LookFor, p.CityID, field.X, field.Y, 1), LookForOK, LookForFail);
+                Expect(p, Request(AnnulLookFor, pos), AnnulLookForOK, AnnulLookForFail);
+                Expect(p, Request(ExploreField, p.CityID, field.X, field.Y, 4), ExploreFieldOK, ExploreFieldFail);
+                Expect(p, Request(AnnulExploreField, pos), AnnulExploreFieldOK, AnnulExploreFieldFail);
+                Expect(p, Request(Cultivate, p.CityID, field.X, field.Y, 8, 0), CultivateOK, CultivateFail);
+                Expect(p, Request(AnnulCultivate, pos), AnnulCultivateOK, AnnulCultivateFail);
+                Assert.Equal(102, ExpectFail(p, Request(AnnulCultivate, pos), AnnulCultivateOK, AnnulCultivateFail));
+
+                Expect(p, Request(AllLookFor, 1), AllLookForOK, AllLookForFail);
+                Expect(p, Request(AnnulAllGather), AnnulAllGatherOK, AnnulAllGatherFail);
+                Expect(p, Request(AllExploreField, 1), AllExploreFieldOK, AllExploreFieldFail);
+                Expect(p, Request(AnnulAllGather), AnnulAllGatherOK, AnnulAllGatherFail);
+                Expect(p, Request(AllCultivate, 1), AllCultivateOK, AllCultivateFail);
+                Expect(p, Request(AnnulAllGather), AnnulAllGatherOK, AnnulAllGatherFail);
+                Assert.Equal(101, ExpectFail(p, Request(AllLookFor, 3), AllLookForOK, AllLookForFail));
+
+                Expect(p, Request(AllArmyBack), AllArmyBackOK, AllArmyBackFail);
+                WaitHome(p, army.ArmyID);
+                Assert.Equal(102, ExpectFail(p, Request(AllArmyBack), AllArmyBackOK, AllArmyBackFail));
             }
         }
     }
