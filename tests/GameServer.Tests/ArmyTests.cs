@@ -17,6 +17,11 @@ namespace GameServer.Tests
         const int Callback = -1518890347, CallbackOK = 663824631, CallbackFail = -1243382589;
         const int Spy = -1977919485, SpyOK = -763352347, SpyFail = -1220748478;
         const int Transit = -1226724791, TransitOK = 8583270, TransitFail = -1561939906;
+        const int Dispatch = -626199920, DispatchOK = -117583459, DispatchFail = -334652400;
+        const int Translate = 1409700922, TranslateOK = -101416252, TranslateFail = -1854271785;
+        const int Rob = 403004076, RobOK = -87132451, RobFail = -360556682;
+        const int Revolt = 149661918, RevoltOK = -1429872314, RevoltFail = 1245931596;
+        const int AutoFight = -1232929963;
         const int Occupy = 1978184257, OccupyOK = 577289684, OccupyFail = 1249460270;
         const int LookFor = -633916935, LookForOK = 2009071515, LookForFail = -311284749;
         const int AnnulLookFor = 1359195736, AnnulLookForOK = -1097116259, AnnulLookForFail = 1858454948;
@@ -126,6 +131,25 @@ namespace GameServer.Tests
             PtTimeSpend.Write(ins, new PtTimeSpend());
             ins.WriteBool(false);
             return ins;
+        }
+
+        /// <summary>
+        /// Soldiers of type 1 in the player's city (as training them would leave them).
+        /// </summary>
+        private static void GiveSoldiers(TestPlayer p, int num)
+        {
+            PlayerCityInfo city = EmperorManager.Instance.GetEmperor(p.UserID).GetCity(p.CityID);
+            if (city.GetHoldedSoldier(1) == null)
+                city.AddHoldedSoldier(new CitySoldierInfo { City = city, SoldierItem = SoldierInfoManager.Instance.GetItem(1) });
+            city.GetHoldedSoldier(1).Num += num;
+        }
+
+        /// <summary>
+        /// Ends the new player's protection, as its timer does, so that he may attack players.
+        /// </summary>
+        private static void EndProtection(TestPlayer p)
+        {
+            EmperorManager.Instance.GetEmperor(p.UserID).PlayerStatusEndDone(0, 0, -1, null);
         }
 
         /// <summary>
@@ -271,6 +295,116 @@ namespace GameServer.Tests
                 Expect(p, Request(AllArmyBack), AllArmyBackOK, AllArmyBackFail);
                 WaitHome(p, army.ArmyID);
                 Assert.Equal(102, ExpectFail(p, Request(AllArmyBack), AllArmyBackOK, AllArmyBackFail));
+            }
+        }
+        [Fact]
+        public void DispatchToTheOwnFieldStaysThereUntilCalledBack()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                MapPosInfo field = Beside(p, 1);
+                PtArmyInfo occupier = OccupyField(p, field);
+                // The emperor stays with the occupying army and cannot be sent twice.
+                InStream dispatch = Request(Dispatch, p.CityID, field.X, field.Y);
+                WriteGenerals(dispatch, p, 0);
+                PtArmyResourceTakeList.Write(dispatch, new PtArmyResourceTakeList());
+                PtTimeSpend.Write(dispatch, new PtTimeSpend());
+                dispatch.WriteBool(false);
+                Assert.Equal(101, ExpectFail(p, dispatch, DispatchOK, DispatchFail));
+                Expect(p, Request(AllArmyBack), AllArmyBackOK, AllArmyBackFail);
+                WaitHome(p, occupier.ArmyID);
+
+                GiveSoldiers(p, 20);
+                dispatch = Request(Dispatch, p.CityID, field.X, field.Y);
+                WriteGenerals(dispatch, p, 10);
+                PtArmyResourceTakeList resources = new PtArmyResourceTakeList();
+                resources.Add(new PtArmyResourceTakeInfo { ResourceNamedID = EnumNamed.Gold, TakeNum = 100 });
+                PtArmyResourceTakeList.Write(dispatch, resources);
+                PtTimeSpend.Write(dispatch, new PtTimeSpend());
+                dispatch.WriteBool(false);
+                OutStream os = Expect(p, dispatch, DispatchOK, DispatchFail);
+                Assert.Equal(p.CityID, os.ReadInt());
+                PtArmyInfo army = ReadArmy(os);
+                Assert.Equal(EnumArmyTask.Dispatch, army.Task);
+                Assert.Equal(10, ((PtArmyGeneralLeadInfo)army.GeneralLeadList[0]).TakeNum);
+                WaitArmy(p, army.ArmyID, EnumArmyStatus.Residence);
+
+                InStream cb = new InStream();
+                cb.WriteInt(Callback);
+                cb.WriteString(army.ArmyID);
+                Expect(p, cb, CallbackOK, CallbackFail);
+                WaitHome(p, army.ArmyID);
+            }
+        }
+
+        [Fact]
+        public void DispatchAndTransitNeedTheirOwnKindOfTarget()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                MapPosInfo wild = Beside(p, 1);
+                InStream dispatch = Request(Dispatch, p.CityID, wild.X, wild.Y);
+                WriteGenerals(dispatch, p, 0);
+                PtArmyResourceTakeList.Write(dispatch, new PtArmyResourceTakeList());
+                PtTimeSpend.Write(dispatch, new PtTimeSpend());
+                dispatch.WriteBool(false);
+                Assert.Equal(105, ExpectFail(p, dispatch, DispatchOK, DispatchFail));
+
+                MapPosInfo home = CityPos(p);
+                InStream transit = Request(Transit, p.CityID, home.X, home.Y);
+                PtArmyResourceTakeList.Write(transit, new PtArmyResourceTakeList());
+                PtTimeSpend.Write(transit, new PtTimeSpend());
+                Assert.Equal(105, ExpectFail(p, transit, TransitOK, TransitFail));
+
+                InStream translate = Request(Translate, p.CityID, wild.X, wild.Y);
+                WriteGenerals(translate, p, 5);
+                PtArmyResourceTakeList.Write(translate, new PtArmyResourceTakeList());
+                PtTimeSpend.Write(translate, new PtTimeSpend());
+                translate.WriteBool(false);
+                Assert.Equal(105, ExpectFail(p, translate, TranslateOK, TranslateFail));
+                Assert.Empty(ArmyList(p, EnumArmyTask.Idle));
+            }
+        }
+
+        [Fact]
+        public void RobOfAFieldHeldByAnotherPlayerIsFoughtOut()
+        {
+            using (TestPlayer holder = TestPlayers.New(_server))
+            using (TestPlayer robber = TestPlayers.New(_server))
+            {
+                GiveSoldiers(holder, 10);
+                MapPosInfo field = Beside(holder, 1);
+                OutStream os = Expect(holder, GoWar(Occupy, holder, field, 10), OccupyOK, OccupyFail);
+                os.ReadInt();
+                WaitArmy(holder, ReadArmy(os).ArmyID, EnumArmyStatus.Residence);
+
+                GiveSoldiers(robber, 30);
+                // A new player is protected and may not attack other players.
+                Assert.Equal(109, ExpectFail(robber, GoWar(Rob, robber, field, 30), RobOK, RobFail));
+                EndProtection(robber);
+                os = Expect(robber, GoWar(Rob, robber, field, 30), RobOK, RobFail);
+                Assert.Equal(robber.CityID, os.ReadInt());
+                PtArmyInfo army = ReadArmy(os);
+                Assert.Equal(EnumArmyTask.Rob, army.Task);
+
+                WaitArmy(robber, army.ArmyID, EnumArmyStatus.Fight);
+                // Nobody steers the fight: it runs on by its timers.
+                robber.Client.Send(Request(AutoFight));
+                WaitHome(robber, army.ArmyID);
+            }
+        }
+
+        [Fact]
+        public void RevoltOfACityWithoutLairdComesBackUndone()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                Assert.Equal(105, ExpectFail(p, GoWar(Revolt, p, Beside(p, 1)), RevoltOK, RevoltFail));
+                OutStream os = Expect(p, GoWar(Revolt, p, CityPos(p)), RevoltOK, RevoltFail);
+                Assert.Equal(p.CityID, os.ReadInt());
+                PtArmyInfo army = ReadArmy(os);
+                Assert.Equal(EnumArmyTask.Revolt, army.Task);
+                WaitHome(p, army.ArmyID);
             }
         }
     }
