@@ -570,11 +570,6 @@ namespace FengShenServer
                 err = NewErr(102, "55"); // 指定的地形不存在.
                 return null;
             }
-            if (ArmyManager.Instance.GetArmyExploreElfland(elfland.MapPos, city.Emperor.UserID) != null)
-            {
-                err = NewErr(103, "1072");
-                return null;
-            }
             Hashtable leadList = ConvertGeneralLeadList(city, ptGeneralLeadList, out err);
             if (leadList == null) return null;
             if (leadList.Count == 0)

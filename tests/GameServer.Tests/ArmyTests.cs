@@ -22,6 +22,11 @@ namespace GameServer.Tests
         const int Rob = 403004076, RobOK = -87132451, RobFail = -360556682;
         const int Revolt = 149661918, RevoltOK = -1429872314, RevoltFail = 1245931596;
         const int AutoFight = -1232929963;
+        const int ExploreElfland = -915435565, ExploreElflandByPos = -1363905977, ExploreElflandOK = -1604180194, ExploreElflandFail = -2138257598, ExploreElflandByPosFail = 2047410285;
+        const int VisitElfland = 1999093063, VisitElflandByMainPos = -1161755141, VisitElflandOK = 1727390587, VisitElflandFail = -1659664842;
+        const int GotoElflandFloor = -674796731, GotoElflandFloorOK = -79316380, GotoElflandFloorFail = 1591888799;
+        const int ChallengeElflandFloor = -397955662, ChallengeElflandByMainPos = -1054591624, ChallengeElflandFloorOK = 482538570, ChallengeElflandFloorFail = 1568280696;
+        const int ElflandEvacuate = -31377277, ElflandEvacuateOK = 53380938, ElflandEvacuateFail = 1853000400;
         const int Occupy = 1978184257, OccupyOK = 577289684, OccupyFail = 1249460270;
         const int LookFor = -633916935, LookForOK = 2009071515, LookForFail = -311284749;
         const int AnnulLookFor = 1359195736, AnnulLookForOK = -1097116259, AnnulLookForFail = 1858454948;
@@ -405,6 +410,59 @@ namespace GameServer.Tests
                 PtArmyInfo army = ReadArmy(os);
                 Assert.Equal(EnumArmyTask.Revolt, army.Task);
                 WaitHome(p, army.ArmyID);
+            }
+        }
+        /// <summary>
+        /// The elfland of the map (db/02_state.sql): ID 1 at 10*31, one floor without guards.
+        /// </summary>
+        [Fact]
+        public void ElflandIsExploredVisitedChallengedAndLeft()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                InStream ins = Request(ExploreElfland, p.CityID, 2);
+                WriteGenerals(ins, p, 0);
+                PtTimeSpend.Write(ins, new PtTimeSpend());
+                ins.WriteBool(false);
+                Assert.Equal(102, ExpectFail(p, ins, ExploreElflandOK, ExploreElflandFail));
+                Assert.Equal(103, ExpectFail(p, Request(VisitElfland, 1), VisitElflandOK, VisitElflandFail));
+
+                ins = Request(ExploreElflandByPos, p.CityID, 10, 31);
+                WriteGenerals(ins, p, 0);
+                PtTimeSpend.Write(ins, new PtTimeSpend());
+                ins.WriteBool(false);
+                OutStream os = Expect(p, ins, ExploreElflandOK, ExploreElflandByPosFail);
+                Assert.Equal(p.CityID, os.ReadInt());
+                Assert.Equal(1, os.ReadInt());
+                PtArmyInfo army = ReadArmy(os);
+                Assert.Equal(EnumArmyTask.Explore, army.Task);
+                WaitArmy(p, army.ArmyID, EnumArmyStatus.Residence);
+
+                os = Expect(p, Request(VisitElfland, 1), VisitElflandOK, VisitElflandFail);
+                Assert.Equal(army.ArmyID, os.ReadString());
+                os = Expect(p, Request(VisitElflandByMainPos, 10, 31), VisitElflandOK, VisitElflandFail);
+                Assert.Equal(army.ArmyID, os.ReadString());
+
+                ins = Request(GotoElflandFloor, 1);
+                ins.WriteByte(1);
+                Assert.Equal(army.ArmyID, Expect(p, ins, GotoElflandFloorOK, GotoElflandFloorFail).ReadString());
+                ins = Request(GotoElflandFloor, 1);
+                ins.WriteByte(3);
+                Assert.Equal(104, ExpectFail(p, ins, GotoElflandFloorOK, GotoElflandFloorFail));
+
+                ins = Request(ChallengeElflandFloor, 1);
+                ins.WriteByte(1);
+                os = Expect(p, ins, ChallengeElflandFloorOK, ChallengeElflandFloorFail);
+                Assert.Equal(1, os.ReadInt());
+                Assert.Equal(1, os.ReadByte());
+                os = Expect(p, Request(ChallengeElflandByMainPos, 10, 31), ChallengeElflandFloorOK, ChallengeElflandFloorFail);
+                Assert.Equal(1, os.ReadInt());
+
+                os = Expect(p, Request(ElflandEvacuate, 1), ElflandEvacuateOK, ElflandEvacuateFail);
+                Assert.Equal(1, os.ReadInt());
+                Assert.Equal(p.CityID, os.ReadInt());
+                WaitHome(p, army.ArmyID);
+                Assert.Equal(103, ExpectFail(p, Request(ElflandEvacuate, 1), ElflandEvacuateOK, ElflandEvacuateFail));
             }
         }
     }
