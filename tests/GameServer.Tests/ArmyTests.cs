@@ -22,6 +22,14 @@ namespace GameServer.Tests
         const int Rob = 403004076, RobOK = -87132451, RobFail = -360556682;
         const int Revolt = 149661918, RevoltOK = -1429872314, RevoltFail = 1245931596;
         const int AutoFight = -1232929963;
+        const int SelFrozenCity = 1753443469;
+        const int Repatriate = -1383653420, RepatriateOK = 526846007, RepatriateFail = 696120886;
+        const int BuZhouMountain = 622367864, BuZhouMountainOK = 264301234, BuZhouMountainFail = -136602291;
+        const int VisitBuZhouMountain = 1309643388, VisitBuZhouMountainOK = -197388148, VisitBuZhouMountainFail = -669639357;
+        const int VisitBuZhouMountainCount = 1446689431, BuZhouMountainCountOK = 1971565201, BuZhouMountainCountFail = -471434482;
+        const int GotoBuZhouMountainFloor = 822811275, GotoBuZhouMountainFloorOK = -1073117640, GotoBuZhouMountainFloorFail = 66442458;
+        const int ChallengeBuZhouMountainFloor = -625147675, ChallengeBuZhouMountainFloorOK = -1822455657, ChallengeBuZhouMountainFloorFail = 235325213;
+        const int BuZhouMountainEvacuate = -974659319, BuZhouMountainEvacuateOK = -1615054492, BuZhouMountainEvacuateFail = -1030037704;
         const int ExploreElfland = -915435565, ExploreElflandByPos = -1363905977, ExploreElflandOK = -1604180194, ExploreElflandFail = -2138257598, ExploreElflandByPosFail = 2047410285;
         const int VisitElfland = 1999093063, VisitElflandByMainPos = -1161755141, VisitElflandOK = 1727390587, VisitElflandFail = -1659664842;
         const int GotoElflandFloor = -674796731, GotoElflandFloorOK = -79316380, GotoElflandFloorFail = 1591888799;
@@ -167,6 +175,21 @@ namespace GameServer.Tests
             PtArmyInfo army = ReadArmy(os);
             Assert.Equal(EnumArmyTask.Occupy, army.Task);
             return WaitArmy(p, army.ArmyID, EnumArmyStatus.Residence);
+        }
+
+        /// <summary>
+        /// Waits for the army info pushed when the army reaches one of the given statuses.
+        /// </summary>
+        private static PtArmyInfo WaitArmyAny(TestPlayer p, string armyID, params EnumArmyStatus[] statuses)
+        {
+            while (true)
+            {
+                OutStream os = p.Client.Receive(SendArmyInfo);
+                os.ReadByte();
+                PtArmyInfo army = ReadArmy(os);
+                if (army.ArmyID == armyID && Array.IndexOf(statuses, army.Status) >= 0)
+                    return army;
+            }
         }
 
         /// <summary>
@@ -463,6 +486,86 @@ namespace GameServer.Tests
                 Assert.Equal(p.CityID, os.ReadInt());
                 WaitHome(p, army.ArmyID);
                 Assert.Equal(103, ExpectFail(p, Request(ElflandEvacuate, 1), ElflandEvacuateOK, ElflandEvacuateFail));
+            }
+        }
+        [Fact]
+        public void OccupyOfAnotherPlayersCityRunsItsCourse()
+        {
+            using (TestPlayer holder = TestPlayers.New(_server))
+            using (TestPlayer attacker = TestPlayers.New(_server))
+            {
+                EndProtection(attacker);
+                GiveSoldiers(attacker, 30);
+                // The cities of a new player are protected.
+                Assert.Equal(108, ExpectFail(attacker, GoWar(Occupy, attacker, CityPos(holder), 30), OccupyOK, OccupyFail));
+                EndProtection(holder);
+                OutStream os = Expect(attacker, GoWar(Occupy, attacker, CityPos(holder), 30), OccupyOK, OccupyFail);
+                Assert.Equal(attacker.CityID, os.ReadInt());
+                PtArmyInfo army = ReadArmy(os);
+                Assert.Equal(EnumArmyTask.Occupy, army.Task);
+                PtArmyInfo arrived = WaitArmyAny(attacker, army.ArmyID, EnumArmyStatus.Fight, EnumArmyStatus.Return, EnumArmyStatus.Residence);
+                attacker.Client.Send(Request(AutoFight));
+                if (arrived.Status != EnumArmyStatus.Residence)
+                    WaitHome(attacker, army.ArmyID);
+
+                // An occupy order waiting for a city to freeze is known only to its player.
+                InStream sel = Request(SelFrozenCity, 12345, attacker.CityID);
+                Assert.Equal(101, ExpectFail(attacker, sel, OccupyOK, OccupyFail));
+            }
+        }
+
+        [Fact]
+        public void RepatriateSendsOnlyStrangersHome()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                MapPosInfo field = Beside(p, 1);
+                PtArmyInfo army = OccupyField(p, field);
+                InStream ins = Request(Repatriate, p.CityID, field.X, field.Y);
+                ins.WriteString(army.ArmyID);
+                Assert.Equal(101, ExpectFail(p, ins, RepatriateOK, RepatriateFail));
+                ins = Request(Repatriate, p.CityID, field.X, field.Y);
+                ins.WriteString("no-such-army");
+                Assert.Equal(101, ExpectFail(p, ins, RepatriateOK, RepatriateFail));
+                Assert.Single(ArmyList(p, EnumArmyTask.Occupy));
+            }
+        }
+
+        [Fact]
+        public void PaidCultivationNeedsTheMoney()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                MapPosInfo field = Beside(p, 1);
+                OccupyField(p, field);
+                Assert.Equal(103, ExpectFail(p, Request(Cultivate, p.CityID, field.X, field.Y, 8, 1000000), CultivateOK, CultivateFail));
+                Assert.Equal(101, ExpectFail(p, Request(Cultivate, p.CityID, field.X, field.Y, 3, 0), CultivateOK, CultivateFail));
+                MapPosInfo other = Beside(p, 2);
+                Assert.Equal(101, ExpectFail(p, Request(Cultivate, p.CityID, other.X, other.Y, 8, 0), CultivateOK, CultivateFail));
+            }
+        }
+
+        [Fact]
+        public void UnknownMountainIsRefused()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                InStream ins = Request(BuZhouMountain, p.CityID, 99);
+                WriteGenerals(ins, p, 0);
+                PtTimeSpend.Write(ins, new PtTimeSpend());
+                ins.WriteBool(false);
+                ins.WriteInt(0);
+                Assert.Equal(102, ExpectFail(p, ins, BuZhouMountainOK, BuZhouMountainFail));
+                Assert.Equal(102, ExpectFail(p, Request(VisitBuZhouMountain, 99), VisitBuZhouMountainOK, VisitBuZhouMountainFail));
+                Assert.Equal(102, ExpectFail(p, Request(VisitBuZhouMountainCount, 99), BuZhouMountainCountOK, BuZhouMountainCountFail));
+                ins = Request(GotoBuZhouMountainFloor, 99);
+                ins.WriteByte(1);
+                Assert.Equal(102, ExpectFail(p, ins, GotoBuZhouMountainFloorOK, GotoBuZhouMountainFloorFail));
+                ins = Request(ChallengeBuZhouMountainFloor, 99);
+                ins.WriteByte(1);
+                Assert.Equal(102, ExpectFail(p, ins, ChallengeBuZhouMountainFloorOK, ChallengeBuZhouMountainFloorFail));
+                Assert.Equal(103, ExpectFail(p, Request(BuZhouMountainEvacuate, p.CityID, 99), BuZhouMountainEvacuateOK, BuZhouMountainEvacuateFail));
+                Assert.Empty(ArmyList(p, EnumArmyTask.Idle));
             }
         }
     }
