@@ -143,10 +143,21 @@ namespace FengShenServer
         {
             string tag = HTBaseFunc.GetParmStr(loginName ?? "", "&", "=", "from");
             string key = HTBaseFunc.GetParmStr(loginName ?? "", "&", "=", "key");
-            string webUserID, name, password, cardID;
-            DateTime loginTime;
+            string webUserID = "", name = "", password = "", cardID = "";
+            DateTime loginTime = DateTime.MinValue;
             UnionDeal.Instance.SetIniFile(UnionKeyFile);
-            if (tag == "" || key == "" || !UnionDeal.Instance.Fetch(key, tag, out webUserID, out name, out password, out cardID, out loginTime))
+            bool fetched;
+            try
+            {
+                // An unknown tag (no key), a key shorter than the string or a cipher that is not
+                // base64 makes the decoding throw.
+                fetched = tag != "" && key != "" && UnionDeal.Instance.Fetch(key, tag, out webUserID, out name, out password, out cardID, out loginTime);
+            }
+            catch (Exception)
+            {
+                fetched = false;
+            }
+            if (!fetched || name == "")
             {
                 SvSendMsg(sessionID, LoginCallback.OnPlayerLoginFail((int)LoginErrCode.SignInFail, "Invalid sign-in string.", loginName ?? ""));
                 return;

@@ -92,13 +92,13 @@ namespace GameServer.Tests
             return os;
         }
 
-        public static InStream Register(string loginName, string password)
+        public static InStream Register(string loginName, string password, byte age = 20)
         {
             InStream ins = new InStream();
             ins.WriteInt(RegisterRequest);
             PtMainRegisterInfo main = new PtMainRegisterInfo { LoginName = loginName, Password = password };
             PtMainRegisterInfo.Write(ins, main);
-            PtAttendRegisterInfo attend = new PtAttendRegisterInfo { Gender = true, Age = 20, Birthday = "", Constellation = "", BloodType = "", BirthCity = "", BideCity = "" };
+            PtAttendRegisterInfo attend = new PtAttendRegisterInfo { Gender = true, Age = age, Birthday = "", Constellation = "", BloodType = "", BirthCity = "", BideCity = "" };
             PtAttendRegisterInfo.Write(ins, attend);
             return ins;
         }
