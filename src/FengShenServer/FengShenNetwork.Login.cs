@@ -720,12 +720,39 @@ namespace FengShenServer
 
             player.Money += presentMoney;
             player.GiftCertificate += presentGiftCertificate;
+            ConfigInfo cfg = ConfigInfo.Instance;
+            SendInitEmperorLetter(emperor, cfg.InitEmperorLetterTitle, cfg.InitEmperorLetterContext);
+            SendInitEmperorLetter(emperor, cfg.InitEmperorProtectLetterTitle, cfg.InitEmperorProtectLetterContext);
+            SendInitEmperorLetter(emperor, cfg.InitEmperorServiceLetterTitle, cfg.InitEmperorServiceLetterContext);
             SvLogger.Info("InitEmperor Succ : UserID = {0}, EmperorName = {1}, CityID = {2}, Pos = {3}*{4}.", emperor.UserID, emperor.EmperorName, city.CityID, city.Position.X, city.Position.Y);
             if (player.SessionID < 0)
                 return;
             SvSendMsg(player.SessionID, LoginCallback.OnInitEmperorOK(presentMoney, presentGiftCertificate, emperor.Vip()));
             SendPLCMessageIn(player);
             RefreshEmperorAndCityListToClient(player);
+        }
+
+        /// <summary>
+        /// The welcome, new-player protection and service letters, as system letters (as the
+        /// letter on leaving the new-player status is sent), each when configured.
+        /// </summary>
+        private void SendInitEmperorLetter(EmperorInfo emperor, string title, string content)
+        {
+            if (title == "" && content == "")
+                return;
+            Letter letter = new Letter();
+            letter.SenderId = 0;
+            letter.Sender = StringConfig.Instance.GetString("134");
+            letter.ReceiverId = emperor.UserID;
+            letter.Receiver = emperor.EmperorName;
+            letter.Type = 2;
+            letter.Time = GetTime();
+            letter.Status = 0;
+            letter.Fee = 0;
+            letter.SysId = 0;
+            letter.Title = title;
+            letter.Content = content;
+            Singleton<Mail>.Instance.Send(letter);
         }
 
         private void OnSaveInitCityFinish(DbAccessItem dbAccessItem)
