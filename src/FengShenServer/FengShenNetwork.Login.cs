@@ -201,7 +201,7 @@ namespace FengShenServer
             string recommender = HTBaseFunc.NullToStr(((HTDBBaseFunc.StoredProcedureParam)outs[outs.Count - 2]).Value).Trim();
             string cardID = (string)dbAccessItem.FinishParams[3];
             int age = 0;
-            if (outs.Count == 9 && ConfigInfo.Instance.IsOccurCardID == 0)
+            if (outs.Count == 9 && ConfigInfo.Instance.IsOccurCardID == 0 && HTBaseFunc.NullToStr(((HTDBBaseFunc.StoredProcedureParam)outs[6]).Value).Trim() != "")
                 cardID = HTBaseFunc.NullToStr(((HTDBBaseFunc.StoredProcedureParam)outs[6]).Value).Trim();
             else if (outs.Count == 9 && ConfigInfo.Instance.IsOccurCardID == 2)
                 age = HTBaseFunc.NullToInt(((HTDBBaseFunc.StoredProcedureParam)outs[6]).Value);
