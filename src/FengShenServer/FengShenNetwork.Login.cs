@@ -538,7 +538,6 @@ namespace FengShenServer
             emperor.LoadTime = now;
             emperor.UpdateTime = now;
             emperor.UpdateComplete = true;
-            emperor.LogoutTime = now;
             return emperor;
         }
 
