@@ -394,6 +394,11 @@ namespace FengShenServer
                 _socket.Stop();
                 _socket = null;
             }
+            foreach (PlayerInfo player in new ArrayList(PlayerManager.Instance.GetPlayerList().Values))
+            {
+                if (player.Emperor != null)
+                    EmperorManager.Instance.DealSaveEmperorInfo(player.Emperor, false);
+            }
             DbAccessPool.StopAll();
             DbAccess.Instance.DisconnectDatabase();
             Singleton<StatDataAccess>.Instance.DisconnectDatabase();
