@@ -71,4 +71,5 @@ export LC_ALL=C
 for f in "$DB_DIR"/*.sql; do
     "${ROOT[@]}" "$DB" < "$f" || { echo "Loading $(basename "$f") failed" >&2; exit 1; }
 done
+"${ROOT[@]}" < "$DB_DIR/../stubs/SignIn/signin.sql" || { echo "Loading stubs/SignIn/signin.sql failed" >&2; exit 1; }
 echo "Database $DB is ready"

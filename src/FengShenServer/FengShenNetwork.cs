@@ -395,10 +395,7 @@ namespace FengShenServer
                 _socket = null;
             }
             foreach (PlayerInfo player in new ArrayList(PlayerManager.Instance.GetPlayerList().Values))
-            {
-                if (player.Emperor != null)
-                    EmperorManager.Instance.DealSaveEmperorInfo(player.Emperor, false);
-            }
+                PlayerLogout(player, "Server stopped");
             DbAccessPool.StopAll();
             DbAccess.Instance.DisconnectDatabase();
             Singleton<StatDataAccess>.Instance.DisconnectDatabase();
