@@ -66,6 +66,7 @@ namespace FengShenServer
             // case. Any new access by name must lowercase it the same way.
             _playerByLoginNameList[player.LoginName.ToLower()] = player;
             AddActivePlayer(sessionID);
+            FengShenNetwork.Instance.OnChatLogin(player);
 
             player.LastTimlySaveTime = FengShenNetwork.Instance.GetTime();
 
@@ -101,6 +102,7 @@ namespace FengShenServer
                 _playerBySidList.Remove(player.SessionID);
                 DelNoActivePlayer(player.SessionID);
                 player.SessionID = -1;
+                FengShenNetwork.Instance.OnChatLogout(userID);
 
                 //记录玩家下线
                 if ( player.Emperor != null )
