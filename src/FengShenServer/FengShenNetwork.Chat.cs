@@ -132,11 +132,13 @@ namespace FengShenServer
         }
 
         /// <summary>
-        /// The player joins the channel again under his current name (a rename or a new league
-        /// since he last spoke) and speaks in it.
+        /// The player is registered and joins the channel again under his current name (an
+        /// emperor set up after login, a rename or a new league since he last spoke) and speaks
+        /// in it.
         /// </summary>
         private void SendChatInChannel(string name, PlayerInfo player, string context)
         {
+            SvSendMsg(_chatMembersSessionID, ChatProtocolClient.ChatRequest.SendRequest.OnRegister(player.UserID));
             JoinChatChannel(name, player);
             SvSendMsg(_chatMembersSessionID, ChatProtocolClient.ChatRequest.SendRequest.OnSendChat(name, player.UserID, context));
         }

@@ -179,41 +179,69 @@ namespace FengShenServer
         /// Peace (num periods of PlayerPeaceStatusContinuanceHours, not sooner than
         /// ChangePlayerPeaceStatusInterval hours after the last peace ended) and vacation (num
         /// days) are taken from the normal status; asking for the normal status ends either at
-        /// once. The account password confirms the change.
+        /// once.
         /// </summary>
         public void OnChangePlayerStatus(byte newPlayerStatus, int num, string password, short sessionID)
         {
             PlayerInfo player = PlayerManager.Instance.GetPlayer(sessionID);
             if (player == null || player.Emperor == null)
                 return;
-            EmperorInfo emperor = player.Emperor;
-            EnumPlayerStatus status = (EnumPlayerStatus)newPlayerStatus;
-            DateTime now = GetTime();
-            ErrInfo ei = null;
-            if (password != player.Password)
-                ei = OperFail(31, "The password is wrong.");
-            else if (status == EnumPlayerStatus.Normal)
-            {
-                if (emperor.PlayerStatus != EnumPlayerStatus.Peace && emperor.PlayerStatus != EnumPlayerStatus.Vacation)
-                    ei = OperFail(32, "The status cannot be ended.");
-            }
-            else if (status != EnumPlayerStatus.Peace && status != EnumPlayerStatus.Vacation)
-                ei = OperFail(33, "The status cannot be chosen.");
-            else if (num <= 0)
-                ei = OperFail(34, "The duration is not valid.");
-            else if (emperor.PlayerStatus != EnumPlayerStatus.Normal)
-                ei = OperFail(35, "The status can only be changed from the normal status.");
-            else if (status == EnumPlayerStatus.Peace)
-            {
-                OperateInfo lastPeace = OperateManager.Instance.GetOperate(emperor.UserID, "EndPeaceStatus");
-                if (lastPeace != null && lastPeace.OperateTime.AddHours(ConfigInfo.Instance.ChangePlayerPeaceStatusInterval) > now)
-                    ei = OperFail(36, "The peace status was ended too short a time ago.");
-            }
+            ErrInfo ei = CheckPlayerStatusChange(player.Emperor, (EnumPlayerStatus)newPlayerStatus, num);
             if (ei != null)
             {
                 SvSendMsg(sessionID, FengShenProtocolServer.OperCallback.SendCallback.OnChangePlayerStatusFail(ei.ErrCode, ei.ErrMsg));
                 return;
             }
+            DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenGetPlayerPwd(sessionID, player.LoginName,
+                new DbAccessItem.OnFinishAsync(OnChangePlayerStatusPasswordFinish), new object[] { player, newPlayerStatus, num, password ?? "" }, false));
+        }
+
+        private ErrInfo CheckPlayerStatusChange(EmperorInfo emperor, EnumPlayerStatus status, int num)
+        {
+            if (status == EnumPlayerStatus.Normal)
+            {
+                if (emperor.PlayerStatus != EnumPlayerStatus.Peace && emperor.PlayerStatus != EnumPlayerStatus.Vacation)
+                    return OperFail(32, "The status cannot be ended.");
+                return null;
+            }
+            if (status != EnumPlayerStatus.Peace && status != EnumPlayerStatus.Vacation)
+                return OperFail(33, "The status cannot be chosen.");
+            if (num <= 0)
+                return OperFail(34, "The duration is not valid.");
+            if (emperor.PlayerStatus != EnumPlayerStatus.Normal)
+                return OperFail(35, "The status can only be changed from the normal status.");
+            if (status == EnumPlayerStatus.Peace)
+            {
+                OperateInfo lastPeace = OperateManager.Instance.GetOperate(emperor.UserID, "EndPeaceStatus");
+                if (lastPeace != null && lastPeace.OperateTime.AddHours(ConfigInfo.Instance.ChangePlayerPeaceStatusInterval) > GetTime())
+                    return OperFail(36, "The peace status was ended too short a time ago.");
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The account password (xsp_getPlayerPwd) confirms the change.
+        /// </summary>
+        private void OnChangePlayerStatusPasswordFinish(DbAccessItem dbAccessItem)
+        {
+            PlayerInfo player = (PlayerInfo)dbAccessItem.FinishParams[0];
+            EnumPlayerStatus status = (EnumPlayerStatus)(byte)dbAccessItem.FinishParams[1];
+            int num = (int)dbAccessItem.FinishParams[2];
+            string password = (string)dbAccessItem.FinishParams[3];
+            if (player.SessionID < 0 || player.Emperor == null)
+                return;
+            EmperorInfo emperor = player.Emperor;
+            ErrInfo ei = null;
+            if (dbAccessItem.Result.ErrCode != 0 || HTBaseFunc.NullToStr(((HTDBBaseFunc.StoredProcedureParam)dbAccessItem.SpParams[1]).Value).Trim() != password)
+                ei = OperFail(31, "The password is wrong.");
+            else
+                ei = CheckPlayerStatusChange(emperor, status, num);
+            if (ei != null)
+            {
+                SvSendMsg(player.SessionID, FengShenProtocolServer.OperCallback.SendCallback.OnChangePlayerStatusFail(ei.ErrCode, ei.ErrMsg));
+                return;
+            }
+            DateTime now = GetTime();
             if (status == EnumPlayerStatus.Normal)
             {
                 // PlayerStatusEndDone answers the player and saves the status.

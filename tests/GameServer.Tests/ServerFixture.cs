@@ -19,13 +19,17 @@ namespace GameServer.Tests
         public int Port { get; private set; }
         private readonly BasicServiceRunner _runner;
         private readonly Thread _thread;
+        private volatile bool _chatRunning = true;
 
         public ServerFixture()
         {
             Environment.CurrentDirectory = AppContext.BaseDirectory;
             Port = FreePort();
+            int chatPort = StartChatServer();
             string config = File.ReadAllText(Path.Combine("Config", "GameServer.exe.xml"))
                 .Replace("Port=\"7001\"", "Port=\"" + Port + "\"")
+                .Replace("Port=\"7010\"", "Port=\"" + chatPort + "\"")
+                .Replace("<ConfigInfo>", "<ConfigInfo><ConsumeGoodsInWorldChat>0</ConsumeGoodsInWorldChat>")
                 .Replace("Database=\"gameserver\"", "Database=\"" + (Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "\"");
             string path = Path.Combine(Path.GetTempPath(), "GameServer.Tests." + Port + ".xml");
             File.WriteAllText(path, config);
@@ -39,6 +43,20 @@ namespace GameServer.Tests
                     throw new Exception("the server did not start listening");
                 Thread.Sleep(200);
             }
+        }
+
+        /// <summary>
+        /// The chat stand-in, in this process on a free port (the README starts it before the server).
+        /// </summary>
+        private int StartChatServer()
+        {
+            int port = FreePort();
+            VirtualWorld.SocketFramework.SocketServer chat = new VirtualWorld.SocketFramework.SocketServer();
+            new ChatServer.ChatService(chat);
+            if (!chat.Start("127.0.0.1", port))
+                throw new Exception("the chat server did not start");
+            new Thread(() => { while (_chatRunning) if (chat.Poll(100) == 0) Thread.Sleep(5); chat.Stop(); }) { IsBackground = true }.Start();
+            return port;
         }
 
         private bool Listening()
@@ -75,6 +93,7 @@ namespace GameServer.Tests
         {
             _runner.StopService();
             _thread.Join(TimeSpan.FromSeconds(30));
+            _chatRunning = false;
         }
     }
 
