@@ -22,7 +22,6 @@ namespace FengShenServer
 
         // The chat link the players online were registered on; a new link registers them again.
         private short _chatMembersSessionID = -1;
-        private List<string> _gmNames = null;
 
         #region 聊天服务器链接
         private void OnChatServerMessage(byte[] message)
@@ -157,24 +156,21 @@ namespace FengShenServer
         }
 
         /// <summary>
-        /// The login names of the GMs (gmuser), read once.
+        /// The login names of the GMs (gmuser), read at each GM chat so a GM added is heard at once.
         /// </summary>
         private List<string> GetGMNames()
         {
-            if (_gmNames == null)
+            List<string> gmNames = new List<string>();
+            DataTable dt;
+            ErrInfo ei = DbAccess.Instance.LoadGMName(out dt);
+            if (ei.ErrCode != 0)
             {
-                DataTable dt;
-                ErrInfo ei = DbAccess.Instance.LoadGMName(out dt);
-                if (ei.ErrCode != 0)
-                {
-                    SvLogger.Error("LoadGMName Fail : ErrCode = {0}, ErrMsg = {1}.", ei.ErrCode, ei.ErrMsg);
-                    return new List<string>();
-                }
-                _gmNames = new List<string>();
-                foreach (DataRow row in dt.Rows)
-                    _gmNames.Add(HTBaseFunc.NullToStr(row["loginname"]).ToLower());
+                SvLogger.Error("LoadGMName Fail : ErrCode = {0}, ErrMsg = {1}.", ei.ErrCode, ei.ErrMsg);
+                return gmNames;
             }
-            return _gmNames;
+            foreach (DataRow row in dt.Rows)
+                gmNames.Add(HTBaseFunc.NullToStr(row["loginname"]).ToLower());
+            return gmNames;
         }
         #endregion
 
