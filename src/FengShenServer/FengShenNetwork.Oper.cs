@@ -178,8 +178,8 @@ namespace FengShenServer
         /// <summary>
         /// Peace (num periods of PlayerPeaceStatusContinuanceHours, not sooner than
         /// ChangePlayerPeaceStatusInterval hours after the last peace ended) and vacation (num
-        /// days) are taken from the normal status; asking for the normal status ends either at
-        /// once.
+        /// days) are taken from the normal status; asking for the normal status ends the status
+        /// at once (the new player's protection too).
         /// </summary>
         public void OnChangePlayerStatus(byte newPlayerStatus, int num, string password, short sessionID)
         {
@@ -200,8 +200,8 @@ namespace FengShenServer
         {
             if (status == EnumPlayerStatus.Normal)
             {
-                if (emperor.PlayerStatus != EnumPlayerStatus.Peace && emperor.PlayerStatus != EnumPlayerStatus.Vacation)
-                    return OperFail(32, "The status cannot be ended.");
+                if (emperor.PlayerStatus == EnumPlayerStatus.Normal)
+                    return OperFail(32, "The status is normal already.");
                 return null;
             }
             if (status != EnumPlayerStatus.Peace && status != EnumPlayerStatus.Vacation)

@@ -82,22 +82,25 @@ namespace GameServer.Tests
         }
 
         [Fact]
-        public void ChangePlayerStatusNeedsThePasswordAndGoesThroughNormal()
+        public void ChangePlayerStatusNeedsThePasswordAndStartsFromNormal()
         {
             using (TestPlayer p = TestPlayers.New(_server))
             {
                 Action<InStream> peace = s => { s.WriteByte(2); s.WriteInt(1); s.WriteString(TestPlayers.Password); };
-                Assert.Equal(31, FailCode(p.Client, -237318833, s => { s.WriteByte(2); s.WriteInt(1); s.WriteString("wrong"); }, -619810357, 1322629542));
-                Assert.Equal(33, FailCode(p.Client, -237318833, s => { s.WriteByte(0); s.WriteInt(1); s.WriteString(TestPlayers.Password); }, -619810357, 1322629542));
+                Action<InStream> normal = s => { s.WriteByte(1); s.WriteInt(0); s.WriteString(TestPlayers.Password); };
+                Assert.Equal(35, FailCode(p.Client, -237318833, peace, -619810357, 1322629542));
+                Assert.Equal(31, FailCode(p.Client, -237318833, s => { s.WriteByte(1); s.WriteInt(0); s.WriteString("wrong"); }, -619810357, 1322629542));
                 int id;
+                Assert.Equal(1, Ask(p.Client, -237318833, normal, out id, -619810357, 1322629542).ReadByte());
+                Assert.Equal(32, FailCode(p.Client, -237318833, normal, -619810357, 1322629542));
+                Assert.Equal(33, FailCode(p.Client, -237318833, s => { s.WriteByte(0); s.WriteInt(1); s.WriteString(TestPlayers.Password); }, -619810357, 1322629542));
                 OutStream os = Ask(p.Client, -237318833, peace, out id, -619810357, 1322629542);
                 Assert.Equal(-619810357, id);
                 Assert.Equal(2, os.ReadByte());
                 Assert.Equal(1, os.ReadInt());
                 Assert.True(DateTime.Parse(os.ReadString()) > DateTime.Now.AddHours(1));
                 Assert.Equal(35, FailCode(p.Client, -237318833, peace, -619810357, 1322629542));
-                os = Ask(p.Client, -237318833, s => { s.WriteByte(1); s.WriteInt(0); s.WriteString(TestPlayers.Password); }, out id, -619810357, 1322629542);
-                Assert.Equal(1, os.ReadByte());
+                Assert.Equal(1, Ask(p.Client, -237318833, normal, out id, -619810357, 1322629542).ReadByte());
                 Assert.Equal(36, FailCode(p.Client, -237318833, peace, -619810357, 1322629542));
             }
         }
