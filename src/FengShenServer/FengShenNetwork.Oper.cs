@@ -63,6 +63,19 @@ namespace FengShenServer
             return OperFail(21, StringConfig.Instance.GetString("252"));
         }
 
+        /// <summary>
+        /// The city row and its resources, which RegularityCalc brought up to now together.
+        /// </summary>
+        private void SaveOperCity(PlayerInfo player, PlayerCityInfo city, string oper)
+        {
+            DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenSaveCityInfoItem(city,
+                new DbAccessItem.OnFinishAsync(OnSaveOperFinish), new object[] { oper, player.UserID }, true));
+            if (city.BaseInfo.ResourceList != null)
+                foreach (CityResourceInfo resource in city.BaseInfo.ResourceList.Values)
+                    DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenSaveCityResourceInfoItem(player.Emperor, city, resource,
+                        new DbAccessItem.OnFinishAsync(OnSaveOperFinish), new object[] { oper, player.UserID }, true));
+        }
+
         private void OnSaveOperFinish(DbAccessItem dbAccessItem)
         {
             if (dbAccessItem.Result.ErrCode != 0)
@@ -311,12 +324,8 @@ namespace FengShenServer
             // What was produced until now counts at the old rates.
             player.Emperor.RegularityCalc(city, GetTime());
             for (int i = 0; i < rates.Length; i++)
-            {
-                CityResourceInfo resource = city.BaseInfo.GetResource(resources[i]);
-                resource.WorkOpenRate = rates[i];
-                DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenSaveCityResourceInfoItem(player.Emperor, city, resource,
-                    new DbAccessItem.OnFinishAsync(OnSaveOperFinish), new object[] { "OpenRate", player.UserID }, true));
-            }
+                city.BaseInfo.GetResource(resources[i]).WorkOpenRate = rates[i];
+            SaveOperCity(player, city, "OpenRate");
             OperateManager.Instance.AddOperate(player.UserID, "ModifyOpenRate", "ModifyOpenRate", string.Join(",", rates));
             SvSendMsg(sessionID, FengShenProtocolServer.OperCallback.SendCallback.OnModifyOpenRateOK(cityID, foodOpenRate, woodOpenRate, stoneOpenRate, ironOpenRate));
         }
@@ -335,8 +344,7 @@ namespace FengShenServer
             }
             player.Emperor.RegularityCalc(city, GetTime());
             city.BaseInfo.TaxRate = taxRate;
-            DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenSaveCityInfoItem(city,
-                new DbAccessItem.OnFinishAsync(OnSaveOperFinish), new object[] { "TaxRate", player.UserID }, true));
+            SaveOperCity(player, city, "TaxRate");
             OperateManager.Instance.AddOperate(player.UserID, "ModifyTaxRate", "ModifyTaxRate", taxRate.ToString());
             SvSendMsg(sessionID, FengShenProtocolServer.OperCallback.SendCallback.OnModifyTaxRateOK(cityID, taxRate));
         }
@@ -387,8 +395,7 @@ namespace FengShenServer
             city.BaseInfo.Gold -= gold;
             city.BaseInfo.Morale = Math.Min(100d, city.BaseInfo.Morale + AppeaseMoraleStep * appeaseOper);
             city.BaseInfo.Complain = Math.Max(0d, city.BaseInfo.Complain - AppeaseMoraleStep * appeaseOper);
-            DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenSaveCityInfoItem(city,
-                new DbAccessItem.OnFinishAsync(OnSaveOperFinish), new object[] { "AppeasePeople", player.UserID }, true));
+            SaveOperCity(player, city, "AppeasePeople");
             OperateManager.Instance.AddOperate(player.UserID, operateID, "AppeasePeople", appeaseOper.ToString());
             SvSendMsg(sessionID, FengShenProtocolServer.OperCallback.SendCallback.OnAppeasePeopleOK(cityID, appeaseOper));
         }
@@ -435,12 +442,9 @@ namespace FengShenServer
             {
                 resource.Num = Math.Min(resource.Num + city.GetResourceBaseOutput(named), Math.Max(resource.Num, city.GetResourceUpperLimit(named)));
                 currNum = (int)resource.Num;
-                DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenSaveCityResourceInfoItem(player.Emperor, city, resource,
-                    new DbAccessItem.OnFinishAsync(OnSaveOperFinish), new object[] { "LevyResource", player.UserID }, true));
             }
             city.BaseInfo.Morale -= AppeaseMoraleStep;
-            DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenSaveCityInfoItem(city,
-                new DbAccessItem.OnFinishAsync(OnSaveOperFinish), new object[] { "LevyResource", player.UserID }, true));
+            SaveOperCity(player, city, "LevyResource");
             OperateManager.Instance.AddOperate(player.UserID, operateID, "LevyResource", resourceID.ToString());
             SvSendMsg(sessionID, FengShenProtocolServer.OperCallback.SendCallback.OnLevyResourceOK(cityID, resourceID, (int)city.BaseInfo.Morale, currNum));
         }
