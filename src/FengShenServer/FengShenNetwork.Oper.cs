@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using ServerUtility;
 using FengShenServer.Game;
 
@@ -350,8 +349,8 @@ namespace FengShenServer
         }
 
         /// <summary>
-        /// The last time of an operation on a city that may be repeated only after an interval,
-        /// or null.
+        /// An operation on a city that may be repeated only after an interval (minutes since the
+        /// last one, an OperateManager record): the wait left, or null when it may be done.
         /// </summary>
         private static ErrInfo CheckCityInterval(int userID, string operateID, int intervalMinutes, DateTime now)
         {
