@@ -7,19 +7,6 @@
 INSERT INTO goodsinfo (GoodsID, GoodsName, GoodsClass, Price, GiftCertificateBuy, BackPrice, UseType, CanPresent) VALUES
     (9001, 'WorldChatHorn', 8, 10, 1, 1, 0, 1);
 
--- Exchange cards (the card database: DbAccessPool.CardDbAccess, Proc_card). A card gives one goods
--- chest (BoxID, a goodsinfo id, 0 = none) and gift certificates; it is used once.
-DROP TABLE IF EXISTS newcard;
-CREATE TABLE newcard (
-    CardID VARCHAR(32) NOT NULL,
-    BoxID INT NOT NULL DEFAULT 0,
-    CouponsNum INT NOT NULL DEFAULT 0,
-    AccountName VARCHAR(50) NOT NULL DEFAULT '',
-    IpAddress VARCHAR(50) NOT NULL DEFAULT '',
-    ActivTime DATETIME NOT NULL DEFAULT '1900-01-01 00:00:00',
-    PRIMARY KEY (CardID)
-) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
-
 -- The cards exchanged in this game (xsp_SaveExchangeNewCard).
 DROP TABLE IF EXISTS exchangenewcard;
 CREATE TABLE exchangenewcard (
@@ -95,29 +82,6 @@ DROP PROCEDURE IF EXISTS xsp_SaveFeudName $$
 CREATE PROCEDURE xsp_SaveFeudName(p_cityID INT, p_enslavedCityID INT, p_newFeudName VARCHAR(50))
 BEGIN
     UPDATE cityenslaveinfo SET FeudName = p_newFeudName WHERE CityID = p_enslavedCityID AND LairdCityID = p_cityID;
-END $$
-
--- DbAccessItemGen.2.GenSaveWebExchangeNewCardItem (card database): p_RetValue 0 = the card is now
--- used by this account, 1 = no such card, 2 = already used; p_RetBox / p_RetCouponsID = the goods
--- chest and the gift certificates it gives.
-DROP PROCEDURE IF EXISTS Proc_card $$
-CREATE PROCEDURE Proc_card(p_AccountName VARCHAR(50), p_CardID VARCHAR(32), p_IpAddress VARCHAR(50),
-    p_ActivTime DATETIME, OUT p_RetValue INT, OUT p_RetBox INT, OUT p_RetCouponsID INT)
-BEGIN
-    DECLARE v_account VARCHAR(50) DEFAULT NULL;
-    SET p_RetBox = 0;
-    SET p_RetCouponsID = 0;
-    SELECT AccountName, BoxID, CouponsNum INTO v_account, p_RetBox, p_RetCouponsID
-    FROM newcard WHERE CardID = p_CardID FOR UPDATE;
-    IF v_account IS NULL THEN
-        SET p_RetValue = 1;
-    ELSEIF v_account <> '' THEN
-        SET p_RetValue = 2;
-    ELSE
-        UPDATE newcard SET AccountName = p_AccountName, IpAddress = IFNULL(p_IpAddress, ''), ActivTime = p_ActivTime
-        WHERE CardID = p_CardID;
-        SET p_RetValue = 0;
-    END IF;
 END $$
 
 -- DbAccessItemGen.2.GenSaveExchangeNewCardItem: records the exchange and gives the player the goods

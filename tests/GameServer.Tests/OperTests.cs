@@ -189,7 +189,7 @@ namespace GameServer.Tests
             using (TestPlayer p = TestPlayers.New(_server))
             {
                 string card = TestPlayers.UniqueName("card");
-                Sql("INSERT INTO newcard (CardID, BoxID, CouponsNum) VALUES (@p0, 9001, 7)", card);
+                Sql("INSERT INTO gameserver_signin.card (CardID, Box, CouponsID) VALUES (@p0, 9001, 7)", card);
                 int id;
                 OutStream os = Ask(p.Client, -444168418, s => s.WriteString(card), out id, -406681381, 850615800);
                 Assert.Equal(-406681381, id);
