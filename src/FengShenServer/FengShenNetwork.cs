@@ -394,6 +394,8 @@ namespace FengShenServer
                 _socket.Stop();
                 _socket = null;
             }
+            foreach (PlayerInfo player in new ArrayList(PlayerManager.Instance.GetPlayerList().Values))
+                PlayerLogout(player, "Server stopped");
             DbAccessPool.StopAll();
             DbAccess.Instance.DisconnectDatabase();
             Singleton<StatDataAccess>.Instance.DisconnectDatabase();
