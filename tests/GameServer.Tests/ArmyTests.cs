@@ -54,7 +54,6 @@ namespace GameServer.Tests
         public ArmyTests(ServerFixture server)
         {
             _server = server;
-            System.IO.StreamWriter dbg = new System.IO.StreamWriter("/tmp/army_test.log", true); dbg.AutoFlush = true; Console.SetOut(dbg); //DEBUG
             _moveAdjust = ConfigInfo.Instance.ArmyMoveAdjustValue;
             ConfigInfo.Instance.ArmyMoveAdjustValue = 1;
         }
