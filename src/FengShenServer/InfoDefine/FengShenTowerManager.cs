@@ -1111,11 +1111,11 @@ namespace FengShenServer.InfoDefine
         }
 
         /// <summary>
-        /// Records a fight the hero received. The ownership check uses the level index.
+        /// Records a fight the hero received. The ownership check uses the credit index.
         /// </summary>
         public bool AddHadBeFightInfo(int p_UserID, string p_GeneralName, PVPFightInfo p_FightInfo)
         {
-            LinkedListNode<GeneralInTowerInfo> node = (LinkedListNode<GeneralInTowerInfo>)_generalLevelDic[p_GeneralName];
+            LinkedListNode<GeneralInTowerInfo> node = (LinkedListNode<GeneralInTowerInfo>)_generalBounsDic[p_GeneralName];
             if(node.Value.UserID != p_UserID)
                 return false;
             Hashtable hashTable;
