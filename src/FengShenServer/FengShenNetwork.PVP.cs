@@ -209,8 +209,8 @@ namespace FengShenServer
         }
 
         /// <summary>
-        /// Buys num of a tower shop goods with PVP credit: goods go to the bag, equipment comes one
-        /// piece at a time; the credit and the bag are saved together.
+        /// Buys num of a tower shop goods with PVP credit into the bag (equipment one piece at a
+        /// time, under a new EquipUniqueID); the credit and the bag are saved together.
         /// </summary>
         public void OnRequestPVPBuyGoods(int goodsID, int num, short sessionID)
         {
@@ -222,8 +222,8 @@ namespace FengShenServer
             {
                 if (shopGoods == null || goods == null)
                     err = new ErrInfo(PVPErrGoodsNotSold, "The tower shop does not sell the goods.");
-                else if (num <= 0)
-                    err = new ErrInfo(PVPErrBadArgument, "The number must be more than 0.");
+                else if (num <= 0 || (goods.GoodsClass == EnumGoodsClass.Equip && num != 1))
+                    err = new ErrInfo(PVPErrBadArgument, "The number must be more than 0, and 1 for equipment.");
                 else if (player.Emperor.PVPCredit < (long)shopGoods.Credit * num)
                     err = new ErrInfo(PVPErrNotEnoughCredit, "Not enough PVP credit.");
             }
@@ -235,12 +235,14 @@ namespace FengShenServer
             if (player == null)
                 return;
             EmperorInfo emperor = player.Emperor;
-            DateTime now = GetTime();
+            emperor.PVPCredit -= (long)shopGoods.Credit * num;
+            shopGoods.Buynum += num;
+            DbAccessItem.OnFinishAsync onFinish = new DbAccessItem.OnFinishAsync(OnPVPBusinessDealFinish);
+            int equipUniqueID = 0;
             if (goods.GoodsClass != EnumGoodsClass.Equip)
             {
-                emperor.PVPCredit -= (long)shopGoods.Credit * num;
                 DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenPVPBusinessDeal(player.UserID, 0, emperor.PVPCredit,
-                    goodsID, num, 0, 0, 0, 0, 0, 0, 0, 0, new DbAccessItem.OnFinishAsync(OnPVPBusinessDealFinish), new object[] { player.UserID, goodsID, num }, true));
+                    goodsID, num, 0, 0, 0, 0, 0, 0, 0, 0, onFinish, new object[] { player.UserID, goodsID, num }, true));
                 PlayerBagGoodsInfo bagGoods = new PlayerBagGoodsInfo();
                 bagGoods.GoodsID = goodsID;
                 bagGoods.Goods = goods;
@@ -249,24 +251,20 @@ namespace FengShenServer
             }
             else
             {
-                for (int i = 0; i < num; i++)
-                {
-                    emperor.PVPCredit -= shopGoods.Credit;
-                    PlayerBagEquipInfo bagEquip = new PlayerBagEquipInfo();
-                    bagEquip.GoodsID = goodsID;
-                    bagEquip.Goods = goods;
-                    bagEquip.EquipUniqueID = (player.UserID.ToString() + "-" + goodsID.ToString() + "-" + i.ToString() + "-" + now.ToString("yyyyMMddHHmmssfff")).GetHashCode();
-                    bagEquip.CurrMaxEndure = HTBaseFunc.StringToInt32("0" + goods.Data4);
-                    bagEquip.Endure = bagEquip.CurrMaxEndure;
-                    DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenPVPBusinessDeal(player.UserID, 1, emperor.PVPCredit,
-                        goodsID, 1, bagEquip.EquipUniqueID, bagEquip.ForgeLevel, bagEquip.Endure, bagEquip.CurrMaxEndure,
-                        bagEquip.HoleGem1, bagEquip.HoleGem2, bagEquip.HoleGem3, bagEquip.isTie ? 1 : 0,
-                        new DbAccessItem.OnFinishAsync(OnPVPBusinessDealFinish), new object[] { player.UserID, goodsID, 1 }, true));
-                    player.AddBagEquip(bagEquip);
-                }
+                PlayerBagEquipInfo bagEquip = new PlayerBagEquipInfo();
+                bagEquip.GoodsID = goodsID;
+                bagEquip.Goods = goods;
+                bagEquip.EquipUniqueID = (player.UserID.ToString() + "-" + goodsID.ToString() + "-" + GetTime().ToString("yyyyMMddHHmmssfff")).GetHashCode();
+                bagEquip.CurrMaxEndure = HTBaseFunc.StringToInt32("0" + goods.Data4);
+                bagEquip.Endure = bagEquip.CurrMaxEndure;
+                equipUniqueID = bagEquip.EquipUniqueID;
+                DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenPVPBusinessDeal(player.UserID, 1, emperor.PVPCredit,
+                    goodsID, 1, bagEquip.EquipUniqueID, bagEquip.ForgeLevel, bagEquip.Endure, bagEquip.CurrMaxEndure,
+                    bagEquip.HoleGem1, bagEquip.HoleGem2, bagEquip.HoleGem3, bagEquip.isTie ? 1 : 0,
+                    onFinish, new object[] { player.UserID, goodsID, 1 }, true));
+                player.AddBagEquip(bagEquip);
             }
-            shopGoods.Buynum += num;
-            SvSendMsg(sessionID, PVPRequestBack.SendCallback.OnRequestPVPBuyGoodsOK(goodsID, num, emperor.PVPCredit));
+            SvSendMsg(sessionID, PVPRequestBack.SendCallback.OnRequestPVPBuyGoodsOK(goodsID, num, equipUniqueID, emperor.PVPCredit));
         }
 
         private void OnPVPBusinessDealFinish(DbAccessItem dbAccessItem)

@@ -207,14 +207,16 @@ namespace FengShenProtocolServer.PVPRequestBack
         }
 
         /// <summary>
-        /// Goods bought in the tower shop, and the credit left.
+        /// Goods bought in the tower shop: the new equipment's EquipUniqueID (0 for other goods) and
+        /// the credit left.
         /// </summary>
-        public static byte[] OnRequestPVPBuyGoodsOK(int GoodsID, int Num, long PVPCredit)
+        public static byte[] OnRequestPVPBuyGoodsOK(int GoodsID, int Num, int EquipUniqueID, long PVPCredit)
         {
             InStream s = new InStream();
             s.WriteInt(CallbackID_OnRequestPVPBuyGoodsOK);
             s.WriteInt(GoodsID);
             s.WriteInt(Num);
+            s.WriteInt(EquipUniqueID);
             s.WriteLong(PVPCredit);
             return s.GetByteStream();
         }
