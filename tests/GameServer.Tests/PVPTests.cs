@@ -266,6 +266,7 @@ namespace GameServer.Tests
                 PtPVPFightResultInfo record;
                 PtPVPFightResultInfo.Read(os, out record);
                 Assert.Equal(b.EmperorName, record.AttEmperorName);
+                Assert.Equal(result.FightProcess, record.FightProcess);
                 Assert.Equal(121, Fail(a, FightRecord, CB.CallbackID_OnRequestFightRecordOK, CB.CallbackID_OnRequestFightRecordFail, Gen(a), fight.RecordID + 1));
                 Assert.Equal(101, Fail(a, HadFightRecordList, CB.CallbackID_OnRequestHadFightRecordListOK, CB.CallbackID_OnRequestHadFightRecordListFail, Gen(b)));
 

@@ -1063,8 +1063,6 @@ namespace FengShenServer.InfoDefine
             else
                 FengShenTowerManager.Instance.ReflashGeneralBounsOrder(p_LeftGeneral.BaseInfo.Name, false);
 
-            // The client result is built before FightProcess is cleared below, because it needs
-            // the full report text.
             PtPVPFightResultInfo t_ResultInfo = FengShenTowerManager.Instance.ConvertPVPFightResultInfo(t_FightInfo);
             //发消息给对战双方告知结果，如果在线且在竞技场界面中
             short t_SessionID = 0;
@@ -1091,10 +1089,6 @@ namespace FengShenServer.InfoDefine
                     FengShenNetwork.Instance.SvSendMsg(t_SessionID, PVPRequestBack.SendCallback.OnRequsetFightWithOK(p_RightGeneral.BaseInfo.CityID,
                         p_RightGeneral.BaseInfo.Name, p_LeftGeneral.BaseInfo.Name, false, t_ResultInfo, GetHadPoint(p_RightGeneral.BaseInfo.UserID)));
             }
-
-            //将战报内容清空，否则占用内容。
-            t_FightInfo.FightProcess = null;
-            t_FightInfo.FightProcess = "";
 
             //扣除耐久度逻辑
             GeneralInfo t_Info2 = GeneralManager.Instance.GetGeneral(p_LeftGeneral.BaseInfo.Name);
