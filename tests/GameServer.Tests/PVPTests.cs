@@ -317,6 +317,16 @@ namespace GameServer.Tests
             }
         }
 
+        /// <summary>
+        /// Money for the player, the way the server pays a reward: in memory and through
+        /// xsp_ModifyMoney (a new player has none).
+        /// </summary>
+        private static void GiveMoney(TestPlayer p, int money)
+        {
+            PlayerManager.Instance.GetPlayer(p.UserID).Money += money;
+            DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenModifyMoneyItem(p.UserID, money, DbAccess.MoneyLogOp.SysType, null, null, true));
+        }
+
         [Fact]
         public void MoneyBuysFightsAndTowerEffects()
         {
@@ -328,6 +338,20 @@ namespace GameServer.Tests
                 Assert.Equal(114, Fail(b, ResetFightTimes, CB.CallbackID_OnRequestResetFightTimesOK, CB.CallbackID_OnRequestResetFightTimesFail));
                 Fight(b, a);
                 Assert.Equal(107, Fail(b, ResetFightTimes, CB.CallbackID_OnRequestResetFightTimesOK, CB.CallbackID_OnRequestResetFightTimesFail));
+                Assert.Equal(107, Fail(b, GeneralPVPEffect, CB.CallbackID_OnRequestGeneralPVPEffectOK, CB.CallbackID_OnRequestGeneralPVPEffectFail, Gen(b)));
+                GiveMoney(b, 100);
+
+                OutStream os = Ok(b, ResetFightTimes, CB.CallbackID_OnRequestResetFightTimesOK, CB.CallbackID_OnRequestResetFightTimesFail);
+                Assert.Equal(10, os.ReadInt());
+                Assert.Equal(50, os.ReadInt());
+                Assert.Equal(114, Fail(b, ResetFightTimes, CB.CallbackID_OnRequestResetFightTimesOK, CB.CallbackID_OnRequestResetFightTimesFail));
+
+                os = Ok(b, GeneralPVPEffect, CB.CallbackID_OnRequestGeneralPVPEffectOK, CB.CallbackID_OnRequestGeneralPVPEffectFail, Gen(b));
+                os.ReadString();
+                Assert.Equal(10, os.ReadInt());
+                Assert.InRange(os.ReadInt(), 86000, 86400);
+                Assert.Equal(0, os.ReadInt());
+                Assert.True(((PtPVPGeneralInfo)Assert.Single(Enter(b))).EffectLeaveTimes > 86000);
                 Assert.Equal(107, Fail(b, GeneralPVPEffect, CB.CallbackID_OnRequestGeneralPVPEffectOK, CB.CallbackID_OnRequestGeneralPVPEffectFail, Gen(b)));
                 Assert.Equal(101, Fail(b, GeneralPVPEffect, CB.CallbackID_OnRequestGeneralPVPEffectOK, CB.CallbackID_OnRequestGeneralPVPEffectFail, Gen(a)));
             }
