@@ -15,6 +15,8 @@ namespace FengShenServer
     public partial class FengShenNetwork : FengShenProtocolServer.PVPRequest.IReceiveRequest
     {
         #region PVP error codes
+        // Codes of the handlers' own checks in the Fail replies (OnRequsetFightWithFail also carries
+        // CheckCanFight's codes 1-6).
         private const int PVPErrNoEmperor = 100;
         private const int PVPErrNotOwnGeneral = 101;
         private const int PVPErrNotInTower = 102;
@@ -85,10 +87,12 @@ namespace FengShenServer
             return general;
         }
 
+        /// <summary>
+        /// A general the checks found in the tower, as the client sees it.
+        /// </summary>
         private PtPVPGeneralInfo ConvertPVPGeneral(string generalName)
         {
-            PVPGeneralInfo pvpGeneral = FengShenTowerManager.Instance.GetPVPGeneralInfo(generalName);
-            return pvpGeneral == null ? new PtPVPGeneralInfo() : FengShenTowerManager.Instance.ConvertGeneral(pvpGeneral);
+            return FengShenTowerManager.Instance.ConvertGeneral(FengShenTowerManager.Instance.GetPVPGeneralInfo(generalName));
         }
 
         /// <summary>
@@ -108,9 +112,10 @@ namespace FengShenServer
 
         private static PtPVPGeneralOrderList ConvertPVPOrderPage(ArrayList generals, int page, int pageNum, out int totalPage)
         {
-            totalPage = (generals.Count + pageNum - 1) / pageNum;
-            int count = Math.Max(0, Math.Min(pageNum, generals.Count - page * pageNum));
-            return FengShenTowerManager.Instance.ConvertGeneralOrderList(count > 0 ? generals.GetRange(page * pageNum, count) : new ArrayList());
+            totalPage = (int)(((long)generals.Count + pageNum - 1) / pageNum);
+            long start = (long)page * pageNum;
+            int count = start < generals.Count ? Math.Min(pageNum, generals.Count - (int)start) : 0;
+            return FengShenTowerManager.Instance.ConvertGeneralOrderList(count > 0 ? generals.GetRange((int)start, count) : new ArrayList());
         }
         #endregion
 
@@ -644,8 +649,9 @@ namespace FengShenServer
             if (player == null)
                 return;
             player.Money -= PVPEffectMoney;
+            TimeSpan left = FengShenTowerManager.Instance.GetTowerGeneralInfo(GeneralName, 1).EffectEndTime - DateTime.Now;
             SvSendMsg(sessionID, PVPRequestBack.SendCallback.OnRequestGeneralPVPEffectOK(GeneralName,
-                FengShenTowerManager.Instance.GetPVPEffectRate(GeneralName), ConvertPVPGeneral(GeneralName).EffectLeaveTimes, player.Money));
+                FengShenTowerManager.Instance.GetPVPEffectRate(GeneralName), (int)left.TotalSeconds, player.Money));
         }
 
         public void OnRequestGeneralRankInfoByEmperorName(string EmperorName, short sessionID)
