@@ -302,6 +302,7 @@ namespace GameServer.Tests
                 os = Ok(b, SealedBookLearn, CB.CallbackID_OnRequestSealedBookLearnOK, CB.CallbackID_OnRequestSealedBookLearnFail, SealedBook, Gen(b));
                 Assert.Equal(SealedBook, (int)ReadGeneral(os, SealedBook, Gen(b)).SealedBookList[0]);
                 Assert.Equal(108, Fail(b, SealedBookLearn, CB.CallbackID_OnRequestSealedBookLearnOK, CB.CallbackID_OnRequestSealedBookLearnFail, SealedBook, Gen(b)));
+                Assert.Equal(SealedBook, (int)((PtPVPGeneralInfo)Assert.Single(Enter(b))).SealedBookList[0]);
 
                 os = Ok(b, BuyGoods, CB.CallbackID_OnRequestPVPBuyGoodsOK, CB.CallbackID_OnRequestPVPBuyGoodsFail, TowerSword, 1);
                 os.ReadInt(); os.ReadInt();
@@ -309,6 +310,8 @@ namespace GameServer.Tests
                 os = Ok(b, GeneralEquip, CB.CallbackID_OnRequestPVPGeneralEquipOK, CB.CallbackID_OnRequestPVPGeneralEquipFail, Gen(b), sword, 0);
                 Assert.Contains(ReadGeneral(os, Gen(b), sword, 0).EquipList.ToArray(), e => ((PtGeneralEquipInfo)e).EquipUniqueID == sword);
                 Assert.Equal(108, Fail(b, GeneralEquip, CB.CallbackID_OnRequestPVPGeneralEquipOK, CB.CallbackID_OnRequestPVPGeneralEquipFail, Gen(b), sword, 1));
+                os = Ok(a, ChallengeInfo, CB.CallbackID_OnRequestChallengeInfoOK, CB.CallbackID_OnRequestChallengeInfoFail, Gen(b));
+                Assert.Contains(ReadGeneral(os, Gen(b)).EquipList.ToArray(), e => ((PtGeneralEquipInfo)e).EquipUniqueID == sword);
 
                 os = Ok(b, GeneralUnEquip, CB.CallbackID_OnRequestPVPGeneralUnEquipOK, CB.CallbackID_OnRequestPVPGeneralUnEquipFail, Gen(b), sword, 0);
                 Assert.Empty(ReadGeneral(os, Gen(b), sword, 0).EquipList);
