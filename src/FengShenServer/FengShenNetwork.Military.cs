@@ -605,8 +605,8 @@ namespace FengShenServer
             foreach (CityResourceInfo resource in city.BaseInfo.ResourceList.Values)
                 items.Add(DbAccessItemGen.Instance.GenSaveCityResourceInfoItem(emperor, city, resource, new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "SaveCityResource", city.CityID }, true));
             items.Add(DbAccessItemGen.Instance.GenSaveGiveupFieldItem(oldCity, cityField, new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "SaveGiveupField", oldCity.CityID }, true));
-            items.Add(DbAccessItemGen.Instance.GenRemoveArmyInfoItem(army, EnumGeneralStatus.Idle, null, new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "RemoveArmyInfo", army.ArmyID }, true));
             items.Add(DbAccessItemGen.Instance.GenSaveBuildCityGeneralItem(oldCity, city, army.GeneralLeadList, null, new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "SaveBuildCityGeneral", city.CityID }, true));
+            items.Add(DbAccessItemGen.Instance.GenRemoveArmyInfoItem(army, EnumGeneralStatus.Idle, null, new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "RemoveArmyInfo", army.ArmyID }, true));
             DbAccessPool.MainDbAccess.Push(items);
 
             if (army.TaskTimerID >= 0)
