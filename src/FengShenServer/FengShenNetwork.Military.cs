@@ -397,6 +397,8 @@ namespace FengShenServer
             Hashtable classes = new Hashtable();
             foreach (PtCityDefenceTacticsInfo pt in defenceTacticsList)
             {
+                if (pt.DefenceClass != DefenceTacticsClass.Field && pt.DefenceClass != DefenceTacticsClass.Rampart)
+                    return new ErrInfo(3, "Unknown defence class.");
                 if (classes.Contains(pt.DefenceClass))
                     return new ErrInfo(3, "A defence class is given twice.");
                 classes[pt.DefenceClass] = true;
