@@ -807,8 +807,8 @@ namespace FengShenServer
                     ei = new ErrInfo(3, "The field is not held by this city.");
                 else if (ArmyManager.Instance.IsExistFight(pos))
                     ei = new ErrInfo(4, "There is a fight on the field.");
-                else if (ArmyManager.Instance.GetArmyListBelongToField(pos).Count > 0)
-                    ei = new ErrInfo(5, "An army stays on the field.");
+                else if (ArmyManager.Instance.GetArmyListGotoField(pos).Count > 0)
+                    ei = new ErrInfo(5, "An army stays on the field or is on its way there.");
             }
             if (ei.ErrCode != 0)
             {

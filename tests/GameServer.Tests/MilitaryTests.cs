@@ -228,6 +228,48 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void AnArmyOnAHeldFieldBuildsACityThatCanBeGivenUp()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                MapPosInfo pos = new MapPosInfo();
+                OnServer(delegate
+                {
+                    // The city holds a free flat field where an army led by its emperor's general stays.
+                    PlayerCityInfo city = EmperorManager.Instance.GetEmperor(p.UserID).GetCity(p.CityID);
+                    MapFieldInfo field = MapManager.Instance.GetEmptyFlatFieldRandom("");
+                    pos = field.MapPos;
+                    city.AddField(new CityFieldInfo { MapField = field, TakeTime = DateTime.Now });
+                    field.OwnerID = p.UserID;
+                    field.CityID = p.CityID;
+                    GeneralInfo general = city.GetEmperorGeneral();
+                    general.State = EnumGeneralStatus.ResidenceGuard;
+                    System.Collections.Hashtable leads = new System.Collections.Hashtable();
+                    leads[general.Name] = new ArmyGeneralLeadInfo { General = general };
+                    ArmyManager.Instance.AddArmy(new ArmyInfo { ArmyID = TestPlayers.UniqueName("a"), City = city, MapPos = city.Position, TargetPos = pos,
+                        Task = EnumArmyTask.Occupy, Status = EnumArmyStatus.Residence, GeneralLeadList = leads });
+                    foreach (ResourceInfo resource in ResourceInfoManager.Instance.GetNeedProduceResourceList())
+                        city.BaseInfo.GetResource(resource.NamedID).Num = ConfigInfo.Instance.BuildCityNeedResourceNum;
+                });
+                Assert.Equal(8, Fail(p.Client, Request(BuildCity, pos.X, pos.Y), BuildOK, BuildFail));
+                OnServer(delegate { EmperorManager.Instance.GetEmperor(p.UserID).OfficialPos = OfficialPosInfoManager.Instance.GetItem(2); });
+
+                OutStream built = TestPlayers.Expect(p.Client, Request(BuildCity, pos.X, pos.Y), BuildOK, BuildFail);
+                Assert.Equal(p.CityID, built.ReadInt());
+                built.ReadString();
+                PtCityInfo city;
+                PtCityInfo.Read(built, out city);
+                Assert.Equal(new object[] { pos.X, pos.Y, false, 1 }, new object[] { city.PosX, city.PosY, city.IsMainCity, city.CityGeneralList.Count });
+                Assert.Equal(4, Fail(p.Client, Request(BuildCity, pos.X, pos.Y), BuildOK, BuildFail));
+                TestPlayers.Expect(p.Client, Request(TestPlayers.EnterCityRequest, city.CityID), TestPlayers.EnterCityOK, TestPlayers.EnterCityFail);
+
+                Assert.Equal(city.CityID, TestPlayers.Expect(p.Client, Request(GiveupCity, city.CityID), GiveupCityOK, GiveupCityFail).ReadInt());
+                Assert.Equal(2, Fail(p.Client, Request(GiveupCity, city.CityID), GiveupCityOK, GiveupCityFail));
+                Fail(p.Client, Request(TestPlayers.EnterCityRequest, city.CityID), TestPlayers.EnterCityOK, TestPlayers.EnterCityFail);
+            }
+        }
+
+        [Fact]
         public void ALairdLeviesOnceADayAndReleasesHisVassal()
         {
             using (TestPlayer laird = TestPlayers.New(_server))
