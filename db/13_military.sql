@@ -80,7 +80,8 @@ BEGIN
 END $$
 
 -- ---------------------------------------------------------------------------------------------
--- Defence (DbAccessItemGen.5.GenSaveDefenceTacticsItem, DbAccessItemGen.4.GenSaveGeneralAllotSoldierItem)
+-- Defence (DbAccessItemGen.5.GenSaveDefenceTacticsItem; the allotted soldiers are saved by
+-- xsp_SaveGeneralAllotSoldier of db/12_general.sql)
 -- ---------------------------------------------------------------------------------------------
 
 -- One tactic per defence class of a city.
@@ -95,26 +96,6 @@ BEGIN
     VALUES (p_cityID, p_DefenceClass, p_TacticsType, p_GoWarOrder, p_GoWarWithSoldier,
         IFNULL(p_General1, ''), p_MagicUse1, IFNULL(p_General2, ''), p_MagicUse2, IFNULL(p_General3, ''), p_MagicUse3,
         IFNULL(p_General4, ''), p_MagicUse4, IFNULL(p_General5, ''), p_MagicUse5);
-END $$
-
--- The general's new lead (soldier id 0 = none); the garrison counts of the soldier type he led before
--- (p_lastLeadSoldierID, 0 = none) and of the one he leads now, after the change.
-DROP PROCEDURE IF EXISTS xsp_SaveGeneralAllotSoldier $$
-CREATE PROCEDURE xsp_SaveGeneralAllotSoldier(p_cityID INT, p_generalName VARCHAR(50), p_leadSoldierID INT,
-    p_leadSoldierNum INT, p_autoSupplySoldier INT, p_lastLeadSoldierID INT, p_lastLeadSoldierCurrNum INT,
-    p_newLeadSoldierCurrNum INT)
-BEGIN
-    UPDATE citygeneralinfo
-    SET LeadSoldierID = p_leadSoldierID, LeadSoldierNum = p_leadSoldierNum, AutoSupplySoldier = p_autoSupplySoldier
-    WHERE Name = p_generalName AND CityID = p_cityID;
-    IF p_lastLeadSoldierID > 0 THEN
-        INSERT INTO citysoldierinfo (CityID, SoldierID, Num) VALUES (p_cityID, p_lastLeadSoldierID, p_lastLeadSoldierCurrNum)
-        ON DUPLICATE KEY UPDATE Num = VALUES(Num);
-    END IF;
-    IF p_leadSoldierID > 0 THEN
-        INSERT INTO citysoldierinfo (CityID, SoldierID, Num) VALUES (p_cityID, p_leadSoldierID, p_newLeadSoldierCurrNum)
-        ON DUPLICATE KEY UPDATE Num = VALUES(Num);
-    END IF;
 END $$
 
 -- ---------------------------------------------------------------------------------------------
