@@ -21,7 +21,7 @@ namespace GameServer.Tests
         private const int ResumeSpy = 1814414685, SpyOK = 1803855395, SpyFail = 1824674942;
         private const int AllowResidence = -931104782, AllowOK = -141113473, AllowFail = -654461808;
         private const int BuildCity = 1704981082, BuildOK = -1185919423, BuildFail = 970515339;
-        private const int GiveupCity = 578879188, GiveupCityOK = 259955110, GiveupCityFail = -247697821;
+        private const int GiveupCity = 578879188, GiveupCityOK = 259955110, GiveupCityFail = -247697821, EnslaveCityMiss = 1409204953;
         private const int GiveupField = -369071132, GiveupFieldOK = -1523470901, GiveupFieldFail = 1930620956;
         private const int LevyUpon = 159969774, LevyOK = 1688761674, LevyFail = -629814870;
         private const int Almsgiving = -2004121571, AlmsOK = -416671263, AlmsFail = 2010578284;
@@ -114,6 +114,17 @@ namespace GameServer.Tests
                 field.LairdUserID = laird.UserID;
                 field.LairdCityID = laird.CityID;
                 field.EnslaveTime = enslave.EnslaveTime;
+            });
+        }
+
+        /// <summary>
+        /// One of the goods lies in the player's bag (as after buying it in the mall).
+        /// </summary>
+        private static void GiveGoods(TestPlayer p, int goodsID)
+        {
+            OnServer(delegate
+            {
+                PlayerManager.Instance.GetPlayer(p.UserID).AddBagGoods(new PlayerBagGoodsInfo { GoodsID = goodsID, Goods = GoodsManager.Instance.GetGoods(goodsID), Num = 1 });
             });
         }
 
@@ -309,7 +320,7 @@ namespace GameServer.Tests
         }
 
         [Fact]
-        public void ARansomNeedsAVassalCityAndTheRansomGoods()
+        public void AVassalBuysItselfFreeWithTheRansomGoods()
         {
             using (TestPlayer laird = TestPlayers.New(_server))
             using (TestPlayer vassal = TestPlayers.New(_server))
@@ -317,6 +328,12 @@ namespace GameServer.Tests
                 Assert.Equal(3, Fail(vassal.Client, Request(Ransom, vassal.CityID), RansomOK, RansomFail));
                 Enslave(laird, vassal, 1);
                 Assert.Equal(11, Fail(vassal.Client, Request(Ransom, vassal.CityID), RansomOK, RansomFail));
+                GiveGoods(vassal, 4961);
+                OutStream ransom = TestPlayers.Expect(vassal.Client, Request(Ransom, vassal.CityID), RansomOK, RansomFail);
+                Assert.Equal(new object[] { vassal.CityID, 4961, 1 }, new object[] { ransom.ReadInt(), ransom.ReadInt(), ransom.ReadInt() });
+                OutStream miss = laird.Client.Receive(EnslaveCityMiss);
+                Assert.Equal(new object[] { laird.CityID, vassal.UserID, vassal.CityID }, new object[] { miss.ReadInt(), miss.ReadInt(), miss.ReadInt() });
+                Assert.Equal(3, Fail(laird.Client, Request(Release, laird.CityID, vassal.CityID), ReleaseOK, ReleaseFail));
             }
         }
 
@@ -343,7 +360,7 @@ namespace GameServer.Tests
         }
 
         [Fact]
-        public void AFrozenCityIsUnfrozenOnceAndItsDeadlineMovesOnlyWithTheGoods()
+        public void AFrozenCityIsUnfrozenOnceAndItsDeadlineMovesWithTheGoods()
         {
             using (TestPlayer p = TestPlayers.New(_server))
             {
@@ -356,6 +373,10 @@ namespace GameServer.Tests
                     city.StateChangeTime = DateTime.Now.AddDays(3);
                 });
                 Assert.Equal(11, Fail(p.Client, Request(FrozenExtension, p.CityID), FrozenExtOK, FrozenExtFail));
+                GiveGoods(p, 4960);
+                OutStream extended = TestPlayers.Expect(p.Client, Request(FrozenExtension, p.CityID), FrozenExtOK, FrozenExtFail).Skip(4);
+                Assert.InRange(DateTime.Parse(extended.ReadString()), DateTime.Now.AddDays(6).AddMinutes(-1), DateTime.Now.AddDays(6));
+                Assert.Equal(4960, extended.ReadInt());
                 Assert.Equal(p.CityID, TestPlayers.Expect(p.Client, Request(UnFrozen, p.CityID), UnFrozenOK, UnFrozenFail).ReadInt());
                 Assert.Equal(3, Fail(p.Client, Request(UnFrozen, p.CityID), UnFrozenOK, UnFrozenFail));
             }
