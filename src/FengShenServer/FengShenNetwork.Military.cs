@@ -37,7 +37,7 @@ namespace FengShenServer
         /// <summary>
         /// The emperor of the session's player, or an error (not logged in, no emperor).
         /// </summary>
-        private ErrInfo GetSessionEmperor(short sessionID, out PlayerInfo player, out EmperorInfo emperor)
+        private ErrInfo GetMilitaryEmperor(short sessionID, out PlayerInfo player, out EmperorInfo emperor)
         {
             emperor = null;
             player = PlayerManager.Instance.GetPlayer(sessionID);
@@ -50,11 +50,11 @@ namespace FengShenServer
         /// <summary>
         /// The session's own city cityID, or an error (not logged in, not the player's city).
         /// </summary>
-        private ErrInfo GetSessionCity(short sessionID, int cityID, out PlayerInfo player, out PlayerCityInfo city)
+        private ErrInfo GetMilitaryCity(short sessionID, int cityID, out PlayerInfo player, out PlayerCityInfo city)
         {
             city = null;
             EmperorInfo emperor;
-            ErrInfo ei = GetSessionEmperor(sessionID, out player, out emperor);
+            ErrInfo ei = GetMilitaryEmperor(sessionID, out player, out emperor);
             if (ei.ErrCode != 0)
                 return ei;
             city = emperor.GetCity(cityID);
@@ -66,7 +66,7 @@ namespace FengShenServer
         /// <summary>
         /// The resources a vassal deal can move: gold or one of the city resources.
         /// </summary>
-        private static double GetCityResourceNum(PlayerCityInfo city, EnumNamed namedID)
+        private static double GetMilitaryResourceNum(PlayerCityInfo city, EnumNamed namedID)
         {
             if (namedID == EnumNamed.Gold)
                 return city.BaseInfo.Gold;
@@ -74,7 +74,7 @@ namespace FengShenServer
             return resource != null ? resource.Num : 0;
         }
 
-        private static void AddCityResourceNum(PlayerCityInfo city, EnumNamed namedID, int num)
+        private static void AddMilitaryResourceNum(PlayerCityInfo city, EnumNamed namedID, int num)
         {
             if (namedID == EnumNamed.Gold)
             {
@@ -95,13 +95,13 @@ namespace FengShenServer
         /// <summary>
         /// Queues the save of the city's gold (the city row) or of one of its resources.
         /// </summary>
-        private void SaveCityResource(PlayerCityInfo city, EnumNamed namedID)
+        private void SaveMilitaryResource(PlayerCityInfo city, EnumNamed namedID)
         {
             DbAccessItem item;
             if (namedID == EnumNamed.Gold)
                 item = DbAccessItemGen.Instance.GenSaveCityInfoItem(city, new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "SaveCityInfo", city.CityID }, true);
             else
-                item = DbAccessItemGen.Instance.GenSaveCityResourceInfoItem(city.Emperor, city, city.BaseInfo.GetResource(namedID), new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "SaveCityResource", city.CityID }, true);
+                item = DbAccessItemGen.Instance.GenSaveCityResourceInfoItem(city.Emperor, city, city.BaseInfo.GetResource(namedID), new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "SaveMilitaryResource", city.CityID }, true);
             DbAccessPool.MainDbAccess.Push(item);
         }
 
@@ -117,7 +117,7 @@ namespace FengShenServer
         /// <summary>
         /// Kills the frozen-city timers of the city (the deadline and both warnings).
         /// </summary>
-        private static void KillFrozenCityTimer(PlayerCityInfo city)
+        private static void KillMilitaryFrozenTimer(PlayerCityInfo city)
         {
             if (city.StateChangeTimerID != -1)
                 SortedParamTimer.GetInstance().KillTimer(city.StateChangeTimerID);
@@ -136,7 +136,7 @@ namespace FengShenServer
         {
             PlayerInfo player;
             PlayerCityInfo city;
-            ErrInfo ei = GetSessionCity(sessionID, cityID, out player, out city);
+            ErrInfo ei = GetMilitaryCity(sessionID, cityID, out player, out city);
             MapPosInfo pos = new MapPosInfo(posX, posY);
             if (ei.ErrCode == 0)
                 ei = CheckFavorite(pos, collectName, describe);
@@ -161,7 +161,7 @@ namespace FengShenServer
         {
             PlayerInfo player;
             PlayerCityInfo city;
-            ErrInfo ei = GetSessionCity(sessionID, cityID, out player, out city);
+            ErrInfo ei = GetMilitaryCity(sessionID, cityID, out player, out city);
             MapPosInfo pos = new MapPosInfo(posX, posY);
             if (ei.ErrCode == 0)
                 ei = CheckFavorite(pos, collectName, describe);
@@ -184,7 +184,7 @@ namespace FengShenServer
         {
             PlayerInfo player;
             PlayerCityInfo city;
-            ErrInfo ei = GetSessionCity(sessionID, cityID, out player, out city);
+            ErrInfo ei = GetMilitaryCity(sessionID, cityID, out player, out city);
             MapPosInfo pos = new MapPosInfo(posX, posY);
             FavoriteInfo favorite = ei.ErrCode == 0 ? player.Emperor.GetFavoriteInfo(pos) : null;
             if (ei.ErrCode == 0 && favorite == null)
@@ -235,7 +235,7 @@ namespace FengShenServer
             PlayerCityInfo city;
             int treatPay = 0;
             string treatStr = "";
-            ErrInfo ei = GetSessionCity(sessionID, cityID, out player, out city);
+            ErrInfo ei = GetMilitaryCity(sessionID, cityID, out player, out city);
             if (ei.ErrCode == 0)
                 ei = RecoverSoldier(city, true, out treatPay, out treatStr);
             if (ei.ErrCode != 0)
@@ -257,7 +257,7 @@ namespace FengShenServer
             PlayerCityInfo city;
             int suasivePay = 0;
             string suasiveStr = "";
-            ErrInfo ei = GetSessionCity(sessionID, cityID, out player, out city);
+            ErrInfo ei = GetMilitaryCity(sessionID, cityID, out player, out city);
             if (ei.ErrCode == 0)
                 ei = RecoverSoldier(city, false, out suasivePay, out suasiveStr);
             if (ei.ErrCode != 0)
@@ -327,7 +327,7 @@ namespace FengShenServer
         {
             PlayerInfo player;
             PlayerCityInfo city;
-            ErrInfo ei = GetSessionCity(sessionID, cityID, out player, out city);
+            ErrInfo ei = GetMilitaryCity(sessionID, cityID, out player, out city);
             if (ei.ErrCode == 0)
                 ei = CheckDefenceTactics(city, defenceTacticsList);
             if (ei.ErrCode == 0)
@@ -460,7 +460,7 @@ namespace FengShenServer
         {
             PlayerInfo player;
             PlayerCityInfo city;
-            ErrInfo ei = GetSessionCity(sessionID, cityID, out player, out city);
+            ErrInfo ei = GetMilitaryCity(sessionID, cityID, out player, out city);
             CityManageBuildInfo barrack = ei.ErrCode == 0 ? city.GetManageBuild(EnumNamed.SkirmisherBarrack) : null;
             int needResumeNum = barrack != null ? HTBaseFunc.StringToInt32("0" + barrack.OperData) : 0;
             int consumeNum = needResumeNum * ConfigInfo.Instance.SpyQueueResumeExpend;
@@ -491,7 +491,7 @@ namespace FengShenServer
         {
             PlayerInfo player;
             PlayerCityInfo city;
-            ErrInfo ei = GetSessionCity(sessionID, cityID, out player, out city);
+            ErrInfo ei = GetMilitaryCity(sessionID, cityID, out player, out city);
             CityManageBuildInfo temple = ei.ErrCode == 0 ? city.GetManageBuild(EnumNamed.LeagueTemple) : null;
             if (ei.ErrCode == 0 && (temple == null || temple.Level <= 0))
                 ei = new ErrInfo(3, "The city has no league temple.");
@@ -519,7 +519,7 @@ namespace FengShenServer
         {
             PlayerInfo player;
             EmperorInfo emperor;
-            ErrInfo ei = GetSessionEmperor(sessionID, out player, out emperor);
+            ErrInfo ei = GetMilitaryEmperor(sessionID, out player, out emperor);
             MapPosInfo pos = new MapPosInfo(fieldPosX, fieldPosY);
             MapFieldInfo field = MapManager.Instance.GetField(pos);
             PlayerCityInfo oldCity = null;
@@ -551,7 +551,7 @@ namespace FengShenServer
                 {
                     foreach (ResourceInfo resource in needList)
                     {
-                        if (GetCityResourceNum(oldCity, resource.NamedID) < ConfigInfo.Instance.BuildCityNeedResourceNum)
+                        if (GetMilitaryResourceNum(oldCity, resource.NamedID) < ConfigInfo.Instance.BuildCityNeedResourceNum)
                         {
                             ei = new ErrInfo(9, string.Format(StringConfig.Instance.GetString("102"), resource.ResourceName));
                             break;
@@ -569,8 +569,8 @@ namespace FengShenServer
             ArrayList items = new ArrayList();
             foreach (ResourceInfo resource in needList)
             {
-                AddCityResourceNum(oldCity, resource.NamedID, -ConfigInfo.Instance.BuildCityNeedResourceNum);
-                items.Add(DbAccessItemGen.Instance.GenSaveCityResourceInfoItem(emperor, oldCity, oldCity.BaseInfo.GetResource(resource.NamedID), new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "SaveCityResource", oldCity.CityID }, true));
+                AddMilitaryResourceNum(oldCity, resource.NamedID, -ConfigInfo.Instance.BuildCityNeedResourceNum);
+                items.Add(DbAccessItemGen.Instance.GenSaveCityResourceInfoItem(emperor, oldCity, oldCity.BaseInfo.GetResource(resource.NamedID), new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "SaveMilitaryResource", oldCity.CityID }, true));
             }
 
             PlayerCityInfo city = NewBuildCity(emperor, field, needList, now);
@@ -605,7 +605,7 @@ namespace FengShenServer
 
             items.Add(DbAccessItemGen.Instance.GenSaveCityInfoItem(city, new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "SaveCityInfo", city.CityID }, true));
             foreach (CityResourceInfo resource in city.BaseInfo.ResourceList.Values)
-                items.Add(DbAccessItemGen.Instance.GenSaveCityResourceInfoItem(emperor, city, resource, new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "SaveCityResource", city.CityID }, true));
+                items.Add(DbAccessItemGen.Instance.GenSaveCityResourceInfoItem(emperor, city, resource, new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "SaveMilitaryResource", city.CityID }, true));
             items.Add(DbAccessItemGen.Instance.GenSaveGiveupFieldItem(oldCity, cityField, new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "SaveGiveupField", oldCity.CityID }, true));
             items.Add(DbAccessItemGen.Instance.GenSaveBuildCityGeneralItem(oldCity, city, army.GeneralLeadList, null, new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "SaveBuildCityGeneral", city.CityID }, true));
             items.Add(DbAccessItemGen.Instance.GenRemoveArmyInfoItem(army, EnumGeneralStatus.Idle, null, new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "RemoveArmyInfo", army.ArmyID }, true));
@@ -654,7 +654,7 @@ namespace FengShenServer
             city.BaseInfo.Gold = ConfigInfo.Instance.BuildCityGiveResourceNum;
             city.BaseInfo.ResourceList = new Hashtable();
             foreach (ResourceInfo resource in resourceList)
-                AddCityResourceNum(city, resource.NamedID, ConfigInfo.Instance.BuildCityGiveResourceNum);
+                AddMilitaryResourceNum(city, resource.NamedID, ConfigInfo.Instance.BuildCityGiveResourceNum);
             city.ResourceBuildList = new Hashtable();
             city.ManageBuildList = new Hashtable();
             city.FieldList = new Hashtable();
@@ -669,7 +669,7 @@ namespace FengShenServer
         {
             PlayerInfo player;
             PlayerCityInfo city;
-            ErrInfo ei = GetSessionCity(sessionID, cityID, out player, out city);
+            ErrInfo ei = GetMilitaryCity(sessionID, cityID, out player, out city);
             if (ei.ErrCode == 0)
             {
                 if (city.IsMainCity)
@@ -696,7 +696,7 @@ namespace FengShenServer
         public void DealGiveupCity(object sessionID, EmperorInfo emperor, PlayerCityInfo city, DateTime currTime, int dealMode)
         {
             emperor.DelCityInteriorTimer(city);
-            KillFrozenCityTimer(city);
+            KillMilitaryFrozenTimer(city);
 
             MapFieldInfo field = MapManager.Instance.GetField(city.Position);
             if (city.FieldList != null) foreach (CityFieldInfo cityField in new ArrayList(city.FieldList.Values))
@@ -798,7 +798,7 @@ namespace FengShenServer
         {
             PlayerInfo player;
             PlayerCityInfo city;
-            ErrInfo ei = GetSessionCity(sessionID, cityID, out player, out city);
+            ErrInfo ei = GetMilitaryCity(sessionID, cityID, out player, out city);
             MapPosInfo pos = new MapPosInfo(fieldPosX, fieldPosY);
             CityFieldInfo cityField = (ei.ErrCode == 0 && city.FieldList != null) ? (CityFieldInfo)city.FieldList[pos] : null;
             if (ei.ErrCode == 0)
@@ -835,7 +835,7 @@ namespace FengShenServer
         {
             enslave = null;
             enslaveCity = null;
-            ErrInfo ei = GetSessionCity(sessionID, cityID, out player, out city);
+            ErrInfo ei = GetMilitaryCity(sessionID, cityID, out player, out city);
             if (ei.ErrCode != 0)
                 return ei;
             enslave = city.GetEnslaveCity(enslaveCityID);
@@ -862,7 +862,7 @@ namespace FengShenServer
             CityEnslaveInfo enslave;
             ErrInfo ei = GetEnslaveDeal(sessionID, cityID, enslaveCityID, resourceID, out player, out city, out enslave, out enslaveCity);
             EnumNamed namedID = (EnumNamed)resourceID;
-            int levyNum = ei.ErrCode == 0 ? (int)(GetCityResourceNum(enslaveCity, namedID) * EnslaveDealRate / 100) : 0;
+            int levyNum = ei.ErrCode == 0 ? (int)(GetMilitaryResourceNum(enslaveCity, namedID) * EnslaveDealRate / 100) : 0;
             if (ei.ErrCode == 0 && levyNum <= 0)
                 ei = new ErrInfo(6, "The vassal has nothing of this resource.");
             if (ei.ErrCode != 0)
@@ -872,12 +872,12 @@ namespace FengShenServer
             }
 
             DateTime now = GetTime();
-            AddCityResourceNum(enslaveCity, namedID, -levyNum);
-            AddCityResourceNum(city, namedID, levyNum);
+            AddMilitaryResourceNum(enslaveCity, namedID, -levyNum);
+            AddMilitaryResourceNum(city, namedID, levyNum);
             enslave.LastLevyTime = now;
             DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenSaveEnslaveLevyUponItem(city, enslave, now, namedID, levyNum, new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "SaveEnslaveLevyUpon", enslaveCityID }, true));
-            SaveCityResource(enslaveCity, namedID);
-            SaveCityResource(city, namedID);
+            SaveMilitaryResource(enslaveCity, namedID);
+            SaveMilitaryResource(city, namedID);
             SvSendMsg(sessionID, FengShenProtocolServer.MilitaryCallback.SendCallback.OnEnslaveLevyUponOK(cityID, enslaveCityID, resourceID, levyNum));
         }
 
@@ -892,7 +892,7 @@ namespace FengShenServer
             CityEnslaveInfo enslave;
             ErrInfo ei = GetEnslaveDeal(sessionID, cityID, enslaveCityID, resourceID, out player, out city, out enslave, out enslaveCity);
             EnumNamed namedID = (EnumNamed)resourceID;
-            int almsgivingNum = ei.ErrCode == 0 ? (int)(GetCityResourceNum(city, namedID) * EnslaveDealRate / 100) : 0;
+            int almsgivingNum = ei.ErrCode == 0 ? (int)(GetMilitaryResourceNum(city, namedID) * EnslaveDealRate / 100) : 0;
             if (ei.ErrCode == 0 && almsgivingNum <= 0)
                 ei = new ErrInfo(6, "The city has nothing of this resource to give.");
             if (ei.ErrCode != 0)
@@ -903,13 +903,13 @@ namespace FengShenServer
 
             DateTime now = GetTime();
             int addReputation = almsgivingNum / AlmsgivingNumPerReputation;
-            AddCityResourceNum(city, namedID, -almsgivingNum);
-            AddCityResourceNum(enslaveCity, namedID, almsgivingNum);
+            AddMilitaryResourceNum(city, namedID, -almsgivingNum);
+            AddMilitaryResourceNum(enslaveCity, namedID, almsgivingNum);
             enslave.LastLevyTime = now;
             player.Emperor.Reputation += addReputation;
             DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenSaveEnslaveAlmsgivingItem(city, enslave, now, namedID, almsgivingNum, addReputation, new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "SaveEnslaveAlmsgiving", enslaveCityID }, true));
-            SaveCityResource(city, namedID);
-            SaveCityResource(enslaveCity, namedID);
+            SaveMilitaryResource(city, namedID);
+            SaveMilitaryResource(enslaveCity, namedID);
             SvSendMsg(sessionID, FengShenProtocolServer.MilitaryCallback.SendCallback.OnEnslaveAlmsgivingOK(cityID, enslaveCityID, resourceID, almsgivingNum, addReputation));
         }
 
@@ -921,7 +921,7 @@ namespace FengShenServer
         {
             PlayerInfo player;
             PlayerCityInfo city;
-            ErrInfo ei = GetSessionCity(sessionID, cityID, out player, out city);
+            ErrInfo ei = GetMilitaryCity(sessionID, cityID, out player, out city);
             if (ei.ErrCode == 0 && city.LairdUserID <= 0)
                 ei = new ErrInfo(3, "The city is no vassal.");
             if (ei.ErrCode == 0)
@@ -967,7 +967,7 @@ namespace FengShenServer
         {
             PlayerInfo player;
             PlayerCityInfo lairdCity;
-            ErrInfo ei = GetSessionCity(sessionID, lairdCityID, out player, out lairdCity);
+            ErrInfo ei = GetMilitaryCity(sessionID, lairdCityID, out player, out lairdCity);
             CityEnslaveInfo enslave = ei.ErrCode == 0 ? lairdCity.GetEnslaveCity(enslaveCityID) : null;
             if (ei.ErrCode == 0 && enslave == null)
                 ei = new ErrInfo(3, "The city is not a vassal of this city.");
@@ -989,7 +989,7 @@ namespace FengShenServer
         {
             PlayerInfo player;
             EmperorInfo emperor;
-            ErrInfo ei = GetSessionEmperor(sessionID, out player, out emperor);
+            ErrInfo ei = GetMilitaryEmperor(sessionID, out player, out emperor);
             ArrayList lairdCities = new ArrayList();
             if (ei.ErrCode == 0 && emperor.CityList != null)
                 foreach (PlayerCityInfo city in emperor.CityList.Values)
@@ -1052,7 +1052,7 @@ namespace FengShenServer
         {
             PlayerInfo player;
             PlayerCityInfo lairdCity;
-            ErrInfo ei = GetSessionCity(sessionID, lairdCityID, out player, out lairdCity);
+            ErrInfo ei = GetMilitaryCity(sessionID, lairdCityID, out player, out lairdCity);
             EmperorInfo vassal = EmperorManager.Instance.GetEmperor(userID);
             PlayerCityInfo slaveCity = vassal != null ? vassal.GetCity(slaveCityID) : null;
             CityEnslaveInfo enslave = ei.ErrCode == 0 ? lairdCity.GetEnslaveCity(slaveCityID) : null;
@@ -1092,7 +1092,7 @@ namespace FengShenServer
         {
             PlayerInfo player;
             EmperorInfo emperor;
-            ErrInfo ei = GetSessionEmperor(sessionID, out player, out emperor);
+            ErrInfo ei = GetMilitaryEmperor(sessionID, out player, out emperor);
             CityEnslaveInfo enslave = null;
             if (ei.ErrCode == 0 && emperor.CityList != null)
                 foreach (PlayerCityInfo city in emperor.CityList.Values)
@@ -1122,7 +1122,7 @@ namespace FengShenServer
         {
             PlayerInfo player;
             PlayerCityInfo city;
-            ErrInfo ei = GetSessionCity(sessionID, cityID, out player, out city);
+            ErrInfo ei = GetMilitaryCity(sessionID, cityID, out player, out city);
             if (ei.ErrCode == 0 && city.State == EnumCityState.Normal)
                 ei = new ErrInfo(3, "The city is not frozen.");
             if (ei.ErrCode == 0)
@@ -1138,7 +1138,7 @@ namespace FengShenServer
             }
 
             city.StateChangeTime = city.StateChangeTime.AddDays(FrozenCityDays);
-            KillFrozenCityTimer(city);
+            KillMilitaryFrozenTimer(city);
             player.Emperor.AddFrozenCityTimer(city);
             DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenSaveCityInfoItem(city, new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "SaveFrozenTimeExtension", cityID }, true));
             SvSendMsg(sessionID, FengShenProtocolServer.MilitaryCallback.SendCallback.OnFrozenTimeExtensionOK(cityID, city.StateChangeTime.ToString("yyyy-MM-dd HH:mm:ss"), FrozenTimeExtensionGoodsID, 1));
@@ -1152,7 +1152,7 @@ namespace FengShenServer
         {
             PlayerInfo player;
             PlayerCityInfo city;
-            ErrInfo ei = GetSessionCity(sessionID, cityID, out player, out city);
+            ErrInfo ei = GetMilitaryCity(sessionID, cityID, out player, out city);
             EmperorInfo emperor = player != null ? player.Emperor : null;
             if (ei.ErrCode == 0 && city.State == EnumCityState.Normal)
                 ei = new ErrInfo(3, "The city is not frozen.");
@@ -1165,7 +1165,7 @@ namespace FengShenServer
             }
 
             city.State = EnumCityState.Normal;
-            KillFrozenCityTimer(city);
+            KillMilitaryFrozenTimer(city);
             emperor.AddInteriorTimer(city);
             DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenSaveCityInfoItem(city, new DbAccessItem.OnFinishAsync(OnSaveMilitaryFinish), new object[] { "SaveUnFrozenCity", cityID }, true));
             SvSendMsg(sessionID, FengShenProtocolServer.MilitaryCallback.SendCallback.OnUnFrozenCityOK(cityID));
