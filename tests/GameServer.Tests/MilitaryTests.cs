@@ -66,6 +66,16 @@ namespace GameServer.Tests
             return os.ReadInt();
         }
 
+        /// <summary>
+        /// Skips count bytes of fixed-width fields.
+        /// </summary>
+        private static OutStream Skipped(OutStream os, int count)
+        {
+            for (int i = 0; i < count; i++)
+                os.ReadByte();
+            return os;
+        }
+
         private static PtCityInfo EnterCity(TestPlayer p)
         {
             PtCityInfo city;
@@ -134,12 +144,12 @@ namespace GameServer.Tests
             using (TestPlayer p = TestPlayers.New(_server))
             {
                 PtFavoriteInfo fav;
-                PtFavoriteInfo.Read(TestPlayers.Expect(p.Client, Request(CollectMapPos, p.CityID, 5, 6, "camp", "river"), CollectOK, CollectFail).Skip(4), out fav);
+                PtFavoriteInfo.Read(Skipped(TestPlayers.Expect(p.Client, Request(CollectMapPos, p.CityID, 5, 6, "camp", "river"), CollectOK, CollectFail), 4), out fav);
                 Assert.Equal("camp", fav.CollectName);
-                PtFavoriteInfo.Read(TestPlayers.Expect(p.Client, Request(ModifyFavorite, p.CityID, 5, 6, "fort", "hill"), ModifyOK, ModifyFail).Skip(4), out fav);
+                PtFavoriteInfo.Read(Skipped(TestPlayers.Expect(p.Client, Request(ModifyFavorite, p.CityID, 5, 6, "fort", "hill"), ModifyOK, ModifyFail), 4), out fav);
                 Assert.Equal("hill", fav.Describe);
                 TestPlayers.Expect(p.Client, Request(CollectMapPos, p.CityID, 7, 8, "gone", ""), CollectOK, CollectFail);
-                Assert.Equal(7, TestPlayers.Expect(p.Client, Request(DeleteFavorite, p.CityID, 7, 8), DeleteOK, DeleteFail).Skip(4).ReadInt());
+                Assert.Equal(7, Skipped(TestPlayers.Expect(p.Client, Request(DeleteFavorite, p.CityID, 7, 8), DeleteOK, DeleteFail), 4).ReadInt());
 
                 using (TestClient again = _server.Connect())
                 {
@@ -288,12 +298,12 @@ namespace GameServer.Tests
             {
                 Assert.Equal(3, Fail(laird.Client, Request(LevyUpon, laird.CityID, vassal.CityID, Gold), LevyOK, LevyFail));
                 Enslave(laird, vassal, 2);
-                OutStream levy = TestPlayers.Expect(laird.Client, Request(LevyUpon, laird.CityID, vassal.CityID, Gold), LevyOK, LevyFail).Skip(9);
+                OutStream levy = Skipped(TestPlayers.Expect(laird.Client, Request(LevyUpon, laird.CityID, vassal.CityID, Gold), LevyOK, LevyFail), 9);
                 Assert.True(levy.ReadInt() > 0);
                 Assert.Equal(5, Fail(laird.Client, Request(Almsgiving, laird.CityID, vassal.CityID, Gold), AlmsOK, AlmsFail));
                 Assert.Equal(2, Fail(laird.Client, Request(Release, laird.CityID + 100000, vassal.CityID), ReleaseOK, ReleaseFail));
 
-                OutStream release = TestPlayers.Expect(laird.Client, Request(Release, laird.CityID, vassal.CityID), ReleaseOK, ReleaseFail).Skip(8);
+                OutStream release = Skipped(TestPlayers.Expect(laird.Client, Request(Release, laird.CityID, vassal.CityID), ReleaseOK, ReleaseFail), 8);
                 Assert.True(int.Parse(release.ReadString()) >= 0);
                 Assert.Equal(laird.CityID, vassal.Client.Receive(ReleaseMe).ReadInt());
                 Assert.Equal(3, Fail(laird.Client, Request(Release, laird.CityID, vassal.CityID), ReleaseOK, ReleaseFail));
@@ -309,12 +319,12 @@ namespace GameServer.Tests
                 Assert.Equal(3, Fail(laird.Client, Request(FreeSlave), FreeSlaveSucc, FreeSlaveFail));
                 Enslave(laird, vassal, 1);
                 Assert.Equal(4, Fail(laird.Client, Request(Almsgiving, laird.CityID, vassal.CityID, (byte)99), AlmsOK, AlmsFail));
-                OutStream alms = TestPlayers.Expect(laird.Client, Request(Almsgiving, laird.CityID, vassal.CityID, Gold), AlmsOK, AlmsFail).Skip(9);
+                OutStream alms = Skipped(TestPlayers.Expect(laird.Client, Request(Almsgiving, laird.CityID, vassal.CityID, Gold), AlmsOK, AlmsFail), 9);
                 int given = alms.ReadInt();
                 Assert.Equal(given / 100, alms.ReadInt());
 
                 TestPlayers.Expect(laird.Client, Request(FreeSlave), FreeSlaveSucc, FreeSlaveFail);
-                Assert.Equal(vassal.CityID, vassal.Client.Receive(ReleaseMe).Skip(4).ReadInt());
+                Assert.Equal(vassal.CityID, Skipped(vassal.Client.Receive(ReleaseMe), 4).ReadInt());
                 Assert.Equal(3, Fail(laird.Client, Request(FreeSlave), FreeSlaveSucc, FreeSlaveFail));
             }
         }
@@ -353,8 +363,8 @@ namespace GameServer.Tests
                 Assert.Equal(11, Fail(laird.Client, Request(LairdQuest, vassal.UserID, laird.CityID, vassal.CityID, 2, true), ShowLairdQuestReply, LairdQuestFail));
 
                 laird.Client.Send(Request(ShowLairdQuest, true, vassal.CityID, 4, 2));
-                Assert.Equal(4, laird.Client.Receive(ShowLairdQuestReply).Skip(4).ReadInt());
-                Assert.Equal(4, vassal.Client.Receive(ShowLairdQuestReply).Skip(4).ReadInt());
+                Assert.Equal(4, Skipped(laird.Client.Receive(ShowLairdQuestReply), 4).ReadInt());
+                Assert.Equal(4, Skipped(vassal.Client.Receive(ShowLairdQuestReply), 4).ReadInt());
                 Assert.Equal(3, Fail(vassal.Client, Request(ShowLairdQuest, true, laird.CityID, 4, 2), ShowLairdQuestReply, LairdQuestFail));
             }
         }
@@ -374,25 +384,12 @@ namespace GameServer.Tests
                 });
                 Assert.Equal(11, Fail(p.Client, Request(FrozenExtension, p.CityID), FrozenExtOK, FrozenExtFail));
                 GiveGoods(p, 4960);
-                OutStream extended = TestPlayers.Expect(p.Client, Request(FrozenExtension, p.CityID), FrozenExtOK, FrozenExtFail).Skip(4);
+                OutStream extended = Skipped(TestPlayers.Expect(p.Client, Request(FrozenExtension, p.CityID), FrozenExtOK, FrozenExtFail), 4);
                 Assert.InRange(DateTime.Parse(extended.ReadString()), DateTime.Now.AddDays(6).AddMinutes(-1), DateTime.Now.AddDays(6));
                 Assert.Equal(4960, extended.ReadInt());
                 Assert.Equal(p.CityID, TestPlayers.Expect(p.Client, Request(UnFrozen, p.CityID), UnFrozenOK, UnFrozenFail).ReadInt());
                 Assert.Equal(3, Fail(p.Client, Request(UnFrozen, p.CityID), UnFrozenOK, UnFrozenFail));
             }
-        }
-    }
-
-    internal static class OutStreamSkip
-    {
-        /// <summary>
-        /// Skips count bytes of fixed-width fields.
-        /// </summary>
-        public static OutStream Skip(this OutStream os, int count)
-        {
-            for (int i = 0; i < count; i++)
-                os.ReadByte();
-            return os;
         }
     }
 }
