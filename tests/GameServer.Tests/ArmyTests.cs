@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using FengShenServer;
 using VirtualWorld;
 using Xunit;
@@ -22,6 +23,7 @@ namespace GameServer.Tests
         const int Rob = 403004076, RobOK = -87132451, RobFail = -360556682;
         const int Revolt = 149661918, RevoltOK = -1429872314, RevoltFail = 1245931596;
         const int AutoFight = -1232929963;
+        const int BuildCity = 1704981082, BuildCityOK = -1185919423, BuildCityFail = 970515339;
         const int SelFrozenCity = 1753443469;
         const int Repatriate = -1383653420, RepatriateOK = 526846007, RepatriateFail = 696120886;
         const int BuZhouMountain = 622367864, BuZhouMountainOK = 264301234, BuZhouMountainFail = -136602291;
@@ -146,14 +148,38 @@ namespace GameServer.Tests
         }
 
         /// <summary>
+        /// Runs a change of the game state on the server's thread (the preconditions other jobs
+        /// or timers would make).
+        /// </summary>
+        private static void OnServer(System.Action action)
+        {
+            Exception error = null;
+            using (System.Threading.ManualResetEventSlim done = new System.Threading.ManualResetEventSlim())
+            {
+                AsyncQueue.Instance.AddJob(delegate(object state)
+                {
+                    try { action(); }
+                    catch (Exception e) { error = e; }
+                    finally { done.Set(); }
+                }, null);
+                Assert.True(done.Wait(20000));
+            }
+            if (error != null)
+                throw error;
+        }
+
+        /// <summary>
         /// Soldiers of type 1 in the player's city (as training them would leave them).
         /// </summary>
         private static void GiveSoldiers(TestPlayer p, int num)
         {
-            PlayerCityInfo city = EmperorManager.Instance.GetEmperor(p.UserID).GetCity(p.CityID);
-            if (city.GetHoldedSoldier(1) == null)
-                city.AddHoldedSoldier(new CitySoldierInfo { City = city, SoldierItem = SoldierInfoManager.Instance.GetItem(1) });
-            city.GetHoldedSoldier(1).Num += num;
+            OnServer(delegate
+            {
+                PlayerCityInfo city = EmperorManager.Instance.GetEmperor(p.UserID).GetCity(p.CityID);
+                if (city.GetHoldedSoldier(1) == null)
+                    city.AddHoldedSoldier(new CitySoldierInfo { City = city, SoldierItem = SoldierInfoManager.Instance.GetItem(1) });
+                city.GetHoldedSoldier(1).Num += num;
+            });
         }
 
         /// <summary>
@@ -161,7 +187,39 @@ namespace GameServer.Tests
         /// </summary>
         private static void EndProtection(TestPlayer p)
         {
-            EmperorManager.Instance.GetEmperor(p.UserID).PlayerStatusEndDone(0, 0, -1, null);
+            OnServer(delegate { EmperorManager.Instance.GetEmperor(p.UserID).PlayerStatusEndDone(0, 0, -1, null); });
+        }
+
+        /// <summary>
+        /// A second city of the player, built on the field his army occupies (an office that
+        /// allows two cities and the resources a city costs).
+        /// </summary>
+        private static int SecondCity(TestPlayer p, out MapPosInfo field)
+        {
+            MapPosInfo home = CityPos(p);
+            List<MapPosInfo> free = new List<MapPosInfo>();
+            for (int d = 1; free.Count == 0; d++)
+                foreach (MapPosInfo pos in new MapPosInfo[] { new MapPosInfo(home.X + d, home.Y), new MapPosInfo(home.X - d, home.Y), new MapPosInfo(home.X, home.Y + d), new MapPosInfo(home.X, home.Y - d) })
+                {
+                    MapFieldInfo f = MapManager.Instance.GetField(pos);
+                    if (f != null && f.FieldType == EnumMapFieldType.Flat && f.OwnerID == 0 && !f.HasBuildCity && f.ElflandID == 0 && f.PointID == 0 && !f.bMountain)
+                        free.Add(pos);
+                }
+            field = free[0];
+            OccupyField(p, field);
+            OnServer(delegate
+            {
+                EmperorInfo emperor = EmperorManager.Instance.GetEmperor(p.UserID);
+                emperor.OfficialPos = OfficialPosInfoManager.Instance.GetItem(2);
+                foreach (ResourceInfo resource in ResourceInfoManager.Instance.GetNeedProduceResourceList())
+                    emperor.GetCity(p.CityID).BaseInfo.GetResource(resource.NamedID).Num += ConfigInfo.Instance.BuildCityNeedResourceNum;
+            });
+            OutStream os = Expect(p, Request(BuildCity, field.X, field.Y), BuildCityOK, BuildCityFail);
+            os.ReadInt();
+            os.ReadString();
+            PtCityInfo city;
+            PtCityInfo.Read(os, out city);
+            return city.CityID;
         }
 
         /// <summary>
@@ -565,6 +623,46 @@ namespace GameServer.Tests
                 Assert.Equal(102, ExpectFail(p, ins, ChallengeBuZhouMountainFloorOK, ChallengeBuZhouMountainFloorFail));
                 Assert.Equal(103, ExpectFail(p, Request(BuZhouMountainEvacuate, p.CityID, 99), BuZhouMountainEvacuateOK, BuZhouMountainEvacuateFail));
                 Assert.Empty(ArmyList(p, EnumArmyTask.Idle));
+            }
+        }
+        [Fact]
+        public void TransitAndTranslateCarryToTheOtherCityAndComeBack()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                MapPosInfo other;
+                int otherCityID = SecondCity(p, out other);
+                PtArmyResourceTakeList resources = new PtArmyResourceTakeList();
+                resources.Add(new PtArmyResourceTakeInfo { ResourceNamedID = EnumNamed.Gold, TakeNum = 100 });
+                InStream transit = Request(Transit, p.CityID, other.X, other.Y);
+                PtArmyResourceTakeList.Write(transit, resources);
+                PtTimeSpend.Write(transit, new PtTimeSpend());
+                OutStream os = Expect(p, transit, TransitOK, TransitFail);
+                Assert.Equal(p.CityID, os.ReadInt());
+                PtArmyInfo army = ReadArmy(os);
+                Assert.Equal(EnumArmyTask.Transit, army.Task);
+                Assert.Equal(100, ((PtArmyResourceTakeInfo)army.ResourceTakeList[0]).TakeNum);
+                WaitHome(p, army.ArmyID);
+
+                resources[0] = new PtArmyResourceTakeInfo { ResourceNamedID = EnumNamed.Gold, TakeNum = 100000000 };
+                transit = Request(Transit, p.CityID, other.X, other.Y);
+                PtArmyResourceTakeList.Write(transit, resources);
+                PtTimeSpend.Write(transit, new PtTimeSpend());
+                Assert.Equal(301, ExpectFail(p, transit, TransitOK, TransitFail));
+
+                GiveSoldiers(p, 10);
+                InStream translate = Request(Translate, p.CityID, other.X, other.Y);
+                WriteGenerals(translate, p, 5);
+                PtArmyResourceTakeList.Write(translate, new PtArmyResourceTakeList());
+                PtTimeSpend.Write(translate, new PtTimeSpend());
+                translate.WriteBool(false);
+                os = Expect(p, translate, TranslateOK, TranslateFail);
+                Assert.Equal(p.CityID, os.ReadInt());
+                army = ReadArmy(os);
+                Assert.Equal(EnumArmyTask.Translate, army.Task);
+                Assert.Equal(5, ((PtArmyGeneralLeadInfo)army.GeneralLeadList[0]).TakeNum);
+                WaitHome(p, army.ArmyID);
+                Assert.NotEqual(p.CityID, otherCityID);
             }
         }
     }
