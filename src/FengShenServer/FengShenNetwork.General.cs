@@ -230,6 +230,20 @@ namespace FengShenServer
                 err.ErrCode += 10;
             return err;
         }
+
+        /// <summary>
+        /// A chest-list gain into the bag: equipment one piece at a time, other goods by number.
+        /// </summary>
+        private static ErrInfo ReceiptGeneralGain(PlayerInfo player, GoodsChestListInfo gain)
+        {
+            if (gain.Goods.GoodsClass != EnumGoodsClass.Equip)
+                return player.AsyncReceiptBagGoods(gain.Goods.GoodsID, gain.Num, false, 2, true);
+            ErrInfo err = new ErrInfo();
+            PlayerBagEquipInfo bagEquip;
+            for (int i = 0; i < gain.Num && err.ErrCode == 0; i++)
+                err = player.AsyncReceiptBagEquip(gain.Goods.GoodsID, 0, false, 0, 2, out bagEquip, true);
+            return err;
+        }
         #endregion
 
         #region 酒馆与招募
@@ -1417,7 +1431,7 @@ namespace FengShenServer
                 return;
             }
             GoodsChestListInfo gain = (GoodsChestListInfo)box[_rdm.Next(0, box.Count)];
-            err = player.AsyncReceiptBagGoods(gain.Goods.GoodsID, gain.Num, false, 2, true);
+            err = ReceiptGeneralGain(player, gain);
             if (err.ErrCode != 0)
             {
                 SvSendMsg(sessionID, GeneralCallback.SendCallback.OnGeneralRefineFail(err.ErrCode + 10, err.ErrMsg));
@@ -1686,7 +1700,7 @@ namespace FengShenServer
             if (err.ErrCode == 0)
             {
                 gain = (GoodsChestListInfo)box[_rdm.Next(0, box.Count)];
-                err = player.AsyncReceiptBagGoods(gain.Goods.GoodsID, gain.Num, false, 2, true);
+                err = ReceiptGeneralGain(player, gain);
             }
             if (err.ErrCode != 0)
             {
