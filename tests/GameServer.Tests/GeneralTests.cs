@@ -265,5 +265,142 @@ namespace GameServer.Tests
                 Assert.Equal(6, Fails(p, Req(512472129, p.CityID, name, 999, 10, false), -1998055318, 2012009350));
             }
         }
+
+        /// <summary>
+        /// The emperor's general of a test player, to give him what the game gives outside these
+        /// requests (experience from fights, goods from rewards, gold from taxes).
+        /// </summary>
+        private static GeneralInfo Arrange(TestPlayer p, out PlayerInfo player, out PlayerCityInfo city)
+        {
+            player = PlayerManager.Instance.GetPlayer(p.UserID);
+            city = player.Emperor.GetCity(p.CityID);
+            return city.GetRecruitedGeneral("_" + p.EmperorName);
+        }
+
+        [Fact]
+        public void UpgradeSavePointAndWashesMoveLevelsAndPoints()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                PlayerInfo player;
+                PlayerCityInfo city;
+                GeneralInfo general = Arrange(p, out player, out city);
+                string name = general.Name;
+                general.CurrExp = 500;
+                OutStream os = TestPlayers.Expect(p.Client, Req(953053988, p.CityID, name), -1040951509, 1499607529);
+                os.ReadInt();
+                PtGeneralInfo g = Read(os);
+                Assert.Equal(2, g.Level);
+                Assert.Equal(3, g.Potential);
+                os = TestPlayers.Expect(p.Client, Req(-224965653, p.CityID, name, 1, 2, 0), 2052506637, 1801700813);
+                os.ReadInt();
+                g = Read(os);
+                Assert.Equal(g.InitForce + 2, g.BaseForce);
+                Assert.Equal(0, g.Potential);
+                os = TestPlayers.Expect(p.Client, Req(1227377488, p.CityID, name), 511471522, -71216166);
+                os.ReadInt();
+                g = Read(os);
+                Assert.Equal(g.InitForce, g.BaseForce);
+                Assert.Equal(3, g.Potential);
+                os = TestPlayers.Expect(p.Client, Req(-89794217, p.CityID, name, 0), 643311627, 645236815);
+                os.ReadInt();
+                Assert.Equal(1, Read(os).Level);
+                TestPlayers.Expect(p.Client, Req(953053988, p.CityID, name), -1040951509, 1499607529);
+                TestPlayers.Expect(p.Client, Req(953053988, p.CityID, name), -1040951509, 1499607529);
+                Assert.Equal(3, EmperorGeneral(p).Level);
+                os = TestPlayers.Expect(p.Client, Req(1498311715, p.CityID, name, 0), -1701769304, -554429824);
+                os.ReadInt();
+                g = Read(os);
+                Assert.Equal(1, g.Level);
+                Assert.Equal("500", g.CurrExp);
+                Assert.Equal(1, EmperorGeneral(p).Level);
+            }
+        }
+
+        [Fact]
+        public void GoodsWorkOnTheGeneralAndAreUsedUp()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                PlayerInfo player;
+                PlayerCityInfo city;
+                GeneralInfo general = Arrange(p, out player, out city);
+                string name = general.Name;
+                player.AsyncReceiptBagGoods(1101, 1, false, 1, true);
+                player.AsyncReceiptBagGoods(1102, 1, false, 1, true);
+                player.AsyncReceiptBagGoods(1103, 1, false, 1, true);
+                int genGu = general.GenGu;
+                general.Devotion = 50;
+                OutStream os = TestPlayers.Expect(p.Client, Req(-2041973557, p.CityID, name, 1101), 93479736, -2060519859);
+                os.ReadInt();
+                int newGenGu = Read(os).GenGu;
+                Assert.InRange(newGenGu, genGu + 1, genGu + 3);
+                os = TestPlayers.Expect(p.Client, Req(-497293364, p.CityID, name, 1103), 935564671, 345208200);
+                os.ReadInt();
+                Assert.Equal("500", Read(os).CurrExp);
+                os = TestPlayers.Expect(p.Client, Req(1668662957, p.CityID, name, 1102), 91920483, 412628325);
+                os.ReadInt();
+                Assert.Equal(60, Read(os).Devotion);
+                Assert.Equal(11, Fails(p, Req(-2041973557, p.CityID, name, 1101), 93479736, -2060519859));
+                Assert.Equal(newGenGu, EmperorGeneral(p).GenGu);
+            }
+        }
+
+        [Fact]
+        public void EquipmentGoesOnIsRepairedForgedAndComesOff()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                PlayerInfo player;
+                PlayerCityInfo city;
+                GeneralInfo general = Arrange(p, out player, out city);
+                string name = general.Name;
+                PlayerBagEquipInfo sword;
+                player.AsyncReceiptBagEquip(101, 0, false, 0, 1, out sword, true);
+                player.AsyncReceiptBagGoods(1111, 1, false, 1, true);
+                city.BaseInfo.Gold = 100000;
+                int id = sword.EquipUniqueID;
+                Assert.Equal(6, Fails(p, Req(29835252, p.CityID, name, id, (byte)1), 214643129, 711131895));
+                OutStream os = TestPlayers.Expect(p.Client, Req(29835252, p.CityID, name, id, (byte)3), 214643129, 711131895);
+                os.ReadInt();
+                Assert.Single(Read(os).EquipList);
+                Assert.Single(EmperorGeneral(p).EquipList);
+                Assert.Equal(4, Fails(p, Req(880383277, p.CityID, name, id), -796564620, 1097349355));
+                general.GetEquip(id).Endure = 50;
+                TestPlayers.Expect(p.Client, Req(880383277, p.CityID, name, id), -796564620, 1097349355);
+                Assert.Equal(100, general.GetEquip(id).Endure);
+                Assert.True(city.BaseInfo.Gold < 100000);
+                general.GetEquip(id).Endure = 50;
+                TestPlayers.Expect(p.Client, Req(-722154034, p.CityID, name), 1324500094, 352733654);
+                os = TestPlayers.Expect(p.Client, Req(1216688878, p.CityID, name, id, (byte)3), -139111922, -204589796);
+                os.ReadInt();
+                Assert.Empty(Read(os).EquipList);
+                Assert.Equal(4, Fails(p, Req(840339600, id, 1104, 0, 0, false, false), 979813431, -474837103)); // no open hole
+                os = TestPlayers.Expect(p.Client, Req(2108871893, id, 1, 0, false, false, false), -1674362058, -1291706162);
+                bool succ = os.ReadBool();
+                os.ReadBool(); os.ReadBool();
+                PtBagEquipInfo forged;
+                PtBagEquipInfo.Read(os, out forged);
+                Assert.Equal(succ ? 1 : 0, forged.ForgeLevel);
+                Assert.Equal(5, Fails(p, Req(2108871893, id, 1, 0, false, false, false), -1674362058, -1291706162)); // material used up
+            }
+        }
+
+        [Fact]
+        public void RefineSpendsFullEnergyForTheBoxGoods()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                PlayerInfo player;
+                PlayerCityInfo city;
+                GeneralInfo general = Arrange(p, out player, out city);
+                general.LastSaveCurrTime = Convert.ToDateTime("1900-01-01");
+                OutStream os = TestPlayers.Expect(p.Client, Req(-2132053035, p.CityID, general.Name), 1617044205, -1299803599);
+                Assert.Equal("Swordx1", os.ReadString());
+                TestPlayers.Expect(p.Client, Req(2085089377, p.LoginName), -1273481480, 711960464);
+                Assert.Equal(0, EmperorGeneral(p).CurrEnergy);
+                Assert.Equal(5, Fails(p, Req(-2132053035, p.CityID, general.Name), 1617044205, -1299803599));
+            }
+        }
     }
 }
