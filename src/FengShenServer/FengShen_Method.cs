@@ -334,7 +334,7 @@ namespace FengShenServer{
         public void GetImprove(int pos, out int obj, out int val){
             obj = 0;
             val = 0;
-            if(this.Goods != null){
+            if(this.Goods != null && this.EquipPart != 5){
                 switch(pos){
                                 case 1:obj = HTBaseFunc.StringToInt32(("0" + this.Goods.Data7));
                                 val = HTBaseFunc.StringToInt32(("0" + this.Goods.Data8));break;

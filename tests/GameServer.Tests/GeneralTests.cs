@@ -402,5 +402,74 @@ namespace GameServer.Tests
                 Assert.Equal(5, Fails(p, Req(-2132053035, p.CityID, general.Name), 1617044205, -1299803599));
             }
         }
+
+        private static void ArrangeBuild(PlayerCityInfo city, EnumNamed named, int position)
+        {
+            CityManageBuildInfo build = new CityManageBuildInfo();
+            build.Position = position;
+            build.Level = 1;
+            build.BuildItem = BuildItemInfoManager.Instance.GetManageBuild(named);
+            Assert.True(city.AddManageBuild(build));
+        }
+
+        [Fact]
+        public void HotelGeneralsAreRecruitedGuardAndFired()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                PlayerInfo player;
+                PlayerCityInfo city;
+                Arrange(p, out player, out city);
+                ArrangeBuild(city, EnumNamed.Hotel, 38);
+                city.BaseInfo.Gold = 100000;
+                OutStream os = TestPlayers.Expect(p.Client, Req(1738284443, p.CityID), 1783653798, -1768018816);
+                os.ReadInt();
+                PtGeneralList hotel;
+                PtGeneralList.Read(os, out hotel);
+                Assert.Equal(3, hotel.Count);
+                Assert.Equal(4, Fails(p, Req(947683630, p.CityID), -1077907254, 424180835)); // refreshed just now
+                string name = ((PtGeneralInfo)hotel[0]).Name;
+                os = TestPlayers.Expect(p.Client, Req(-1402731919, p.CityID, name), 2049109930, -1997266596);
+                os.ReadInt();
+                Assert.Equal(EnumGeneralStatus.Idle, Read(os).State);
+                Assert.Equal(3, Fails(p, Req(-1402731919, p.CityID, name), 2049109930, -1997266596));
+                TestPlayers.Expect(p.Client, Req(-438054833, p.CityID, name), 1626762853, 669550669);
+                Assert.Equal(EnumGeneralStatus.Idle, EmperorGeneral(p).State);
+                os = TestPlayers.Expect(p.Client, Req(884994408, p.CityID, name), -308731355, 183045606);
+                os.ReadInt();
+                Assert.Equal(name, os.ReadString());
+                os = TestPlayers.Expect(p.Client, Req(GetGenerals, p.CityID), GetGeneralsOK, GetGeneralsFail);
+                os.ReadInt();
+                PtGeneralList list;
+                PtGeneralList.Read(os, out list);
+                Assert.Single(list);
+            }
+        }
+
+        [Fact]
+        public void StableHorsesAreShownAndBought()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                PlayerInfo player;
+                PlayerCityInfo city;
+                Arrange(p, out player, out city);
+                ArrangeBuild(city, EnumNamed.Stable, 39);
+                city.BaseInfo.Gold = 1000;
+                OutStream os = TestPlayers.Expect(p.Client, Req(36351218, p.CityID, false), 718901636, 1120968702);
+                os.ReadInt();
+                PtBagEquipList horses;
+                PtBagEquipList.Read(os, out horses);
+                Assert.Equal(1, os.ReadInt());
+                int horseID = ((PtBagEquipInfo)horses[0]).GoodsID;
+                os = TestPlayers.Expect(p.Client, Req(853186628, p.CityID, horseID), 1963888249, 1950852818);
+                os.ReadInt();
+                PtBagEquipInfo bought;
+                PtBagEquipInfo.Read(os, out bought);
+                Assert.Equal(horseID, bought.GoodsID);
+                Assert.NotNull(player.GetBagEquip(bought.EquipUniqueID));
+                Assert.Equal(7, Fails(p, Req(853186628, p.CityID, horseID), 1963888249, 1950852818)); // sold out
+            }
+        }
     }
 }
