@@ -471,5 +471,93 @@ namespace GameServer.Tests
                 Assert.Equal(7, Fails(p, Req(853186628, p.CityID, horseID), 1963888249, 1950852818)); // sold out
             }
         }
+
+        [Fact]
+        public void TransformRebirthAndFavourChangeATopGeneral()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                PlayerInfo player;
+                PlayerCityInfo city;
+                GeneralInfo general = Arrange(p, out player, out city);
+                string name = general.Name;
+                city.BaseInfo.Gold = 100000;
+                general.Level = 20;
+                OutStream os = TestPlayers.Expect(p.Client, Req(605475829, p.CityID, name, 2), -1288888623, -1603517543);
+                os.ReadInt();
+                PtGeneralInfo g = Read(os);
+                Assert.Equal(1, g.Level);
+                Assert.Equal(1, g.TransformWorkTimes);
+                Assert.Equal(2, g.ProfessionType);
+                Assert.Equal(20, g.LevelBeforeTransfromWork);
+                general.Level = 10;
+                os = TestPlayers.Expect(p.Client, Req(-91404827, p.CityID, name, 2, 0, 0, 0), 435637520, -1532820985);
+                bool succ = os.ReadBool();
+                os.ReadInt();
+                Assert.Equal(succ ? 1 : 10, Read(os).Level);
+                Assert.Equal(100000 - 2000 - 5000, city.BaseInfo.Gold);
+                general.Level = 10;
+                general.FavorName = "Star";
+                general.Potential = 300;
+                os = TestPlayers.Expect(p.Client, Req(852551408, p.CityID, name), -693107163, 1070017791);
+                os.ReadInt(); os.ReadString();
+                Assert.Equal("Star", os.ReadString());
+                Assert.Equal(300, os.ReadInt());
+                Assert.Equal(300, os.ReadInt());
+                os = TestPlayers.Expect(p.Client, Req(-1611232862), -2129562991, -214010845);
+                Assert.Equal(name, os.ReadString());
+                Assert.Equal(0, Read(os).Potential);
+                Assert.Equal(4, Fails(p, Req(-1611232862), -2129562991, -214010845));   // once a day
+            }
+        }
+
+        [Fact]
+        public void AllotSoldierMovesSoldiersBetweenCityAndGeneral()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                PlayerInfo player;
+                PlayerCityInfo city;
+                GeneralInfo general = Arrange(p, out player, out city);
+                CitySoldierInfo soldiers = new CitySoldierInfo();
+                soldiers.City = city;
+                soldiers.SoldierItem = SoldierInfoManager.Instance.GetItem(1);
+                soldiers.Num = 100;
+                city.AddHoldedSoldier(soldiers);
+                OutStream os = TestPlayers.Expect(p.Client, Req(512472129, p.CityID, general.Name, 1, 30, false), -1998055318, 2012009350);
+                os.ReadInt(); os.ReadString();
+                Assert.Equal(1, os.ReadInt());
+                Assert.Equal(30, os.ReadInt());
+                os.ReadBool(); os.ReadInt(); os.ReadInt();
+                Assert.Equal(70, os.ReadInt());
+                os = TestPlayers.Expect(p.Client, Req(512472129, p.CityID, general.Name, 1, 100, false), -1998055318, 2012009350);
+                os.ReadInt(); os.ReadString(); os.ReadInt();
+                Assert.Equal(100, os.ReadInt());
+                Assert.Equal(0, soldiers.Num);
+                Assert.Equal(100, EmperorGeneral(p).LeadSoldierNum);
+            }
+        }
+
+        [Fact]
+        public void InlayFillsAnOpenHoleWithTheGem()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                PlayerInfo player;
+                PlayerCityInfo city;
+                Arrange(p, out player, out city);
+                PlayerBagEquipInfo sword;
+                player.AsyncReceiptBagEquip(101, 0, false, 4, 1, out sword, true);
+                player.AsyncReceiptBagGoods(1104, 1, false, 1, true);
+                player.AsyncReceiptBagGoods(1113, 1, false, 1, true);
+                Assert.Equal(6, Fails(p, Req(840339600, sword.EquipUniqueID, 0, 0, 0, true, false), 979813431, -474837103));
+                OutStream os = TestPlayers.Expect(p.Client, Req(840339600, sword.EquipUniqueID, 1104, 0, 0, true, false), 979813431, -474837103);
+                Assert.True(os.ReadBool());
+                PtBagEquipInfo equip;
+                PtBagEquipInfo.Read(os, out equip);
+                Assert.Equal(1104, equip.HoleGem1);
+                Assert.Equal(4, Fails(p, Req(840339600, sword.EquipUniqueID, 1104, 0, 0, false, false), 979813431, -474837103)); // hole taken
+            }
+        }
     }
 }
