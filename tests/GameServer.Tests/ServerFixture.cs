@@ -75,7 +75,7 @@ namespace GameServer.Tests
             }
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();

@@ -51,10 +51,15 @@ namespace GameServer.Tests
 
         public static TestPlayer New(ServerFixture server)
         {
+            return New(server.Connect);
+        }
+
+        public static TestPlayer New(Func<TestClient> connect)
+        {
             TestPlayer p = new TestPlayer();
             p.LoginName = UniqueName("u");
             p.EmperorName = UniqueName("e");
-            p.Client = server.Connect();
+            p.Client = connect();
             try
             {
                 Expect(p.Client, Register(p.LoginName, Password), RegisterOK, RegisterFail);

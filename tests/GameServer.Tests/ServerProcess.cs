@@ -1,0 +1,93 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace GameServer.Tests
+{
+    /// <summary>
+    /// The server as its own process (the built GameServer, as the README starts it), for what must
+    /// outlive a restart. Stop sends SIGTERM, as the service host expects.
+    /// </summary>
+    public sealed class ServerProcess : IDisposable
+    {
+        public readonly int Port;
+        private readonly Process _process;
+        private readonly StringWriter _log = new StringWriter();
+
+        public ServerProcess(int port)
+        {
+            Port = port;
+            string config = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Config", "GameServer.exe.xml"))
+                .Replace("Port=\"7001\"", "Port=\"" + port + "\"")
+                .Replace("Port=\"7010\"", "Port=\"0\"")
+                .Replace("Database=\"gameserver\"", "Database=\"" + (Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "\"");
+            string path = Path.Combine(Path.GetTempPath(), "GameServer.Process." + port + ".xml");
+            File.WriteAllText(path, config);
+            ProcessStartInfo start = new ProcessStartInfo("dotnet", "GameServer.dll " + path);
+            start.WorkingDirectory = AppContext.BaseDirectory;
+            start.RedirectStandardInput = true;
+            start.RedirectStandardOutput = true;
+            start.RedirectStandardError = true;
+            _process = Process.Start(start);
+            _process.StandardInput.Close();
+            _process.OutputDataReceived += (s, e) => { lock (_log) _log.WriteLine(e.Data); };
+            _process.ErrorDataReceived += (s, e) => { lock (_log) _log.WriteLine(e.Data); };
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+            DateTime until = DateTime.Now.AddMinutes(3);
+            while (!Listening())
+            {
+                if (DateTime.Now > until || _process.HasExited)
+                    throw new Exception("the server process did not start listening:\n" + Log);
+                Thread.Sleep(200);
+            }
+        }
+
+        public string Log
+        {
+            get { lock (_log) return _log.ToString(); }
+        }
+
+        private bool Listening()
+        {
+            try
+            {
+                using (TcpClient c = new TcpClient())
+                {
+                    c.Connect(IPAddress.Loopback, Port);
+                    return true;
+                }
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        public TestClient Connect()
+        {
+            return new TestClient(Port);
+        }
+
+        /// <summary>
+        /// SIGTERM, then waits for the process to end; returns its exit code.
+        /// </summary>
+        public int Stop()
+        {
+            Process.Start("kill", "-TERM " + _process.Id).WaitForExit();
+            if (!_process.WaitForExit(60000))
+                throw new Exception("the server process did not stop:\n" + Log);
+            return _process.ExitCode;
+        }
+
+        public void Dispose()
+        {
+            if (!_process.HasExited)
+                _process.Kill();
+            _process.Dispose();
+        }
+    }
+}
