@@ -71,12 +71,24 @@ namespace GameServer.Tests
         }
 
         /// <summary>
-        /// A field beside the city (x + dx, y) on the map.
+        /// The n-th nearest free flat field around home (no owner, city, elfland, point or mountain).
         /// </summary>
-        private static MapPosInfo Beside(TestPlayer p, int dx)
+        private static MapPosInfo FreeField(MapPosInfo home, int n = 0)
         {
-            MapPosInfo pos = CityPos(p);
-            return new MapPosInfo(pos.X + (pos.X + dx < 40 ? dx : -dx), pos.Y);
+            List<MapPosInfo> free = new List<MapPosInfo>();
+            for (int d = 1; free.Count <= n; d++)
+                foreach (MapPosInfo pos in new MapPosInfo[] { new MapPosInfo(home.X + d, home.Y), new MapPosInfo(home.X - d, home.Y), new MapPosInfo(home.X, home.Y + d), new MapPosInfo(home.X, home.Y - d) })
+                {
+                    MapFieldInfo f = MapManager.Instance.GetField(pos);
+                    if (f != null && f.FieldType == EnumMapFieldType.Flat && f.OwnerID == 0 && !f.HasBuildCity && f.ElflandID == 0 && f.PointID == 0 && !f.bMountain)
+                        free.Add(pos);
+                }
+            return free[n];
+        }
+
+        private static MapPosInfo Beside(TestPlayer p, int n = 0)
+        {
+            return FreeField(CityPos(p), n);
         }
 
         private static InStream Request(int id, params int[] ints)
@@ -196,16 +208,7 @@ namespace GameServer.Tests
         /// </summary>
         private static int SecondCity(TestPlayer p, out MapPosInfo field)
         {
-            MapPosInfo home = CityPos(p);
-            List<MapPosInfo> free = new List<MapPosInfo>();
-            for (int d = 1; free.Count == 0; d++)
-                foreach (MapPosInfo pos in new MapPosInfo[] { new MapPosInfo(home.X + d, home.Y), new MapPosInfo(home.X - d, home.Y), new MapPosInfo(home.X, home.Y + d), new MapPosInfo(home.X, home.Y - d) })
-                {
-                    MapFieldInfo f = MapManager.Instance.GetField(pos);
-                    if (f != null && f.FieldType == EnumMapFieldType.Flat && f.OwnerID == 0 && !f.HasBuildCity && f.ElflandID == 0 && f.PointID == 0 && !f.bMountain)
-                        free.Add(pos);
-                }
-            field = free[0];
+            field = Beside(p);
             OccupyField(p, field);
             OnServer(delegate
             {
@@ -296,7 +299,7 @@ namespace GameServer.Tests
             using (TestPlayer p = TestPlayers.New(_server))
             {
                 ConfigInfo.Instance.ArmyMoveAdjustValue = 600;
-                MapPosInfo target = Beside(p, 1);
+                MapPosInfo target = Beside(p);
                 OutStream os = Expect(p, Request(Spy, p.CityID, target.X, target.Y), SpyOK, SpyFail);
                 Assert.Equal(p.CityID, os.ReadInt());
                 PtArmyInfo army = ReadArmy(os);
@@ -319,7 +322,7 @@ namespace GameServer.Tests
             using (TestPlayer p = TestPlayers.New(_server))
             using (TestPlayer other = TestPlayers.New(_server))
             {
-                MapPosInfo target = Beside(p, 1);
+                MapPosInfo target = Beside(p);
                 Assert.Equal(100, ExpectFail(p, Request(Spy, other.CityID, target.X, target.Y), SpyOK, SpyFail));
                 Assert.Equal(102, ExpectFail(p, Request(Spy, p.CityID, 500, 500), SpyOK, SpyFail));
                 Assert.Empty(ArmyList(p, EnumArmyTask.Spy));
@@ -332,7 +335,7 @@ namespace GameServer.Tests
             using (TestPlayer p = TestPlayers.New(_server))
             {
                 ConfigInfo.Instance.ArmyMoveAdjustValue = 300000;
-                MapPosInfo target = Beside(p, 1);
+                MapPosInfo target = Beside(p);
                 OutStream os = Expect(p, Request(Spy, p.CityID, target.X, target.Y), SpyOK, SpyFail);
                 os.ReadInt();
                 string armyID = ReadArmy(os).ArmyID;
@@ -357,7 +360,7 @@ namespace GameServer.Tests
         {
             using (TestPlayer p = TestPlayers.New(_server))
             {
-                MapPosInfo field = Beside(p, 1);
+                MapPosInfo field = Beside(p);
                 PtArmyInfo army = OccupyField(p, field);
                 int[] pos = { p.CityID, field.X, field.Y };
 
@@ -387,7 +390,7 @@ namespace GameServer.Tests
         {
             using (TestPlayer p = TestPlayers.New(_server))
             {
-                MapPosInfo field = Beside(p, 1);
+                MapPosInfo field = Beside(p);
                 PtArmyInfo occupier = OccupyField(p, field);
                 // The emperor stays with the occupying army and cannot be sent twice.
                 InStream dispatch = Request(Dispatch, p.CityID, field.X, field.Y);
@@ -427,7 +430,7 @@ namespace GameServer.Tests
         {
             using (TestPlayer p = TestPlayers.New(_server))
             {
-                MapPosInfo wild = Beside(p, 1);
+                MapPosInfo wild = Beside(p);
                 InStream dispatch = Request(Dispatch, p.CityID, wild.X, wild.Y);
                 WriteGenerals(dispatch, p, 0);
                 PtArmyResourceTakeList.Write(dispatch, new PtArmyResourceTakeList());
@@ -458,7 +461,7 @@ namespace GameServer.Tests
             using (TestPlayer robber = TestPlayers.New(_server))
             {
                 GiveSoldiers(holder, 10);
-                MapPosInfo field = Beside(holder, 1);
+                MapPosInfo field = Beside(holder);
                 OutStream os = Expect(holder, GoWar(Occupy, holder, field, 10), OccupyOK, OccupyFail);
                 os.ReadInt();
                 WaitArmy(holder, ReadArmy(os).ArmyID, EnumArmyStatus.Residence);
@@ -484,7 +487,7 @@ namespace GameServer.Tests
         {
             using (TestPlayer p = TestPlayers.New(_server))
             {
-                Assert.Equal(105, ExpectFail(p, GoWar(Revolt, p, Beside(p, 1)), RevoltOK, RevoltFail));
+                Assert.Equal(105, ExpectFail(p, GoWar(Revolt, p, Beside(p)), RevoltOK, RevoltFail));
                 OutStream os = Expect(p, GoWar(Revolt, p, CityPos(p)), RevoltOK, RevoltFail);
                 Assert.Equal(p.CityID, os.ReadInt());
                 PtArmyInfo army = ReadArmy(os);
@@ -576,7 +579,7 @@ namespace GameServer.Tests
         {
             using (TestPlayer p = TestPlayers.New(_server))
             {
-                MapPosInfo field = Beside(p, 1);
+                MapPosInfo field = Beside(p);
                 PtArmyInfo army = OccupyField(p, field);
                 InStream ins = Request(Repatriate, p.CityID, field.X, field.Y);
                 ins.WriteString(army.ArmyID);
@@ -593,11 +596,11 @@ namespace GameServer.Tests
         {
             using (TestPlayer p = TestPlayers.New(_server))
             {
-                MapPosInfo field = Beside(p, 1);
+                MapPosInfo field = Beside(p);
                 OccupyField(p, field);
                 Assert.Equal(103, ExpectFail(p, Request(Cultivate, p.CityID, field.X, field.Y, 8, 1000000), CultivateOK, CultivateFail));
                 Assert.Equal(101, ExpectFail(p, Request(Cultivate, p.CityID, field.X, field.Y, 3, 0), CultivateOK, CultivateFail));
-                MapPosInfo other = Beside(p, 2);
+                MapPosInfo other = Beside(p, 1);
                 Assert.Equal(101, ExpectFail(p, Request(Cultivate, p.CityID, other.X, other.Y, 8, 0), CultivateOK, CultivateFail));
             }
         }
@@ -663,6 +666,39 @@ namespace GameServer.Tests
                 Assert.Equal(5, ((PtArmyGeneralLeadInfo)army.GeneralLeadList[0]).TakeNum);
                 WaitHome(p, army.ArmyID);
                 Assert.NotEqual(p.CityID, otherCityID);
+            }
+        }
+        /// <summary>
+        /// The server as a process of its own (its own config: a march without soldiers takes 1 s).
+        /// </summary>
+        [Fact]
+        public void AnArmyStayingOnAFieldIsThereAfterARestart()
+        {
+            int port = ServerFixture.FreePort();
+            string loginName;
+            PtArmyInfo army;
+            using (ServerProcess server = new ServerProcess(port))
+            {
+                using (TestPlayer p = TestPlayers.New(server.Connect))
+                {
+                    loginName = p.LoginName;
+                    PtCityInfo city;
+                    PtCityInfo.Read(Expect(p, Request(TestPlayers.EnterCityRequest, p.CityID), TestPlayers.EnterCityOK, TestPlayers.EnterCityFail), out city);
+                    MapPosInfo field = FreeField(new MapPosInfo(city.PosX, city.PosY));
+                    OutStream os = Expect(p, GoWar(Occupy, p, field), OccupyOK, OccupyFail);
+                    os.ReadInt();
+                    army = WaitArmy(p, ReadArmy(os).ArmyID, EnumArmyStatus.Residence);
+                }
+                Assert.Equal(0, server.Stop());
+            }
+            using (ServerProcess server = new ServerProcess(port))
+            using (TestPlayer p = new TestPlayer { Client = server.Connect() })
+            {
+                TestPlayers.Expect(p.Client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                PtArmyInfo loaded = (PtArmyInfo)ArmyList(p, EnumArmyTask.Occupy)[0];
+                Assert.Equal(new object[] { army.ArmyID, EnumArmyStatus.Residence, army.TargetPosX, army.TargetPosY, army.GeneralLeadList.Count },
+                    new object[] { loaded.ArmyID, loaded.Status, loaded.TargetPosX, loaded.TargetPosY, loaded.GeneralLeadList.Count });
+                server.Stop();
             }
         }
     }
