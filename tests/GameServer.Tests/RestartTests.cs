@@ -14,9 +14,10 @@ namespace GameServer.Tests
         public void ARenamedCityKeepsItsNameAcrossARestart()
         {
             int port = ServerFixture.FreePort();
+            string database = ServerProcess.CreateDatabase((System.Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_restart");
             string loginName;
             string cityName = TestPlayers.UniqueName("c");
-            using (ServerProcess server = new ServerProcess(port))
+            using (ServerProcess server = new ServerProcess(port, database))
             {
                 using (TestPlayer p = TestPlayers.New(server.Connect))
                 {
@@ -30,7 +31,7 @@ namespace GameServer.Tests
                 Assert.Equal(0, server.Stop());
                 Assert.Contains("DestoryInstance Succ", server.Log);
             }
-            using (ServerProcess server = new ServerProcess(port))
+            using (ServerProcess server = new ServerProcess(port, database))
             using (TestClient client = server.Connect())
             {
                 TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);

@@ -17,13 +17,33 @@ namespace GameServer.Tests
         private readonly Process _process;
         private readonly StringWriter _log = new StringWriter();
 
-        public ServerProcess(int port)
+        /// <summary>
+        /// A database of its own (db/setup.sh makes it), so that the in-process server, which keeps
+        /// its own next city id, never meets the cities this one makes.
+        /// </summary>
+        public static string CreateDatabase(string name)
+        {
+            string setup = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "db", "setup.sh"));
+            ProcessStartInfo start = new ProcessStartInfo("bash", setup);
+            start.Environment["GAMESERVER_DB"] = name;
+            start.RedirectStandardOutput = true;
+            using (Process p = Process.Start(start))
+            {
+                p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                if (p.ExitCode != 0)
+                    throw new Exception("db/setup.sh failed for " + name);
+            }
+            return name;
+        }
+
+        public ServerProcess(int port, string database)
         {
             Port = port;
             string config = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Config", "GameServer.exe.xml"))
                 .Replace("Port=\"7001\"", "Port=\"" + port + "\"")
                 .Replace("Port=\"7010\"", "Port=\"0\"")
-                .Replace("Database=\"gameserver\"", "Database=\"" + (Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "\"");
+                .Replace("Database=\"gameserver\"", "Database=\"" + database + "\"");
             string path = Path.Combine(Path.GetTempPath(), "GameServer.Process." + port + ".xml");
             File.WriteAllText(path, config);
             ProcessStartInfo start = new ProcessStartInfo("dotnet", "GameServer.dll " + path);
