@@ -1,6 +1,7 @@
 -- Armies: the procedures the army orders reach (ArmyManager / EmperorInfo through DbAccessItemGen.5 / .6):
--- an army and its generals and carried resources, the soldiers and generals a march moves, the
--- results of occupy / revolt / fights, elfland exploration, paid money.
+-- an army and its carried resources, the generals a march moves, the results of occupy / revolt /
+-- fights. (The army general rows, soldier adjustment, equipment wear, elfland exploration and money
+-- procedures are in db/12_general.sql.)
 -- Conventions as in db/02_state.sql (parameters in the C# ArrayList order, SET @ret = <code>).
 -- Lists packed into one string (DbAccessItemGen.6) are parsed here: items split by ';', the key
 -- before '=', the values after it split by ','.
@@ -30,17 +31,6 @@ BEGIN
         p_workEndTime, p_fightResult, p_frozenCityID, p_IsInBuZhouMountainManager);
 END $$
 
--- p_generalName is a general's Name, or a soldier type id for a Translate army (p_state 0): only a
--- real general gets its state.
-DROP PROCEDURE IF EXISTS xsp_SaveArmyGeneralInfo $$
-CREATE PROCEDURE xsp_SaveArmyGeneralInfo(p_armyID VARCHAR(64), p_orderID INT, p_generalName VARCHAR(50),
-    p_state INT, p_magicUse INT, p_num INT, p_lossNum INT, p_injuredRate INT, p_injuredNum INT)
-BEGIN
-    REPLACE INTO armygeneralinfo (ArmyID, OrderID, General, MagicUse, Num, LossNum, InjuredRate, InjuredNum)
-    VALUES (p_armyID, p_orderID, p_generalName, p_magicUse, p_num, p_lossNum, p_injuredRate, p_injuredNum);
-    UPDATE citygeneralinfo SET State = p_state WHERE Name = p_generalName;
-END $$
-
 DROP PROCEDURE IF EXISTS xsp_SaveArmyResourceInfo $$
 CREATE PROCEDURE xsp_SaveArmyResourceInfo(p_armyID VARCHAR(64), p_resourceID INT, p_num INT)
 BEGIN
@@ -61,41 +51,6 @@ END $$
 -- ---------------------------------------------------------------------------------------------
 -- Soldiers and generals moved by a march
 -- ---------------------------------------------------------------------------------------------
-
--- p_adjustSoldierStr "SoldierID=Num,InjuredNum,FleeNum;..", p_adjustGeneralStr
--- "Name=LeadSoldierID,LeadSoldierNum;..": the city's new garrison counts and its generals' new leads.
-DROP PROCEDURE IF EXISTS xsp_SaveArmySoldierAdjust $$
-CREATE PROCEDURE xsp_SaveArmySoldierAdjust(p_cityID INT, p_adjustSoldierStr VARCHAR(4000), p_adjustGeneralStr VARCHAR(4000))
-BEGIN
-    DECLARE v_rest VARCHAR(4000);
-    DECLARE v_item VARCHAR(400);
-    DECLARE v_key VARCHAR(100);
-    DECLARE v_vals VARCHAR(300);
-
-    SET v_rest = IFNULL(p_adjustSoldierStr, '');
-    WHILE v_rest <> '' DO
-        SET v_item = SUBSTRING_INDEX(v_rest, ';', 1);
-        SET v_rest = IF(LOCATE(';', v_rest) > 0, SUBSTRING(v_rest, LOCATE(';', v_rest) + 1), '');
-        SET v_key = SUBSTRING_INDEX(v_item, '=', 1);
-        SET v_vals = SUBSTRING(v_item, LOCATE('=', v_item) + 1);
-        INSERT INTO citysoldierinfo (CityID, SoldierID, Num, InjuredNum, FleeNum)
-        VALUES (p_cityID, CAST(v_key AS SIGNED), CAST(SUBSTRING_INDEX(v_vals, ',', 1) AS SIGNED),
-            CAST(SUBSTRING_INDEX(SUBSTRING_INDEX(v_vals, ',', 2), ',', -1) AS SIGNED),
-            CAST(SUBSTRING_INDEX(v_vals, ',', -1) AS SIGNED))
-        ON DUPLICATE KEY UPDATE Num = VALUES(Num), InjuredNum = VALUES(InjuredNum), FleeNum = VALUES(FleeNum);
-    END WHILE;
-
-    SET v_rest = IFNULL(p_adjustGeneralStr, '');
-    WHILE v_rest <> '' DO
-        SET v_item = SUBSTRING_INDEX(v_rest, ';', 1);
-        SET v_rest = IF(LOCATE(';', v_rest) > 0, SUBSTRING(v_rest, LOCATE(';', v_rest) + 1), '');
-        SET v_key = SUBSTRING_INDEX(v_item, '=', 1);
-        SET v_vals = SUBSTRING(v_item, LOCATE('=', v_item) + 1);
-        UPDATE citygeneralinfo SET LeadSoldierID = CAST(SUBSTRING_INDEX(v_vals, ',', 1) AS SIGNED),
-            LeadSoldierNum = CAST(SUBSTRING_INDEX(v_vals, ',', -1) AS SIGNED)
-        WHERE Name = v_key AND CityID = p_cityID;
-    END WHILE;
-END $$
 
 -- p_generalDispatchStr "Name=targetCityID;..": generals that stay in another of the player's cities.
 DROP PROCEDURE IF EXISTS xsp_SaveArmyGeneralDispatchIn $$
@@ -130,21 +85,6 @@ BEGIN
             CurrEnergy = CAST(SUBSTRING_INDEX(SUBSTRING_INDEX(v_vals, ',', 4), ',', -1) AS SIGNED),
             LastSaveCurrTime = CAST(SUBSTRING_INDEX(v_vals, ',', -1) AS DATETIME)
         WHERE Name = SUBSTRING_INDEX(v_item, '=', 1) AND CityID = p_cityID;
-    END WHILE;
-END $$
-
--- p_equipEndureStr "EquipUniqueID=Endure;..": the wear of a general's equipment after a fight.
-DROP PROCEDURE IF EXISTS xsp_SaveArmyGeneralEquipEndure $$
-CREATE PROCEDURE xsp_SaveArmyGeneralEquipEndure(p_cityID INT, p_generalName VARCHAR(50), p_equipEndureStr VARCHAR(4000))
-BEGIN
-    DECLARE v_rest VARCHAR(4000);
-    DECLARE v_item VARCHAR(400);
-    SET v_rest = IFNULL(p_equipEndureStr, '');
-    WHILE v_rest <> '' DO
-        SET v_item = SUBSTRING_INDEX(v_rest, ';', 1);
-        SET v_rest = IF(LOCATE(';', v_rest) > 0, SUBSTRING(v_rest, LOCATE(';', v_rest) + 1), '');
-        UPDATE citygeneralequipinfo SET Endure = CAST(SUBSTRING(v_item, LOCATE('=', v_item) + 1) AS SIGNED)
-        WHERE EquipUniqueID = CAST(SUBSTRING_INDEX(v_item, '=', 1) AS SIGNED) AND GeneralName = p_generalName;
     END WHILE;
 END $$
 
@@ -211,32 +151,6 @@ CREATE PROCEDURE xsp_SaveArmyRevoltSucc(p_cityID INT, p_lairdCityID INT, p_revol
 BEGIN
     DELETE FROM cityenslaveinfo WHERE CityID = p_cityID AND LairdCityID = p_lairdCityID;
     UPDATE cityinfo SET EnslaveFreeType = 2, EnslaveFreeTime = p_revoltTime WHERE CityID = p_cityID;
-END $$
-
--- ---------------------------------------------------------------------------------------------
--- Elfland exploration (EmperorInfo.16 / .27, the elfland floor jobs)
--- ---------------------------------------------------------------------------------------------
-
-DROP PROCEDURE IF EXISTS xsp_SaveElflandExploreInfo $$
-CREATE PROCEDURE xsp_SaveElflandExploreInfo(p_userID INT, p_elflandID INT, p_exploredFloor INT,
-    p_residenceFloor INT, p_lastExploreTime DATETIME)
-BEGIN
-    REPLACE INTO playerelflandexplore (UserID, ElflandID, ExploredFloor, ResidenceFloor, LastExploreTime)
-    VALUES (p_userID, p_elflandID, p_exploredFloor, p_residenceFloor, p_lastExploreTime);
-END $$
-
--- ---------------------------------------------------------------------------------------------
--- Money (DbAccess.ModifyMoney: p_money is taken from the player, p_type the log kind; 1 = the
--- balance does not cover it)
--- ---------------------------------------------------------------------------------------------
-
-DROP PROCEDURE IF EXISTS xsp_ModifyMoney $$
-CREATE PROCEDURE xsp_ModifyMoney(p_userid INT, p_money INT, p_type INT)
-BEGIN
-    UPDATE alluser SET Money = Money - p_money WHERE UserID = p_userid AND Money >= p_money;
-    IF ROW_COUNT() = 0 THEN
-        SET @ret = 1;
-    END IF;
 END $$
 
 DELIMITER ;

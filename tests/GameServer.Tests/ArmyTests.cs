@@ -675,9 +675,10 @@ namespace GameServer.Tests
         public void AnArmyStayingOnAFieldIsThereAfterARestart()
         {
             int port = ServerFixture.FreePort();
+            string database = ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_army");
             string loginName;
             PtArmyInfo army;
-            using (ServerProcess server = new ServerProcess(port))
+            using (ServerProcess server = new ServerProcess(port, database))
             {
                 using (TestPlayer p = TestPlayers.New(server.Connect))
                 {
@@ -691,7 +692,7 @@ namespace GameServer.Tests
                 }
                 Assert.Equal(0, server.Stop());
             }
-            using (ServerProcess server = new ServerProcess(port))
+            using (ServerProcess server = new ServerProcess(port, database))
             using (TestPlayer p = new TestPlayer { Client = server.Connect() })
             {
                 TestPlayers.Expect(p.Client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
