@@ -133,14 +133,9 @@ namespace FengShenServer
             foreach (PtArmyResourceTakeInfo pt in ptList)
             {
                 if (pt.TakeNum == 0) continue;
-                resourceList[pt.ResourceNamedID] = HTBaseFuncNullToInt(resourceList[pt.ResourceNamedID]) + pt.TakeNum;
+                resourceList[pt.ResourceNamedID] = ServerUtility.HTBaseFunc.NullToInt(resourceList[pt.ResourceNamedID]) + pt.TakeNum;
             }
             return resourceList;
-        }
-
-        private static int HTBaseFuncNullToInt(object o)
-        {
-            return ServerUtility.HTBaseFunc.NullToInt(o);
         }
 
         /// <summary>
