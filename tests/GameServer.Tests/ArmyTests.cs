@@ -24,7 +24,9 @@ namespace GameServer.Tests
         const int Revolt = 149661918, RevoltOK = -1429872314, RevoltFail = 1245931596;
         const int AutoFight = -1232929963;
         const int BuildCity = 1704981082, BuildCityOK = -1185919423, BuildCityFail = 970515339;
-        const int SelFrozenCity = 1753443469;
+        const int SelFrozenCity = 1753443469, NeedSelFrozenCity = 1767308975;
+        const int HotelGenerals = 1738284443, HotelGeneralsOK = 1783653798, HotelGeneralsFail = -1768018816;
+        const int RecruitInHotel = -1402731919, RecruitInHotelOK = 2049109930, RecruitInHotelFail = -1997266596;
         const int Repatriate = -1383653420, RepatriateOK = 526846007, RepatriateFail = 696120886;
         const int BuZhouMountain = 622367864, BuZhouMountainOK = 264301234, BuZhouMountainFail = -136602291;
         const int VisitBuZhouMountain = 1309643388, VisitBuZhouMountainOK = -197388148, VisitBuZhouMountainFail = -669639357;
@@ -139,10 +141,10 @@ namespace GameServer.Tests
         /// The generals of an order: the emperor himself (the city's first general) leading
         /// soldiers of type 1.
         /// </summary>
-        private static void WriteGenerals(InStream ins, TestPlayer p, int num)
+        private static void WriteGenerals(InStream ins, TestPlayer p, int num, string general = null)
         {
             PtArmyGeneralLeadList list = new PtArmyGeneralLeadList();
-            PtArmyGeneralLeadInfo g = new PtArmyGeneralLeadInfo { GeneralName = "_" + p.EmperorName, GeneralShowName = "", SoldierID = 1, TakeNum = num, BlearNum = "" };
+            PtArmyGeneralLeadInfo g = new PtArmyGeneralLeadInfo { GeneralName = general ?? "_" + p.EmperorName, GeneralShowName = "", SoldierID = 1, TakeNum = num, BlearNum = "" };
             list.Add(g);
             PtArmyGeneralLeadList.Write(ins, list);
         }
@@ -150,10 +152,10 @@ namespace GameServer.Tests
         /// <summary>
         /// Rob / occupy / revolt: city, target, generals, encampment time, speed-up.
         /// </summary>
-        private static InStream GoWar(int id, TestPlayer p, MapPosInfo target, int num = 0)
+        private static InStream GoWar(int id, TestPlayer p, MapPosInfo target, int num = 0, string general = null)
         {
             InStream ins = Request(id, p.CityID, target.X, target.Y);
-            WriteGenerals(ins, p, num);
+            WriteGenerals(ins, p, num, general);
             PtTimeSpend.Write(ins, new PtTimeSpend());
             ins.WriteBool(false);
             return ins;
@@ -200,6 +202,29 @@ namespace GameServer.Tests
         private static void EndProtection(TestPlayer p)
         {
             OnServer(delegate { EmperorManager.Instance.GetEmperor(p.UserID).PlayerStatusEndDone(0, 0, -1, null); });
+        }
+
+        /// <summary>
+        /// A general recruited in the hotel of the player's city (a hotel built there first).
+        /// </summary>
+        private static string RecruitGeneral(TestPlayer p)
+        {
+            OnServer(delegate
+            {
+                PlayerCityInfo city = EmperorManager.Instance.GetEmperor(p.UserID).GetCity(p.CityID);
+                CityManageBuildInfo hotel = new CityManageBuildInfo { Position = 38, Level = 1, BuildItem = BuildItemInfoManager.Instance.GetManageBuild(EnumNamed.Hotel) };
+                city.AddManageBuild(hotel);
+                city.BaseInfo.Gold += 100000;
+            });
+            OutStream os = Expect(p, Request(HotelGenerals, p.CityID), HotelGeneralsOK, HotelGeneralsFail);
+            os.ReadInt();
+            PtGeneralList hotelList;
+            PtGeneralList.Read(os, out hotelList);
+            string name = ((PtGeneralInfo)hotelList[0]).Name;
+            InStream recruit = Request(RecruitInHotel, p.CityID);
+            recruit.WriteString(name);
+            Expect(p, recruit, RecruitInHotelOK, RecruitInHotelFail);
+            return name;
         }
 
         /// <summary>
@@ -700,6 +725,41 @@ namespace GameServer.Tests
                 Assert.Equal(new object[] { army.ArmyID, EnumArmyStatus.Residence, army.TargetPosX, army.TargetPosY, army.GeneralLeadList.Count },
                     new object[] { loaded.ArmyID, loaded.Status, loaded.TargetPosX, loaded.TargetPosY, loaded.GeneralLeadList.Count });
                 server.Stop();
+            }
+        }
+        [Fact]
+        public void OccupyAtTheCityLimitFreezesTheCityThePlayerPicks()
+        {
+            using (TestPlayer holder = TestPlayers.New(_server))
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                MapPosInfo field;
+                int secondCityID = SecondCity(p, out field);
+                string general = RecruitGeneral(p);
+                EndProtection(p);
+                EndProtection(holder);
+
+                p.Client.Send(GoWar(Occupy, p, CityPos(holder), 0, general));
+                OutStream os = p.Client.Receive(NeedSelFrozenCity);
+                int cacheID = os.ReadInt();
+                PtIntList canFrozen;
+                PtIntList.Read(os, out canFrozen);
+                Assert.Equal(new object[] { secondCityID }, canFrozen.ToArray());
+                // The main city cannot be frozen.
+                Assert.Equal(103, ExpectFail(p, Request(SelFrozenCity, cacheID, p.CityID), OccupyOK, OccupyFail));
+
+                p.Client.Send(GoWar(Occupy, p, CityPos(holder), 0, general));
+                cacheID = p.Client.Receive(NeedSelFrozenCity).ReadInt();
+                os = Expect(p, Request(SelFrozenCity, cacheID, secondCityID), OccupyOK, OccupyFail);
+                Assert.Equal(p.CityID, os.ReadInt());
+                PtArmyInfo army = ReadArmy(os);
+                Assert.Equal(EnumArmyTask.Occupy, army.Task);
+                // The order is used up.
+                Assert.Equal(101, ExpectFail(p, Request(SelFrozenCity, cacheID, secondCityID), OccupyOK, OccupyFail));
+                PtArmyInfo arrived = WaitArmyAny(p, army.ArmyID, EnumArmyStatus.Fight, EnumArmyStatus.Return, EnumArmyStatus.Residence);
+                p.Client.Send(Request(AutoFight));
+                if (arrived.Status != EnumArmyStatus.Residence)
+                    WaitHome(p, army.ArmyID);
             }
         }
     }
