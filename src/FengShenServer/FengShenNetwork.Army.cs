@@ -266,7 +266,12 @@ namespace FengShenServer
                 err = ArmyManager.Instance.ArmyCallbackDeal(army, speed);
             }
             if (err.ErrCode == 0)
+            {
                 SvSendMsg(sessionID, SendCallback.OnCallbackArmyOK(army.City.CityID, ConvertArmyInfo(army)));
+                // An army called back from an elfland also updates the elfland view.
+                if (army.Task == EnumArmyTask.Explore)
+                    SvSendMsg(sessionID, SendCallback.OnCallbackGetFairyLandArmyInfoSuccess(army.City.CityID, ConvertArmyInfo(army)));
+            }
             else
                 SvSendMsg(sessionID, SendCallback.OnCallbackArmyFail(err.ErrCode, err.ErrMsg, armyID));
         }

@@ -15,7 +15,7 @@ namespace GameServer.Tests
     {
         const int GetMainCityID = 969243328, SendMainCityID = 1833942211;
         const int GetArmyList = 352197286, SendArmyList = -1738523782, SendArmyInfo = -1297097292;
-        const int Callback = -1518890347, CallbackOK = 663824631, CallbackFail = -1243382589;
+        const int Callback = -1518890347, CallbackOK = 663824631, CallbackFail = -1243382589, FairyLandArmyInfo = -704084579;
         const int Spy = -1977919485, SpyOK = -763352347, SpyFail = -1220748478;
         const int Transit = -1226724791, TransitOK = 8583270, TransitFail = -1561939906;
         const int Dispatch = -626199920, DispatchOK = -117583459, DispatchFail = -334652400;
@@ -571,6 +571,22 @@ namespace GameServer.Tests
                 Assert.Equal(p.CityID, os.ReadInt());
                 WaitHome(p, army.ArmyID);
                 Assert.Equal(103, ExpectFail(p, Request(ElflandEvacuate, 1), ElflandEvacuateOK, ElflandEvacuateFail));
+
+                // Sent again and called back: the elfland view is updated as well.
+                ins = Request(ExploreElfland, p.CityID, 1);
+                WriteGenerals(ins, p, 0);
+                PtTimeSpend.Write(ins, new PtTimeSpend());
+                ins.WriteBool(false);
+                os = Expect(p, ins, ExploreElflandOK, ExploreElflandFail);
+                os.ReadInt();
+                os.ReadInt();
+                army = WaitArmy(p, ReadArmy(os).ArmyID, EnumArmyStatus.Residence);
+                InStream cb = new InStream();
+                cb.WriteInt(Callback);
+                cb.WriteString(army.ArmyID);
+                Expect(p, cb, CallbackOK, CallbackFail);
+                Assert.Equal(p.CityID, p.Client.Receive(FairyLandArmyInfo).ReadInt());
+                WaitHome(p, army.ArmyID);
             }
         }
         [Fact]
