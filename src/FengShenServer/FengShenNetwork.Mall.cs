@@ -990,6 +990,8 @@ namespace FengShenServer
                 errCode = 1;
             else if (money <= 0 || waitTime <= 0 || (type == (int)EnumPtBourseType.goods && num <= 0))
                 errCode = 2;
+            else if (type == (int)EnumPtBourseType.goods && (player.GetBagGoods(goodsID) == null || player.GetBagGoods(goodsID).Num < num))
+                errCode = 3;
             else if (!AccountMerchandiseTax(player, type, goodsID, name, num, waitTime, money, ref taxGold, ref taxMoney))
                 errCode = 3;
             else if (own != null && own.Count >= ConfigInfo.Instance.UserBourseMaxNum)
@@ -1061,17 +1063,18 @@ namespace FengShenServer
 
         /// <summary>
         /// The keeping fee (gold) and the tax (money) of a listing as BourseManager reckons them;
-        /// false when the player has no such goods (enough of them), equipment or idle general.
+        /// false for unknown goods, an equipment not in the bag, or a general not the player's
+        /// or not idle.
         /// </summary>
         private bool AccountMerchandiseTax(PlayerInfo player, int type, int goodsID, string name, int num, int times, int money, ref int taxGold, ref int taxMoney)
         {
             switch (type)
             {
                 case (int)EnumPtBourseType.goods:
-                    PlayerBagGoodsInfo bagGoods = player.GetBagGoods(goodsID);
-                    if (bagGoods == null || bagGoods.Goods == null || bagGoods.Num < num)
+                    GoodsInfo goods = GoodsManager.Instance.GetGoods(goodsID);
+                    if (goods == null)
                         return false;
-                    return BourseManager.Instance.AccountGoodsTax(bagGoods.Goods, num, times, money, ref taxGold, ref taxMoney);
+                    return BourseManager.Instance.AccountGoodsTax(goods, num, times, money, ref taxGold, ref taxMoney);
                 case (int)EnumPtBourseType.equipment:
                     return BourseManager.Instance.AccountEquipTax(player.GetBagEquip(goodsID), times, ref taxGold, ref taxMoney);
                 case (int)EnumPtBourseType.general:

@@ -1,0 +1,288 @@
+using System.Collections.Generic;
+using FengShenServer;
+using VirtualWorld;
+using Xunit;
+using M = FengShenProtocolServer.MallCallback.EnumProtocol;
+
+namespace GameServer.Tests
+{
+    /// <summary>
+    /// The mall, the bag, moving a city, spells and the bourse, as a client sends them. A new player
+    /// has no money, gift certificates or goods, and no client or GM path gives them yet, so the
+    /// purchases and everything that spends goods are tested on their refusals.
+    /// </summary>
+    [Collection("server")]
+    public class MallTests
+    {
+        private const int MallGoods = -1282038791, HotSell = 1298488927, NewGoods = 1650500909, Discount = -450477779;
+        private const int BagGoods = -941252661, BagEquip = -684678024, BuyGoods = -1599923928, CumulateEffect = 1709828800;
+        private const int UseBagGoods = -1155417275, MoveCity = -168577232, AdvanceMoveCity = -1279411684;
+        private const int ReclaimGoods = -146914667, ReclaimEquip = 612653394, CityPos = -1646024995;
+        private const int ClickTheurgy = -681806892, UseTheurgy = 1850564533, TheurgyState = -340163962;
+        private const int MerchandiseList = -1049574195, UserMerchandiseList = 314354703, BourseEquipInfo = -484701095;
+        private const int BourseGeneralInfo = 383709255, SellMerchandise = 1302609078, CancelSell = -91991238;
+        private const int BuyMerchandise = 797342987, MerchandiseTax = 119718444;
+        private const int MerchandiseListOK = -2102745635, MerchandiseListFail = 1062791478;
+        private const int UserListOK = -1986039382, UserListFail = -2131274379;
+        private const int EquipInfoFail = 425623202, GeneralInfoFail = -1441421559;
+        private const int SellOK = -1237847881, SellFail = -2098354111, CancelOK = -1915685331, CancelFail = -682873153;
+        private const int BuyMerchandiseFail = -95454870, TaxOK = 1880239824, TaxFail = -1032988199;
+
+        private readonly ServerFixture _server;
+
+        public MallTests(ServerFixture server)
+        {
+            _server = server;
+        }
+
+        private static InStream Request(int id, params object[] fields)
+        {
+            InStream ins = new InStream();
+            ins.WriteInt(id);
+            foreach (object f in fields)
+            {
+                if (f is string) ins.WriteString((string)f);
+                else if (f is bool) ins.WriteBool((bool)f);
+                else ins.WriteInt((int)f);
+            }
+            return ins;
+        }
+
+        private static OutStream Ask(TestPlayer p, InStream request, M reply)
+        {
+            p.Client.Send(request);
+            return p.Client.Receive((int)reply);
+        }
+
+        /// <summary>
+        /// Sends the request and returns the error code of the Fail reply (the reply must be it).
+        /// </summary>
+        private static int FailCode(TestPlayer p, InStream request, M fail)
+        {
+            return Ask(p, request, fail).ReadInt();
+        }
+
+        private static List<int> GoodsIDs(OutStream os)
+        {
+            PtMallGoodsList list;
+            PtMallGoodsList.Read(os, out list);
+            List<int> ids = new List<int>();
+            foreach (PtMallGoodsInfo g in list)
+                ids.Add(g.GoodsID);
+            return ids;
+        }
+
+        [Fact]
+        public void MallListsTheGoodsOfAClass()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                OutStream os = Ask(p, Request(MallGoods, "1"), M.EnumProtocol_MallReceive_SendMallGoods);
+                Assert.Equal("1", os.ReadString());
+                Assert.Equal(new List<int> { 101, 201, 301, 302 }, GoodsIDs(os));
+                Assert.Equal(0, os.ReadInt());
+                os = Ask(p, Request(MallGoods, "no-such-class"), M.EnumProtocol_MallReceive_SendMallGoods);
+                Assert.Equal("no-such-class", os.ReadString());
+                Assert.Empty(GoodsIDs(os));
+            }
+        }
+
+        [Fact]
+        public void MallListsTheHotNewAndDiscountGoods()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                Assert.Equal(new List<int> { 4908 }, GoodsIDs(Ask(p, Request(HotSell), M.EnumProtocol_MallReceive_SendHotSellMallGoods)));
+                Assert.Equal(new List<int> { 4909 }, GoodsIDs(Ask(p, Request(NewGoods), M.EnumProtocol_MallReceive_SendNewGoodsMallGoods)));
+                PtMallGoodsList list;
+                PtMallGoodsList.Read(Ask(p, Request(Discount), M.EnumProtocol_MallReceive_SendDiscountMallGoods), out list);
+                PtMallGoodsInfo crystal = (PtMallGoodsInfo)Assert.Single(list);
+                Assert.Equal(4951, crystal.GoodsID);
+                Assert.Equal(15, crystal.CurrPrice);
+                Assert.Equal(20, crystal.OriginalPrice);
+            }
+        }
+
+        [Fact]
+        public void BagAndEffectsOfANewPlayerAreEmpty()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                OutStream os = Ask(p, Request(BagGoods, ""), M.EnumProtocol_MallReceive_SendBagGoods);
+                Assert.Equal("", os.ReadString());
+                Assert.Equal(0, os.ReadInt());
+                Assert.Equal(0, Ask(p, Request(BagEquip), M.EnumProtocol_MallReceive_SendBagEquip).ReadInt());
+                Assert.Equal(0, Ask(p, Request(CumulateEffect), M.EnumProtocol_MallReceive_SendCumulateEffect).ReadInt());
+            }
+        }
+
+        [Fact]
+        public void BuyingIsRefusedWithoutMoneyAndTheBagStaysEmpty()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                M fail = M.EnumProtocol_MallReceive_BugGoodsFail;
+                Assert.Equal(11, FailCode(p, Request(BuyGoods, 301, 1, false), fail));
+                Assert.Equal(14, FailCode(p, Request(BuyGoods, 301, 1, true), fail));
+                Assert.Equal(2, FailCode(p, Request(BuyGoods, 9999, 1, false), fail));
+                Assert.Equal(4, FailCode(p, Request(BuyGoods, 102, 1, false), fail));
+                Assert.Equal(7, FailCode(p, Request(BuyGoods, 301, 0, false), fail));
+                OutStream os = Ask(p, Request(BagGoods, ""), M.EnumProtocol_MallReceive_SendBagGoods);
+                os.ReadString();
+                Assert.Equal(0, os.ReadInt());
+            }
+        }
+
+        [Fact]
+        public void GoodsNotInTheBagCannotBeUsedOrReclaimed()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                M useFail = M.EnumProtocol_BagReceive_UseBagGoodsFail;
+                Assert.Equal(1, FailCode(p, Request(UseBagGoods, 201, p.CityID), useFail));
+                Assert.Equal(10, FailCode(p, Request(UseBagGoods, 201, 0), useFail));
+
+                M reclaimFail = M.EnumProtocol_EmperorReceive_ReclaimGoodsFail;
+                Assert.Equal(1, FailCode(p, Request(ReclaimGoods, 301, 1, p.CityID), reclaimFail));
+                Assert.Equal(2, FailCode(p, Request(ReclaimGoods, 301, 0, p.CityID), reclaimFail));
+                Assert.Equal(11, FailCode(p, Request(ReclaimGoods, 9999, 1, p.CityID), reclaimFail));
+                Assert.Equal(10, FailCode(p, Request(ReclaimGoods, 301, 1, 0), reclaimFail));
+
+                M equipFail = M.EnumProtocol_EmperorReceive_ReclaimEquipFail;
+                Assert.Equal(1, FailCode(p, Request(ReclaimEquip, 12345, p.CityID), equipFail));
+                Assert.Equal(10, FailCode(p, Request(ReclaimEquip, 12345, 0), equipFail));
+            }
+        }
+
+        [Fact]
+        public void MovingACityNeedsTheCityAndItsGoods()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                M fail = M.EnumProtocol_FieldReceive_MoveCityFail;
+                Assert.Equal(1, FailCode(p, Request(MoveCity, p.CityID, "1"), fail));
+                Assert.Equal(10, FailCode(p, Request(MoveCity, 0, "1"), fail));
+                M advanceFail = M.EnumProtocol_FieldReceive_AdvanceMoveCityFail;
+                Assert.Equal(1, FailCode(p, Request(AdvanceMoveCity, p.CityID, 5, 5), advanceFail));
+                Assert.Equal(10, FailCode(p, Request(AdvanceMoveCity, 0, 5, 5), advanceFail));
+            }
+        }
+
+        [Fact]
+        public void FindingACityNeedsAKnownEmperorAndTheCrystal()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                OutStream os = Ask(p, Request(CityPos, "no-such-emperor"), M.EnumProtocol_BagReceive_RequestCityPosFailed);
+                Assert.Equal("no-such-emperor", os.ReadString());
+                Assert.Equal(4951, os.ReadInt());
+                Assert.Equal(10, os.ReadInt());
+                os = Ask(p, Request(CityPos, p.EmperorName), M.EnumProtocol_BagReceive_RequestCityPosFailed);
+                os.ReadString();
+                os.ReadInt();
+                Assert.Equal(1, os.ReadInt());
+            }
+        }
+
+        [Fact]
+        public void SpellsNeedACityOnTheTileAndTheCard()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                p.Client.Send(Request(TestPlayers.EnterCityRequest, p.CityID));
+                PtCityInfo city;
+                PtCityInfo.Read(p.Client.Receive(TestPlayers.EnterCityOK), out city);
+
+                OutStream os = Ask(p, Request(ClickTheurgy, city.PosX, city.PosY), M.EnumProtocol_MiscReceive_SendCityState);
+                Assert.Equal(p.UserID, os.ReadInt());
+                Assert.Equal(p.CityID, os.ReadInt());
+                Assert.Equal(0, os.ReadInt());
+                os = Ask(p, Request(TheurgyState, city.PosX, city.PosY), M.EnumProtocol_MiscReceive_SendCityState);
+                Assert.Equal(p.UserID, os.ReadInt());
+                Assert.Equal(p.CityID, os.ReadInt());
+                Assert.Equal(0, os.ReadInt());
+
+                M fail = M.EnumProtocol_FieldReceive_UseTheurgyFailed;
+                Assert.Equal(6, FailCode(p, Request(ClickTheurgy, 0, 0), fail));
+                Assert.Equal(6, FailCode(p, Request(TheurgyState, 0, 0), fail));
+                Assert.Equal(10, FailCode(p, Request(UseTheurgy, 51, p.CityID, "_" + p.EmperorName, city.PosX, city.PosY), fail));
+                Assert.Equal(2, FailCode(p, Request(UseTheurgy, 999, p.CityID, "_" + p.EmperorName, city.PosX, city.PosY), fail));
+            }
+        }
+
+        [Fact]
+        public void BourseListsAreEmptyAndUnknownListingsAreRefused()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                OutStream os = Ask(p, Request(MerchandiseList, 1, p.CityID, 0, 10, "", 0, 0, 0, 0, 0), (M)MerchandiseListOK);
+                Assert.Equal(p.CityID, os.ReadInt());
+                Assert.Equal(1, os.ReadInt());
+                os.ReadInt();
+                os.ReadInt();
+                Assert.Equal(0, os.ReadInt());
+                Assert.Equal(2, Ask(p, Request(MerchandiseList, 9, p.CityID, 0, 10, "", 0, 0, 0, 0, 0), (M)MerchandiseListFail).Skip(4));
+                Assert.Equal(1, Ask(p, Request(MerchandiseList, 1, 0, 0, 10, "", 0, 0, 0, 0, 0), (M)MerchandiseListFail).Skip(4));
+
+                os = Ask(p, Request(UserMerchandiseList, p.CityID, 0), (M)UserListOK);
+                os.ReadInt();
+                os.ReadInt();
+                Assert.Equal(0, os.ReadInt());
+                Assert.Equal(1, Ask(p, Request(UserMerchandiseList, 0, 0), (M)UserListFail).Skip(8));
+
+                Assert.Equal(1, Ask(p, Request(BourseEquipInfo, p.CityID, 777), (M)EquipInfoFail).Skip(4));
+                Assert.Equal(1, Ask(p, Request(BourseGeneralInfo, p.CityID, 777), (M)GeneralInfoFail).Skip(4));
+                Assert.Equal(1, Ask(p, Request(CancelSell, p.CityID, 777), (M)CancelFail).Skip(8));
+                Assert.Equal(1, Ask(p, Request(BuyMerchandise, p.CityID, 777), (M)BuyMerchandiseFail).Skip(8));
+            }
+        }
+
+        [Fact]
+        public void SellingNeedsTheGoodsOrAnIdleGeneral()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                Assert.Equal(3, Ask(p, Request(SellMerchandise, p.CityID, 1, 301, "", 1, 500, false, 2), (M)SellFail).Skip(4));
+                Assert.Equal(2, Ask(p, Request(SellMerchandise, p.CityID, 1, 301, "", 1, 0, false, 2), (M)SellFail).Skip(4));
+                Assert.Equal(1, Ask(p, Request(SellMerchandise, 0, 1, 301, "", 1, 500, false, 2), (M)SellFail).Skip(4));
+                // The emperor himself guards his city: not an idle general.
+                Assert.Equal(3, Ask(p, Request(SellMerchandise, p.CityID, 3, 0, "_" + p.EmperorName, 1, 5000, false, 2), (M)SellFail).Skip(4));
+                OutStream os = Ask(p, Request(UserMerchandiseList, p.CityID, 0), (M)UserListOK);
+                os.ReadInt();
+                os.ReadInt();
+                Assert.Equal(0, os.ReadInt());
+            }
+        }
+
+        [Fact]
+        public void TheTaxOfAListingIsQuoted()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                OutStream os = Ask(p, Request(MerchandiseTax, p.CityID, 1, 301, "", 1, 2, false), (M)TaxOK);
+                Assert.Equal(p.CityID, os.ReadInt());
+                PtExpenseInfo expense;
+                PtExpenseInfo.Read(os, out expense);
+                Assert.Equal(10000, expense.gold);
+                Assert.Equal(100, expense.money);
+                Assert.Equal(2, expense.times);
+                os = Ask(p, Request(MerchandiseTax, p.CityID, 2, 12345, "", 1, 2, false), (M)TaxFail);
+                Assert.Equal(p.CityID, os.ReadInt());
+                Assert.Equal(2, os.ReadInt());
+            }
+        }
+    }
+
+    internal static class OutStreamSkip
+    {
+        /// <summary>
+        /// Skips <paramref name="bytes"/> bytes and reads the int that follows.
+        /// </summary>
+        public static int Skip(this OutStream os, int bytes)
+        {
+            for (int i = 0; i < bytes; i++)
+                os.ReadByte();
+            return os.ReadInt();
+        }
+    }
+}
