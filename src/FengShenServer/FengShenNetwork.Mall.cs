@@ -371,9 +371,10 @@ namespace FengShenServer
         }
 
         /// <summary>
-        /// 使用背包物品: goods the bag uses directly (UseType DirectUser) that start an effect
-        /// (GroupID), open a package or open an equipment chest. Spell cards go through
-        /// OnUseTheurgy, the other goods through the requests that name their target.
+        /// 使用背包物品: goods the bag uses directly (UseType DirectUser) that start an effect of the
+        /// emperor (GroupID), open a package or open an equipment chest. Spell cards go through
+        /// OnUseTheurgy, the other goods (a general's effect among them) through the requests that
+        /// name their target.
         /// </summary>
         public void OnUseBagGoods(int goodsID, int cityID, short sessionID)
         {
@@ -394,7 +395,7 @@ namespace FengShenServer
                 err.ErrMsg = StringConfig.Instance.GetString("413");
             }
             else if (bagGoods.Goods.UseType != EnumGoodsUseType.DirectUser || TheurgyManager.Instance.IsTheurgyCard(goodsID)
-                || !(bagGoods.Goods.GroupID > 0 || bagGoods.Goods.GoodsClass == EnumGoodsClass.Package || bagGoods.Goods.GoodsClass == EnumGoodsClass.EquipChest))
+                || bagGoods.Goods.GoodsClass == EnumGoodsClass.GeneralAdd || !(bagGoods.Goods.GroupID > 0 || bagGoods.Goods.GoodsClass == EnumGoodsClass.Package || bagGoods.Goods.GoodsClass == EnumGoodsClass.EquipChest))
             {
                 err.ErrCode = 11;
                 err.ErrMsg = StringConfig.Instance.GetString("415");

@@ -215,12 +215,16 @@ namespace GameServer.Tests
         {
             using (TestPlayer p = TestPlayers.New(_server))
             {
-                OutStream os = Ask(p, Request(MerchandiseList, 1, p.CityID, 0, 10, "", 0, 0, 0, 0, 0), (M)MerchandiseListOK);
-                Assert.Equal(p.CityID, os.ReadInt());
-                Assert.Equal(1, os.ReadInt());
-                os.ReadInt();
-                os.ReadInt();
-                Assert.Equal(0, os.ReadInt());
+                OutStream os;
+                for (int type = 1; type <= 3; type++)
+                {
+                    os = Ask(p, Request(MerchandiseList, type, p.CityID, 0, 10, "", 0, 0, 0, 0, 0), (M)MerchandiseListOK);
+                    Assert.Equal(p.CityID, os.ReadInt());
+                    Assert.Equal(type, os.ReadInt());
+                    os.ReadInt();
+                    os.ReadInt();
+                    Assert.Equal(0, os.ReadInt());
+                }
                 Assert.Equal(2, Ask(p, Request(MerchandiseList, 9, p.CityID, 0, 10, "", 0, 0, 0, 0, 0), (M)MerchandiseListFail).Skip(4));
                 Assert.Equal(1, Ask(p, Request(MerchandiseList, 1, 0, 0, 10, "", 0, 0, 0, 0, 0), (M)MerchandiseListFail).Skip(4));
 
