@@ -705,6 +705,12 @@ namespace FengShenServer
                 err.ErrCode = 11;
                 err.ErrMsg = StringConfig.Instance.GetString("98");
             }
+            else if (ArmyManager.Instance.GetGoWarArmyList(city).Count > 0 || ArmyManager.Instance.GetSpyArmyList(city).Count > 0)
+            {
+                // Armies out of the city come home to its tile.
+                err.ErrCode = 14;
+                err.ErrMsg = StringConfig.Instance.GetString("70");
+            }
             else if (bagGoods == null || bagGoods.Num <= 0)
             {
                 err.ErrCode = 1;
