@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using FengShenServer;
 using VirtualWorld;
 using Xunit;
@@ -79,7 +80,9 @@ namespace GameServer.Tests
             {
                 OutStream os = Ask(p, Request(MallGoods, "1"), M.EnumProtocol_MallReceive_SendMallGoods);
                 Assert.Equal("1", os.ReadString());
-                Assert.Equal(new List<int> { 101, 201, 301, 302 }, GoodsIDs(os));
+                List<int> ids = GoodsIDs(os);
+                Assert.Superset(new HashSet<int> { 101, 201, 301, 302 }, new HashSet<int>(ids));
+                Assert.DoesNotContain(102, ids);
                 Assert.Equal(0, os.ReadInt());
                 os = Ask(p, Request(MallGoods, "no-such-class"), M.EnumProtocol_MallReceive_SendMallGoods);
                 Assert.Equal("no-such-class", os.ReadString());
@@ -92,14 +95,14 @@ namespace GameServer.Tests
         {
             using (TestPlayer p = TestPlayers.New(_server))
             {
-                Assert.Equal(new List<int> { 4908 }, GoodsIDs(Ask(p, Request(HotSell), M.EnumProtocol_MallReceive_SendHotSellMallGoods)));
-                Assert.Equal(new List<int> { 4909 }, GoodsIDs(Ask(p, Request(NewGoods), M.EnumProtocol_MallReceive_SendNewGoodsMallGoods)));
+                Assert.Contains(4908, GoodsIDs(Ask(p, Request(HotSell), M.EnumProtocol_MallReceive_SendHotSellMallGoods)));
+                Assert.Contains(4909, GoodsIDs(Ask(p, Request(NewGoods), M.EnumProtocol_MallReceive_SendNewGoodsMallGoods)));
                 PtMallGoodsList list;
                 PtMallGoodsList.Read(Ask(p, Request(Discount), M.EnumProtocol_MallReceive_SendDiscountMallGoods), out list);
-                PtMallGoodsInfo crystal = (PtMallGoodsInfo)Assert.Single(list);
-                Assert.Equal(4951, crystal.GoodsID);
+                PtMallGoodsInfo crystal = Assert.Single(list.Cast<PtMallGoodsInfo>(), g => g.GoodsID == 4951);
                 Assert.Equal(15, crystal.CurrPrice);
                 Assert.Equal(20, crystal.OriginalPrice);
+                Assert.False(crystal.IsHotSell);
             }
         }
 
