@@ -9,8 +9,10 @@ namespace GameServer.Tests
 {
     /// <summary>
     /// The mall, the bag, moving a city, spells and the bourse, as a client sends them. A new player
-    /// has no money, gift certificates or goods, and no client or GM path gives them yet, so the
-    /// purchases and everything that spends goods are tested on their refusals.
+    /// has no money, gift certificates or goods; the only client path to them is exchanging a card
+    /// (OnExchangeNewCard: its goods and gift certificates), with the card issued in the card
+    /// stand-in as OperTests does. No path gives money, so purchases with money and bourse sales
+    /// are tested on their refusals.
     /// </summary>
     [Collection("server")]
     public class MallTests
@@ -28,6 +30,7 @@ namespace GameServer.Tests
         private const int EquipInfoFail = 425623202, GeneralInfoFail = -1441421559;
         private const int SellOK = -1237847881, SellFail = -2098354111, CancelOK = -1915685331, CancelFail = -682873153;
         private const int BuyMerchandiseFail = -95454870, TaxOK = 1880239824, TaxFail = -1032988199;
+        private const int ExchangeNewCard = -444168418, ExchangeNewCardOK = -406681381;
 
         private readonly ServerFixture _server;
 
@@ -61,6 +64,39 @@ namespace GameServer.Tests
         private static int FailCode(TestPlayer p, InStream request, M fail)
         {
             return Ask(p, request, fail).ReadInt();
+        }
+
+        /// <summary>
+        /// Exchanges a new card worth the goods and the gift certificates, as the player's client.
+        /// </summary>
+        private static void ExchangeCard(TestPlayer p, int goodsID, int giftCertificate)
+        {
+            string card = TestPlayers.UniqueName("card");
+            OperTests.Sql("INSERT INTO gameserver_signin.card (CardID, Box, CouponsID) VALUES (@p0, @p1, @p2)", card, goodsID, giftCertificate);
+            p.Client.Send(Request(ExchangeNewCard, card));
+            p.Client.Receive(ExchangeNewCardOK);
+        }
+
+        /// <summary>
+        /// The bag goods as GoodsID -> Num.
+        /// </summary>
+        private static Dictionary<int, int> Bag(TestPlayer p)
+        {
+            OutStream os = Ask(p, Request(BagGoods, ""), M.EnumProtocol_MallReceive_SendBagGoods);
+            os.ReadString();
+            PtBagGoodsList list;
+            PtBagGoodsList.Read(os, out list);
+            Dictionary<int, int> bag = new Dictionary<int, int>();
+            foreach (PtBagGoodsInfo g in list)
+                bag[g.GoodsID] = g.Num;
+            return bag;
+        }
+
+        private static PtBagEquipList Equipment(TestPlayer p)
+        {
+            PtBagEquipList list;
+            PtBagEquipList.Read(Ask(p, Request(BagEquip), M.EnumProtocol_MallReceive_SendBagEquip), out list);
+            return list;
         }
 
         private static List<int> GoodsIDs(OutStream os)
@@ -137,6 +173,118 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void BuyingWithGiftCertificatesPutsTheGoodsIntoTheBag()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                ExchangeCard(p, 0, 200);
+                OutStream os = Ask(p, Request(BuyGoods, 301, 3, true), M.EnumProtocol_MallReceive_BugGoodsOK);
+                Assert.Equal(301, os.ReadInt());
+                Assert.Equal(3, os.ReadInt());
+                Assert.True(os.ReadBool());
+                PtBagGoodsInfo bought;
+                PtBagGoodsInfo.Read(os, out bought);
+                Assert.Equal(301, bought.GoodsID);
+                Assert.Equal(3, bought.Num);
+                Assert.Equal(170, os.ReadInt());
+                // 101 is equipment: it comes as one piece of equipment each.
+                Assert.Equal(101, Ask(p, Request(BuyGoods, 101, 1, true), M.EnumProtocol_MallReceive_BugGoodsOK).ReadInt());
+                Assert.Equal(14, FailCode(p, Request(BuyGoods, 101, 1, true), M.EnumProtocol_MallReceive_BugGoodsFail));
+                Assert.Equal(3, Bag(p)[301]);
+                PtBagEquipInfo sword = (PtBagEquipInfo)Assert.Single(Equipment(p));
+                Assert.Equal(101, sword.GoodsID);
+                Assert.Equal(100, sword.Endure);
+            }
+        }
+
+        [Fact]
+        public void AChestIsOpenedAndGoodsAndEquipmentAreReclaimedForGold()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                ExchangeCard(p, 201, 20);
+                OutStream os = Ask(p, Request(UseBagGoods, 201, p.CityID), M.EnumProtocol_BagReceive_UseBagGoodsOK);
+                Assert.Equal(201, os.ReadInt());
+                Assert.Equal(p.CityID, os.ReadInt());
+                os.ReadInt();
+                os.ReadString();
+                PtBagEquipList opened;
+                PtBagEquipList.Read(os, out opened);
+                PtBagEquipInfo sword = (PtBagEquipInfo)Assert.Single(opened);
+                Assert.Equal(101, sword.GoodsID);
+                Assert.False(Bag(p).ContainsKey(201));
+                Assert.Equal(sword.EquipUniqueID, ((PtBagEquipInfo)Assert.Single(Equipment(p))).EquipUniqueID);
+
+                os = Ask(p, Request(ReclaimEquip, sword.EquipUniqueID, p.CityID), M.EnumProtocol_EmperorReceive_ReclaimEquipOK);
+                Assert.Equal(sword.EquipUniqueID, os.ReadInt());
+                Assert.Equal(p.CityID, os.ReadInt());
+                Assert.Equal(10, os.ReadInt());
+                Assert.Empty(Equipment(p));
+
+                Ask(p, Request(BuyGoods, 301, 2, true), M.EnumProtocol_MallReceive_BugGoodsOK);
+                os = Ask(p, Request(ReclaimGoods, 301, 1, p.CityID), M.EnumProtocol_EmperorReceive_ReclaimGoodsOK);
+                Assert.Equal(301, os.ReadInt());
+                Assert.Equal(1, os.ReadInt());
+                Assert.Equal(p.CityID, os.ReadInt());
+                Assert.Equal(1, os.ReadInt());
+                Assert.Equal(1, Bag(p)[301]);
+                Assert.Equal(2, FailCode(p, Request(ReclaimGoods, 301, 2, p.CityID), M.EnumProtocol_EmperorReceive_ReclaimGoodsFail));
+                // A speed-up is used by the request it speeds up, not from the bag.
+                Assert.Equal(11, FailCode(p, Request(UseBagGoods, 301, p.CityID), M.EnumProtocol_BagReceive_UseBagGoodsFail));
+            }
+        }
+
+        [Fact]
+        public void TheCityMovesToAFreeTileAndBackToAChosenOne()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            using (TestPlayer q = TestPlayers.New(_server))
+            {
+                ExchangeCard(p, 4908, 300);
+                Ask(p, Request(BuyGoods, 4909, 2, true), M.EnumProtocol_MallReceive_BugGoodsOK);
+                Ask(p, Request(BuyGoods, 4951, 1, true), M.EnumProtocol_MallReceive_BugGoodsOK);
+
+                OutStream os = Ask(p, Request(MoveCity, p.CityID, "2"), M.EnumProtocol_FieldReceive_MoveCityOK);
+                Assert.Equal(p.CityID, os.ReadInt());
+                Assert.Equal(4908, os.ReadInt());
+                Assert.Equal(1, os.ReadInt());
+                PtMapFieldInfo oldField, newField;
+                PtMapFieldInfo.Read(os, out oldField);
+                PtMapFieldInfo.Read(os, out newField);
+                Assert.Equal("2", newField.Area);
+                Assert.Equal(newField.PosX, EnterCity(p).PosX);
+
+                // Back onto the tile it left; the old tile is free now.
+                os = Ask(p, Request(AdvanceMoveCity, p.CityID, oldField.PosX, oldField.PosY), M.EnumProtocol_FieldReceive_MoveCityOK);
+                Assert.Equal(4909, os.Skip(4));
+                PtCityInfo city = EnterCity(p);
+                Assert.Equal(oldField.PosX, city.PosX);
+                Assert.Equal(oldField.PosY, city.PosY);
+                Assert.False(Bag(p).ContainsKey(4908));
+                Assert.Equal(1, Bag(p)[4909]);
+                Assert.Equal(1, FailCode(p, Request(MoveCity, p.CityID, "2"), M.EnumProtocol_FieldReceive_MoveCityFail));
+                // Another player's city or a tile off the map is no free tile.
+                PtCityInfo other = EnterCity(q);
+                Assert.Equal(13, FailCode(p, Request(AdvanceMoveCity, p.CityID, other.PosX, other.PosY), M.EnumProtocol_FieldReceive_AdvanceMoveCityFail));
+                Assert.Equal(12, FailCode(p, Request(AdvanceMoveCity, p.CityID, 0, 0), M.EnumProtocol_FieldReceive_AdvanceMoveCityFail));
+                Assert.Equal(1, Bag(p)[4909]);
+
+                os = Ask(p, Request(CityPos, q.EmperorName), M.EnumProtocol_BagReceive_RequestCityPosSucceed);
+                Assert.Equal(q.EmperorName, os.ReadString());
+                Assert.Equal(4951, os.ReadInt());
+                Assert.False(Bag(p).ContainsKey(4951));
+            }
+        }
+
+        private static PtCityInfo EnterCity(TestPlayer p)
+        {
+            p.Client.Send(Request(TestPlayers.EnterCityRequest, p.CityID));
+            PtCityInfo city;
+            PtCityInfo.Read(p.Client.Receive(TestPlayers.EnterCityOK), out city);
+            return city;
+        }
+
+        [Fact]
         public void GoodsNotInTheBagCannotBeUsedOrReclaimed()
         {
             using (TestPlayer p = TestPlayers.New(_server))
@@ -192,9 +340,7 @@ namespace GameServer.Tests
         {
             using (TestPlayer p = TestPlayers.New(_server))
             {
-                p.Client.Send(Request(TestPlayers.EnterCityRequest, p.CityID));
-                PtCityInfo city;
-                PtCityInfo.Read(p.Client.Receive(TestPlayers.EnterCityOK), out city);
+                PtCityInfo city = EnterCity(p);
 
                 OutStream os = Ask(p, Request(ClickTheurgy, city.PosX, city.PosY), M.EnumProtocol_MiscReceive_SendCityState);
                 Assert.Equal(p.UserID, os.ReadInt());
@@ -214,7 +360,7 @@ namespace GameServer.Tests
         }
 
         [Fact]
-        public void BourseListsAreEmptyAndUnknownListingsAreRefused()
+        public void BourseListsAnswerAndUnknownListingsAreRefused()
         {
             using (TestPlayer p = TestPlayers.New(_server))
             {
@@ -224,9 +370,6 @@ namespace GameServer.Tests
                     os = Ask(p, Request(MerchandiseList, type, p.CityID, 0, 10, "", 0, 0, 0, 0, 0), (M)MerchandiseListOK);
                     Assert.Equal(p.CityID, os.ReadInt());
                     Assert.Equal(type, os.ReadInt());
-                    os.ReadInt();
-                    os.ReadInt();
-                    Assert.Equal(0, os.ReadInt());
                 }
                 Assert.Equal(2, Ask(p, Request(MerchandiseList, 9, p.CityID, 0, 10, "", 0, 0, 0, 0, 0), (M)MerchandiseListFail).Skip(4));
                 Assert.Equal(1, Ask(p, Request(MerchandiseList, 1, 0, 0, 10, "", 0, 0, 0, 0, 0), (M)MerchandiseListFail).Skip(4));
@@ -259,6 +402,55 @@ namespace GameServer.Tests
                 os.ReadInt();
                 Assert.Equal(0, os.ReadInt());
             }
+        }
+
+        [Fact]
+        public void AListingIsShownRefusedWithoutMoneyAndCancelled()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            using (TestPlayer q = TestPlayers.New(_server))
+            {
+                ExchangeCard(p, 301, 0);
+                OutStream os = Ask(p, Request(SellMerchandise, p.CityID, 1, 301, "", 1, 500, false, 1), (M)SellOK);
+                Assert.Equal(p.CityID, os.ReadInt());
+                PtMerchandise listing;
+                PtMerchandise.Read(os, out listing);
+                Assert.Equal(301, listing.GoodsID);
+                Assert.Equal(500, listing.Money);
+                Assert.Equal(100, listing.tax);
+                Assert.Equal(p.EmperorName, listing.SellMan);
+                Until(() => Listed(q, listing.BourseID));
+                Until(() => !Bag(p).ContainsKey(301));
+                os = Ask(p, Request(UserMerchandiseList, p.CityID, 0), (M)UserListOK);
+                Assert.Equal(1, os.Skip(8));
+
+                Assert.Equal(4, Ask(q, Request(BuyMerchandise, q.CityID, listing.BourseID), (M)BuyMerchandiseFail).Skip(8));
+                Assert.Equal(3, Ask(p, Request(BuyMerchandise, p.CityID, listing.BourseID), (M)BuyMerchandiseFail).Skip(8));
+                Assert.Equal(1, Ask(q, Request(CancelSell, q.CityID, listing.BourseID), (M)CancelFail).Skip(8));
+
+                Assert.Equal(listing.BourseID, Ask(p, Request(CancelSell, p.CityID, listing.BourseID), (M)CancelOK).Skip(4));
+                Until(() => Bag(p).ContainsKey(301));
+                Assert.False(Listed(q, listing.BourseID));
+            }
+        }
+
+        private static bool Listed(TestPlayer p, int bourseID)
+        {
+            OutStream os = Ask(p, Request(MerchandiseList, 1, p.CityID, 0, 100, "", 0, 0, 0, 0, 0), (M)MerchandiseListOK);
+            os.Skip(12);
+            PtMerchandiseList list;
+            PtMerchandiseList.Read(os, out list);
+            return list.Cast<PtMerchandise>().Any(m => m.BourseID == bourseID);
+        }
+
+        /// <summary>
+        /// Waits (up to 5 s) for what a finished database job changes.
+        /// </summary>
+        private static void Until(System.Func<bool> done)
+        {
+            for (int i = 0; i < 50 && !done(); i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.True(done());
         }
 
         [Fact]
