@@ -50,7 +50,7 @@ CREATE TABLE boursedeallog (
 
 -- ---------------------------------------------------------------------------------------------
 -- Seed: the goods of moving a city and of finding a city (class Other, used by their own
--- requests), on sale in the mall as a hot, a new and a discounted goods.
+-- requests), on sale in the mall as a hot, a new and a discounted goods, and an effect goods.
 -- ---------------------------------------------------------------------------------------------
 
 INSERT INTO goodsinfo (GoodsID, GoodsName, GoodsClass, Price, GiftCertificateBuy, BackPrice, UseType, Data1, Data2, CanPresent) VALUES
@@ -61,7 +61,13 @@ INSERT INTO goodsinfo (GoodsID, GoodsName, GoodsClass, Price, GiftCertificateBuy
     -- 寻城水晶: where the cities of an emperor stand
     (4951, 'CityPos', 0, 20, 1, 2, 2, '', '', 1);
 
+-- An effect goods used from the bag: food production +10 % for 24 hours (ProduceAdd, group 60).
+INSERT INTO cumulategroupinfo (GroupID, GroupName) VALUES (60, 'FoodAdd');
+INSERT INTO goodsinfo (GoodsID, GoodsName, GoodsClass, Price, GiftCertificateBuy, BackPrice, GroupID, UseType, Data1, Data2, Data3, CanPresent) VALUES
+    (4980, 'FoodAdd', 2, 30, 1, 3, 60, 1, '5', '10', '24', 1);
+
 INSERT INTO mallgoodsinfo (GoodsID, MallClass, DiscountPrice, IsHotSell, IsNewGoods) VALUES
+    (4980, '3', 0, 0, 0),
     (4908, '2', 0, 1, 0),
     (4909, '2', 0, 0, 1),
     (4951, '2', 15, 0, 0);

@@ -285,6 +285,29 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void AnEffectGoodsUsedFromTheBagRunsItsEffect()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                ExchangeCard(p, 4980, 0);
+                OutStream os = Ask(p, Request(UseBagGoods, 4980, p.CityID), M.EnumProtocol_BagReceive_UseBagGoodsOK);
+                Assert.Equal(4980, os.ReadInt());
+                Assert.Equal(p.CityID, os.ReadInt());
+                os.ReadInt();
+                string expireTime = os.ReadString();
+                Assert.NotEqual("", expireTime);
+                PtCumulateEffectList effects;
+                PtCumulateEffectList.Read(Ask(p, Request(CumulateEffect), M.EnumProtocol_MallReceive_SendCumulateEffect), out effects);
+                PtCumulateEffectInfo effect = Assert.Single(effects.Cast<PtCumulateEffectInfo>());
+                Assert.Equal(60, effect.GroupID);
+                Assert.Equal("FoodAdd", effect.GroupName);
+                Assert.Equal(expireTime, effect.ExpireTime);
+                Assert.False(Bag(p).ContainsKey(4980));
+                Assert.Equal(1, FailCode(p, Request(UseBagGoods, 4980, p.CityID), M.EnumProtocol_BagReceive_UseBagGoodsFail));
+            }
+        }
+
+        [Fact]
         public void GoodsNotInTheBagCannotBeUsedOrReclaimed()
         {
             using (TestPlayer p = TestPlayers.New(_server))
