@@ -379,6 +379,15 @@ namespace GameServer.Tests
                 Assert.Equal(6, FailCode(p, Request(TheurgyState, 0, 0), fail));
                 Assert.Equal(10, FailCode(p, Request(UseTheurgy, 51, p.CityID, "_" + p.EmperorName, city.PosX, city.PosY), fail));
                 Assert.Equal(2, FailCode(p, Request(UseTheurgy, 999, p.CityID, "_" + p.EmperorName, city.PosX, city.PosY), fail));
+
+                // With the card: a city of an emperor still new is out of reach, and the card stays.
+                using (TestPlayer q = TestPlayers.New(_server))
+                {
+                    ExchangeCard(p, 51, 0);
+                    PtCityInfo target = EnterCity(q);
+                    Assert.Equal(8, FailCode(p, Request(UseTheurgy, 51, p.CityID, "_" + p.EmperorName, target.PosX, target.PosY), fail));
+                    Assert.Equal(1, Bag(p)[51]);
+                }
             }
         }
 
