@@ -17,7 +17,8 @@ namespace FengShenServer
     public partial class FengShenNetwork : FengShenProtocolServer.MallRequest.IReceiveRequest, FengShenProtocolServer.BourseRequest.IReceiveRequest
     {
         /// <summary>
-        /// 随机迁城令 / 指定迁城令 / 寻城水晶 (GoodsMaintenanceInfo 4908 安置流民, 4909 指定安置流民, 4951).
+        /// The goods that move a city at random (4908 安置流民) or to a chosen tile (4909 指定安置流民),
+        /// and the one that finds a city (4951 道知风云水晶), as GoodsMaintenanceInfo names them.
         /// </summary>
         private const int MoveCityGoodsID = 4908;
         private const int AdvanceMoveCityGoodsID = 4909;
