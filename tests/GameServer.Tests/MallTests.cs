@@ -198,6 +198,25 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void BoughtGoodsAreInTheBagAtTheNextLogin()
+        {
+            TestPlayer p = TestPlayers.New(_server);
+            using (p)
+            {
+                ExchangeCard(p, 0, 120);
+                Ask(p, Request(BuyGoods, 302, 2, true), M.EnumProtocol_MallReceive_BugGoodsOK);
+                Ask(p, Request(BuyGoods, 101, 1, true), M.EnumProtocol_MallReceive_BugGoodsOK);
+            }
+            using (TestPlayer again = new TestPlayer { Client = _server.Connect(), LoginName = p.LoginName })
+            {
+                TestPlayers.Expect(again.Client, TestPlayers.Login(p.LoginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                Until(() => Bag(again).ContainsKey(302));
+                Assert.Equal(2, Bag(again)[302]);
+                Assert.Equal(101, ((PtBagEquipInfo)Assert.Single(Equipment(again))).GoodsID);
+            }
+        }
+
+        [Fact]
         public void AChestIsOpenedAndGoodsAndEquipmentAreReclaimedForGold()
         {
             using (TestPlayer p = TestPlayers.New(_server))
