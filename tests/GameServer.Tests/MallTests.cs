@@ -27,7 +27,7 @@ namespace GameServer.Tests
         private const int BuyMerchandise = 797342987, MerchandiseTax = 119718444;
         private const int MerchandiseListOK = -2102745635, MerchandiseListFail = 1062791478;
         private const int UserListOK = -1986039382, UserListFail = -2131274379;
-        private const int EquipInfoFail = 425623202, GeneralInfoFail = -1441421559;
+        private const int EquipInfoOK = -994301617, EquipInfoFail = 425623202, GeneralInfoFail = -1441421559;
         private const int SellOK = -1237847881, SellFail = -2098354111, CancelOK = -1915685331, CancelFail = -682873153;
         private const int BuyMerchandiseFail = -95454870, TaxOK = 1880239824, TaxFail = -1032988199;
         private const int ExchangeNewCard = -444168418, ExchangeNewCardOK = -406681381;
@@ -482,6 +482,39 @@ namespace GameServer.Tests
                 Assert.Equal(listing.BourseID, Ask(p, Request(CancelSell, p.CityID, listing.BourseID), (M)CancelOK).Skip(4));
                 Until(() => Bag(p).ContainsKey(301));
                 Assert.False(Listed(q, listing.BourseID));
+            }
+        }
+
+        [Fact]
+        public void AListedEquipmentIsShownAndComesBackWhenCancelled()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                ExchangeCard(p, 0, 100);
+                Ask(p, Request(BuyGoods, 101, 1, true), M.EnumProtocol_MallReceive_BugGoodsOK);
+                PtBagEquipInfo sword = (PtBagEquipInfo)Assert.Single(Equipment(p));
+                OutStream os = Ask(p, Request(MerchandiseTax, p.CityID, 2, sword.EquipUniqueID, "", 1, 1, false), (M)TaxOK);
+                os.ReadInt();
+                PtExpenseInfo expense;
+                PtExpenseInfo.Read(os, out expense);
+                Assert.Equal(250, expense.money);
+
+                os = Ask(p, Request(SellMerchandise, p.CityID, 2, sword.EquipUniqueID, "", 1, 800, false, 1), (M)SellOK);
+                os.ReadInt();
+                PtMerchandise listing;
+                PtMerchandise.Read(os, out listing);
+                Assert.Equal(2, listing.Type);
+                Until(() => Equipment(p).Count == 0);
+                os = Ask(p, Request(BourseEquipInfo, p.CityID, listing.BourseID), (M)EquipInfoOK);
+                Assert.Equal(listing.BourseID, os.Skip(4));
+                PtBagEquipInfo listed;
+                PtBagEquipInfo.Read(os, out listed);
+                Assert.Equal(sword.EquipUniqueID, listed.EquipUniqueID);
+                Assert.Equal(101, listed.GoodsID);
+
+                Ask(p, Request(CancelSell, p.CityID, listing.BourseID), (M)CancelOK);
+                Until(() => Equipment(p).Count == 1);
+                Assert.Equal(1, Ask(p, Request(BourseEquipInfo, p.CityID, listing.BourseID), (M)EquipInfoFail).Skip(4));
             }
         }
 
