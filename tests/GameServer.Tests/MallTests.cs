@@ -17,20 +17,20 @@ namespace GameServer.Tests
     [Collection("server")]
     public class MallTests
     {
-        private const int MallGoods = -1282038791, HotSell = 1298488927, NewGoods = 1650500909, Discount = -450477779;
-        private const int BagGoods = -941252661, BagEquip = -684678024, BuyGoods = -1599923928, CumulateEffect = 1709828800;
-        private const int UseBagGoods = -1155417275, MoveCity = -168577232, AdvanceMoveCity = -1279411684;
-        private const int ReclaimGoods = -146914667, ReclaimEquip = 612653394, CityPos = -1646024995;
-        private const int ClickTheurgy = -681806892, UseTheurgy = 1850564533, TheurgyState = -340163962;
-        private const int MerchandiseList = -1049574195, UserMerchandiseList = 314354703, BourseEquipInfo = -484701095;
-        private const int BourseGeneralInfo = 383709255, SellMerchandise = 1302609078, CancelSell = -91991238;
-        private const int BuyMerchandise = 797342987, MerchandiseTax = 119718444;
-        private const int MerchandiseListOK = -2102745635, MerchandiseListFail = 1062791478;
-        private const int UserListOK = -1986039382, UserListFail = -2131274379;
-        private const int EquipInfoOK = -994301617, EquipInfoFail = 425623202, GeneralInfoFail = -1441421559;
-        private const int SellOK = -1237847881, SellFail = -2098354111, CancelOK = -1915685331, CancelFail = -682873153;
-        private const int BuyMerchandiseFail = -95454870, TaxOK = 1880239824, TaxFail = -1032988199;
-        private const int ExchangeNewCard = -444168418, ExchangeNewCardOK = -406681381;
+        internal const int MallGoods = -1282038791, HotSell = 1298488927, NewGoods = 1650500909, Discount = -450477779;
+        internal const int BagGoods = -941252661, BagEquip = -684678024, BuyGoods = -1599923928, CumulateEffect = 1709828800;
+        internal const int UseBagGoods = -1155417275, MoveCity = -168577232, AdvanceMoveCity = -1279411684;
+        internal const int ReclaimGoods = -146914667, ReclaimEquip = 612653394, CityPos = -1646024995;
+        internal const int ClickTheurgy = -681806892, UseTheurgy = 1850564533, TheurgyState = -340163962;
+        internal const int MerchandiseList = -1049574195, UserMerchandiseList = 314354703, BourseEquipInfo = -484701095;
+        internal const int BourseGeneralInfo = 383709255, SellMerchandise = 1302609078, CancelSell = -91991238;
+        internal const int BuyMerchandise = 797342987, MerchandiseTax = 119718444;
+        internal const int MerchandiseListOK = -2102745635, MerchandiseListFail = 1062791478;
+        internal const int UserListOK = -1986039382, UserListFail = -2131274379;
+        internal const int EquipInfoOK = -994301617, EquipInfoFail = 425623202, GeneralInfoFail = -1441421559;
+        internal const int SellOK = -1237847881, SellFail = -2098354111, CancelOK = -1915685331, CancelFail = -682873153;
+        internal const int BuyMerchandiseFail = -95454870, TaxOK = 1880239824, TaxFail = -1032988199;
+        internal const int ExchangeNewCard = -444168418, ExchangeNewCardOK = -406681381;
 
         private readonly ServerFixture _server;
 
@@ -39,7 +39,7 @@ namespace GameServer.Tests
             _server = server;
         }
 
-        private static InStream Request(int id, params object[] fields)
+        internal static InStream Request(int id, params object[] fields)
         {
             InStream ins = new InStream();
             ins.WriteInt(id);
@@ -52,7 +52,7 @@ namespace GameServer.Tests
             return ins;
         }
 
-        private static OutStream Ask(TestPlayer p, InStream request, M reply)
+        internal static OutStream Ask(TestPlayer p, InStream request, M reply)
         {
             p.Client.Send(request);
             return p.Client.Receive((int)reply);
@@ -69,7 +69,7 @@ namespace GameServer.Tests
         /// <summary>
         /// Exchanges a new card worth the goods and the gift certificates, as the player's client.
         /// </summary>
-        private static void ExchangeCard(TestPlayer p, int goodsID, int giftCertificate)
+        internal static void ExchangeCard(TestPlayer p, int goodsID, int giftCertificate)
         {
             string card = TestPlayers.UniqueName("card");
             OperTests.Sql("INSERT INTO gameserver_signin.card (CardID, Box, CouponsID) VALUES (@p0, @p1, @p2)", card, goodsID, giftCertificate);
@@ -80,7 +80,7 @@ namespace GameServer.Tests
         /// <summary>
         /// The bag goods as GoodsID -> Num.
         /// </summary>
-        private static Dictionary<int, int> Bag(TestPlayer p)
+        internal static Dictionary<int, int> Bag(TestPlayer p)
         {
             OutStream os = Ask(p, Request(BagGoods, ""), M.EnumProtocol_MallReceive_SendBagGoods);
             os.ReadString();
@@ -295,7 +295,7 @@ namespace GameServer.Tests
             }
         }
 
-        private static PtCityInfo EnterCity(TestPlayer p)
+        internal static PtCityInfo EnterCity(TestPlayer p)
         {
             p.Client.Send(Request(TestPlayers.EnterCityRequest, p.CityID));
             PtCityInfo city;
@@ -530,7 +530,7 @@ namespace GameServer.Tests
         /// <summary>
         /// Waits (up to 5 s) for what a finished database job changes.
         /// </summary>
-        private static void Until(System.Func<bool> done)
+        internal static void Until(System.Func<bool> done)
         {
             for (int i = 0; i < 50 && !done(); i++)
                 System.Threading.Thread.Sleep(100);
@@ -552,6 +552,61 @@ namespace GameServer.Tests
                 os = Ask(p, Request(MerchandiseTax, p.CityID, 2, 12345, "", 1, 2, false), (M)TaxFail);
                 Assert.Equal(p.CityID, os.ReadInt());
                 Assert.Equal(2, os.ReadInt());
+            }
+        }
+    }
+
+    /// <summary>
+    /// What the mall jobs change is loaded again when the server starts anew: the city's new tile,
+    /// the bag, a running effect and a bourse listing.
+    /// </summary>
+    public class MallRestartTests
+    {
+        [Fact]
+        public void MovedCityBagEffectAndListingAreThereAfterARestart()
+        {
+            int port = ServerFixture.FreePort();
+            string database = ServerProcess.CreateDatabase((System.Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_mallrestart");
+            string loginName;
+            int cityID;
+            PtMapFieldInfo newField;
+            using (ServerProcess server = new ServerProcess(port, database))
+            {
+                using (TestPlayer p = TestPlayers.New(server.Connect))
+                {
+                    loginName = p.LoginName;
+                    cityID = p.CityID;
+                    MallTests.ExchangeCard(p, 4908, 20);
+                    MallTests.ExchangeCard(p, 4980, 0);
+                    OutStream os = MallTests.Ask(p, MallTests.Request(MallTests.MoveCity, p.CityID, "2"), M.EnumProtocol_FieldReceive_MoveCityOK);
+                    os.Skip(8);
+                    PtMapFieldInfo oldField;
+                    PtMapFieldInfo.Read(os, out oldField);
+                    PtMapFieldInfo.Read(os, out newField);
+                    MallTests.Ask(p, MallTests.Request(MallTests.UseBagGoods, 4980, p.CityID), M.EnumProtocol_BagReceive_UseBagGoodsOK);
+                    MallTests.Ask(p, MallTests.Request(MallTests.BuyGoods, 301, 2, true), M.EnumProtocol_MallReceive_BugGoodsOK);
+                    MallTests.Ask(p, MallTests.Request(MallTests.SellMerchandise, p.CityID, 1, 301, "", 1, 500, false, 1), (M)MallTests.SellOK);
+                    MallTests.Until(() => MallTests.Bag(p)[301] == 1);
+                }
+                Assert.Equal(0, server.Stop());
+            }
+            using (ServerProcess server = new ServerProcess(port, database))
+            using (TestPlayer p = new TestPlayer { Client = server.Connect(), LoginName = loginName, CityID = cityID })
+            {
+                TestPlayers.Expect(p.Client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                PtCityInfo city = MallTests.EnterCity(p);
+                Assert.Equal(newField.PosX, city.PosX);
+                Assert.Equal(newField.PosY, city.PosY);
+                MallTests.Until(() => MallTests.Bag(p).ContainsKey(301));
+                Dictionary<int, int> bag = MallTests.Bag(p);
+                Assert.Equal(1, bag[301]);
+                Assert.False(bag.ContainsKey(4908));
+                PtCumulateEffectList effects;
+                PtCumulateEffectList.Read(MallTests.Ask(p, MallTests.Request(MallTests.CumulateEffect), M.EnumProtocol_MallReceive_SendCumulateEffect), out effects);
+                Assert.Equal(60, Assert.Single(effects.Cast<PtCumulateEffectInfo>()).GroupID);
+                OutStream os = MallTests.Ask(p, MallTests.Request(MallTests.UserMerchandiseList, cityID, 0), (M)MallTests.UserListOK);
+                Assert.Equal(1, os.Skip(8));
+                server.Stop();
             }
         }
     }
