@@ -224,12 +224,38 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void JobsOnAnotherPlayersCityFail()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            using (TestPlayer other = TestPlayers.New(_server))
+            {
+                int city = other.CityID;
+                Assert.Equal(201, Ask(p.Client, Upgrade(city, Farm, 2, 1), BuildUpgradeOK, BuildUpgradeFail));
+                Assert.Equal(201, Ask(p.Client, Build(CancelBuildUpgrade, city, Official, 1), CancelBuildUpgradeOK, CancelBuildUpgradeFail));
+                InStream research = Request(TechResearch, city);
+                research.WriteInt(GrowTech);
+                research.WriteByte(1);
+                Assert.Equal(201, Ask(p.Client, research, TechOK, TechFail));
+                Assert.Equal(201, Ask(p.Client, RecruitRequest(city, 4, Swordsman, 1, 1), RecruitOK, RecruitFail));
+                InStream dismiss = Request(Dismiss, city);
+                dismiss.WriteInt(Swordsman);
+                dismiss.WriteInt(1);
+                Assert.Equal(201, Ask(p.Client, dismiss, DismissOK, DismissFail));
+                Assert.Equal(201, Ask(p.Client, DefenceRequest(city, Trap, 1, 1), DefenceOK, DefenceFail));
+                int id;
+                p.Client.Send(Request(RepairRampart, city));
+                p.Client.Receive(out id, RepairOK, RepairFail);
+                Assert.Equal(RepairFail, id);
+            }
+        }
+
+        [Fact]
         public void BackoutBuildTakesALevelDownAndCanBeCancelled()
         {
             using (TestPlayer p = TestPlayers.New(_server))
             {
                 BuildAndWait(p, Farm, 2);
-                // A building still at level 1 cannot be taken down while it is busy.
+                // While it is being taken down it cannot be upgraded; the take-down can be cancelled.
                 InStream backout = Build(BackoutBuild, p.CityID, Farm, 2);
                 backout.WriteBool(false);
                 OutStream reply;
