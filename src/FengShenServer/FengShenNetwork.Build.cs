@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using FengShenServer.Game;
 using FengShenProtocolServer.BuildCallback;
 
 namespace FengShenServer
