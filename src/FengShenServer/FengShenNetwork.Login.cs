@@ -143,10 +143,21 @@ namespace FengShenServer
         {
             string tag = HTBaseFunc.GetParmStr(loginName ?? "", "&", "=", "from");
             string key = HTBaseFunc.GetParmStr(loginName ?? "", "&", "=", "key");
-            string webUserID, name, password, cardID;
-            DateTime loginTime;
+            string webUserID = "", name = "", password = "", cardID = "";
+            DateTime loginTime = DateTime.MinValue;
             UnionDeal.Instance.SetIniFile(UnionKeyFile);
-            if (tag == "" || key == "" || !UnionDeal.Instance.Fetch(key, tag, out webUserID, out name, out password, out cardID, out loginTime))
+            bool fetched;
+            try
+            {
+                // An unknown tag (no key), a key shorter than the string or a cipher that is not
+                // base64 makes the decoding throw.
+                fetched = tag != "" && key != "" && UnionDeal.Instance.Fetch(key, tag, out webUserID, out name, out password, out cardID, out loginTime);
+            }
+            catch (Exception)
+            {
+                fetched = false;
+            }
+            if (!fetched || name == "")
             {
                 SvSendMsg(sessionID, LoginCallback.OnPlayerLoginFail((int)LoginErrCode.SignInFail, "Invalid sign-in string.", loginName ?? ""));
                 return;
@@ -190,7 +201,7 @@ namespace FengShenServer
             string recommender = HTBaseFunc.NullToStr(((HTDBBaseFunc.StoredProcedureParam)outs[outs.Count - 2]).Value).Trim();
             string cardID = (string)dbAccessItem.FinishParams[3];
             int age = 0;
-            if (outs.Count == 9 && ConfigInfo.Instance.IsOccurCardID == 0)
+            if (outs.Count == 9 && ConfigInfo.Instance.IsOccurCardID == 0 && HTBaseFunc.NullToStr(((HTDBBaseFunc.StoredProcedureParam)outs[6]).Value).Trim() != "")
                 cardID = HTBaseFunc.NullToStr(((HTDBBaseFunc.StoredProcedureParam)outs[6]).Value).Trim();
             else if (outs.Count == 9 && ConfigInfo.Instance.IsOccurCardID == 2)
                 age = HTBaseFunc.NullToInt(((HTDBBaseFunc.StoredProcedureParam)outs[6]).Value);
@@ -527,7 +538,6 @@ namespace FengShenServer
             emperor.LoadTime = now;
             emperor.UpdateTime = now;
             emperor.UpdateComplete = true;
-            emperor.LogoutTime = now;
             return emperor;
         }
 
@@ -709,12 +719,39 @@ namespace FengShenServer
 
             player.Money += presentMoney;
             player.GiftCertificate += presentGiftCertificate;
+            ConfigInfo cfg = ConfigInfo.Instance;
+            SendInitEmperorLetter(emperor, cfg.InitEmperorLetterTitle, cfg.InitEmperorLetterContext);
+            SendInitEmperorLetter(emperor, cfg.InitEmperorProtectLetterTitle, cfg.InitEmperorProtectLetterContext);
+            SendInitEmperorLetter(emperor, cfg.InitEmperorServiceLetterTitle, cfg.InitEmperorServiceLetterContext);
             SvLogger.Info("InitEmperor Succ : UserID = {0}, EmperorName = {1}, CityID = {2}, Pos = {3}*{4}.", emperor.UserID, emperor.EmperorName, city.CityID, city.Position.X, city.Position.Y);
             if (player.SessionID < 0)
                 return;
             SvSendMsg(player.SessionID, LoginCallback.OnInitEmperorOK(presentMoney, presentGiftCertificate, emperor.Vip()));
             SendPLCMessageIn(player);
             RefreshEmperorAndCityListToClient(player);
+        }
+
+        /// <summary>
+        /// The welcome, new-player protection and service letters, as system letters (as the
+        /// letter on leaving the new-player status is sent), each when configured.
+        /// </summary>
+        private void SendInitEmperorLetter(EmperorInfo emperor, string title, string content)
+        {
+            if (title == "" && content == "")
+                return;
+            Letter letter = new Letter();
+            letter.SenderId = 0;
+            letter.Sender = StringConfig.Instance.GetString("134");
+            letter.ReceiverId = emperor.UserID;
+            letter.Receiver = emperor.EmperorName;
+            letter.Type = 2;
+            letter.Time = GetTime();
+            letter.Status = 0;
+            letter.Fee = 0;
+            letter.SysId = 0;
+            letter.Title = title;
+            letter.Content = content;
+            Singleton<Mail>.Instance.Send(letter);
         }
 
         private void OnSaveInitCityFinish(DbAccessItem dbAccessItem)
