@@ -5,9 +5,14 @@
 -- emperortechnologyinfo, citysoldiertraininfo, citysoldierinfo, citydefencebuildinfo,
 -- citydefenceinfo). A spend is kept as day / hour / minute / second, "no time" is 1900-01-01.
 
--- The demolition item EmperorInfo's *BuildBackoutDeal consume for a direct take-down (goods 4918).
-INSERT IGNORE INTO goodsinfo (GoodsID, GoodsName, GoodsClass, Price, GiftCertificateBuy, BackPrice, UseType, CanPresent)
-VALUES (4918, 'Demolish', 0, 10, 1, 1, 1, 1);
+-- The demolition item EmperorInfo's *BuildBackoutDeal consume for a direct take-down (goods 4918),
+-- and the speed-ups of research and of recruiting (class 1 InteriorSpeedUp, Data1 = the work:
+-- 2 research, 3 recruit; Data2 / Data3 = 300 seconds, 50 percent), beside 301 of building.
+INSERT IGNORE INTO goodsinfo (GoodsID, GoodsName, GoodsClass, Price, GiftCertificateBuy, BackPrice, UseType,
+    Data1, Data2, Data3, CanPresent) VALUES
+    (4918, 'Demolish', 0, 10, 1, 1, 1, '', '', '', 1),
+    (303, 'ResearchSpeedUp', 1, 10, 1, 1, 1, '2', '300', '1', 1),
+    (304, 'RecruitSpeedUp', 1, 10, 1, 1, 1, '3', '50', '2', 1);
 
 DELIMITER $$
 

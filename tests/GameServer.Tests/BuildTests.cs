@@ -28,16 +28,17 @@ namespace GameServer.Tests
             BackoutDone = 645782298, CancelBackoutOK = 202909774, CancelBackoutFail = 2048731436,
             AccelerateOK = -809615001, AccelerateFail = -1062145738, TechQueryDone = 456411820, TechOK = 1911808448,
             TechFail = -1409544534, TechDone = 2114410831, CancelTechOK = 1752987380, CancelTechFail = -433889985,
-            TechAccelerateFail = -307378862, RecruitQueryDone = 128446533, RecruitOK = -360427754,
-            RecruitFail = -917129333, TrainDone = 1832155038, CancelRecruitOK = -643885932,
-            CancelRecruitFail = 1557661505, RecruitAccelerateFail = 98642508, DismissOK = 2037213844,
-            DismissFail = -424151568, DefenceQueryDone = 1085422409, DefenceOK = 1632563904, DefenceFail = -204847028,
-            DefenceDone = 1997679032, CancelDefenceOK = 212938509, CancelDefenceFail = 787396869,
-            BackoutDefenceOK = 1417573176, BackoutDefenceFail = -1381349944, RepairOK = -1381276111,
-            RepairFail = -979555744;
+            TechAccelerateOK = 1944109208, TechAccelerateFail = -307378862, RecruitQueryDone = 128446533,
+            RecruitOK = -360427754, RecruitFail = -917129333, TrainDone = 1832155038, CancelRecruitOK = -643885932,
+            CancelRecruitFail = 1557661505, RecruitAccelerateOK = -1159237635, RecruitAccelerateFail = 98642508,
+            DismissOK = 2037213844, DismissFail = -424151568, DefenceQueryDone = 1085422409, DefenceOK = 1632563904,
+            DefenceFail = -204847028, DefenceDone = 1997679032, CancelDefenceOK = 212938509,
+            CancelDefenceFail = 787396869, BackoutDefenceOK = 1417573176, BackoutDefenceFail = -1381349944,
+            RepairOK = -1381276111, RepairFail = -979555744;
 
         private const int Farm = 9, Sawmill = 10, Quarry = 11, Barrack = 23, Official = 13, Rampart = 30,
-            GrowTech = 31, LopTech = 32, Swordsman = 1, Trap = 1, SpeedUp = 301;
+            GrowTech = 31, LopTech = 32, Swordsman = 1, Trap = 1, SpeedUp = 301, ResearchSpeedUp = 303,
+            RecruitSpeedUp = 304;
 
         private readonly ServerFixture _server;
 
@@ -302,6 +303,75 @@ namespace GameServer.Tests
             }
         }
 
+        /// <summary>
+        /// Puts one goodsID in the player's bag the way a player gets it from a card (the card
+        /// stand-in holds the card, the Oper group's exchange request gives its goods).
+        /// </summary>
+        private static void GiveGoods(TestPlayer p, int goodsID)
+        {
+            string card = TestPlayers.UniqueName("card");
+            OperTests.Sql("INSERT INTO gameserver_signin.card (CardID, Box, CouponsID) VALUES (@p0, @p1, 0)", card, goodsID);
+            InStream exchange = new InStream();
+            exchange.WriteInt(-444168418);
+            exchange.WriteString(card);
+            TestPlayers.Expect(p.Client, exchange, -406681381, 850615800);
+        }
+
+        [Fact]
+        public void AccelerateShortensBuildResearchAndRecruit()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                GiveGoods(p, SpeedUp);
+                GiveGoods(p, ResearchSpeedUp);
+                GiveGoods(p, RecruitSpeedUp);
+
+                // A barrack (10 s): 300 s taken off finishes it at once.
+                Assert.Equal(0, Ask(p.Client, Upgrade(p.CityID, Barrack, 4, 1), BuildUpgradeOK, BuildUpgradeFail));
+                InStream accelerate = Build(BuildAccelerate, p.CityID, Barrack, 4);
+                accelerate.WriteInt(SpeedUp);
+                OutStream reply;
+                Assert.Equal(0, Ask(p.Client, accelerate, AccelerateOK, AccelerateFail, out reply));
+                reply.ReadInt(); reply.ReadInt(); reply.ReadByte(); reply.ReadInt();
+                PtTimeSpend spend;
+                PtTimeSpend.Read(reply, out spend);
+                Assert.Equal(300000, reply.ReadInt());             // prolongTime
+                DateTime start = DateTime.Now;
+                p.Client.Receive(BuildUpgradeDone);
+                Assert.True((DateTime.Now - start).TotalSeconds < 5);
+                accelerate = Build(BuildAccelerate, p.CityID, Barrack, 4);
+                accelerate.WriteInt(SpeedUp);
+                Assert.Equal(202, Ask(p.Client, accelerate, AccelerateOK, AccelerateFail));   // nothing running
+
+                InStream research = Request(TechResearch, p.CityID);
+                research.WriteInt(GrowTech);
+                research.WriteByte(1);
+                Assert.Equal(0, Ask(p.Client, research, TechOK, TechFail));
+                accelerate = Request(TechAccelerate, p.CityID);
+                accelerate.WriteInt(GrowTech);
+                accelerate.WriteInt(ResearchSpeedUp);
+                Assert.Equal(0, Ask(p.Client, accelerate, TechAccelerateOK, TechAccelerateFail));
+                start = DateTime.Now;
+                p.Client.Receive(TechDone);
+                Assert.True((DateTime.Now - start).TotalSeconds < 5);
+
+                // Ten soldiers take 50 s; half of what is left is taken off.
+                Assert.Equal(0, Ask(p.Client, RecruitRequest(p.CityID, 4, Swordsman, 10, 1), RecruitOK, RecruitFail, out reply));
+                reply.ReadInt(); reply.ReadByte(); reply.ReadInt(); reply.ReadInt();
+                string recruitID = reply.ReadString();
+                accelerate = Request(RecruitAccelerate, p.CityID);
+                accelerate.WriteByte(4);
+                accelerate.WriteString(recruitID);
+                accelerate.WriteInt(RecruitSpeedUp);
+                Assert.Equal(0, Ask(p.Client, accelerate, RecruitAccelerateOK, RecruitAccelerateFail, out reply));
+                reply.ReadInt(); reply.ReadByte(); reply.ReadString(); reply.ReadInt();
+                PtTimeSpend.Read(reply, out spend);
+                Assert.True(reply.ReadInt() > 10000);               // prolongTime
+                // The item is used up.
+                Assert.Equal(11, Ask(p.Client, accelerate, RecruitAccelerateOK, RecruitAccelerateFail));
+            }
+        }
+
         [Fact]
         public void OfficialAndRampartUpgradeAndRepair()
         {
@@ -443,7 +513,7 @@ namespace GameServer.Tests
                 accelerate.WriteByte(4);
                 accelerate.WriteString(first);
                 accelerate.WriteInt(SpeedUp);
-                Assert.Equal(2, Ask(p.Client, accelerate, -1159237635, RecruitAccelerateFail));   // a building speed-up
+                Assert.Equal(2, Ask(p.Client, accelerate, RecruitAccelerateOK, RecruitAccelerateFail));   // a building speed-up
 
                 InStream cancel = Request(CancelRecruit, p.CityID);
                 cancel.WriteByte(4);
