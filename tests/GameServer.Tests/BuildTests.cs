@@ -38,7 +38,7 @@ namespace GameServer.Tests
 
         private const int Farm = 9, Sawmill = 10, Quarry = 11, Barrack = 23, Official = 13, Rampart = 30,
             GrowTech = 31, LopTech = 32, Swordsman = 1, Trap = 1, SpeedUp = 301, ResearchSpeedUp = 303,
-            RecruitSpeedUp = 304;
+            RecruitSpeedUp = 304, Demolish = 4918;
 
         private readonly ServerFixture _server;
 
@@ -300,6 +300,19 @@ namespace GameServer.Tests
                 accelerate = Build(BuildAccelerate, p.CityID, Farm, 2);
                 accelerate.WriteInt(99999);
                 Assert.Equal(205, Ask(p.Client, accelerate, AccelerateOK, AccelerateFail));
+
+                // With the item a sawmill comes down at once, and is gone.
+                BuildAndWait(p, Sawmill, 3);
+                GiveGoods(p, Demolish);
+                backout = Build(BackoutBuild, p.CityID, Sawmill, 3);
+                backout.WriteBool(true);
+                OutStream reply;
+                Assert.Equal(0, Ask(p.Client, backout, BackoutOK, BackoutFail, out reply));
+                reply.ReadInt(); reply.ReadInt(); reply.ReadByte();
+                Assert.True(reply.ReadBool());
+                Assert.Equal(0, reply.ReadByte());
+                Assert.Equal(205, Ask(p.Client, Build(CancelBuildUpgrade, p.CityID, Sawmill, 3),
+                    CancelBuildUpgradeOK, CancelBuildUpgradeFail));
             }
         }
 
