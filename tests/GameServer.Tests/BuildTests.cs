@@ -610,5 +610,62 @@ namespace GameServer.Tests
                 Assert.Equal(205, Ask(p.Client, backout, BackoutDefenceOK, BackoutDefenceFail));
             }
         }
+
+        /// <summary>
+        /// A server process of its own: what the jobs built, researched, trained, repaired and
+        /// started is loaded again after a restart (SIGTERM), a work still running included.
+        /// </summary>
+        [Fact]
+        public void TheCityKeepsItsBuildingsAcrossARestart()
+        {
+            int port = ServerFixture.FreePort();
+            string database = ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_buildrestart");
+            string loginName;
+            using (ServerProcess server = new ServerProcess(port, database))
+            {
+                using (TestPlayer p = TestPlayers.New(server.Connect))
+                {
+                    loginName = p.LoginName;
+                    Assert.Equal(0, Ask(p.Client, Upgrade(p.CityID, Barrack, 4, 2), BuildUpgradeOK, BuildUpgradeFail));
+                    Assert.Equal(0, Ask(p.Client, Upgrade(p.CityID, Rampart, 0, 2), BuildUpgradeOK, BuildUpgradeFail));
+                    InStream research = Request(TechResearch, p.CityID);
+                    research.WriteInt(GrowTech);
+                    research.WriteByte(2);
+                    Assert.Equal(0, Ask(p.Client, research, TechOK, TechFail));
+                    p.Client.Receive(BuildUpgradeDone);
+                    p.Client.Receive(BuildUpgradeDone);
+                    p.Client.Receive(TechDone);
+                    p.Client.Send(Request(RepairRampart, p.CityID));
+                    p.Client.Receive(RepairOK);
+                    Assert.Equal(0, Ask(p.Client, RecruitRequest(p.CityID, 4, Swordsman, 2, 2), RecruitOK, RecruitFail));
+                    Assert.Equal(0, Ask(p.Client, DefenceRequest(p.CityID, Trap, 2, 2), DefenceOK, DefenceFail));
+                    p.Client.Receive(TrainDone);
+                    p.Client.Receive(DefenceDone);
+                    Assert.Equal(0, Ask(p.Client, Upgrade(p.CityID, Farm, 2, 1), BuildUpgradeOK, BuildUpgradeFail));
+                }
+                Assert.Equal(0, server.Stop());
+            }
+            using (ServerProcess server = new ServerProcess(port, database))
+            using (TestClient client = server.Connect())
+            {
+                TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                InStream enter = new InStream();
+                enter.WriteInt(TestPlayers.EnterCityRequest);
+                enter.WriteInt(TestPlayers.ReadCurrentCityID(client.Receive(TestPlayers.RefreshEmperorAndCityList)));
+                PtCityInfo city;
+                PtCityInfo.Read(TestPlayers.Expect(client, enter, TestPlayers.EnterCityOK, TestPlayers.EnterCityFail), out city);
+                PtCityManageBuildInfo barrack = (PtCityManageBuildInfo)city.CityManageBuildList[0];
+                Assert.Equal(4, barrack.Position);
+                Assert.Equal(1, barrack.Level);
+                Assert.Equal(1, city.RampartLevel);
+                Assert.Equal(1000, city.Endurance);
+                Assert.Equal(1, ((PtCityTechnologyInfo)city.CityTechnologyList[0]).Level);
+                Assert.Equal(2, ((PtCitySoldierInfo)city.CitySoldierList[0]).Num);
+                Assert.Equal(2, ((PtCityDefenceInfo)city.CityDefenceList[0]).Num);
+                PtCityResourceBuildInfo farm = (PtCityResourceBuildInfo)city.CityResourceBuildList[0];
+                Assert.Equal(EnumBuildStatus.Building, farm.BuildStatus);   // still being built
+                server.Stop();
+            }
+        }
     }
 }
