@@ -129,8 +129,8 @@ namespace FengShenServer
         }
 
         /// <summary>
-        /// The level info of the next level of a building (pos 1 official, 0 rampart, else the
-        /// resource / manage building) and the time it takes.
+        /// The info of a level of a building (pos 1 or Official: the official building, pos 0 or
+        /// Rampart: the rampart, else the resource / manage building namedID) and the time it takes.
         /// </summary>
         private LevelRequireBase GetBuildLevelInfo(PlayerCityInfo city, int namedID, int pos, int level, int doubleNum, out TimeSpendInfo spend)
         {
