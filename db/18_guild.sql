@@ -3,6 +3,12 @@
 -- (guild, guildmember, guildaudit, guildinvite, guildlog, guildlog2, guilddiplomatism, guildreport ...);
 -- the given SQL of EvreLia/DbAccess.cs runs on them as it is. Return codes through SET @ret = <code>.
 
+-- The guild skills of guildskillconfig (1 Drill, 2 Supply) are goods: OnGetGuildSkill shows their goods
+-- class and OnMakeGuildSkill puts one in the member's bag when it is made.
+INSERT IGNORE INTO goodsinfo (GoodsID, GoodsName, GoodsClass, Price, GiftCertificateBuy, BackPrice, UseType, CanPresent) VALUES
+    (1, 'Drill', 0, 0, 0, 0, 0, 0),
+    (2, 'Supply', 0, 0, 0, 0, 0, 0);
+
 DELIMITER $$
 
 -- DbAccess.GuildCreate (GuildTable.Create): the new guild, its row mapped to Guild. The creator is its

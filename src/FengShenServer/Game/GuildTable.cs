@@ -2310,7 +2310,7 @@ namespace FengShenServer.Game
             long rep = 0;
             if (guild != null)
             {
-                guild.Members.ForEach(m => rep += Singleton<EmperorManager>.Instance.GetEmperor(m.UserId).Reputation);
+                guild.Members.ForEach(m => rep += EmperorManager.Instance.GetEmperor(m.UserId).Reputation);
             }
             return rep;
         }
@@ -2481,7 +2481,7 @@ namespace FengShenServer.Game
             {
                 if (g.Chairman != m.UserId)
                 {
-                    PlayerInfo player = Singleton<PlayerManager>.Instance.GetPlayer(m.UserId);
+                    PlayerInfo player = PlayerManager.Instance.GetPlayer(m.UserId);
                     double prop = m.Contributor.Cost * 1.0 / totalcost;
                     int gprofit = 0;
                     int mprofit = 0;
@@ -2682,7 +2682,7 @@ namespace FengShenServer.Game
                 cgs.Unit = config.Unit;
                 cgs.Time = string.Format(ResourceManager.GetString("TimeFormat1"), config.ResearchHours);
                 cgs.Desc = config.Description;
-                cgs.Class = (int)Singleton<GoodsManager>.Instance.GetGoods(config.SkillId).GoodsClass;
+                cgs.Class = (int)GoodsManager.Instance.GetGoods(config.SkillId).GoodsClass;
                 if (gs != null)
                 {
                     cgs.Price = (int)gs.Price;
@@ -2834,8 +2834,8 @@ namespace FengShenServer.Game
             foreach (GuildManifest manifest in list)
             {
                 GuildProtocolServer.GuildManifest cmanifest = new GuildProtocolServer.GuildManifest();
-                if (manifest.Category == ResourceManager.GetString("PointReward"))
-                    cmanifest.Name = Singleton<StrongPointManager>.Instance.GetStrongPointInfo(manifest.UserId).PointName;
+                if (manifest.Category == ResourceManager.GetString("PointReward") && StrongPointManager.Instance.GetStrongPointInfo(manifest.UserId) != null)
+                    cmanifest.Name = StrongPointManager.Instance.GetStrongPointInfo(manifest.UserId).PointName;
                 else
                     cmanifest.Name = EmperorManager.Instance.GetEmperor(manifest.UserId).EmperorName;
                 cmanifest.Type = manifest.Category;
@@ -3037,7 +3037,7 @@ namespace FengShenServer.Game
                 cgs.Unit = config.Unit;
                 cgs.Time = string.Format(ResourceManager.GetString("TimeFormat2"), config.MakeMinutes);
                 cgs.Desc = config.Description;
-                cgs.Class = (int)Singleton<GoodsManager>.Instance.GetGoods(config.SkillId).GoodsClass;
+                cgs.Class = (int)GoodsManager.Instance.GetGoods(config.SkillId).GoodsClass;
                 if (gskill != null && gskill.Status == (int)SkillStatus.Finish)
                 {
                     MemberSkill mskill = GetMemberSkill(GetMember(player.UserID), gskill.SkillId);
