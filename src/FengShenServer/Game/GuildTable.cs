@@ -540,6 +540,7 @@ namespace FengShenServer.Game
 
         public bool InviteReject(int userid, int guildid)
         {
+            if (!guilds.ContainsKey(guildid)) return false;
             guilds[guildid].Invites.RemoveAll((item) => item.UserId == userid);
             Action dba = delegate
             {
@@ -1401,7 +1402,7 @@ namespace FengShenServer.Game
             if (player == null) return;
             Singleton<StatDataAccess>.Instance.SaveOperationLog(player.UserID, (int)EnumFunction.Guild, "GuildLogView", DateTime.Now);
             Guild guild = GetUserGuild(player.UserID);
-            List<GuildLog> list = guild.Log;
+            List<GuildLog> list = guild == null ? null : guild.Log;
             GuildLogList clientList = new GuildLogList();
             int pages = 0;
             if (list != null)
@@ -1973,7 +1974,7 @@ namespace FengShenServer.Game
             PlayerInfo player = PlayerManager.Instance.GetPlayer(sessionID);
             if (player == null) return;
             Singleton<StatDataAccess>.Instance.SaveOperationLog(player.UserID, (int)EnumFunction.Guild, "CancelAudit", DateTime.Now);
-            guilds[GuildId].Audits.RemoveAll((item) => item.UserId == player.UserID);
+            if (guilds.ContainsKey(GuildId)) guilds[GuildId].Audits.RemoveAll((item) => item.UserId == player.UserID);
             Action dba = delegate { DbAccess.Instance.GuildAuditRemove(GuildId, player.UserID); };
             DbAccessPool.MainDbAccess.Push(dba);
             FengShenNetwork.Instance.SvSendMsg((ushort)sessionID, GuildProtocolServer.GuildCallback.SendCallback.CancelAuditResult(0));
