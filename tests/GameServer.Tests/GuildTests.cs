@@ -179,6 +179,7 @@ namespace GameServer.Tests
                 AssertSilent(p, Request(METHOD.RequestID_BuyElohimBuffRq, 1), METHOD.CallbackID_BuyElohimBuffSucc);
                 AssertSilent(p, Request(METHOD.RequestID_ExEloHimFriendData, 100, 0, 100, 0, 0, 0, -1), METHOD.CallbackID_UpdateElohimFriendValue);
 
+                System.Threading.Thread.Sleep(1100);
                 OblationExResourceInfo after;
                 OblationExResourceInfo.Read(Ask(p, Request(METHOD.RequestID_ShowOblationExInfo), METHOD.CallbackID_ShowOblationExInfoRsp), out after);
                 Assert.True(after.Gold >= before.Gold && after.Food >= before.Food);
@@ -195,7 +196,7 @@ namespace GameServer.Tests
                 OutStream os = p.Client.Receive(out id, METHOD.CallbackID_ExElohimFriendValueFail, METHOD.CallbackID_UpdateElohimFriendValue);
                 Assert.Equal(METHOD.CallbackID_ExElohimFriendValueFail, id);
                 Assert.Equal(8014, os.ReadInt());
-                // The server drops a repeat of the same call within a second, and an offering's text is its type name.
+                // The server drops a repeat of the same call within a second (an offering's text is its type name).
                 System.Threading.Thread.Sleep(1100);
                 p.Client.Send(Request(METHOD.RequestID_ExEloHimFriendData, 0, 0, 10, 0, 0, 0, 424242));
                 os = p.Client.Receive(out id, METHOD.CallbackID_ExElohimFriendValueFail, METHOD.CallbackID_UpdateElohimFriendValue);
