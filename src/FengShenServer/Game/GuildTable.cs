@@ -540,6 +540,7 @@ namespace FengShenServer.Game
 
         public bool InviteReject(int userid, int guildid)
         {
+            if (!guilds.ContainsKey(guildid)) return false;
             guilds[guildid].Invites.RemoveAll((item) => item.UserId == userid);
             Action dba = delegate
             {
@@ -1401,7 +1402,7 @@ namespace FengShenServer.Game
             if (player == null) return;
             Singleton<StatDataAccess>.Instance.SaveOperationLog(player.UserID, (int)EnumFunction.Guild, "GuildLogView", DateTime.Now);
             Guild guild = GetUserGuild(player.UserID);
-            List<GuildLog> list = guild.Log;
+            List<GuildLog> list = guild == null ? null : guild.Log;
             GuildLogList clientList = new GuildLogList();
             int pages = 0;
             if (list != null)
@@ -1973,7 +1974,7 @@ namespace FengShenServer.Game
             PlayerInfo player = PlayerManager.Instance.GetPlayer(sessionID);
             if (player == null) return;
             Singleton<StatDataAccess>.Instance.SaveOperationLog(player.UserID, (int)EnumFunction.Guild, "CancelAudit", DateTime.Now);
-            guilds[GuildId].Audits.RemoveAll((item) => item.UserId == player.UserID);
+            if (guilds.ContainsKey(GuildId)) guilds[GuildId].Audits.RemoveAll((item) => item.UserId == player.UserID);
             Action dba = delegate { DbAccess.Instance.GuildAuditRemove(GuildId, player.UserID); };
             DbAccessPool.MainDbAccess.Push(dba);
             FengShenNetwork.Instance.SvSendMsg((ushort)sessionID, GuildProtocolServer.GuildCallback.SendCallback.CancelAuditResult(0));
@@ -2310,7 +2311,7 @@ namespace FengShenServer.Game
             long rep = 0;
             if (guild != null)
             {
-                guild.Members.ForEach(m => rep += Singleton<EmperorManager>.Instance.GetEmperor(m.UserId).Reputation);
+                guild.Members.ForEach(m => rep += EmperorManager.Instance.GetEmperor(m.UserId).Reputation);
             }
             return rep;
         }
@@ -2481,7 +2482,7 @@ namespace FengShenServer.Game
             {
                 if (g.Chairman != m.UserId)
                 {
-                    PlayerInfo player = Singleton<PlayerManager>.Instance.GetPlayer(m.UserId);
+                    PlayerInfo player = PlayerManager.Instance.GetPlayer(m.UserId);
                     double prop = m.Contributor.Cost * 1.0 / totalcost;
                     int gprofit = 0;
                     int mprofit = 0;
@@ -2682,7 +2683,7 @@ namespace FengShenServer.Game
                 cgs.Unit = config.Unit;
                 cgs.Time = string.Format(ResourceManager.GetString("TimeFormat1"), config.ResearchHours);
                 cgs.Desc = config.Description;
-                cgs.Class = (int)Singleton<GoodsManager>.Instance.GetGoods(config.SkillId).GoodsClass;
+                cgs.Class = (int)GoodsManager.Instance.GetGoods(config.SkillId).GoodsClass;
                 if (gs != null)
                 {
                     cgs.Price = (int)gs.Price;
@@ -2834,8 +2835,8 @@ namespace FengShenServer.Game
             foreach (GuildManifest manifest in list)
             {
                 GuildProtocolServer.GuildManifest cmanifest = new GuildProtocolServer.GuildManifest();
-                if (manifest.Category == ResourceManager.GetString("PointReward"))
-                    cmanifest.Name = Singleton<StrongPointManager>.Instance.GetStrongPointInfo(manifest.UserId).PointName;
+                if (manifest.Category == ResourceManager.GetString("PointReward") && StrongPointManager.Instance.GetStrongPointInfo(manifest.UserId) != null)
+                    cmanifest.Name = StrongPointManager.Instance.GetStrongPointInfo(manifest.UserId).PointName;
                 else
                     cmanifest.Name = EmperorManager.Instance.GetEmperor(manifest.UserId).EmperorName;
                 cmanifest.Type = manifest.Category;
@@ -3037,7 +3038,7 @@ namespace FengShenServer.Game
                 cgs.Unit = config.Unit;
                 cgs.Time = string.Format(ResourceManager.GetString("TimeFormat2"), config.MakeMinutes);
                 cgs.Desc = config.Description;
-                cgs.Class = (int)Singleton<GoodsManager>.Instance.GetGoods(config.SkillId).GoodsClass;
+                cgs.Class = (int)GoodsManager.Instance.GetGoods(config.SkillId).GoodsClass;
                 if (gskill != null && gskill.Status == (int)SkillStatus.Finish)
                 {
                     MemberSkill mskill = GetMemberSkill(GetMember(player.UserID), gskill.SkillId);
