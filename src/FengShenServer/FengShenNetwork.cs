@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Versioning;
@@ -138,6 +139,13 @@ namespace FengShenServer
             XmlDocument doc = new XmlDocument();
             doc.Load(configPath);
             XmlElement root = doc.DocumentElement;
+            // The given SQL writes dates with DateTime.ToString(): the culture must put the year first.
+            if (root.GetAttribute("Culture") != "")
+            {
+                CultureInfo culture = new CultureInfo(root.GetAttribute("Culture"));
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+                CultureInfo.CurrentCulture = culture;
+            }
 
             XmlElement listen = root["Listen"];
             if (listen != null)
