@@ -17,6 +17,15 @@ namespace FengShenServer
         private DateTime _pointFightStartedFor = DateTime.MinValue;
 
         /// <summary>
+        /// Nothing in the config or the code gives the idle interval: a session that has sent no
+        /// active ping for a whole check interval is asked (OnActiveTimeOut); still silent at the
+        /// next check, it is told (OnCloseTimeOut) and closed.
+        /// </summary>
+        private const int ActiveCheckMinutes = 1;
+        private DateTime _lastActiveCheck = DateTime.MinValue;
+        private System.Collections.Generic.List<short> _activeTimeOutSent = new System.Collections.Generic.List<short>();
+
+        /// <summary>
         /// The guards of the elflands, the strong points and the elite fields are made once the
         /// world, the emperors and the armies are loaded.
         /// </summary>
@@ -48,6 +57,12 @@ namespace FengShenServer
             {
                 _famousMoraleDate = now.Date;
                 EmperorManager.Instance.RefreshFamousCityMorale();
+                PlayerManager.Instance.RefurbishHortation();
+            }
+            if ((now - _lastActiveCheck).TotalMinutes >= ActiveCheckMinutes)
+            {
+                _lastActiveCheck = now;
+                DealActiveTimeOut();
             }
             if ((now - _lastHortation).TotalMinutes >= ConfigInfo.Instance.HortatiOnLineSpeed)
             {
@@ -66,6 +81,36 @@ namespace FengShenServer
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The active list holds the sessions that pinged since the last check; it is emptied after
+        /// each check. Closing the session logs the player out (OnSessionDisconnected).
+        /// </summary>
+        private void DealActiveTimeOut()
+        {
+            System.Collections.Generic.List<PlayerInfo> active = PlayerManager.Instance.GetActiveList();
+            System.Collections.Generic.List<short> warned = new System.Collections.Generic.List<short>();
+            foreach (PlayerInfo player in new System.Collections.ArrayList(PlayerManager.Instance.GetPlayerList().Values))
+            {
+                short sessionID = player.SessionID;
+                if (active.Contains(player))
+                {
+                    PlayerManager.Instance.DelNoActivePlayer(sessionID);
+                }
+                else if (!_activeTimeOutSent.Contains(sessionID))
+                {
+                    warned.Add(sessionID);
+                    SvSendMsg(sessionID, FengShenProtocolServer.FengShenCallback.SendCallback.OnActiveTimeOut());
+                }
+                else
+                {
+                    SvSendMsg(sessionID, FengShenProtocolServer.FengShenCallback.SendCallback.OnCloseTimeOut());
+                    SvLogger.Info("ActiveTimeOut : SessionID = {0}, UserID = {1}, the session is closed.", sessionID, player.UserID);
+                    _socket.Close(sessionID);
+                }
+            }
+            _activeTimeOutSent = warned;
         }
     }
 }
