@@ -1,0 +1,210 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using FengShenServer;
+using VirtualWorld;
+using Xunit;
+
+namespace GameServer.Tests
+{
+    /// <summary>
+    /// What the server does by itself, seen by a client: the timers re-armed after a restart, the
+    /// idle sessions, the point fight at its time.
+    /// </summary>
+    [Collection("server")]
+    public class ServerJobsTests
+    {
+        private const int Ping = -1631971722, PingReply = 1360438950, ActivePing = 1658061966;
+        private const int ActiveTimeOut = -853893500, CloseTimeOut = 826941152;
+        private const int BuildUpgrade = -633842058, BuildUpgradeOK = 614447503, BuildUpgradeFail = 1695257369,
+            BuildUpgradeDone = -429314519;
+        private const int Farm = 9;
+
+        private readonly ServerFixture _server;
+
+        public ServerJobsTests(ServerFixture server)
+        {
+            _server = server;
+        }
+
+        private static InStream Request(int id)
+        {
+            InStream ins = new InStream();
+            ins.WriteInt(id);
+            return ins;
+        }
+
+        private static InStream PingRequest()
+        {
+            InStream ins = Request(Ping);
+            ins.WriteInt(1);
+            return ins;
+        }
+
+        /// <summary>
+        /// Waits up to the given time for one of the frames, pinging (OnPing, which is no activity)
+        /// every 10 s so that no read waits longer than the client's read timeout.
+        /// </summary>
+        private static int WaitFor(TestClient client, TimeSpan timeout, params int[] ids)
+        {
+            int[] all = new int[ids.Length + 1];
+            ids.CopyTo(all, 0);
+            all[ids.Length] = PingReply;
+            DateTime until = DateTime.Now + timeout;
+            while (DateTime.Now < until)
+            {
+                client.Send(PingRequest());
+                int id;
+                client.Receive(out id, all);
+                if (id != PingReply)
+                    return id;
+                Thread.Sleep(10000);
+            }
+            throw new TimeoutException("none of the frames came within " + timeout);
+        }
+
+        /// <summary>
+        /// SQL in a test's own database, through the client db/setup.sh uses (times set near now).
+        /// </summary>
+        private static void Sql(string database, string sql)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mariadb");
+            foreach (string arg in new string[] { "-h127.0.0.1", "-ugameserver", "-pgameserver", database, "-e", sql })
+                start.ArgumentList.Add(arg);
+            start.RedirectStandardError = true;
+            using (Process p = Process.Start(start))
+            {
+                string err = p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                Assert.True(p.ExitCode == 0, err);
+            }
+        }
+
+        private static string OwnDatabase(string suffix)
+        {
+            return ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + suffix);
+        }
+
+        /// <summary>
+        /// A farm started before a restart is re-armed from the saved city at start-up: it finishes
+        /// at its time, once (one Done, the level goes up by one).
+        /// </summary>
+        [Fact]
+        public void ABuildRunningAtARestartFinishesOnceAfterIt()
+        {
+            int port = ServerFixture.FreePort();
+            string database = OwnDatabase("_jobsbuild");
+            Sql(database, "update resourcebuildlevel set BuildSpendSecond = 40 where NamedID = 9 and Level = 1");
+            string loginName;
+            int cityID;
+            using (ServerProcess server = new ServerProcess(port, database))
+            {
+                using (TestPlayer p = TestPlayers.New(server.Connect))
+                {
+                    loginName = p.LoginName;
+                    cityID = p.CityID;
+                    InStream upgrade = Request(BuildUpgrade);
+                    upgrade.WriteInt(p.CityID);
+                    upgrade.WriteInt(Farm);
+                    upgrade.WriteByte(2);
+                    upgrade.WriteByte(1);
+                    TestPlayers.Expect(p.Client, upgrade, BuildUpgradeOK, BuildUpgradeFail);
+                }
+                Assert.Equal(0, server.Stop());
+            }
+            using (ServerProcess server = new ServerProcess(port, database))
+            using (TestClient client = server.Connect())
+            {
+                TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                Assert.Equal(BuildUpgradeDone, WaitFor(client, TimeSpan.FromSeconds(60), BuildUpgradeDone));
+                Thread.Sleep(3000);
+                client.Send(PingRequest());
+                int id;
+                client.Receive(out id, BuildUpgradeDone, PingReply);
+                Assert.Equal(PingReply, id);
+
+                InStream enter = Request(TestPlayers.EnterCityRequest);
+                enter.WriteInt(cityID);
+                PtCityInfo city;
+                PtCityInfo.Read(TestPlayers.Expect(client, enter, TestPlayers.EnterCityOK, TestPlayers.EnterCityFail), out city);
+                foreach (PtCityResourceBuildInfo build in city.CityResourceBuildList)
+                {
+                    if (build.Position == 2)
+                    {
+                        Assert.Equal(Farm, (int)build.BuildNamedID);
+                        Assert.Equal(1, build.Level);
+                    }
+                }
+                server.Stop();
+            }
+        }
+
+        /// <summary>
+        /// A player who sends no active ping is asked (OnActiveTimeOut) and, still silent at the
+        /// next check, told (OnCloseTimeOut) and closed; one who answers the question stays.
+        /// </summary>
+        [Fact]
+        public void AnIdleSessionIsAskedThenClosed()
+        {
+            TestPlayer silent = TestPlayers.New(_server);
+            try
+            {
+                using (TestPlayer answering = TestPlayers.New(_server))
+                {
+                    Assert.Equal(ActiveTimeOut, WaitFor(silent.Client, TimeSpan.FromMinutes(3), ActiveTimeOut));
+                    Assert.Equal(ActiveTimeOut, WaitFor(answering.Client, TimeSpan.FromMinutes(1), ActiveTimeOut));
+                    answering.Client.Send(Request(ActivePing));
+
+                    Assert.Equal(CloseTimeOut, WaitFor(silent.Client, TimeSpan.FromMinutes(2), CloseTimeOut));
+                    Assert.Throws<EndOfStreamException>(() => silent.Client.Receive(PingReply));
+
+                    answering.Client.Send(PingRequest());
+                    int id;
+                    answering.Client.Receive(out id, CloseTimeOut, PingReply);
+                    Assert.Equal(PingReply, id);
+                }
+            }
+            finally
+            {
+                silent.Client.Dispose();   // closed by the server: no logout to send
+            }
+        }
+
+        /// <summary>
+        /// The round stored for a few seconds from now starts at its time (not before) and, with no
+        /// point to fight for, closes at once: the next round is put on the configured week day and
+        /// hour.
+        /// </summary>
+        [Fact]
+        public void ThePointFightStartsAtItsTimeAndTheNextRoundIsScheduled()
+        {
+            int port = ServerFixture.FreePort();
+            string database = OwnDatabase("_jobspoint");
+            DateTime start = DateTime.Now.AddSeconds(20);
+            start = start.AddTicks(-(start.Ticks % TimeSpan.TicksPerSecond));
+            Sql(database, string.Format("delete from strongpointfighttime; insert into strongpointfighttime(LastStartTime, LastEndTime, NextStartTime, NextEndTime) values ('{0:yyyy-MM-dd HH:mm:ss}', '{1:yyyy-MM-dd HH:mm:ss}', '{2:yyyy-MM-dd HH:mm:ss}', '{3:yyyy-MM-dd HH:mm:ss}')",
+                start.AddDays(-7), start.AddDays(-7).AddHours(1), start, start.AddHours(1)));
+            using (ServerProcess server = new ServerProcess(port, database))
+            {
+                string started = "AllPointFightStart : StartTime = " + start.ToString("yyyy-MM-dd HH:mm:ss");
+                Assert.DoesNotContain(started, server.Log);
+                DateTime until = DateTime.Now.AddSeconds(60);
+                while (!server.Log.Contains(started) && DateTime.Now < until)
+                    Thread.Sleep(200);
+                Assert.Contains(started, server.Log);
+                Assert.True(DateTime.Now >= start);
+
+                DateTime next = DateTime.Now.Date.AddHours(20);
+                while (next.DayOfWeek != DayOfWeek.Thursday || next <= DateTime.Now)
+                    next = next.AddDays(1);
+                until = DateTime.Now.AddSeconds(10);
+                string over = "AllPointFightOver : NextStartTime = " + next.ToString("yyyy-MM-dd HH:mm:ss");
+                while (!server.Log.Contains(over) && DateTime.Now < until)
+                    Thread.Sleep(200);
+                Assert.Contains(over, server.Log);
+                server.Stop();
+            }
+        }
+    }
+}
