@@ -20,6 +20,7 @@ namespace GameServer.Tests
         private const int BuildUpgrade = -633842058, BuildUpgradeOK = 614447503, BuildUpgradeFail = 1695257369,
             BuildUpgradeDone = -429314519;
         private const int Farm = 9;
+        private const int EnslaveAutoRelease = 1252409646, EnslaveReleaseMe = 1074593162;
 
         private readonly ServerFixture _server;
 
@@ -48,6 +49,12 @@ namespace GameServer.Tests
         /// </summary>
         private static int WaitFor(TestClient client, TimeSpan timeout, params int[] ids)
         {
+            OutStream reader;
+            return WaitFor(client, timeout, out reader, ids);
+        }
+
+        private static int WaitFor(TestClient client, TimeSpan timeout, out OutStream reader, params int[] ids)
+        {
             int[] all = new int[ids.Length + 1];
             ids.CopyTo(all, 0);
             all[ids.Length] = PingReply;
@@ -56,7 +63,7 @@ namespace GameServer.Tests
             {
                 client.Send(PingRequest());
                 int id;
-                client.Receive(out id, all);
+                reader = client.Receive(out id, all);
                 if (id != PingReply)
                     return id;
                 Thread.Sleep(10000);
@@ -203,6 +210,48 @@ namespace GameServer.Tests
                 while (!server.Log.Contains(over) && DateTime.Now < until)
                     Thread.Sleep(200);
                 Assert.Contains(over, server.Log);
+                server.Stop();
+            }
+        }
+
+        /// <summary>
+        /// A vassal held for EnslaveAutoFreeHours (168, the config) is freed at that time, also when
+        /// it was taken before a restart: the laird and the vassal are told.
+        /// </summary>
+        [Fact]
+        public void AVassalIsFreedWhenItsTimeComesAfterARestart()
+        {
+            int port = ServerFixture.FreePort();
+            string database = OwnDatabase("_jobsvassal");
+            string lairdName, vassalName;
+            int lairdUserID, lairdCityID, vassalUserID, vassalCityID;
+            using (ServerProcess server = new ServerProcess(port, database))
+            {
+                using (TestPlayer laird = TestPlayers.New(server.Connect))
+                using (TestPlayer vassal = TestPlayers.New(server.Connect))
+                {
+                    lairdName = laird.LoginName; lairdUserID = laird.UserID; lairdCityID = laird.CityID;
+                    vassalName = vassal.LoginName; vassalUserID = vassal.UserID; vassalCityID = vassal.CityID;
+                }
+                Assert.Equal(0, server.Stop());
+            }
+            DateTime enslaved = DateTime.Now.AddHours(-168).AddSeconds(45);
+            Sql(database, string.Format("insert into cityenslaveinfo(UserID, CityID, EnslaveTime, LastLevyTime, LairdUserID, LairdCityID) values ({0}, {1}, '{2:yyyy-MM-dd HH:mm:ss}', '{2:yyyy-MM-dd HH:mm:ss}', {3}, {4})",
+                vassalUserID, vassalCityID, enslaved, lairdUserID, lairdCityID));
+            using (ServerProcess server = new ServerProcess(port, database))
+            using (TestClient laird = server.Connect())
+            using (TestClient vassal = server.Connect())
+            {
+                TestPlayers.Expect(laird, TestPlayers.Login(lairdName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                TestPlayers.Expect(vassal, TestPlayers.Login(vassalName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                OutStream released;
+                Assert.Equal(EnslaveAutoRelease, WaitFor(laird, TimeSpan.FromSeconds(60), out released, EnslaveAutoRelease));
+                Assert.True(DateTime.Now >= enslaved.AddHours(168));
+                Assert.Equal(lairdCityID, released.ReadInt());
+                Assert.Equal(vassalCityID, released.ReadInt());
+                Assert.Equal(EnslaveReleaseMe, WaitFor(vassal, TimeSpan.FromSeconds(10), out released, EnslaveReleaseMe));
+                Assert.Equal(lairdCityID, released.ReadInt());
+                Assert.Equal(vassalCityID, released.ReadInt());
                 server.Stop();
             }
         }
