@@ -255,5 +255,67 @@ namespace GameServer.Tests
                 server.Stop();
             }
         }
+
+        private static bool HasGeneral(TestClient client, int cityID, string name)
+        {
+            InStream enter = Request(TestPlayers.EnterCityRequest);
+            enter.WriteInt(cityID);
+            PtCityInfo city;
+            PtCityInfo.Read(TestPlayers.Expect(client, enter, TestPlayers.EnterCityOK, TestPlayers.EnterCityFail), out city);
+            foreach (PtGeneralInfo general in city.CityGeneralList)
+            {
+                if (general.Name == name)
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// A captive general is released seven days after his capture, also when he was taken
+        /// before a restart; the release is saved (he is gone after the next restart too).
+        /// </summary>
+        [Fact]
+        public void ACaptiveGeneralIsReleasedWhenHisTimeComesAfterARestart()
+        {
+            int port = ServerFixture.FreePort();
+            string database = OwnDatabase("_jobscaptive");
+            string loginName;
+            int cityID;
+            using (ServerProcess server = new ServerProcess(port, database))
+            {
+                using (TestPlayer p = TestPlayers.New(server.Connect))
+                {
+                    loginName = p.LoginName;
+                    cityID = p.CityID;
+                }
+                Assert.Equal(0, server.Stop());
+            }
+            string captive = TestPlayers.UniqueName("g");
+            DateTime captured = DateTime.Now.AddDays(-7).AddSeconds(45);
+            Sql(database, string.Format("create temporary table g as select * from citygeneralinfo where CityID = {0} limit 1; " +
+                "update g set Name = '{1}', ShowName = '{1}', State = 2, RaptiveTime = '{2:yyyy-MM-dd HH:mm:ss}'; " +
+                "insert into citygeneralinfo select * from g", cityID, captive, captured));
+            using (ServerProcess server = new ServerProcess(port, database))
+            {
+                using (TestClient client = server.Connect())
+                {
+                    TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                    Assert.True(HasGeneral(client, cityID, captive));
+                    DateTime until = DateTime.Now.AddSeconds(60);
+                    while (HasGeneral(client, cityID, captive) && DateTime.Now < until)
+                        Thread.Sleep(2000);
+                    Assert.True(DateTime.Now >= captured.AddDays(7));
+                    Assert.False(HasGeneral(client, cityID, captive));
+                }
+                Assert.Equal(0, server.Stop());
+            }
+            using (ServerProcess server = new ServerProcess(port, database))
+            using (TestClient client = server.Connect())
+            {
+                TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                Assert.False(HasGeneral(client, cityID, captive));
+                server.Stop();
+            }
+        }
     }
 }
