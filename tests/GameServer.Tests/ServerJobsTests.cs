@@ -20,6 +20,7 @@ namespace GameServer.Tests
         private const int BuildUpgrade = -633842058, BuildUpgradeOK = 614447503, BuildUpgradeFail = 1695257369,
             BuildUpgradeDone = -429314519;
         private const int Farm = 9;
+        private const int MailNotify = 708157572;
         private const int EnslaveAutoRelease = 1252409646, EnslaveReleaseMe = 1074593162;
 
         private readonly ServerFixture _server;
@@ -314,6 +315,42 @@ namespace GameServer.Tests
             {
                 TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
                 Assert.False(HasGeneral(client, cityID, captive));
+                server.Stop();
+            }
+        }
+
+        /// <summary>
+        /// A bourse listing not sold within its wait time (hours, the config's IsBourseSpeed 0) is
+        /// taken back when the time comes, also when it was listed before a restart: the seller
+        /// gets a letter.
+        /// </summary>
+        [Fact]
+        public void AnUnsoldBourseListingExpiresAtItsTimeAfterARestart()
+        {
+            int port = ServerFixture.FreePort();
+            string database = OwnDatabase("_jobsbourse");
+            string loginName;
+            int userID;
+            using (ServerProcess server = new ServerProcess(port, database))
+            {
+                using (TestPlayer p = TestPlayers.New(server.Connect))
+                {
+                    loginName = p.LoginName;
+                    userID = p.UserID;
+                }
+                Assert.Equal(0, server.Stop());
+            }
+            DateTime shown = DateTime.Now.AddHours(-1).AddSeconds(45);
+            Sql(database, string.Format("insert into boursemerchandise(BourseID, Type, GoodsID, Name, Bargainor, Num, Money, ShowTime, WaitTime) values (1, 1, 1, 'Drill', {0}, 2, 100, '{1:yyyy-MM-dd HH:mm:ss}', 1); " +
+                "insert into boursegoods(BourseID, GoodsID, Num) values (1, 1, 2)", userID, shown));
+            using (ServerProcess server = new ServerProcess(port, database))
+            using (TestClient client = server.Connect())
+            {
+                TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                OutStream notify;
+                Assert.Equal(MailNotify, WaitFor(client, TimeSpan.FromSeconds(60), out notify, MailNotify));
+                Assert.True(DateTime.Now >= shown.AddHours(1));
+                Assert.Equal(1, notify.ReadInt());
                 server.Stop();
             }
         }
