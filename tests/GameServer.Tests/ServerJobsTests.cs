@@ -322,7 +322,7 @@ namespace GameServer.Tests
         /// <summary>
         /// A bourse listing not sold within its wait time (hours, the config's IsBourseSpeed 0) is
         /// taken back when the time comes, also when it was listed before a restart: the seller
-        /// gets a letter.
+        /// gets a letter and the goods back.
         /// </summary>
         [Fact]
         public void AnUnsoldBourseListingExpiresAtItsTimeAfterARestart()
@@ -344,13 +344,26 @@ namespace GameServer.Tests
             Sql(database, string.Format("insert into boursemerchandise(BourseID, Type, GoodsID, Name, Bargainor, Num, Money, ShowTime, WaitTime) values (1, 1, 1, 'Drill', {0}, 2, 100, '{1:yyyy-MM-dd HH:mm:ss}', 1); " +
                 "insert into boursegoods(BourseID, GoodsID, Num) values (1, 1, 2)", userID, shown));
             using (ServerProcess server = new ServerProcess(port, database))
-            using (TestClient client = server.Connect())
             {
-                TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
-                OutStream notify;
-                Assert.Equal(MailNotify, WaitFor(client, TimeSpan.FromSeconds(60), out notify, MailNotify));
-                Assert.True(DateTime.Now >= shown.AddHours(1));
-                Assert.Equal(1, notify.ReadInt());
+                using (TestClient client = server.Connect())
+                {
+                    TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                    OutStream notify;
+                    Assert.Equal(MailNotify, WaitFor(client, TimeSpan.FromSeconds(60), out notify, MailNotify));
+                    Assert.True(DateTime.Now >= shown.AddHours(1));
+                    Assert.Equal(1, notify.ReadInt());
+                    Thread.Sleep(2000);   // the letter and the goods are saved on two database channels
+                    client.Send(Request(TestPlayers.LogoutRequest));
+                }
+                using (TestClient client = server.Connect())
+                {
+                    TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                    TestPlayer seller = new TestPlayer { Client = client };
+                    DateTime until = DateTime.Now.AddSeconds(10);   // the bag is loaded after the login reply
+                    while (!MallTests.Bag(seller).ContainsKey(1) && DateTime.Now < until)
+                        Thread.Sleep(500);
+                    Assert.Equal(2, MallTests.Bag(seller)[1]);   // the 2 Drills are back
+                }
                 server.Stop();
             }
         }
