@@ -21,6 +21,7 @@ namespace GameServer.Tests
             BuildUpgradeDone = -429314519;
         private const int Farm = 9;
         private const int MailNotify = 708157572;
+        private const int RefreshResource = -751737688, RefreshResourceReply = -1106786255, Wood = 6;
         private const int EnslaveAutoRelease = 1252409646, EnslaveReleaseMe = 1074593162;
 
         private readonly ServerFixture _server;
@@ -364,6 +365,74 @@ namespace GameServer.Tests
                         Thread.Sleep(500);
                     Assert.Equal(2, MallTests.Bag(seller)[1]);   // the 2 Drills are back
                 }
+                server.Stop();
+            }
+        }
+
+        private static PtCityRefreshInfo Refresh(TestClient client, int cityID)
+        {
+            InStream ins = Request(RefreshResource);
+            ins.WriteInt(cityID);
+            client.Send(ins);
+            PtCityRefreshInfo info;
+            PtCityRefreshInfo.Read(client.Receive(RefreshResourceReply), out info);
+            return info;
+        }
+
+        /// <summary>
+        /// Waits for a pushed resource refresh that satisfies the check.
+        /// </summary>
+        private static void WaitForRefresh(TestClient client, TimeSpan timeout, Func<PtCityRefreshInfo, bool> check)
+        {
+            DateTime until = DateTime.Now + timeout;
+            while (true)
+            {
+                OutStream os;
+                WaitFor(client, until - DateTime.Now, out os, RefreshResourceReply);
+                PtCityRefreshInfo info;
+                PtCityRefreshInfo.Read(os, out info);
+                if (check(info))
+                    return;
+            }
+        }
+
+        /// <summary>
+        /// A merchant deal under way at a restart (the seller's offer and the buyer's purchase) is
+        /// completed at its deal time: the buyer gets the wood, the seller the price.
+        /// </summary>
+        [Fact]
+        public void AMerchantDealUnderWayAtARestartIsCompletedAtItsTime()
+        {
+            int port = ServerFixture.FreePort();
+            string database = OwnDatabase("_jobsdeal");
+            string sellerName, buyerName;
+            int sellerUserID, sellerCityID, buyerUserID, buyerCityID;
+            using (ServerProcess server = new ServerProcess(port, database))
+            {
+                using (TestPlayer seller = TestPlayers.New(server.Connect))
+                using (TestPlayer buyer = TestPlayers.New(server.Connect))
+                {
+                    sellerName = seller.LoginName; sellerUserID = seller.UserID; sellerCityID = seller.CityID;
+                    buyerName = buyer.LoginName; buyerUserID = buyer.UserID; buyerCityID = buyer.CityID;
+                }
+                Assert.Equal(0, server.Stop());
+            }
+            DateTime dealTime = DateTime.Now.AddSeconds(45);
+            // 5000 wood at 10 gold the hundred: 500 gold.
+            Sql(database, string.Format("insert into deal(dealID, userID, cityID, resource, amount, price, dealTime, maxDealSeconds, status, guildDeal, type, relativeID) values " +
+                "(1, {0}, {1}, {4}, 5000, 10, '{5:yyyy-MM-dd HH:mm:ss}', 3600, 1, 0, 1, 2), (2, {2}, {3}, {4}, 5000, 10, '{5:yyyy-MM-dd HH:mm:ss}', 60, 1, 0, 0, 1)",
+                sellerUserID, sellerCityID, buyerUserID, buyerCityID, Wood, dealTime));
+            using (ServerProcess server = new ServerProcess(port, database))
+            using (TestClient seller = server.Connect())
+            using (TestClient buyer = server.Connect())
+            {
+                TestPlayers.Expect(seller, TestPlayers.Login(sellerName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                TestPlayers.Expect(buyer, TestPlayers.Login(buyerName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                int gold = Refresh(seller, sellerCityID).Gold;
+                int wood = Refresh(buyer, buyerCityID).CityResource.WoodNum;
+                WaitForRefresh(buyer, TimeSpan.FromSeconds(60), r => r.CityResource.WoodNum >= wood + 5000);
+                Assert.True(DateTime.Now >= dealTime);
+                WaitForRefresh(seller, TimeSpan.FromSeconds(10), r => r.Gold >= gold + 500);
                 server.Stop();
             }
         }
