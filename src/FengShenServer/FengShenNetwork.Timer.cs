@@ -12,7 +12,6 @@ namespace FengShenServer
     {
         private DateTime _lastMinuteDeal = DateTime.MinValue;
         private DateTime _lastTimlySave = DateTime.MinValue;
-        private DateTime _lastHortation = DateTime.MinValue;
         private DateTime _famousMoraleDate = DateTime.MinValue;
         private DateTime _pointFightStartedFor = DateTime.MinValue;
 
@@ -64,11 +63,8 @@ namespace FengShenServer
                 _lastActiveCheck = now;
                 DealActiveTimeOut();
             }
-            if ((now - _lastHortation).TotalMinutes >= ConfigInfo.Instance.HortatiOnLineSpeed)
-            {
-                _lastHortation = now;
-                PlayerManager.Instance.ModifyHortatiOnLine();
-            }
+            // HortatiOnLineSpeed divides the online-time thresholds (PlayerInfo.IsChang); the check runs each minute.
+            PlayerManager.Instance.ModifyHortatiOnLine();
             if (ConfigInfo.Instance.TimlySaveEmperorInfo && (now - _lastTimlySave).TotalMinutes >= ConfigInfo.CalcIntervalByMinute)
             {
                 _lastTimlySave = now;

@@ -20,7 +20,7 @@ namespace GameServer.Tests
         private const int BuildUpgrade = -633842058, BuildUpgradeOK = 614447503, BuildUpgradeFail = 1695257369,
             BuildUpgradeDone = -429314519;
         private const int Farm = 9;
-        private const int MailNotify = 708157572;
+        private const int MailNotify = 708157572, UpdateHortationClue = -726455117;
         private const int RefreshResource = -751737688, RefreshResourceReply = -1106786255, Wood = 6;
         private const int EnslaveAutoRelease = 1252409646, EnslaveReleaseMe = 1074593162;
 
@@ -433,6 +433,29 @@ namespace GameServer.Tests
                 WaitForRefresh(buyer, TimeSpan.FromSeconds(60), r => r.CityResource.WoodNum >= wood + 5000);
                 Assert.True(DateTime.Now >= dealTime);
                 WaitForRefresh(seller, TimeSpan.FromSeconds(10), r => r.Gold >= gold + 500);
+                server.Stop();
+            }
+        }
+
+        /// <summary>
+        /// The online reward: with HortatiOnLineSpeed 300 (the config) the first reward comes after
+        /// 1 s online instead of 300; the minute check tells the player it is ready.
+        /// </summary>
+        [Fact]
+        public void AnOnlineRewardIsAnnouncedWhenItsTimeComes()
+        {
+            int port = ServerFixture.FreePort();
+            string database = OwnDatabase("_jobsreward");
+            using (ServerProcess server = new ServerProcess(port, database, "<HortatiOnLineSpeed>300</HortatiOnLineSpeed>"))
+            {
+                string loginName;
+                using (TestPlayer p = TestPlayers.New(server.Connect))
+                    loginName = p.LoginName;
+                using (TestClient client = server.Connect())
+                {
+                    TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                    Assert.Equal(UpdateHortationClue, WaitFor(client, TimeSpan.FromSeconds(75), UpdateHortationClue));
+                }
                 server.Stop();
             }
         }

@@ -37,13 +37,15 @@ namespace GameServer.Tests
             return name;
         }
 
-        public ServerProcess(int port, string database)
+        /// <param name="configInfo">ConfigInfo children put into the config file, e.g. "&lt;IsBourseSpeed&gt;1&lt;/IsBourseSpeed&gt;".</param>
+        public ServerProcess(int port, string database, string configInfo = "")
         {
             Port = port;
             string config = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Config", "GameServer.exe.xml"))
                 .Replace("Port=\"7001\"", "Port=\"" + port + "\"")
                 .Replace("Port=\"7010\"", "Port=\"0\"")
-                .Replace("Database=\"gameserver\"", "Database=\"" + database + "\"");
+                .Replace("Database=\"gameserver\"", "Database=\"" + database + "\"")
+                .Replace("<ConfigInfo>", "<ConfigInfo>" + configInfo);
             string path = Path.Combine(Path.GetTempPath(), "GameServer.Process." + port + ".xml");
             File.WriteAllText(path, config);
             ProcessStartInfo start = new ProcessStartInfo("dotnet", "GameServer.dll " + path);
