@@ -346,11 +346,12 @@ namespace GameServer.Tests
         }
 
         /// <summary>
-        /// p offers 1000 food at 5; the offer once saved (its id from the database).
+        /// p offers 1000 food at 5, to buyers up to 10000 hours away; the offer once saved (its id
+        /// from the database).
         /// </summary>
         private static MiscProtocolServer.DealItem Offer(TestPlayer p)
         {
-            Assert.Equal(0, Code(p, M.CallbackID_TradeResult, M.RequestID_Trade, p.CityID, (int)EnumNamed.Food, 1000, 5, 3600, 0));
+            Assert.Equal(0, Code(p, M.CallbackID_TradeResult, M.RequestID_Trade, p.CityID, (int)EnumNamed.Food, 1000, 5, 36000000, 0));
             Eventually(() => Merchant.Instance.GetMyDeal(p.UserID, p.CityID).Exists(d => d.DealID > 0));
             return SelfTrades(p)[0];
         }
@@ -443,7 +444,7 @@ namespace GameServer.Tests
                 Market(p, 1, 0);
                 MiscProtocolServer.DealItem deal = Offer(p);
                 Assert.Equal(1, Code(q, M.CallbackID_DealResult, M.RequestID_Deal, q.CityID, deal.DealID));
-                Market(q, 1, 0);
+                Market(q, 2, 0);
                 double gold = City(q).BaseInfo.Gold;
                 Assert.Equal(2, Code(q, M.CallbackID_DealResult, M.RequestID_Deal, q.CityID, 0));
                 Pause();
@@ -542,12 +543,16 @@ namespace GameServer.Tests
                 Assert.Equal(4, Code(p, M.CallbackID_AddFriendResult, M.RequestID_AddFriend, p.EmperorName));
                 Assert.Equal(-1, Code(p, M.CallbackID_AddFriendResult, M.RequestID_AddFriend, "nobody"));
 
-                // Logged out right after, then in again: the list comes back from the database.
+                // Logged out right after (the lists leave memory), then in again: they come back from the database.
                 p.Dispose();
+                Eventually(() => Singleton<FriendTable>.Instance.GetUserFriendList(p.UserID) == null);
                 p.Client = _server.Connect();
                 TestPlayers.Expect(p.Client, TestPlayers.Login(p.LoginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
                 using (p)
-                    Eventually(() => FriendNames(p, M.RequestID_FriendList).Contains(q.EmperorName));
+                {
+                    Eventually(() => { List<int> f = Singleton<FriendTable>.Instance.GetUserFriendList(p.UserID); return f != null && f.Count > 0; });
+                    Assert.Equal(new[] { q.EmperorName }, FriendNames(p, M.RequestID_FriendList));
+                }
             }
         }
 

@@ -142,7 +142,7 @@ namespace FengShenServer.Game {
                         this.blackList[userid] = new List<int>();
                     }
                     AsyncQueue.Instance.AddJob(delegate(object o) {
-                        if (uilist != null) {
+                        if (uilist != null && this.friendList.ContainsKey(userid) && this.blackList.ContainsKey(userid)) {
                             this.friendList[userid].Clear();
                             this.blackList[userid].Clear();
                             uilist.ForEach(delegate(UserItem ui) {

@@ -732,7 +732,7 @@ namespace FengShenServer.Game
                 }
                 int seconds = GetSeconds(pdest, psrc);
                 if (seconds <= item.MaxDealSeconds && ((resource == item.Resource) || (resource == 0)) 
-                    && ((String.IsNullOrEmpty(name) || name == PlayerManager.Instance.GetPlayer(item.UserID).Emperor.EmperorName))
+                    && ((String.IsNullOrEmpty(name) || name == emp.EmperorName))
                     && (item.GuildDeal == 0 || PlayerManager.Instance.GetPlayer(userid).Emperor.League == emp.League))
                 {
                     item.DealTime = DateTime.Now.AddSeconds(seconds);
