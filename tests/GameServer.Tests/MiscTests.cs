@@ -23,7 +23,7 @@ namespace GameServer.Tests
         /// <summary>
         /// Sends the request (id, then the fields: int, string or bool) and returns the reply.
         /// </summary>
-        private static OutStream Ask(TestPlayer p, int reply, int request, params object[] fields)
+        internal static OutStream Ask(TestPlayer p, int reply, int request, params object[] fields)
         {
             InStream ins = new InStream();
             ins.WriteInt(request);
@@ -105,28 +105,43 @@ namespace GameServer.Tests
         }
 
         /// <summary>
-        /// A market of the level in the player's city, and money.
+        /// A built management building of the level in the player's city.
         /// </summary>
-        private static void Market(TestPlayer p, int level, int money)
+        private static void Build(TestPlayer p, EnumNamed named, int level)
         {
             OnServer(delegate
             {
-                City(p).AddManageBuild(new CityManageBuildInfo { BuildItem = BuildItemInfoManager.Instance.GetManageBuild(EnumNamed.Market), Position = 30, Level = level, BuildSpend = new TimeSpendInfo() });
-                PlayerManager.Instance.GetPlayer(p.UserID).Money += money;
+                City(p).AddManageBuild(new CityManageBuildInfo { BuildItem = BuildItemInfoManager.Instance.GetManageBuild(named), Position = (int)named, Level = level, BuildSpend = new TimeSpendInfo() });
             });
         }
 
         /// <summary>
-        /// Re-arms the rank caches as the server's timer does, and waits until they hold the players.
+        /// A market of the level in the player's city, and money (in memory: the fee's charge is
+        /// queued apart).
+        /// </summary>
+        private static void Market(TestPlayer p, int level, int money)
+        {
+            Build(p, EnumNamed.Market, level);
+            OnServer(delegate { PlayerManager.Instance.GetPlayer(p.UserID).Money += money; });
+        }
+
+        /// <summary>
+        /// Re-arms the rank caches as the server's timer does, and waits until the nine loads are
+        /// in: a step queued behind them on the same database channel marks the end.
         /// </summary>
         private static void ReloadRanks(params TestPlayer[] players)
         {
-            OnServer(delegate { Singleton<Misc>.Instance.LoadAllRank(); });
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                OnServer(delegate
+                {
+                    Singleton<Misc>.Instance.LoadAllRank();
+                    DbAccessPool.LongOperationDbAccess.Push(new FengShenServer.Game.Action(delegate { AsyncQueue.Instance.AddJob(delegate(object o) { done.Set(); }, null); }));
+                });
+                Assert.True(done.Wait(20000));
+            }
             foreach (TestPlayer p in players)
-                Eventually(() => Singleton<Misc>.Instance.GetUserRank(p.UserID) > 0);
-            TestPlayer last = players[players.Length - 1];
-            // Pages past the last are served as the last one; a new page each time is a new request.
-            Eventually(() => Cities(Ask(last, M.CallbackID_CityRanksResult, M.RequestID_GetCityRankByName, City(last).CityName, 100 + Interlocked.Increment(ref _polls))).Count == 1);
+                Assert.True(Singleton<Misc>.Instance.GetUserRank(p.UserID) > 0);
         }
 
         // A page: pages, page, then the items; each item read as (rank, id, name).
@@ -515,7 +530,7 @@ namespace GameServer.Tests
 
         #region Friends
 
-        private static List<string> FriendNames(TestPlayer p, int request)
+        internal static List<string> FriendNames(TestPlayer p, int request)
         {
             OutStream os = Ask(p, M.CallbackID_FBListResult, request, 1, 10 + Interlocked.Increment(ref _polls));
             os.ReadInt(); os.ReadInt();
@@ -621,6 +636,27 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void GetGuildAndTheGuildRanksDescribeAGuild()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                string name = TestPlayers.UniqueName("g");
+                Build(p, EnumNamed.LeagueTemple, 2);
+                OnServer(delegate { Singleton<GuildTable>.Instance.Create(p.UserID, name, (int)EnumFaction.Shu, ""); });
+                Eventually(() => Singleton<GuildTable>.Instance.GetGuild(name) != null);
+                int id = Singleton<GuildTable>.Instance.GetGuild(name).Id;
+                OutStream os = Ask(p, M.CallbackID_GetGuildResult, M.RequestID_GetGuild, name);
+                Assert.Equal(id.ToString(), os.ReadString());
+                Assert.Equal(name, os.ReadString());
+                Assert.Equal(p.EmperorName, os.ReadString());
+                ReloadRanks(p);
+                int pages, page;
+                var items = Guilds(Ask(p, M.CallbackID_GuildRanksResult, M.RequestID_GetGuildRankByGuild, name), out pages, out page);
+                Assert.Contains(items, g => g.Item2 == id && g.Item3 == name);
+            }
+        }
+
+        [Fact]
         public void TheSameRequestWithinASecondGetsNoReply()
         {
             using (TestPlayer p = TestPlayers.New(_server))
@@ -660,6 +696,29 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void BuyGoodsGivesGoodsToAnotherPlayerForMoney()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            using (TestPlayer q = TestPlayers.New(_server))
+            {
+                // Money as the server credits it: in memory and in the database (a negative charge).
+                OnServer(delegate
+                {
+                    PlayerManager.Instance.GetPlayer(p.UserID).Money += 300;
+                    DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenModifyMoneyItem(p.UserID, -300, DbAccess.MoneyLogOp.SysType, null, null, true));
+                });
+                Assert.Equal(0, Code(p, M.CallbackID_BuyGoodsResult, M.RequestID_BuyGoods, 101, 2, false, q.EmperorName));
+                Assert.Equal(100, p.Client.Receive(M.CallbackID_RefreshEmperorInfo).ReadInt());
+                Letter gift = null;
+                Eventually(delegate
+                {
+                    OnServer(delegate { gift = Singleton<Mail>.Instance.GetLetters(q.UserID, (int)Mail.MailBoxType.ReceiveBox).Find(l => l.SenderId == p.UserID); });
+                    return gift != null;
+                });
+            }
+        }
+
+        [Fact]
         public void BuyGoodsRefusesUnknownReceiverGoodsOrCount()
         {
             using (TestPlayer p = TestPlayers.New(_server))
@@ -685,5 +744,45 @@ namespace GameServer.Tests
         }
 
         #endregion
+    }
+
+    /// <summary>
+    /// The friend and black lists of a player, loaded again at the next start of the server.
+    /// </summary>
+    public class MiscRestartTests
+    {
+        [Fact]
+        public void FriendsAndTheBlackListAreThereAfterARestart()
+        {
+            int port = ServerFixture.FreePort();
+            string database = ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_miscrestart");
+            string loginName, friend, black;
+            using (ServerProcess server = new ServerProcess(port, database))
+            {
+                using (TestPlayer p = TestPlayers.New(server.Connect))
+                using (TestPlayer q = TestPlayers.New(server.Connect))
+                using (TestPlayer r = TestPlayers.New(server.Connect))
+                {
+                    Assert.Equal(0, MiscTests.Ask(p, M.CallbackID_AddFriendResult, M.RequestID_AddFriend, q.EmperorName).ReadInt());
+                    Assert.Equal(0, MiscTests.Ask(p, M.CallbackID_AddBlackResult, M.RequestID_AddBlack, r.EmperorName).ReadInt());
+                    loginName = p.LoginName;
+                    friend = q.EmperorName;
+                    black = r.EmperorName;
+                }
+                Assert.Equal(0, server.Stop());
+            }
+            using (ServerProcess server = new ServerProcess(port, database))
+            using (TestPlayer p = new TestPlayer { Client = server.Connect() })
+            {
+                TestPlayers.Expect(p.Client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                // The lists are loaded after the login; the black list is then sent by itself.
+                OutStream os = p.Client.Receive(M.CallbackID_AllBlackList);
+                Assert.Equal(1, os.ReadInt());
+                os.ReadInt();
+                Assert.Equal(black, os.ReadString());
+                Assert.Equal(new[] { friend }, MiscTests.FriendNames(p, M.RequestID_FriendList));
+                server.Stop();
+            }
+        }
     }
 }
