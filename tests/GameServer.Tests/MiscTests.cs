@@ -126,20 +126,29 @@ namespace GameServer.Tests
         }
 
         /// <summary>
-        /// Re-arms the rank caches as the server's timer does, and waits until the nine loads are
-        /// in: a step queued behind them on the same database channel marks the end.
+        /// Waits until what is queued on the channel is done: one more read behind it finishes after it.
         /// </summary>
-        private static void ReloadRanks(params TestPlayer[] players)
+        private static void Drain(DbAccessChannel channel, System.Action before)
         {
             using (ManualResetEventSlim done = new ManualResetEventSlim())
             {
                 OnServer(delegate
                 {
-                    Singleton<Misc>.Instance.LoadAllRank();
-                    DbAccessPool.LongOperationDbAccess.Push(new FengShenServer.Game.Action(delegate { AsyncQueue.Instance.AddJob(delegate(object o) { done.Set(); }, null); }));
+                    before();
+                    channel.Push(DbAccessItemGen.Instance.GenGetAllRankItem(delegate(DbAccessItem item) { done.Set(); }, null, false));
                 });
                 Assert.True(done.Wait(20000));
             }
+        }
+
+        /// <summary>
+        /// Re-arms the rank caches as the server's timer does, once the players' saves are done, and
+        /// waits until the nine loads are in.
+        /// </summary>
+        private static void ReloadRanks(params TestPlayer[] players)
+        {
+            Drain(DbAccessPool.MainDbAccess, delegate { });
+            Drain(DbAccessPool.LongOperationDbAccess, delegate { Singleton<Misc>.Instance.LoadAllRank(); });
             foreach (TestPlayer p in players)
                 Assert.True(Singleton<Misc>.Instance.GetUserRank(p.UserID) > 0);
         }
@@ -702,11 +711,15 @@ namespace GameServer.Tests
             using (TestPlayer q = TestPlayers.New(_server))
             {
                 // Money as the server credits it: in memory and in the database (a negative charge).
-                OnServer(delegate
+                using (ManualResetEventSlim paid = new ManualResetEventSlim())
                 {
-                    PlayerManager.Instance.GetPlayer(p.UserID).Money += 300;
-                    DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenModifyMoneyItem(p.UserID, -300, DbAccess.MoneyLogOp.SysType, null, null, true));
-                });
+                    OnServer(delegate
+                    {
+                        PlayerManager.Instance.GetPlayer(p.UserID).Money += 300;
+                        DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenModifyMoneyItem(p.UserID, -300, DbAccess.MoneyLogOp.SysType, delegate(DbAccessItem item) { paid.Set(); }, null, false));
+                    });
+                    Assert.True(paid.Wait(20000));
+                }
                 Assert.Equal(0, Code(p, M.CallbackID_BuyGoodsResult, M.RequestID_BuyGoods, 101, 2, false, q.EmperorName));
                 Assert.Equal(100, p.Client.Receive(M.CallbackID_RefreshEmperorInfo).ReadInt());
                 Letter gift = null;
