@@ -30,3 +30,7 @@ BEGIN
 END $$
 
 DELIMITER ;
+
+-- The compass that speeds a resource deal up tenfold (Merchant.Accelerate, goods 4027; one is used).
+INSERT INTO goodsinfo (GoodsID, GoodsName, GoodsClass, Price, GiftCertificateBuy, BackPrice, UseType, CanPresent)
+VALUES (4027, 'Compass', 0, 10, 1, 1, 0, 1);

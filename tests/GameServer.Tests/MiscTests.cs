@@ -489,13 +489,25 @@ namespace GameServer.Tests
         }
 
         [Fact]
-        public void UseItemOnlySpeedsUpADealInProgress()
+        public void UseItemSpendsACompassToSpeedUpADealInProgress()
         {
             using (TestPlayer p = TestPlayers.New(_server))
+            using (TestPlayer q = TestPlayers.New(_server))
             {
                 Market(p, 1, 0);
+                Market(q, 1, 0);
                 MiscProtocolServer.DealItem deal = Offer(p);
                 Assert.Equal(3, Code(p, M.CallbackID_UseItemResult, M.RequestID_UseItem, deal.DealID));
+                Assert.Equal(0, Code(q, M.CallbackID_DealResult, M.RequestID_Deal, q.CityID, deal.DealID));
+                Eventually(() => Merchant.Instance.GetMyDeal(q.UserID, q.CityID).Exists(d => d.DealID > 0 && d.RelativeID == deal.DealID));
+                MiscProtocolServer.DealItem bought = SelfTrades(q)[0];
+                Assert.Equal(6, Code(q, M.CallbackID_UseItemResult, M.RequestID_UseItem, bought.DealID));
+                Drain(DbAccessPool.MainDbAccess, delegate { PlayerManager.Instance.GetPlayer(q.UserID).AsyncReceiptBagGoods(4027, 1, false, 1, true); });
+                Pause();
+                Assert.Equal(0, Code(q, M.CallbackID_UseItemResult, M.RequestID_UseItem, bought.DealID));
+                Pause();
+                Assert.InRange(long.Parse(SelfTrades(q)[0].RemainTime), 0, long.Parse(bought.RemainTime) / 5);
+                Assert.Equal(6, Code(q, M.CallbackID_UseItemResult, M.RequestID_UseItem, bought.DealID));
             }
         }
 
