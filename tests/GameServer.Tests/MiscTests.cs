@@ -499,7 +499,8 @@ namespace GameServer.Tests
                 MiscProtocolServer.DealItem deal = Offer(p);
                 Assert.Equal(3, Code(p, M.CallbackID_UseItemResult, M.RequestID_UseItem, deal.DealID));
                 Assert.Equal(0, Code(q, M.CallbackID_DealResult, M.RequestID_Deal, q.CityID, deal.DealID));
-                Eventually(() => Merchant.Instance.GetMyDeal(q.UserID, q.CityID).Exists(d => d.DealID > 0 && d.RelativeID == deal.DealID));
+                // The offer names the buyer's deal once the deal's timer runs.
+                Eventually(() => Merchant.Instance.GetMyDeal(p.UserID, p.CityID).Exists(d => d.DealID == deal.DealID && d.RelativeID > 0));
                 MiscProtocolServer.DealItem bought = SelfTrades(q)[0];
                 Assert.Equal(6, Code(q, M.CallbackID_UseItemResult, M.RequestID_UseItem, bought.DealID));
                 Drain(DbAccessPool.MainDbAccess, delegate { PlayerManager.Instance.GetPlayer(q.UserID).AsyncReceiptBagGoods(4027, 1, false, 1, true); });
