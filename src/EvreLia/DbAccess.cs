@@ -207,9 +207,9 @@ namespace FengShenServer
             {
                 try
                 {
-                    // The time goes into SQL through DateTime.ToString(), so its text form follows
-                    // the server's current culture.
-                    this._htdbf.ExecuteNoQuery(string.Format("update deal set dealTime='{1}' where dealID={0}", dealid, time.ToString()), string.Empty);
+                    // The time goes into SQL as yyyy-MM-dd HH:mm:ss, the form the database reads
+                    // whatever the server's culture.
+                    this._htdbf.ExecuteNoQuery(string.Format("update deal set dealTime='{1}' where dealID={0}", dealid, time.ToString("yyyy-MM-dd HH:mm:ss")), string.Empty);
                 }
                 catch (Exception ex)
                 {
