@@ -91,6 +91,7 @@ namespace FengShenServer
                 info.PartInMode = (EnumPointPartInRelation)HTBaseFunc.NullToInt(dt.Rows[i]["PartInMode"]);
                 info.AssitTargetGuildID = HTBaseFunc.NullToInt(dt.Rows[i]["AssitTargetGuildID"]);
                 info.SetTime = HTBaseFunc.NullToDateTime(dt.Rows[i]["SetTime"]);
+                info.FillinManID = HTBaseFunc.NullToInt(dt.Rows[i]["FillinManID"]);
 
                 GuildPointInfo gpInfo = GetGuildPointInfo(info.GuildID);
                 gpInfo.AddGuildPartInPointInfo(info);
