@@ -48,6 +48,11 @@ INSERT INTO strongpointbounsgoodsinfo (GoodsID, GroupType, Bouns, IsAvailable, A
     WeekLimitNum, DayLimitNum, OwnerPointNum, OwnerAreaNum)
 VALUES (302, 1, 10, 1, '1900-01-01 00:00:00', 0, 5, 2, 0, 0);
 
+-- The goods PointFightManager sends the winning chairman of a fought point (AddGoodsToWinner 6304, 6319).
+INSERT INTO goodsinfo (GoodsID, GoodsName, GoodsClass, Price, UseType) VALUES
+    (6304, 'Point Banner', 0, 0, 0),
+    (6319, 'Point Chest', 0, 0, 0);
+
 DELIMITER $$
 
 DROP PROCEDURE IF EXISTS xsp_SaveGuildPointVote$$

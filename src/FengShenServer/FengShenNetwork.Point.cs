@@ -509,11 +509,11 @@ namespace FengShenServer
         {
             if (!PointFightManager.Instance.GetPointFightTime().CanSignupForStrongPointFight())
                 return new ErrInfo(5, "Sign-up for the point fight is closed.");
-            if (gpInfo.GetGuildPartInPointList().ContainsKey(point.PointID))
-                return new ErrInfo(6, "Your guild already takes part in this point's fight.");
             string msg = gpInfo.CanPartInPoint(point, mode, target);
             if (msg != "")
                 return new ErrInfo(9, msg);
+            if (gpInfo.GetGuildPartInPointList().ContainsKey(point.PointID))
+                return new ErrInfo(6, "Your guild already takes part in this point's fight.");
             return new ErrInfo();
         }
 

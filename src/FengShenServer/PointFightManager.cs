@@ -543,7 +543,7 @@ using PointCallback = FengShenProtocolServer.PointCallback;
                         PlayerInfo info4 = PlayerManager.Instance.GetPlayer(strongPoint.OwnerGuild.Chairman);
                         if (info4 != null)
                         {
-                            FengShenNetwork.Instance.SvSendMsg(info4.SessionID, PointCallback.SendCallback.NotifyPointOwnerChanged(owner.Id, winMainGuildID));
+                            FengShenNetwork.Instance.SvSendMsg(info4.SessionID, PointCallback.SendCallback.NotifyPointOwnerChanged(owner != null ? owner.Id : 0, winMainGuildID));
                             info3.RefreshMapFieldToPlayer(info4, info2);
                         }
                     }
