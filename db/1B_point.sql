@@ -194,9 +194,9 @@ BEGIN
         SET @ret = 3;
     ELSE
         UPDATE guilduserbouns SET Bouns = Bouns - p_moneyConsume WHERE GuildID = p_guildID AND UserID = p_userID;
-        INSERT INTO playerbaggoodsinfo (UserID, GoodsID, Num, GiftCertificateBuyNum)
-        VALUES (p_receiveUserID, p_goodsID, p_buyNum, 0)
-        ON DUPLICATE KEY UPDATE Num = Num + p_buyNum;
+        INSERT INTO playerbaggoodsinfo (UserID, GoodsID, Num, GiftCertificateBuyNum, ReceiptTime)
+        VALUES (p_receiveUserID, p_goodsID, p_buyNum, 0, p_buyTime)
+        ON DUPLICATE KEY UPDATE Num = Num + p_buyNum, ReceiptTime = p_buyTime;
         INSERT INTO guildbounsbuylog (GuildID, UserID, GoodsID, BuyNum, Bouns, BuyTime)
         VALUES (p_guildID, p_userID, p_goodsID, p_buyNum, p_moneyConsume, p_buyTime);
         SET p_leftMoney = v_bouns - p_moneyConsume;

@@ -1220,17 +1220,12 @@ namespace FengShenServer
             PlayerInfo player = PlayerManager.Instance.GetPlayer(userID);
             if (player == null)
                 return;
-            PlayerBagGoodsInfo bag = player.GetBagGoods(goodsID);
-            if (bag != null)
-                bag.Num += buyNum;
-            else
-            {
-                bag = new PlayerBagGoodsInfo();
-                bag.GoodsID = goodsID;
-                bag.Goods = GoodsManager.Instance.GetGoods(goodsID);
-                bag.Num = buyNum;
-                player.AddBagGoods(bag);
-            }
+            PlayerBagGoodsInfo bag = new PlayerBagGoodsInfo();
+            bag.GoodsID = goodsID;
+            bag.Goods = GoodsManager.Instance.GetGoods(goodsID);
+            bag.Num = buyNum;
+            player.AddBagGoods(bag);
+            bag = player.GetBagGoods(goodsID);
             StrongPointBounsGoodsInfo goods = StrongPointManager.Instance.GetStrongPointBounsGoodsInfo(goodsID);
             int weekLimit = goods != null ? goods.WeekLimitNum : 0;
             SvSendMsg(sessionID, PointCallback.OnBugGoodsUseBounsOK(goodsID, buyNum, ConvertBagGoodsInfo(bag), leftBouns.ToString(), weekLimit, weekLimit > 0 ? weekLimit - buyNumWeek : 0));

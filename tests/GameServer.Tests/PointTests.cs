@@ -41,7 +41,7 @@ namespace GameServer.Tests
         private const int BuyBouns = -1294972400, BuyOK = -348220772, BuyFail = 505893103;
         private const int Battle = -607008189, BattleOK = -1373541175, BattleFail = -1270249109;
         private const int Report = -537814583, ReportOK = -230933117, ReportFail = -1163682607;
-        private const int Ready = 237076327, BattleInfo = -1144648620, RequestBattleFail = -677045870;
+        private const int Ready = 237076327, BattleInfo = -1144648620, RequestBattleFail = -677045870, BeachHeadInfo = -1554679461;
         private const int Point = 1;
         private const byte MainAttack = 2, AssitAttack = 3;
 
@@ -251,6 +251,34 @@ namespace GameServer.Tests
                 PtBattleAlloSoldierInfoList.Write(ready, new PtBattleAlloSoldierInfoList());
                 p.Client.Send(ready);
                 Assert.Equal(1, p.Client.Receive(RequestBattleFail).ReadInt());
+            }
+        }
+
+        /// <summary>
+        /// A beachhead battle started for the point (as AllPointFightStart starts it) is shown to
+        /// its fighters.
+        /// </summary>
+        [Fact]
+        public void BattleInfoDuringABattle()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            using (TestPlayer d = TestPlayers.New(_server))
+            {
+                int guildID = CreateGuild(c);
+                SetOwner(CreateGuild(d));
+                SignUp(c, MainAttack, 0);
+                OnServer(delegate
+                {
+                    StrongPointInfo point = StrongPointManager.Instance.GetStrongPointInfo(Point);
+                    System.Collections.Generic.List<GuildPointInfo> attackers = new System.Collections.Generic.List<GuildPointInfo> { GuildPointManager.Instance.GetGuildPointInfo(guildID) };
+                    BeachheadBattleManager.Instance.StartOneBeachheadBattle(point, new System.Collections.Generic.List<System.Collections.Generic.List<GuildPointInfo>> { attackers }, GuildPointManager.Instance.GetPointFightDefenceList(point));
+                });
+                c.Client.Send(Request(BattleInfo));
+                int id;
+                c.Client.Receive(out id, BeachHeadInfo, RequestBattleFail);
+                Assert.Equal(BeachHeadInfo, id);
+                c.Client.Send(Request(Battle, Point));
+                Assert.Equal(Point, c.Client.Receive(BattleOK).ReadInt());
             }
         }
 
