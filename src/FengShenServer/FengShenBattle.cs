@@ -73,6 +73,8 @@ namespace FengShenServer
             }
 
             dGuild = new BigGuild(this, false, defence);
+            // A point without an owner has no defending guild: its side counts as beaten.
+            if (defence.Count == 0) dGuild.BigGuildState = State.Defeated;
             StartSingleBattle();
         }
         /// <summary>
