@@ -41,7 +41,29 @@ CREATE TABLE rechargelog (
     KEY ix_rechargelog_login (LoginName)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
+-- The GM's switches that outlive a restart (FengShenNetwork.DealGmJobs loads them): ShutdownTime
+-- ('yyyy-MM-dd HH:mm:ss'), ConsumeGoodsInWorldChat ('1' / '0').
+DROP TABLE IF EXISTS gmsetting;
+CREATE TABLE gmsetting (
+    Name VARCHAR(50) NOT NULL,
+    Value VARCHAR(255) NOT NULL DEFAULT '',
+    PRIMARY KEY (Name)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
 DELIMITER $$
+
+DROP PROCEDURE IF EXISTS xsp_LoadGmSetting $$
+CREATE PROCEDURE xsp_LoadGmSetting()
+BEGIN
+    SELECT Name, Value FROM gmsetting;
+END $$
+
+DROP PROCEDURE IF EXISTS xsp_SaveGmSetting $$
+CREATE PROCEDURE xsp_SaveGmSetting(p_name VARCHAR(50), p_value VARCHAR(255))
+BEGIN
+    INSERT INTO gmsetting (Name, Value) VALUES (p_name, IFNULL(p_value, ''))
+    ON DUPLICATE KEY UPDATE Value = VALUES(Value);
+END $$
 
 -- Gen.5 GenSaveBulletinInfoItem: a bulletin the GM issued.
 DROP PROCEDURE IF EXISTS xsp_SaveBulletinInfo $$

@@ -64,9 +64,15 @@ namespace FengShenServer
         /// </summary>
         private const int GmPresentReceiptMode = 9;
 
+        /// <summary>
+        /// The names the GM's switches are saved under (gmsetting).
+        /// </summary>
+        private const string ShutdownTimeSetting = "ShutdownTime", ConsumeGoodsInWorldChatSetting = "ConsumeGoodsInWorldChat";
+
         private DateTime _shutdownTime = DateTime.MinValue;
         private long _shutdownTimerID = -1;
         private bool _shutdownAnnounced = false;
+        private bool _gmSettingsLoaded = false;
 
         /// <summary>
         /// The GM signed in on the session, or null (logged) when the session is no GM's.
@@ -90,6 +96,51 @@ namespace FengShenServer
             EmperorInfo emperor = string.IsNullOrEmpty(emperorName) ? null : EmperorManager.Instance.GetEmperor(emperorName);
             return emperor != null && !emperor.IsNPC ? emperor : null;
         }
+
+        #region GM的设置
+        /// <summary>
+        /// Called by the core's Update: the GM's saved switches are taken up once after start-up,
+        /// then the shutdown is watched.
+        /// </summary>
+        public void DealGmJobs()
+        {
+            if (!_gmSettingsLoaded)
+            {
+                _gmSettingsLoaded = true;
+                DbAccessPool.ReadDbAccess.Push(new DbAccessItem("xsp_LoadGmSetting", new ArrayList(), OnLoadGmSettingFinish, null, false));
+            }
+            DealServerShutdown();
+        }
+
+        private void OnLoadGmSettingFinish(DbAccessItem dbAccessItem)
+        {
+            if (dbAccessItem.Result.ErrCode != 0 || dbAccessItem.OutDs == null || dbAccessItem.OutDs.Tables.Count == 0)
+            {
+                SvLogger.Error("LoadGmSetting Fail : ErrCode = {0}, ErrMsg = {1}.", dbAccessItem.Result.ErrCode, dbAccessItem.Result.ErrMsg);
+                return;
+            }
+            foreach (DataRow row in dbAccessItem.OutDs.Tables[0].Rows)
+            {
+                string name = HTBaseFunc.NullToStr(row["Name"]), value = HTBaseFunc.NullToStr(row["Value"]);
+                DateTime time;
+                if (name == ConsumeGoodsInWorldChatSetting)
+                    ConfigInfo.Instance.ConsumeGoodsInWorldChat = value == "1";
+                else if (name == ShutdownTimeSetting && DateTime.TryParse(value, out time) && time > GetTime())
+                    ScheduleShutdown(time);
+            }
+        }
+
+        /// <summary>
+        /// Saves one switch; done gets the result.
+        /// </summary>
+        private void SaveGmSetting(string name, string value, DbAccessItem.OnFinishAsync done)
+        {
+            ArrayList param = new ArrayList();
+            param.Add(DbAccessPool.MainDbAccess.DbComponent.GenStoredProcedureParam("p_name", "varchar", name, false));
+            param.Add(DbAccessPool.MainDbAccess.DbComponent.GenStoredProcedureParam("p_value", "varchar", value, false));
+            DbAccessPool.MainDbAccess.Push(new DbAccessItem("xsp_SaveGmSetting", param, done, null, false));
+        }
+        #endregion
 
         #region 停机维护
         /// <summary>
@@ -142,10 +193,10 @@ namespace FengShenServer
         }
 
         /// <summary>
-        /// Called by the core's Update: arms the daily automatic shutdown and tells the players
-        /// ConfigInfo.iAutoShutDownTimeCheck seconds before it.
+        /// Arms the daily automatic shutdown and tells the players ConfigInfo.iAutoShutDownTimeCheck
+        /// seconds before a shutdown they were not told of yet.
         /// </summary>
-        public void DealServerShutdown()
+        private void DealServerShutdown()
         {
             DateTime now = GetTime();
             DateTime shutdownTime = GetShutdownTime(now);
@@ -169,6 +220,27 @@ namespace FengShenServer
             FengShenService.ConsoleCtrlCheck(CtrlTypes.CTRL_C_EVENT);
         }
 
+        /// <summary>
+        /// An empty time calls off the shutdown the GM set (the daily one stays).
+        /// </summary>
+        private void CancelShutdown(PlayerInfo gm, short sessionID)
+        {
+            SaveGmSetting(ShutdownTimeSetting, "", delegate(DbAccessItem item)
+            {
+                if (item.Result.ErrCode != 0)
+                {
+                    SvSendMsg(sessionID, GmCallback.OnSetServerShutDownTimeFail(item.Result.ErrCode, item.Result.ErrMsg, ""));
+                    return;
+                }
+                if (_shutdownTimerID != -1)
+                    SortedParamTimer.GetInstance().KillTimer(_shutdownTimerID);
+                _shutdownTimerID = -1;
+                _shutdownTime = DateTime.MinValue;
+                SvLogger.Info("SetServerShutDownTime Done : GM = {0}, the shutdown is called off.", gm.LoginName);
+                SvSendMsg(sessionID, GmCallback.OnSetServerShutDownTimeOK("", 0));
+            });
+        }
+
         public void OnGetServerShutDownTime(short sessionID)
         {
             if (GetGmPlayer(sessionID, "GetServerShutDownTime") == null)
@@ -179,7 +251,8 @@ namespace FengShenServer
         }
 
         /// <summary>
-        /// shutdownTime: "yyyy-MM-dd HH:mm:ss", later than now. The players are told at once.
+        /// shutdownTime: "yyyy-MM-dd HH:mm:ss", later than now (empty: called off). It is saved,
+        /// and the players are told at once.
         /// </summary>
         public void OnSetServerShutDownTime(string shutdownTime, short sessionID)
         {
@@ -189,6 +262,11 @@ namespace FengShenServer
                 SvSendMsg(sessionID, GmCallback.OnSetServerShutDownTimeFail(NotGm().ErrCode, NotGm().ErrMsg, shutdownTime));
                 return;
             }
+            if (string.IsNullOrEmpty(shutdownTime))
+            {
+                CancelShutdown(gm, sessionID);
+                return;
+            }
             DateTime now = GetTime();
             DateTime time;
             if (!DateTime.TryParse(shutdownTime, out time) || time <= now)
@@ -196,10 +274,18 @@ namespace FengShenServer
                 SvSendMsg(sessionID, GmCallback.OnSetServerShutDownTimeFail((int)GmErrCode.InvalidTime, "The shutdown time must be a time to come.", shutdownTime));
                 return;
             }
-            ScheduleShutdown(time);
-            AnnounceShutdown(now);
-            SvLogger.Info("SetServerShutDownTime Done : GM = {0}, ShutdownTime = {1}.", gm.LoginName, shutdownTime);
-            SvSendMsg(sessionID, GmCallback.OnSetServerShutDownTimeOK(time.ToString("yyyy-MM-dd HH:mm:ss"), LeftSeconds(time, now)));
+            SaveGmSetting(ShutdownTimeSetting, time.ToString("yyyy-MM-dd HH:mm:ss"), delegate(DbAccessItem item)
+            {
+                if (item.Result.ErrCode != 0)
+                {
+                    SvSendMsg(sessionID, GmCallback.OnSetServerShutDownTimeFail(item.Result.ErrCode, item.Result.ErrMsg, shutdownTime));
+                    return;
+                }
+                ScheduleShutdown(time);
+                AnnounceShutdown(GetTime());
+                SvLogger.Info("SetServerShutDownTime Done : GM = {0}, ShutdownTime = {1}.", gm.LoginName, shutdownTime);
+                SvSendMsg(sessionID, GmCallback.OnSetServerShutDownTimeOK(time.ToString("yyyy-MM-dd HH:mm:ss"), LeftSeconds(time, GetTime())));
+            });
         }
         #endregion
 
@@ -754,8 +840,16 @@ namespace FengShenServer
                 SvSendMsg(sessionID, GmCallback.OnSetConsumeGoodsInWorldChatFail(NotGm().ErrCode, NotGm().ErrMsg, consumeGoods));
                 return;
             }
-            ConfigInfo.Instance.ConsumeGoodsInWorldChat = consumeGoods;
-            SvSendMsg(sessionID, GmCallback.OnSetConsumeGoodsInWorldChatOK(consumeGoods));
+            SaveGmSetting(ConsumeGoodsInWorldChatSetting, consumeGoods ? "1" : "0", delegate(DbAccessItem item)
+            {
+                if (item.Result.ErrCode != 0)
+                {
+                    SvSendMsg(sessionID, GmCallback.OnSetConsumeGoodsInWorldChatFail(item.Result.ErrCode, item.Result.ErrMsg, consumeGoods));
+                    return;
+                }
+                ConfigInfo.Instance.ConsumeGoodsInWorldChat = consumeGoods;
+                SvSendMsg(sessionID, GmCallback.OnSetConsumeGoodsInWorldChatOK(consumeGoods));
+            });
         }
         #endregion
 

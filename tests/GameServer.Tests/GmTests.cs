@@ -32,6 +32,7 @@ namespace GameServer.Tests
             UpdateQuest = 1718146870, ReleaseCaptive = -18922931, UpdateReputation = 1121884718, GuildReputation = 1865108887,
             RechargeMoney = 900821145, RechargeGift = -1337295983, PresentGoods = -794241380, CheckAccount = -179488910,
             PingPay = -1907717530;
+        private const int WorldChat = -1428840339, WorldChatOK = 689637671, WorldChatFail = 883281424, MailNotify = 708157572;
         private const int ServerShutDown = 343198051, ChatBulletin = -989917223, RechargeAccept = 1092935811;
 
         private static TestClient Gm(ServerFixture server)
@@ -64,7 +65,7 @@ namespace GameServer.Tests
         }
 
         [Fact]
-        public void SetShutDownTimeTellsThePlayersAndGetReadsItBack()
+        public void SetShutDownTimeTellsThePlayersGetReadsItBackAndEmptyCallsItOff()
         {
             using (TestClient gm = Gm(_server))
             using (TestPlayer p = TestPlayers.New(_server))
@@ -76,6 +77,8 @@ namespace GameServer.Tests
                 OutStream told = p.Client.Receive(ServerShutDown);
                 Assert.Equal(time, told.ReadString());
                 Assert.Equal(time, Ask(gm, GetShutDown, s => { }, (int)MsgCode.GetServerShutDownTimeOK).ReadString());
+                Assert.Equal("", Ask(gm, SetShutDown, s => s.WriteString(""), (int)MsgCode.SetServerShutDownTimeOK).ReadString());
+                Assert.Equal("", Ask(gm, GetShutDown, s => { }, (int)MsgCode.GetServerShutDownTimeOK).ReadString());
                 Assert.Equal(2, FailCode(gm, SetShutDown, s => s.WriteString("2000-01-01 00:00:00"), MsgCode.SetServerShutDownTimeOK, MsgCode.SetServerShutDownTimeFail));
                 Assert.Equal(2, FailCode(gm, SetShutDown, s => s.WriteString("soon"), MsgCode.SetServerShutDownTimeOK, MsgCode.SetServerShutDownTimeFail));
             }
@@ -126,7 +129,16 @@ namespace GameServer.Tests
                 OutStream ok = Ask(gm, ForbidChat, s => { s.WriteString(p.EmperorName); s.WriteInt(30); }, (int)MsgCode.ForbidChatOK);
                 Assert.Equal(p.EmperorName, ok.ReadString());
                 Assert.Equal(30, p.Client.Receive((int)MsgCode.ForbidedChat).ReadInt());
-                Assert.Equal(p.EmperorName, Ask(gm, CancelForbid, s => s.WriteString(p.EmperorName), (int)MsgCode.CancelForbidChatOK).ReadString());
+                Assert.Equal(2, OperTests.FailCode(p.Client, WorldChat, s => s.WriteString("hi"), WorldChatOK, WorldChatFail));
+                // The ban is kept on the account: signed in again, the player is still silent.
+                p.Client.Send(Request(TestPlayers.LogoutRequest, s => { }));
+                using (TestClient again = _server.Connect())
+                {
+                    TestPlayers.Expect(again, TestPlayers.Login(p.LoginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                    Assert.Equal(2, OperTests.FailCode(again, WorldChat, s => s.WriteString("hi"), WorldChatOK, WorldChatFail));
+                    Assert.Equal(p.EmperorName, Ask(gm, CancelForbid, s => s.WriteString(p.EmperorName), (int)MsgCode.CancelForbidChatOK).ReadString());
+                    Ask(again, WorldChat, s => s.WriteString("hi"), WorldChatOK);
+                }
                 Assert.Equal(5, FailCode(gm, ForbidChat, s => { s.WriteString("nobody-" + p.EmperorName); s.WriteInt(30); }, MsgCode.ForbidChatOK, MsgCode.ForbidChatFail));
                 Assert.Equal(7, FailCode(gm, ForbidChat, s => { s.WriteString(p.EmperorName); s.WriteInt(0); }, MsgCode.ForbidChatOK, MsgCode.ForbidChatFail));
                 Assert.Equal(5, FailCode(gm, CancelForbid, s => s.WriteString(""), MsgCode.CancelForbidChatOK, MsgCode.CancelForbidChatFail));
@@ -141,6 +153,7 @@ namespace GameServer.Tests
             {
                 Action<InStream> mail(string receiver, string title) => s => { s.WriteString("System"); s.WriteString(receiver); s.WriteString(title); s.WriteString("content"); };
                 Assert.Equal(0, Ask(gm, SendMail, mail(p.EmperorName, "hello"), (int)MsgCode.GMSendMailResult).ReadInt());
+                Assert.Equal(1, p.Client.Receive(MailNotify).ReadInt());
                 Assert.Equal(-1, Ask(gm, SendMail, mail("nobody-" + p.EmperorName, "hello"), (int)MsgCode.GMSendMailResult).ReadInt());
                 Assert.Equal(-1, Ask(gm, SendMail, mail(p.EmperorName, ""), (int)MsgCode.GMSendMailResult).ReadInt());
             }
