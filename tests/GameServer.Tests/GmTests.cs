@@ -23,7 +23,7 @@ namespace GameServer.Tests
         }
 
         // Request ids (GmProtocolServer.METHOD).
-        private const int SetShutDown = 1903296225, GetShutDown = -2007718770, SendBulletin = 1942683364, GetBulletins = -1705161181,
+        internal const int SetShutDown = 1903296225, GetShutDown = -2007718770, SendBulletin = 1942683364, GetBulletins = -1705161181,
             RemoveBulletin = 825513368, InstantBulletin = 32833439, ForbidChat = -293588644, CancelForbid = 1647274932,
             SendMail = -1741384396, KickOff = 19240985, OnePlayerRecharge = 372437796, QueryArmy = 151886534,
             CallbackArmy = -769322453, CallbackGeneral = 47340682, ReloadGoods = 1452557529, ReloadDirtyWords = -1783822517,
@@ -32,18 +32,23 @@ namespace GameServer.Tests
             UpdateQuest = 1718146870, ReleaseCaptive = -18922931, UpdateReputation = 1121884718, GuildReputation = 1865108887,
             RechargeMoney = 900821145, RechargeGift = -1337295983, PresentGoods = -794241380, CheckAccount = -179488910,
             PingPay = -1907717530;
-        private const int WorldChat = -1428840339, WorldChatOK = 689637671, WorldChatFail = 883281424, MailNotify = 708157572;
-        private const int ServerShutDown = 343198051, ChatBulletin = -989917223, RechargeAccept = 1092935811;
+        internal const int WorldChat = -1428840339, WorldChatOK = 689637671, WorldChatFail = 883281424, MailNotify = 708157572;
+        internal const int ServerShutDown = 343198051, ChatBulletin = -989917223, RechargeAccept = 1092935811;
 
         private static TestClient Gm(ServerFixture server)
         {
-            TestClient gm = server.Connect();
+            return Gm(server.Connect);
+        }
+
+        internal static TestClient Gm(Func<TestClient> connect)
+        {
+            TestClient gm = connect();
             string password = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("gamemaster"))).ToLower();
             TestPlayers.Expect(gm, TestPlayers.Login("gm", password), TestPlayers.LoginOK, TestPlayers.LoginFail);
             return gm;
         }
 
-        private static OutStream Ask(TestClient client, int request, Action<InStream> fields, params int[] replies)
+        internal static OutStream Ask(TestClient client, int request, Action<InStream> fields, params int[] replies)
         {
             int id;
             return OperTests.Ask(client, request, fields, out id, replies);
@@ -188,7 +193,7 @@ namespace GameServer.Tests
             }
         }
 
-        private static InStream Request(int id, Action<InStream> fields)
+        internal static InStream Request(int id, Action<InStream> fields)
         {
             InStream ins = new InStream();
             ins.WriteInt(id);
@@ -352,6 +357,61 @@ namespace GameServer.Tests
                 PtOverTimeGuildUserList gotUsers;
                 PtOverTimeGuildUserList.Read(os, out gotUsers);
                 Assert.Equal("", ((PtOverTimeGuildUserInfo)gotUsers[0]).GuildName);
+            }
+        }
+    }
+
+    /// <summary>
+    /// What the GM changes is saved: a second start of the server (a process of its own) still has it.
+    /// </summary>
+    public class GmRestartTests
+    {
+        [Fact]
+        public void MoneyBulletinReputationAndChatBanOutliveARestart()
+        {
+            int port = ServerFixture.FreePort();
+            string database = ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_gmrestart");
+            string loginName, emperorName, text = TestPlayers.UniqueName("b");
+            int money, bulletinID;
+            long reputation;
+            using (ServerProcess server = new ServerProcess(port, database))
+            {
+                using (TestPlayer p = TestPlayers.New(server.Connect))
+                using (TestClient gm = GmTests.Gm(server.Connect))
+                {
+                    loginName = p.LoginName;
+                    emperorName = p.EmperorName;
+                    gm.Send(GmTests.Request(GmTests.OnePlayerRecharge, s => { s.WriteString(p.LoginName); s.WriteInt(40); s.WriteInt(0); }));
+                    money = p.Client.Receive(GmTests.RechargeAccept).ReadInt();
+                    PtBulletinInfo bulletin;
+                    PtBulletinInfo.Read(GmTests.Ask(gm, GmTests.SendBulletin, s => { s.WriteString(text); s.WriteString(""); s.WriteString(DateTime.Now.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss")); s.WriteInt(0); }, (int)MsgCode.SendBulletinOK), out bulletin);
+                    bulletinID = bulletin.BulletinID;
+                    PtContentionEmperorList list = new PtContentionEmperorList();
+                    list.Add(new PtContentionEmperorInfo { UserID = p.UserID, EmperorName = p.EmperorName, AddReputation = 25 });
+                    gm.Send(GmTests.Request(GmTests.UpdateReputation, s => PtContentionEmperorList.Write(s, list)));
+                    PtEmperorInfo emperor;
+                    PtEmperorInfo.Read(GmTests.Ask(gm, GmTests.QueryEmperor, s => s.WriteString(p.EmperorName), (int)MsgCode.GmQueryEmperorOK), out emperor);
+                    reputation = long.Parse(emperor.Reputation);
+                    GmTests.Ask(gm, GmTests.ForbidChat, s => { s.WriteString(p.EmperorName); s.WriteInt(60); }, (int)MsgCode.ForbidChatOK);
+                }
+                Assert.Equal(0, server.Stop());
+            }
+            using (ServerProcess server = new ServerProcess(port, database))
+            using (TestClient gm = GmTests.Gm(server.Connect))
+            using (TestClient client = server.Connect())
+            {
+                PtBulletinList bulletins;
+                PtBulletinList.Read(GmTests.Ask(gm, GmTests.GetBulletins, s => { }, (int)MsgCode.SendBulletinList), out bulletins);
+                Assert.Contains(bulletins.ToArray(), b => ((PtBulletinInfo)b).BulletinID == bulletinID && ((PtBulletinInfo)b).Context == text);
+                PtEmperorInfo emperor;
+                PtEmperorInfo.Read(GmTests.Ask(gm, GmTests.QueryEmperor, s => s.WriteString(emperorName), (int)MsgCode.GmQueryEmperorOK), out emperor);
+                Assert.Equal(reputation, long.Parse(emperor.Reputation));
+
+                PtPlayerInfo player;
+                PtPlayerInfo.Read(TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail), out player);
+                Assert.Equal(money, player.Money);
+                Assert.Equal(2, OperTests.FailCode(client, GmTests.WorldChat, s => s.WriteString("hi"), GmTests.WorldChatOK, GmTests.WorldChatFail));
+                server.Stop();
             }
         }
     }
