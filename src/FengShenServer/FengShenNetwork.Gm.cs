@@ -283,6 +283,8 @@ namespace FengShenServer
                 }
                 ScheduleShutdown(time);
                 AnnounceShutdown(GetTime());
+                // Told again (players who came since) in the last iAutoShutDownTimeCheck seconds.
+                _shutdownAnnounced = LeftSeconds(time, GetTime()) <= ConfigInfo.Instance.iAutoShutDownTimeCheck;
                 SvLogger.Info("SetServerShutDownTime Done : GM = {0}, ShutdownTime = {1}.", gm.LoginName, shutdownTime);
                 SvSendMsg(sessionID, GmCallback.OnSetServerShutDownTimeOK(time.ToString("yyyy-MM-dd HH:mm:ss"), LeftSeconds(time, GetTime())));
             });
@@ -697,7 +699,7 @@ namespace FengShenServer
                 if (item.Result.ErrCode != 0 || index + 1 == list.Count)
                 {
                     PlayerInfo player = PlayerManager.Instance.GetPlayer(account);
-                    if (player != null && index > 0 || player != null && item.Result.ErrCode == 0)
+                    if (player != null && (index > 0 || item.Result.ErrCode == 0))
                         player.LoadBagGoods();
                     done(item.Result.ErrCode);
                 }
@@ -781,7 +783,7 @@ namespace FengShenServer
                     if (status == 0)
                         SvSendMsg(sessionID, GmCallback.OnPresendGoods2OK(accountName, goodsID, num));
                     else
-                        SvSendMsg(sessionID, GmCallback.OnPresendGoods2Fail(status, "No such account.", accountName, goodsID, num));
+                        SvSendMsg(sessionID, GmCallback.OnPresendGoods2Fail(status, status == 1 ? "No such account." : "The goods were not presented.", accountName, goodsID, num));
                 });
             }
         }

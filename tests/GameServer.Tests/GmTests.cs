@@ -331,6 +331,34 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void AnArmyOnItsWayIsListedAndCalledBackOnce()
+        {
+            using (TestClient gm = Gm(_server))
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                MapPosInfo home = EmperorManager.Instance.GetEmperor(p.UserID).GetCity(p.CityID).Position, target = home;
+                for (int d = 1; target.X == home.X && target.Y == home.Y; d++)
+                {
+                    MapFieldInfo f = MapManager.Instance.GetField(new MapPosInfo(home.X + d, home.Y));
+                    if (f != null && f.FieldType == EnumMapFieldType.Flat && f.OwnerID == 0 && !f.HasBuildCity && f.ElflandID == 0 && f.PointID == 0 && !f.bMountain)
+                        target = new MapPosInfo(home.X + d, home.Y);
+                }
+                OutStream os = TestPlayers.Expect(p.Client, Request(-1977919485, s => { s.WriteInt(p.CityID); s.WriteInt(target.X); s.WriteInt(target.Y); }), -763352347, -1220748478);
+                os.ReadInt();
+                PtArmyInfo spy;
+                PtArmyInfo.Read(os, out spy);
+
+                os = Ask(gm, QueryArmy, s => s.WriteString(p.EmperorName), (int)MsgCode.GmQueryArmyOK);
+                os.ReadString();
+                PtArmyList armies;
+                PtArmyList.Read(os, out armies);
+                Assert.Contains(armies.ToArray(), a => ((PtArmyInfo)a).ArmyID == spy.ArmyID);
+                Assert.Equal(spy.ArmyID, Ask(gm, CallbackArmy, s => { s.WriteString(spy.ArmyID); s.WriteBool(false); }, (int)MsgCode.GmCallbackArmyOK).ReadString());
+                Assert.Equal(9, FailCode(gm, CallbackArmy, s => { s.WriteString(spy.ArmyID); s.WriteBool(true); }, MsgCode.GmCallbackArmyOK, MsgCode.GmCallbackArmyFail));
+            }
+        }
+
+        [Fact]
         public void ReputationIsAddedAndTheGuildListIsFilledIn()
         {
             using (TestClient gm = Gm(_server))
