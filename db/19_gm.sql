@@ -1,6 +1,7 @@
 -- The GM tool's and the pay server's requests (FengShenNetwork.Gm.cs). Loaded after db/01..03;
 -- reuses alluser, emperorinfo, gmuser, bulletininfo, report, guildreport, onlineuser,
--- onlineuserhistory, playerbaggoodsinfo, goodsinfo and citygeneralinfo.
+-- onlineuserhistory, playerbaggoodsinfo and goodsinfo, and the procedures xsp_ReceiptBagGoodsByAccount
+-- (db/15_mall.sql) and xsp_SaveReleaseCaptivedGeneral (db/12_general.sql).
 
 -- The GM account the GM tool and the pay server sign in with (login name in gmuser; IsGM 2 may
 -- send system mail). Its password is the MD5 of 'gamemaster' as a client sends it: change it on a
@@ -138,36 +139,6 @@ BEGIN
         VALUES (v_userID, p_goodsid, p_num, IF(p_bygift = 1, p_num, 0))
         ON DUPLICATE KEY UPDATE Num = Num + VALUES(Num), GiftCertificateBuyNum = GiftCertificateBuyNum + VALUES(GiftCertificateBuyNum);
     END IF;
-END $$
-
--- Gen.GenReceiptBagGoodsItem(account, ...) (the mall's file may bring a fuller one first). Code 1:
--- no such goods, 2: no such account.
-CREATE PROCEDURE IF NOT EXISTS xsp_ReceiptBagGoodsByAccount(p_account VARCHAR(50), p_goodsID INT, p_num INT, p_keyID INT,
-    p_giftCertificateBuyed INT, p_receiptTime DATETIME, p_buyMode INT)
-BEGIN
-    DECLARE v_userID INT DEFAULT NULL;
-    SELECT UserID INTO v_userID FROM alluser WHERE LoginName = p_account;
-    IF v_userID IS NULL THEN
-        SET @ret = 2;
-    ELSEIF p_num <= 0 OR NOT EXISTS (SELECT 1 FROM goodsinfo WHERE GoodsID = p_goodsID) THEN
-        SET @ret = 1;
-    ELSE
-        INSERT INTO playerbaggoodsinfo (UserID, GoodsID, Num, GiftCertificateBuyNum)
-        VALUES (v_userID, p_goodsID, p_num, IF(p_giftCertificateBuyed = 1, p_num, 0))
-        ON DUPLICATE KEY UPDATE Num = Num + VALUES(Num), GiftCertificateBuyNum = GiftCertificateBuyNum + VALUES(GiftCertificateBuyNum);
-        IF p_keyID > 0 THEN
-            INSERT INTO playerbaggoodsinfo (UserID, GoodsID, Num, GiftCertificateBuyNum) VALUES (v_userID, p_keyID, p_num, 0)
-            ON DUPLICATE KEY UPDATE Num = Num + VALUES(Num);
-        END IF;
-    END IF;
-END $$
-
--- Gen.3 GenSaveReleaseCaptivedGeneralItem (the general's file may bring it first): the released
--- captive leaves the city.
-CREATE PROCEDURE IF NOT EXISTS xsp_SaveReleaseCaptivedGeneral(p_cityID INT, p_Name VARCHAR(50))
-BEGIN
-    DELETE FROM citygeneralequipinfo WHERE GeneralName = p_Name;
-    DELETE FROM citygeneralinfo WHERE Name = p_Name AND CityID = p_cityID;
 END $$
 
 -- Gen.8 SavePlayerPayLog: the order is taken. p_checkOrder 0 = refuse an order taken before
