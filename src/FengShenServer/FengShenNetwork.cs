@@ -386,6 +386,7 @@ namespace FengShenServer
             try
             {
                 DealServerJobs();
+                DealGmJobs();
             }
             catch (Exception e)
             {

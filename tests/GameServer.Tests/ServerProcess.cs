@@ -21,7 +21,16 @@ namespace GameServer.Tests
         /// A database of its own (db/setup.sh makes it), so that the in-process server, which keeps
         /// its own next city id, never meets the cities this one makes.
         /// </summary>
+        private static readonly object _setupLock = new object();
+
         public static string CreateDatabase(string name)
+        {
+            // db/setup.sh also reloads the sign-in stand-in: one run at a time.
+            lock (_setupLock)
+                return RunSetup(name);
+        }
+
+        private static string RunSetup(string name)
         {
             string setup = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "db", "setup.sh"));
             ProcessStartInfo start = new ProcessStartInfo("bash", setup);
