@@ -128,7 +128,7 @@ namespace FengShenServer
             else
             {
                 // to 中原地区
-                if (army.Task == EnumArmyTask.Explore && !field.bMountain)
+                if (army.Task == EnumArmyTask.Explore && !field.bMountain && !army.IsInBuZhouMountainManager)
                 {
                     info.ErrCode = 105;
                     info.ErrMsg = StringConfig.Instance.GetString("61");// 地形不允许使用指定的行军任务.

@@ -425,7 +425,7 @@ namespace FengShenServer
             MapFieldInfo field = MapManager.Instance.GetField(a.TargetPos);
             // A mountain field is held without building an Elfland report or saving anything. Only
             // the army's state changes, and then the player is notified.
-            if (field.bMountain)
+            if (field.bMountain || a.IsInBuZhouMountainManager)
             {
                 SvLogger.Debug("ArmyExploreArriaveBuZhouMountain : ArmyID = {0}, EmperorName = {1}, CityID = {2}, TargetPos = {3}*{4}", a.ArmyID, a.City.Emperor.EmperorName, a.City.CityID, a.TargetPos.X, a.TargetPos.Y);
                 a.TaskTimerID = -1;

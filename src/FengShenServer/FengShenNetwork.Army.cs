@@ -611,7 +611,10 @@ namespace FengShenServer
                     err = ArmyManager.Instance.ArmyExploreDeal(city, city.Position, leadList, ConvertTimeSpend(encampmentTimeSpend), speedUp, out army, true);
                     if (err.ErrCode == 0)
                     {
-                        city.Emperor.AddHoldBuZhouMountainInfo(mountain);
+                        // The player's own copy of the mountain, its floor guards raised once around his city.
+                        BuZhouMountainInfo held = BuZhouMountainManager.Instance.GetBuZhouMountainInfoClone(mountainID);
+                        held.InitByCity(city.Position);
+                        city.Emperor.AddHoldBuZhouMountainInfo(held);
                         if (city.Emperor.GetBuZhouMountainExplore(mountainID) == null)
                         {
                             BuZhouMountainExploreInfo explore = new BuZhouMountainExploreInfo();

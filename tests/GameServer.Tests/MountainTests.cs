@@ -1,0 +1,204 @@
+using System;
+using FengShenServer;
+using VirtualWorld;
+using Xunit;
+
+namespace GameServer.Tests
+{
+    /// <summary>
+    /// The BuZhou mountain (db/1E_mountain.sql: mountain 1, floors 1 and 2) as a client climbs it: an
+    /// army goes up from the player's own city, stays on a floor, challenges its guards, moves between
+    /// floors and is called back. Marches are made short (ConfigInfo.ArmyMoveAdjustValue).
+    /// </summary>
+    [Collection("server")]
+    public class MountainTests : IDisposable
+    {
+        const int SendArmyInfo = -1297097292;
+        const int BuZhouMountain = 622367864, BuZhouMountainOK = 264301234, BuZhouMountainFail = -136602291;
+        const int Visit = 1309643388, VisitOK = -197388148, VisitFail = -669639357;
+        const int Count = 1446689431, CountOK = 1971565201, CountFail = -471434482;
+        const int Goto = 822811275, GotoOK = -1073117640, GotoFail = 66442458;
+        const int Challenge = -625147675, ChallengeOK = -1822455657, ChallengeFail = 235325213;
+        const int Evacuate = -974659319, EvacuateOK = -1615054492, EvacuateFail = -1030037704;
+        const int Mountain = 1;
+
+        private readonly ServerFixture _server;
+        private readonly int _moveAdjust;
+
+        public MountainTests(ServerFixture server)
+        {
+            _server = server;
+            _moveAdjust = ConfigInfo.Instance.ArmyMoveAdjustValue;
+            ConfigInfo.Instance.ArmyMoveAdjustValue = 1;
+        }
+
+        public void Dispose()
+        {
+            ConfigInfo.Instance.ArmyMoveAdjustValue = _moveAdjust;
+        }
+
+        private static InStream Request(int id, params int[] ints)
+        {
+            InStream ins = new InStream();
+            ins.WriteInt(id);
+            foreach (int i in ints)
+                ins.WriteInt(i);
+            return ins;
+        }
+
+        private static InStream Floor(int id, int floor)
+        {
+            InStream ins = Request(id, Mountain);
+            ins.WriteByte((byte)floor);
+            return ins;
+        }
+
+        /// <summary>
+        /// The order that sends the emperor (the city's first general) with soldiers of type 1.
+        /// </summary>
+        private static InStream GoUp(TestPlayer p, int cityID, int num)
+        {
+            InStream ins = Request(BuZhouMountain, cityID, Mountain);
+            PtArmyGeneralLeadList list = new PtArmyGeneralLeadList();
+            list.Add(new PtArmyGeneralLeadInfo { GeneralName = "_" + p.EmperorName, GeneralShowName = "", SoldierID = 1, TakeNum = num, BlearNum = "" });
+            PtArmyGeneralLeadList.Write(ins, list);
+            PtTimeSpend.Write(ins, new PtTimeSpend());
+            ins.WriteBool(false);
+            ins.WriteInt(0);
+            return ins;
+        }
+
+        private static OutStream Expect(TestPlayer p, InStream request, int ok, int fail)
+        {
+            return TestPlayers.Expect(p.Client, request, ok, fail);
+        }
+
+        private static int ExpectFail(TestPlayer p, InStream request, int ok, int fail)
+        {
+            p.Client.Send(request);
+            int id;
+            OutStream os = p.Client.Receive(out id, ok, fail);
+            Assert.Equal(fail, id);
+            return os.ReadInt();
+        }
+
+        /// <summary>
+        /// Waits for the army info pushed when the army reaches one of the given statuses.
+        /// </summary>
+        private static PtArmyInfo WaitArmy(TestPlayer p, string armyID, params EnumArmyStatus[] statuses)
+        {
+            while (true)
+            {
+                OutStream os = p.Client.Receive(SendArmyInfo);
+                os.ReadByte();
+                PtArmyInfo army;
+                PtArmyInfo.Read(os, out army);
+                if (army.ArmyID == armyID && Array.IndexOf(statuses, army.Status) >= 0)
+                    return army;
+            }
+        }
+
+        private static void OnServer(Action action)
+        {
+            Exception error = null;
+            using (System.Threading.ManualResetEventSlim done = new System.Threading.ManualResetEventSlim())
+            {
+                AsyncQueue.Instance.AddJob(delegate(object state)
+                {
+                    try { action(); }
+                    catch (Exception e) { error = e; }
+                    finally { done.Set(); }
+                }, null);
+                Assert.True(done.Wait(20000));
+            }
+            if (error != null)
+                throw error;
+        }
+
+        /// <summary>
+        /// Soldiers of type 1 in the player's city (as training them would leave them).
+        /// </summary>
+        private static void GiveSoldiers(TestPlayer p, int num)
+        {
+            OnServer(delegate
+            {
+                PlayerCityInfo city = EmperorManager.Instance.GetEmperor(p.UserID).GetCity(p.CityID);
+                if (city.GetHoldedSoldier(1) == null)
+                    city.AddHoldedSoldier(new CitySoldierInfo { City = city, SoldierItem = SoldierInfoManager.Instance.GetItem(1) });
+                city.GetHoldedSoldier(1).Num += num;
+            });
+        }
+
+        /// <summary>
+        /// Sends the army up and waits until it stays on the mountain; returns its ID.
+        /// </summary>
+        private static string Climb(TestPlayer p, int num)
+        {
+            GiveSoldiers(p, num);
+            OutStream os = Expect(p, GoUp(p, p.CityID, num), BuZhouMountainOK, BuZhouMountainFail);
+            Assert.Equal(p.CityID, os.ReadInt());
+            Assert.Equal(Mountain, os.ReadInt());
+            PtArmyInfo army;
+            PtArmyInfo.Read(os, out army);
+            Assert.Equal(EnumArmyStatus.GoUpTo, army.Status);
+            os.ReadInt();
+            os.ReadInt();
+            Assert.Equal(2, os.ReadInt());
+            WaitArmy(p, army.ArmyID, EnumArmyStatus.Residence);
+            return army.ArmyID;
+        }
+
+        private static PtBuZhouMountainFloorInfo VisitFloor(TestPlayer p, string armyID)
+        {
+            OutStream os = Expect(p, Request(Visit, Mountain), VisitOK, VisitFail);
+            Assert.Equal(armyID, os.ReadString());
+            PtMountainInfo mountain;
+            PtMountainInfo.Read(os, out mountain);
+            Assert.Equal(Mountain, mountain.mountainID);
+            Assert.Equal(2, mountain.floorCnt);
+            PtBuZhouMountainFloorInfo floor;
+            PtBuZhouMountainFloorInfo.Read(os, out floor);
+            return floor;
+        }
+
+        [Fact]
+        public void AnArmyClimbsTheMountainFromItsCityAndComesBack()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                string armyID = Climb(p, 100);
+
+                OutStream os = Expect(p, Request(Count, Mountain), CountOK, CountFail);
+                Assert.Equal(2, os.ReadInt());
+                Assert.Equal(ConfigInfo.Instance.buZhouMountainUseMoney, os.ReadInt());
+
+                Assert.Equal(1, VisitFloor(p, armyID).FloorID);
+
+                os = Expect(p, Floor(Challenge, 1), ChallengeOK, ChallengeFail);
+                Assert.Equal(Mountain, os.ReadInt());
+                Assert.Equal(1, os.ReadByte());
+                Assert.Equal(armyID, os.ReadString());
+                // The fight (its army info is pushed before the reply) is won in its first round:
+                // the army stays on the mountain again.
+                WaitArmy(p, armyID, EnumArmyStatus.Residence);
+
+                // Floor 1 won: the army may go up to floor 2 and stays there.
+                os = Expect(p, Floor(Goto, 2), GotoOK, GotoFail);
+                Assert.Equal(armyID, os.ReadString());
+                PtBuZhouMountainFloorInfo floor;
+                PtBuZhouMountainFloorInfo.Read(os, out floor);
+                Assert.Equal(2, floor.FloorID);
+                Assert.Equal(2, VisitFloor(p, armyID).FloorID);
+
+                os = Expect(p, Request(Evacuate, p.CityID, Mountain), EvacuateOK, EvacuateFail);
+                Assert.Equal(Mountain, os.ReadInt());
+                Assert.Equal(p.CityID, os.ReadInt());
+                PtArmyInfo army;
+                PtArmyInfo.Read(os, out army);
+                Assert.Equal(armyID, army.ArmyID);
+                Assert.Equal(EnumArmyStatus.Return, army.Status);
+                Assert.Equal(102, ExpectFail(p, Request(Visit, Mountain), VisitOK, VisitFail));
+            }
+        }
+    }
+}
