@@ -13,7 +13,7 @@ namespace GameServer.Tests
     [Collection("server")]
     public class MountainTests : IDisposable
     {
-        const int SendArmyInfo = -1297097292;
+        const int SendArmyInfo = -1297097292, AutoFight = -1232929963;
         const int BuZhouMountain = 622367864, BuZhouMountainOK = 264301234, BuZhouMountainFail = -136602291;
         const int Visit = 1309643388, VisitOK = -197388148, VisitFail = -669639357;
         const int Count = 1446689431, CountOK = 1971565201, CountFail = -471434482;
@@ -161,6 +161,24 @@ namespace GameServer.Tests
             return floor;
         }
 
+        /// <summary>
+        /// Asks to go to the floor until the fight below it is over (refused while fighting).
+        /// </summary>
+        private static OutStream GotoWhenWon(TestPlayer p, int floor)
+        {
+            DateTime until = DateTime.Now.AddSeconds(15);
+            while (true)
+            {
+                p.Client.Send(Floor(Goto, floor));
+                int id;
+                OutStream os = p.Client.Receive(out id, GotoOK, GotoFail);
+                if (id == GotoOK)
+                    return os;
+                Assert.True(DateTime.Now < until, "the floor below was not won");
+                System.Threading.Thread.Sleep(100);
+            }
+        }
+
         [Fact]
         public void AnArmyClimbsTheMountainFromItsCityAndComesBack()
         {
@@ -178,12 +196,10 @@ namespace GameServer.Tests
                 Assert.Equal(Mountain, os.ReadInt());
                 Assert.Equal(1, os.ReadByte());
                 Assert.Equal(armyID, os.ReadString());
-                // The fight (its army info is pushed before the reply) is won in its first round:
-                // the army stays on the mountain again.
-                WaitArmy(p, armyID, EnumArmyStatus.Residence);
-
-                // Floor 1 won: the army may go up to floor 2 and stays there.
-                os = Expect(p, Floor(Goto, 2), GotoOK, GotoFail);
+                // Nobody steers the fight: it runs on by its timers. Floor 1 won, the army, staying
+                // on the mountain again, may go up to floor 2.
+                p.Client.Send(Request(AutoFight));
+                os = GotoWhenWon(p, 2);
                 Assert.Equal(armyID, os.ReadString());
                 PtBuZhouMountainFloorInfo floor;
                 PtBuZhouMountainFloorInfo.Read(os, out floor);
@@ -198,6 +214,50 @@ namespace GameServer.Tests
                 Assert.Equal(armyID, army.ArmyID);
                 Assert.Equal(EnumArmyStatus.Return, army.Status);
                 Assert.Equal(102, ExpectFail(p, Request(Visit, Mountain), VisitOK, VisitFail));
+            }
+        }
+
+        [Fact]
+        public void WithoutAnArmyOnTheMountainOnlyTheCountIsAnswered()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                OutStream os = Expect(p, Request(Count, Mountain), CountOK, CountFail);
+                Assert.Equal(2, os.ReadInt());
+                Assert.Equal(102, ExpectFail(p, Request(Visit, Mountain), VisitOK, VisitFail));
+                Assert.Equal(102, ExpectFail(p, Floor(Goto, 1), GotoOK, GotoFail));
+                Assert.Equal(102, ExpectFail(p, Floor(Challenge, 1), ChallengeOK, ChallengeFail));
+                Assert.Equal(103, ExpectFail(p, Request(Evacuate, p.CityID, Mountain), EvacuateOK, EvacuateFail));
+            }
+        }
+
+        [Fact]
+        public void TheArmyGoesUpOnlyFromTheOwnCityWithSoldiersItHas()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            using (TestPlayer other = TestPlayers.New(_server))
+            {
+                Assert.Equal(100, ExpectFail(p, GoUp(p, other.CityID, 10), BuZhouMountainOK, BuZhouMountainFail));
+                // No soldiers in the city yet.
+                Assert.Equal(202, ExpectFail(p, GoUp(p, p.CityID, 10), BuZhouMountainOK, BuZhouMountainFail));
+                Assert.Equal(102, ExpectFail(p, Request(Visit, Mountain), VisitOK, VisitFail));
+            }
+        }
+
+        [Fact]
+        public void OneArmyClimbsFloorByFloor()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                string armyID = Climb(p, 100);
+                GiveSoldiers(p, 10);
+                Assert.Equal(103, ExpectFail(p, GoUp(p, p.CityID, 10), BuZhouMountainOK, BuZhouMountainFail));
+                // Floor 2 is reached only after floor 1 is won; only the floor the army stays on is challenged.
+                Assert.Equal(104, ExpectFail(p, Floor(Goto, 2), GotoOK, GotoFail));
+                Assert.Equal(104, ExpectFail(p, Floor(Goto, 3), GotoOK, GotoFail));
+                Assert.Equal(104, ExpectFail(p, Floor(Challenge, 2), ChallengeOK, ChallengeFail));
+                Assert.Equal(1, VisitFloor(p, armyID).FloorID);
+                Assert.Equal(100, ExpectFail(p, Request(Evacuate, p.CityID + 100000, Mountain), EvacuateOK, EvacuateFail));
             }
         }
     }
