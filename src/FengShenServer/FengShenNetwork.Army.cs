@@ -624,6 +624,10 @@ namespace FengShenServer
                             explore.leaveExploreCnt = mountain.floorCnt;
                             city.Emperor.AddBuZhouMountainExplore(explore);
                         }
+                        // type: what the floor fights yield (0 goods, 1 captured generals, 2 equipment).
+                        PlayerInfo player = PlayerManager.Instance.GetPlayer(sessionID);
+                        player.buzhoushanXiuLianType = type;
+                        DbAccess.Instance.UpdatePlayerBzmType(player);
                         OperateManager.Instance.AddOperate(city.Emperor.UserID, "Explorer", "Explorer", "");
                     }
                 }

@@ -56,7 +56,7 @@ namespace GameServer.Tests
         /// <summary>
         /// The order that sends the emperor (the city's first general) with soldiers of type 1.
         /// </summary>
-        private static InStream GoUp(TestPlayer p, int cityID, int num)
+        private static InStream GoUp(TestPlayer p, int cityID, int num, int type = 0)
         {
             InStream ins = Request(BuZhouMountain, cityID, Mountain);
             PtArmyGeneralLeadList list = new PtArmyGeneralLeadList();
@@ -64,7 +64,7 @@ namespace GameServer.Tests
             PtArmyGeneralLeadList.Write(ins, list);
             PtTimeSpend.Write(ins, new PtTimeSpend());
             ins.WriteBool(false);
-            ins.WriteInt(0);
+            ins.WriteInt(type);
             return ins;
         }
 
@@ -132,10 +132,10 @@ namespace GameServer.Tests
         /// <summary>
         /// Sends the army up and waits until it stays on the mountain; returns its ID.
         /// </summary>
-        private static string Climb(TestPlayer p, int num)
+        private static string Climb(TestPlayer p, int num, int type = 0)
         {
             GiveSoldiers(p, num);
-            OutStream os = Expect(p, GoUp(p, p.CityID, num), BuZhouMountainOK, BuZhouMountainFail);
+            OutStream os = Expect(p, GoUp(p, p.CityID, num, type), BuZhouMountainOK, BuZhouMountainFail);
             Assert.Equal(p.CityID, os.ReadInt());
             Assert.Equal(Mountain, os.ReadInt());
             PtArmyInfo army;
@@ -249,7 +249,11 @@ namespace GameServer.Tests
         {
             using (TestPlayer p = TestPlayers.New(_server))
             {
-                string armyID = Climb(p, 100);
+                // Type 2: the floor fights of this climb yield equipment.
+                string armyID = Climb(p, 100, 2);
+                int type = -1;
+                OnServer(delegate { type = PlayerManager.Instance.GetPlayer(p.UserID).buzhoushanXiuLianType; });
+                Assert.Equal(2, type);
                 GiveSoldiers(p, 10);
                 Assert.Equal(103, ExpectFail(p, GoUp(p, p.CityID, 10), BuZhouMountainOK, BuZhouMountainFail));
                 // Floor 2 is reached only after floor 1 is won; only the floor the army stays on is challenged.
