@@ -13,7 +13,7 @@ namespace GameServer.Tests
     [Collection("server")]
     public class MountainTests : IDisposable
     {
-        const int SendArmyInfo = -1297097292, AutoFight = -1232929963;
+        const int SendArmyInfo = -1297097292, AutoFight = -1232929963, GetArmyList = 352197286, SendArmyList = -1738523782;
         const int BuZhouMountain = 622367864, BuZhouMountainOK = 264301234, BuZhouMountainFail = -136602291;
         const int Visit = 1309643388, VisitOK = -197388148, VisitFail = -669639357;
         const int Count = 1446689431, CountOK = 1971565201, CountFail = -471434482;
@@ -215,6 +215,39 @@ namespace GameServer.Tests
                 Assert.Equal(EnumArmyStatus.Return, army.Status);
                 Assert.Equal(102, ExpectFail(p, Request(Visit, Mountain), VisitOK, VisitFail));
             }
+        }
+
+        [Fact]
+        public void ALostFloorFightSendsTheArmyHome()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                string armyID = Climb(p, 1);
+                Expect(p, Floor(Challenge, 1), ChallengeOK, ChallengeFail);
+                p.Client.Send(Request(AutoFight));
+                DateTime until = DateTime.Now.AddSeconds(15);
+                while (IsOut(p, armyID))
+                {
+                    Assert.True(DateTime.Now < until, "the army did not come home");
+                    System.Threading.Thread.Sleep(100);
+                }
+                // The climb is over: the mountain is climbed again from floor 1 by a new army.
+                Assert.Equal(103, ExpectFail(p, Request(Visit, Mountain), VisitOK, VisitFail));
+                Assert.NotEqual(armyID, Climb(p, 100));
+            }
+        }
+
+        private static bool IsOut(TestPlayer p, string armyID)
+        {
+            InStream ins = new InStream();
+            ins.WriteInt(GetArmyList);
+            ins.WriteByte((byte)EnumArmyTask.Idle);
+            p.Client.Send(ins);
+            OutStream os = p.Client.Receive(SendArmyList);
+            os.ReadByte();
+            PtArmyList list;
+            PtArmyList.Read(os, out list);
+            return Array.Exists(list.ToArray(), a => ((PtArmyInfo)a).ArmyID == armyID);
         }
 
         [Fact]
