@@ -191,7 +191,7 @@ namespace FengShenServer
             {
                 foreach (ArmyInfo army in ArmyManager.Instance.GetArmyListBelongToField(city.Position))
                 {
-                    if (army.Status != EnumArmyStatus.Fight || army.City.CityID != city.CityID || army.AdverseArmy == null) continue;
+                    if (army.Status != EnumArmyStatus.Fight || army.City == null || army.City.CityID != city.CityID || army.AdverseArmy == null) continue;
                     // The field is named after the attacker; the army may be either side.
                     fightManager.OnLeaveBattleField(fightManager.GetFieldName(army.ArmyID, army.AdverseArmy.ArmyID), sessionID);
                     fightManager.OnLeaveBattleField(fightManager.GetFieldName(army.AdverseArmy.ArmyID, army.ArmyID), sessionID);
