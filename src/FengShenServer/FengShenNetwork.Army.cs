@@ -191,7 +191,7 @@ namespace FengShenServer
             {
                 foreach (ArmyInfo army in ArmyManager.Instance.GetArmyListBelongToField(city.Position))
                 {
-                    if (army.Status != EnumArmyStatus.Fight || army.City.CityID != city.CityID || army.AdverseArmy == null) continue;
+                    if (army.Status != EnumArmyStatus.Fight || army.City == null || army.City.CityID != city.CityID || army.AdverseArmy == null) continue;
                     // The field is named after the attacker; the army may be either side.
                     fightManager.OnLeaveBattleField(fightManager.GetFieldName(army.ArmyID, army.AdverseArmy.ArmyID), sessionID);
                     fightManager.OnLeaveBattleField(fightManager.GetFieldName(army.AdverseArmy.ArmyID, army.ArmyID), sessionID);
@@ -611,7 +611,10 @@ namespace FengShenServer
                     err = ArmyManager.Instance.ArmyExploreDeal(city, city.Position, leadList, ConvertTimeSpend(encampmentTimeSpend), speedUp, out army, true);
                     if (err.ErrCode == 0)
                     {
-                        city.Emperor.AddHoldBuZhouMountainInfo(mountain);
+                        // The player's own copy of the mountain, its floor guards raised once around his city.
+                        BuZhouMountainInfo held = BuZhouMountainManager.Instance.GetBuZhouMountainInfoClone(mountainID);
+                        held.InitByCity(city.Position);
+                        city.Emperor.AddHoldBuZhouMountainInfo(held);
                         if (city.Emperor.GetBuZhouMountainExplore(mountainID) == null)
                         {
                             BuZhouMountainExploreInfo explore = new BuZhouMountainExploreInfo();
@@ -621,6 +624,10 @@ namespace FengShenServer
                             explore.leaveExploreCnt = mountain.floorCnt;
                             city.Emperor.AddBuZhouMountainExplore(explore);
                         }
+                        // type: what the floor fights yield (0 goods, 1 captured generals, 2 equipment).
+                        PlayerInfo player = PlayerManager.Instance.GetPlayer(sessionID);
+                        player.buzhoushanXiuLianType = type;
+                        DbAccess.Instance.UpdatePlayerBzmType(player);
                         OperateManager.Instance.AddOperate(city.Emperor.UserID, "Explorer", "Explorer", "");
                     }
                 }
