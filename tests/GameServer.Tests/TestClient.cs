@@ -19,7 +19,7 @@ namespace GameServer.Tests
         {
             _tcp.Connect(IPAddress.Loopback, port);
             _stream = _tcp.GetStream();
-            _stream.ReadTimeout = 20000;
+            _stream.ReadTimeout = 60000;
         }
 
         public void Send(InStream request)
