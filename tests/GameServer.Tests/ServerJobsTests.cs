@@ -20,7 +20,7 @@ namespace GameServer.Tests
         private const int BuildUpgrade = -633842058, BuildUpgradeOK = 614447503, BuildUpgradeFail = 1695257369,
             BuildUpgradeDone = -429314519;
         private const int Farm = 9;
-        private const int MailNotify = 708157572, UpdateHortationClue = -726455117;
+        private const int MailNotify = 708157572, UpdateHortationClue = -726455117, ChatMessage = -766932369;
         private const int RefreshResource = -751737688, RefreshResourceReply = -1106786255, Wood = 6;
         private const int EnslaveAutoRelease = 1252409646, EnslaveReleaseMe = 1074593162;
 
@@ -457,6 +457,58 @@ namespace GameServer.Tests
                     Assert.Equal(UpdateHortationClue, WaitFor(client, TimeSpan.FromSeconds(75), UpdateHortationClue));
                 }
                 server.Stop();
+            }
+        }
+
+        /// <summary>
+        /// A bulletin stored to start in a few seconds and repeat every 5 s goes out through the
+        /// chat server from its start time on; a player online reads it.
+        /// </summary>
+        [Fact]
+        public void AScheduledBulletinIsSentFromItsStartTime()
+        {
+            int port = ServerFixture.FreePort();
+            string database = OwnDatabase("_jobsbulletin");
+            string context = TestPlayers.UniqueName("bulletin");
+            DateTime startTime = DateTime.Now.AddSeconds(30);
+            Sql(database, string.Format("insert into bulletininfo(BulletinID, IssueTime, IssueGm, Context, StartTime, EndTime, SendInterval) values (1, '{0:yyyy-MM-dd HH:mm:ss}', 'gm', '{1}', '{2:yyyy-MM-dd HH:mm:ss}', '{3:yyyy-MM-dd HH:mm:ss}', 5)",
+                DateTime.Now, context, startTime, startTime.AddHours(1)));
+            VirtualWorld.SocketFramework.SocketServer chat = new VirtualWorld.SocketFramework.SocketServer();
+            new ChatServer.ChatService(chat);
+            int chatPort = ServerFixture.FreePort();
+            Assert.True(chat.Start("127.0.0.1", chatPort));
+            bool chatRunning = true;
+            Thread chatThread = new Thread(() => { while (chatRunning) if (chat.Poll(100) == 0) Thread.Sleep(5); chat.Stop(); }) { IsBackground = true };
+            chatThread.Start();
+            try
+            {
+                using (ServerProcess server = new ServerProcess(port, database, "", chatPort))
+                {
+                    string loginName;
+                    using (TestPlayer p = TestPlayers.New(server.Connect))
+                        loginName = p.LoginName;
+                    using (TestClient client = server.Connect())   // logged in with an emperor: in the world channel
+                    {
+                        TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                        DateTime until = DateTime.Now.AddSeconds(60);
+                        string text = "";
+                        while (!text.Contains(context))
+                        {
+                            OutStream os;
+                            WaitFor(client, until - DateTime.Now, out os, ChatMessage);
+                            os.ReadString();
+                            os.ReadString();
+                            text = os.ReadString();
+                        }
+                        Assert.True(DateTime.Now >= startTime);
+                    }
+                    server.Stop();
+                }
+            }
+            finally
+            {
+                chatRunning = false;
+                chatThread.Join();
             }
         }
     }

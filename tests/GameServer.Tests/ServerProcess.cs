@@ -47,12 +47,13 @@ namespace GameServer.Tests
         }
 
         /// <param name="configInfo">ConfigInfo children put into the config file, e.g. "&lt;IsBourseSpeed&gt;1&lt;/IsBourseSpeed&gt;".</param>
-        public ServerProcess(int port, string database, string configInfo = "")
+        /// <param name="chatPort">the chat server's port, 0 for none.</param>
+        public ServerProcess(int port, string database, string configInfo = "", int chatPort = 0)
         {
             Port = port;
             string config = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Config", "GameServer.exe.xml"))
                 .Replace("Port=\"7001\"", "Port=\"" + port + "\"")
-                .Replace("Port=\"7010\"", "Port=\"0\"")
+                .Replace("Port=\"7010\"", "Port=\"" + chatPort + "\"")
                 .Replace("Database=\"gameserver\"", "Database=\"" + database + "\"")
                 .Replace("<ConfigInfo>", "<ConfigInfo>" + configInfo);
             string path = Path.Combine(Path.GetTempPath(), "GameServer.Process." + port + ".xml");
