@@ -1,12 +1,14 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using FengShenServer.Game;
 
 namespace FengShenServer
 {
     /// <summary>
     /// What the server does by itself: the world objects' guards after start-up, the weekly point
-    /// fight, the daily morale of the famous cities, the elite-field refresh, the online rewards and
-    /// the timely save of the players online.
+    /// fight, the daily morale of the famous cities, the elite-field refresh, the online rewards (and
+    /// their daily refresh), the timely save of the players online and the idle sessions.
     /// </summary>
     public partial class FengShenNetwork
     {
@@ -22,7 +24,7 @@ namespace FengShenServer
         /// </summary>
         private const int ActiveCheckMinutes = 1;
         private DateTime _lastActiveCheck = DateTime.MinValue;
-        private System.Collections.Generic.List<short> _activeTimeOutSent = new System.Collections.Generic.List<short>();
+        private List<short> _activeTimeOutSent = new List<short>();
 
         /// <summary>
         /// The guards of the elflands, the strong points and the elite fields are made once the
@@ -68,7 +70,7 @@ namespace FengShenServer
             if (ConfigInfo.Instance.TimlySaveEmperorInfo && (now - _lastTimlySave).TotalMinutes >= ConfigInfo.CalcIntervalByMinute)
             {
                 _lastTimlySave = now;
-                foreach (PlayerInfo player in new System.Collections.ArrayList(PlayerManager.Instance.GetPlayerList().Values))
+                foreach (PlayerInfo player in new ArrayList(PlayerManager.Instance.GetPlayerList().Values))
                 {
                     if (player.Emperor != null && (now - player.LastTimlySaveTime).TotalMinutes >= ConfigInfo.CalcIntervalByMinute)
                     {
@@ -85,9 +87,9 @@ namespace FengShenServer
         /// </summary>
         private void DealActiveTimeOut()
         {
-            System.Collections.Generic.List<PlayerInfo> active = PlayerManager.Instance.GetActiveList();
-            System.Collections.Generic.List<short> warned = new System.Collections.Generic.List<short>();
-            foreach (PlayerInfo player in new System.Collections.ArrayList(PlayerManager.Instance.GetPlayerList().Values))
+            List<PlayerInfo> active = PlayerManager.Instance.GetActiveList();
+            List<short> warned = new List<short>();
+            foreach (PlayerInfo player in new ArrayList(PlayerManager.Instance.GetPlayerList().Values))
             {
                 short sessionID = player.SessionID;
                 if (active.Contains(player))

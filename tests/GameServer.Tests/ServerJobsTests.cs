@@ -20,6 +20,11 @@ namespace GameServer.Tests
         private const int BuildUpgrade = -633842058, BuildUpgradeOK = 614447503, BuildUpgradeFail = 1695257369,
             BuildUpgradeDone = -429314519;
         private const int Farm = 9;
+        /// <summary>
+        /// How far ahead of now a test puts a time: past the start-ups and logins that come first,
+        /// also on a loaded machine.
+        /// </summary>
+        private const int Lead = 75;
         private const int MailNotify = 708157572, UpdateHortationClue = -726455117, ChatMessage = -766932369;
         private const int RefreshResource = -751737688, RefreshResourceReply = -1106786255, Wood = 6;
         private const int EnslaveAutoRelease = 1252409646, EnslaveReleaseMe = 1074593162;
@@ -104,7 +109,7 @@ namespace GameServer.Tests
         {
             int port = ServerFixture.FreePort();
             string database = OwnDatabase("_jobsbuild");
-            Sql(database, "update resourcebuildlevel set BuildSpendSecond = 40 where NamedID = 9 and Level = 1");
+            Sql(database, "update resourcebuildlevel set BuildSpendSecond = " + Lead + " where NamedID = 9 and Level = 1");
             string loginName;
             int cityID;
             using (ServerProcess server = new ServerProcess(port, database))
@@ -126,7 +131,7 @@ namespace GameServer.Tests
             using (TestClient client = server.Connect())
             {
                 TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
-                Assert.Equal(BuildUpgradeDone, WaitFor(client, TimeSpan.FromSeconds(60), BuildUpgradeDone));
+                Assert.Equal(BuildUpgradeDone, WaitFor(client, TimeSpan.FromSeconds(2 * Lead), BuildUpgradeDone));
                 Thread.Sleep(3000);
                 client.Send(PingRequest());
                 int id;
@@ -165,7 +170,20 @@ namespace GameServer.Tests
                     Assert.Equal(ActiveTimeOut, WaitFor(answering.Client, TimeSpan.FromMinutes(1), ActiveTimeOut));
                     answering.Client.Send(Request(ActivePing));
 
-                    Assert.Equal(CloseTimeOut, WaitFor(silent.Client, TimeSpan.FromMinutes(2), CloseTimeOut));
+                    // No pings here: one written after the server closed the session would fail
+                    // before the close frame is read. A read times out after a minute.
+                    DateTime until = DateTime.Now.AddMinutes(2);
+                    while (true)
+                    {
+                        try
+                        {
+                            silent.Client.Receive(CloseTimeOut);
+                            break;
+                        }
+                        catch (IOException) when (DateTime.Now < until)
+                        {
+                        }
+                    }
                     Assert.Throws<EndOfStreamException>(() => silent.Client.Receive(PingReply));
 
                     answering.Client.Send(PingRequest());
@@ -190,7 +208,7 @@ namespace GameServer.Tests
         {
             int port = ServerFixture.FreePort();
             string database = OwnDatabase("_jobspoint");
-            DateTime start = DateTime.Now.AddSeconds(20);
+            DateTime start = DateTime.Now.AddSeconds(Lead);
             start = start.AddTicks(-(start.Ticks % TimeSpan.TicksPerSecond));
             Sql(database, string.Format("delete from strongpointfighttime; insert into strongpointfighttime(LastStartTime, LastEndTime, NextStartTime, NextEndTime) values ('{0:yyyy-MM-dd HH:mm:ss}', '{1:yyyy-MM-dd HH:mm:ss}', '{2:yyyy-MM-dd HH:mm:ss}', '{3:yyyy-MM-dd HH:mm:ss}')",
                 start.AddDays(-7), start.AddDays(-7).AddHours(1), start, start.AddHours(1)));
@@ -198,7 +216,7 @@ namespace GameServer.Tests
             {
                 string started = "AllPointFightStart : StartTime = " + start.ToString("yyyy-MM-dd HH:mm:ss");
                 Assert.DoesNotContain(started, server.Log);
-                DateTime until = DateTime.Now.AddSeconds(60);
+                DateTime until = DateTime.Now.AddSeconds(2 * Lead);
                 while (!server.Log.Contains(started) && DateTime.Now < until)
                     Thread.Sleep(200);
                 Assert.Contains(started, server.Log);
@@ -237,7 +255,7 @@ namespace GameServer.Tests
                 }
                 Assert.Equal(0, server.Stop());
             }
-            DateTime enslaved = DateTime.Now.AddHours(-168).AddSeconds(45);
+            DateTime enslaved = DateTime.Now.AddHours(-168).AddSeconds(Lead);
             Sql(database, string.Format("insert into cityenslaveinfo(UserID, CityID, EnslaveTime, LastLevyTime, LairdUserID, LairdCityID) values ({0}, {1}, '{2:yyyy-MM-dd HH:mm:ss}', '{2:yyyy-MM-dd HH:mm:ss}', {3}, {4})",
                 vassalUserID, vassalCityID, enslaved, lairdUserID, lairdCityID));
             using (ServerProcess server = new ServerProcess(port, database))
@@ -247,7 +265,7 @@ namespace GameServer.Tests
                 TestPlayers.Expect(laird, TestPlayers.Login(lairdName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
                 TestPlayers.Expect(vassal, TestPlayers.Login(vassalName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
                 OutStream released;
-                Assert.Equal(EnslaveAutoRelease, WaitFor(laird, TimeSpan.FromSeconds(60), out released, EnslaveAutoRelease));
+                Assert.Equal(EnslaveAutoRelease, WaitFor(laird, TimeSpan.FromSeconds(2 * Lead), out released, EnslaveAutoRelease));
                 Assert.True(DateTime.Now >= enslaved.AddHours(168));
                 Assert.Equal(lairdCityID, released.ReadInt());
                 Assert.Equal(vassalCityID, released.ReadInt());
@@ -293,7 +311,7 @@ namespace GameServer.Tests
                 Assert.Equal(0, server.Stop());
             }
             string captive = TestPlayers.UniqueName("g");
-            DateTime captured = DateTime.Now.AddDays(-7).AddSeconds(45);
+            DateTime captured = DateTime.Now.AddDays(-7).AddSeconds(Lead);
             Sql(database, string.Format("create temporary table g as select * from citygeneralinfo where CityID = {0} limit 1; " +
                 "update g set Name = '{1}', ShowName = '{1}', State = 2, RaptiveTime = '{2:yyyy-MM-dd HH:mm:ss}'; " +
                 "insert into citygeneralinfo select * from g", cityID, captive, captured));
@@ -303,7 +321,7 @@ namespace GameServer.Tests
                 {
                     TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
                     Assert.True(HasGeneral(client, cityID, captive));
-                    DateTime until = DateTime.Now.AddSeconds(60);
+                    DateTime until = DateTime.Now.AddSeconds(2 * Lead);
                     while (HasGeneral(client, cityID, captive) && DateTime.Now < until)
                         Thread.Sleep(2000);
                     Assert.True(DateTime.Now >= captured.AddDays(7));
@@ -341,7 +359,7 @@ namespace GameServer.Tests
                 }
                 Assert.Equal(0, server.Stop());
             }
-            DateTime shown = DateTime.Now.AddHours(-1).AddSeconds(45);
+            DateTime shown = DateTime.Now.AddHours(-1).AddSeconds(Lead);
             Sql(database, string.Format("insert into boursemerchandise(BourseID, Type, GoodsID, Name, Bargainor, Num, Money, ShowTime, WaitTime) values (1, 1, 1, 'Drill', {0}, 2, 100, '{1:yyyy-MM-dd HH:mm:ss}', 1); " +
                 "insert into boursegoods(BourseID, GoodsID, Num) values (1, 1, 2)", userID, shown));
             using (ServerProcess server = new ServerProcess(port, database))
@@ -350,7 +368,7 @@ namespace GameServer.Tests
                 {
                     TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
                     OutStream notify;
-                    Assert.Equal(MailNotify, WaitFor(client, TimeSpan.FromSeconds(60), out notify, MailNotify));
+                    Assert.Equal(MailNotify, WaitFor(client, TimeSpan.FromSeconds(2 * Lead), out notify, MailNotify));
                     Assert.True(DateTime.Now >= shown.AddHours(1));
                     Assert.Equal(1, notify.ReadInt());
                     Thread.Sleep(2000);   // the letter and the goods are saved on two database channels
@@ -417,7 +435,7 @@ namespace GameServer.Tests
                 }
                 Assert.Equal(0, server.Stop());
             }
-            DateTime dealTime = DateTime.Now.AddSeconds(45);
+            DateTime dealTime = DateTime.Now.AddSeconds(Lead);
             // 5000 wood at 10 gold the hundred: 500 gold.
             Sql(database, string.Format("insert into deal(dealID, userID, cityID, resource, amount, price, dealTime, maxDealSeconds, status, guildDeal, type, relativeID) values " +
                 "(1, {0}, {1}, {4}, 5000, 10, '{5:yyyy-MM-dd HH:mm:ss}', 3600, 1, 0, 1, 2), (2, {2}, {3}, {4}, 5000, 10, '{5:yyyy-MM-dd HH:mm:ss}', 60, 1, 0, 0, 1)",
@@ -430,7 +448,7 @@ namespace GameServer.Tests
                 TestPlayers.Expect(buyer, TestPlayers.Login(buyerName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
                 int gold = Refresh(seller, sellerCityID).Gold;
                 int wood = Refresh(buyer, buyerCityID).CityResource.WoodNum;
-                WaitForRefresh(buyer, TimeSpan.FromSeconds(60), r => r.CityResource.WoodNum >= wood + 5000);
+                WaitForRefresh(buyer, TimeSpan.FromSeconds(2 * Lead), r => r.CityResource.WoodNum >= wood + 5000);
                 Assert.True(DateTime.Now >= dealTime);
                 WaitForRefresh(seller, TimeSpan.FromSeconds(10), r => r.Gold >= gold + 500);
                 server.Stop();
@@ -470,7 +488,7 @@ namespace GameServer.Tests
             int port = ServerFixture.FreePort();
             string database = OwnDatabase("_jobsbulletin");
             string context = TestPlayers.UniqueName("bulletin");
-            DateTime startTime = DateTime.Now.AddSeconds(30);
+            DateTime startTime = DateTime.Now.AddSeconds(Lead);
             Sql(database, string.Format("insert into bulletininfo(BulletinID, IssueTime, IssueGm, Context, StartTime, EndTime, SendInterval) values (1, '{0:yyyy-MM-dd HH:mm:ss}', 'gm', '{1}', '{2:yyyy-MM-dd HH:mm:ss}', '{3:yyyy-MM-dd HH:mm:ss}', 5)",
                 DateTime.Now, context, startTime, startTime.AddHours(1)));
             VirtualWorld.SocketFramework.SocketServer chat = new VirtualWorld.SocketFramework.SocketServer();
@@ -490,7 +508,7 @@ namespace GameServer.Tests
                     using (TestClient client = server.Connect())   // logged in with an emperor: in the world channel
                     {
                         TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
-                        DateTime until = DateTime.Now.AddSeconds(60);
+                        DateTime until = DateTime.Now.AddSeconds(2 * Lead);
                         string text = "";
                         while (!text.Contains(context))
                         {
