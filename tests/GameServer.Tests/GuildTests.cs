@@ -1,4 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
+using FengShenServer;
+using METHOD = GuildProtocolServer.METHOD;
+using Guild = GuildProtocolServer.Guild;
+using GuildSkill = GuildProtocolServer.GuildSkill;
 using GuildProtocolServer;
 using VirtualWorld;
 using Xunit;
@@ -6,9 +13,10 @@ using Xunit;
 namespace GameServer.Tests
 {
     /// <summary>
-    /// The guild jobs (GuildTable through the Guild decoder), sent by a fresh player. Founding a guild
-    /// needs a LeagueTemple of level 2 and 20000 gold in the city, which a new player cannot reach
-    /// through requests, so these tests cover what a player outside any guild gets.
+    /// The guild jobs (GuildTable through the Guild decoder). Founding a guild needs a LeagueTemple
+    /// of level 2 and 20000 gold in the city, which a new player cannot reach through requests: the
+    /// shared set-up gives them on the server thread (PointTests.GiveTemple), then the guild is
+    /// founded and joined through the real request frames.
     /// </summary>
     [Collection("server")]
     public class GuildTests
@@ -38,10 +46,25 @@ namespace GameServer.Tests
             return ins;
         }
 
+        private static readonly Dictionary<string, DateTime> _sent = new Dictionary<string, DateTime>();
+
         private static OutStream Ask(TestPlayer p, InStream request, int reply)
         {
-            p.Client.Send(request);
+            Send(p, request);
             return p.Client.Receive(reply);
+        }
+
+        /// <summary>
+        /// The server drops a call repeated by a session within a second: a repeat waits it out.
+        /// </summary>
+        private static void Send(TestPlayer p, InStream request)
+        {
+            string key = p.UserID + ":" + Convert.ToBase64String(request.GetByteStream());
+            DateTime last;
+            if (_sent.TryGetValue(key, out last) && DateTime.Now < last.AddMilliseconds(1100))
+                Thread.Sleep(last.AddMilliseconds(1100) - DateTime.Now);
+            _sent[key] = DateTime.Now;
+            p.Client.Send(request);
         }
 
         /// <summary>
@@ -202,6 +225,525 @@ namespace GameServer.Tests
                 os = p.Client.Receive(out id, METHOD.CallbackID_ExElohimFriendValueFail, METHOD.CallbackID_UpdateElohimFriendValue);
                 Assert.Equal(METHOD.CallbackID_ExElohimFriendValueFail, id);
                 Assert.Equal(8014, os.ReadInt());
+            }
+        }
+
+        // ---- set-up shared by the tests of a guild's members ----
+
+        /// <summary>
+        /// Reads a reply record: the generated records write their int and string fields in
+        /// declaration order and have no reader on the server side.
+        /// </summary>
+        private static T Read<T>(OutStream os)
+        {
+            object v = Activator.CreateInstance(typeof(T));
+            foreach (FieldInfo f in typeof(T).GetFields())
+                f.SetValue(v, f.FieldType == typeof(int) ? (object)os.ReadInt() : os.ReadString());
+            return (T)v;
+        }
+
+        private static List<T> ReadList<T>(OutStream os)
+        {
+            List<T> list = new List<T>();
+            for (int n = os.ReadInt(); n > 0; n--)
+                list.Add(Read<T>(os));
+            return list;
+        }
+
+        /// <summary>
+        /// The player's guild and rank (MyGuild); level -1 outside a guild.
+        /// </summary>
+        private static Guild Mine(TestPlayer p, out int level)
+        {
+            OutStream os = Ask(p, Request(METHOD.RequestID_MyGuild), METHOD.CallbackID_MyGuildResult);
+            Guild g = Read<Guild>(os);
+            level = os.ReadInt();
+            return g;
+        }
+
+        /// <summary>
+        /// Asks MyGuild until the player's rank is the given one (joins are saved before they show).
+        /// </summary>
+        private static Guild WaitLevel(TestPlayer p, GuildLevel want)
+        {
+            Thread.Sleep(200);
+            for (int i = 0; i < 20; i++)
+            {
+                int level;
+                Guild g = Mine(p, out level);
+                if (level == (int)want)
+                    return g;
+            }
+            throw new Exception("the player did not reach " + want);
+        }
+
+        /// <summary>
+        /// p gets a level-2 temple and 20000 gold, then founds a Shu guild through GuildCreate.
+        /// </summary>
+        private static Guild Found(TestPlayer p)
+        {
+            PointTests.GiveTemple(p);
+            Assert.Equal(0, Ask(p, Request(METHOD.RequestID_GuildCreate, TestPlayers.UniqueName("g"), 0, "qq"), METHOD.CallbackID_GuildCreateResult).ReadInt());
+            return WaitLevel(p, GuildLevel.GuildLevel_Chairman);
+        }
+
+        /// <summary>
+        /// member applies to the guild (its temple given first) and the chairman accepts.
+        /// </summary>
+        private static void Join(TestPlayer chairman, TestPlayer member, int guildID)
+        {
+            PointTests.GiveTemple(member);
+            Assert.Equal(0, Ask(member, Request(METHOD.RequestID_GuildApply, guildID), METHOD.CallbackID_GuildApplyResult).ReadInt());
+            Assert.Equal(0, Ask(chairman, Request(METHOD.RequestID_GuildAccept, member.UserID), METHOD.CallbackID_GuildAcceptResult).ReadInt());
+            WaitLevel(member, GuildLevel.GuildLevel_Member);
+        }
+
+        private static FengShenServer.Game.Guild ServerGuild(int guildID)
+        {
+            return FengShenServer.Game.GuildTable.Instance.GetGuild(guildID);
+        }
+
+        /// <summary>
+        /// The guild as the server loads it at start (DbAccess.LoadGuild), once the saves are done.
+        /// </summary>
+        private static FengShenServer.Game.Guild Saved(int guildID, Func<FengShenServer.Game.Guild, bool> done)
+        {
+            FengShenServer.Game.Guild g = null;
+            for (int i = 0; i < 50; i++)
+            {
+                PointTests.OnServer(delegate { g = DbAccess.Instance.LoadGuild(guildID); });
+                if (g != null && done(g))
+                    return g;
+                Thread.Sleep(100);
+            }
+            throw new Exception("the guild was not saved");
+        }
+
+        private static GuildMemberList Members(TestPlayer p, int reply = 0)
+        {
+            OutStream os = Ask(p, Request(reply == 0 ? METHOD.RequestID_GuildMemberListView : METHOD.RequestID_GuildAuditListView, 1, 10),
+                reply == 0 ? METHOD.CallbackID_GuildMemberListRetrieve : METHOD.CallbackID_GuildAuditListRetrieve);
+            os.ReadInt();
+            GuildMemberList list;
+            GuildMemberList.Read(os, out list);
+            return list;
+        }
+
+        private static GuildMember Member(GuildMemberList list, int userID)
+        {
+            foreach (GuildMember m in list)
+                if (m.UserId == userID)
+                    return m;
+            throw new Exception("no member " + userID);
+        }
+
+        private static List<Guild> Relations(TestPlayer p, GuildDiplomatismType type)
+        {
+            OutStream os = Ask(p, Request(METHOD.RequestID_GuildDiplomatismView, type), METHOD.CallbackID_GuildDiplomatismRetrieve);
+            METHOD.GuildDiplomatismType_Read(os, out type);
+            List<Guild> list = ReadList<Guild>(os);
+            return list;
+        }
+
+        // ---- founding, viewing, lists ----
+
+        [Fact]
+        public void AFoundedGuildIsEnteredViewedListedAndSaved()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            using (TestPlayer other = TestPlayers.New(_server))
+            {
+                Guild mine = Found(p);
+                Assert.Equal(p.EmperorName, mine.Chairman);
+                Assert.Equal(1, mine.Member);
+                Guild g = Read<Guild>(Ask(p, Request(METHOD.RequestID_GuildEnter), METHOD.CallbackID_GuildInfoRetrieve));
+                Assert.Equal(mine.Id, g.Id);
+                g = Read<Guild>(Ask(other, Request(METHOD.RequestID_GuildView, mine.Id), METHOD.CallbackID_GuildInfoRetrieve));
+                Assert.Equal(mine.Name, g.Name);
+                OutStream os = Ask(other, Request(METHOD.RequestID_GuildListView, 0, mine.Name, 1, 10), METHOD.CallbackID_GuildListRetrieve);
+                os.ReadInt();
+                List<Guild> list = ReadList<Guild>(os);
+                Assert.Contains(list.ToArray(), o => ((Guild)o).Id == mine.Id);
+                Assert.Equal(p.UserID, Member(Members(p), p.UserID).UserId);
+                Assert.Equal(mine.Name, Saved(mine.Id, s => s.Members.Count == 1).Name);
+            }
+        }
+
+        [Fact]
+        public void AGuildNameIsTakenOnceAndAFounderFoundsOnlyOneGuild()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            using (TestPlayer other = TestPlayers.New(_server))
+            {
+                Guild mine = Found(p);
+                PointTests.GiveTemple(p);
+                Assert.Equal(1, Ask(p, Request(METHOD.RequestID_GuildCreate, TestPlayers.UniqueName("g"), 0, ""), METHOD.CallbackID_GuildCreateResult).ReadInt());
+                PointTests.GiveTemple(other);
+                Assert.Equal(5, Ask(other, Request(METHOD.RequestID_GuildCreate, mine.Name, 0, ""), METHOD.CallbackID_GuildCreateResult).ReadInt());
+            }
+        }
+
+        // ---- joining: apply / accept / reject, invite / accept / reject ----
+
+        [Fact]
+        public void AnApplicationIsAuditedAcceptedAndLogged()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            using (TestPlayer m = TestPlayers.New(_server))
+            {
+                Guild g = Found(c);
+                PointTests.GiveTemple(m);
+                Assert.Equal(0, Ask(m, Request(METHOD.RequestID_GuildApply, g.Id), METHOD.CallbackID_GuildApplyResult).ReadInt());
+                Assert.Equal(3, Ask(m, Request(METHOD.RequestID_GuildApply, g.Id), METHOD.CallbackID_GuildApplyResult).ReadInt());
+                OutStream os = Ask(m, Request(METHOD.RequestID_MyAudit), METHOD.CallbackID_MyAuditResult);
+                Assert.Equal(g.Id, os.ReadInt());
+                Assert.Equal(g.Name, os.ReadString());
+                Assert.Equal(m.UserID, Member(Members(c, 1), m.UserID).UserId);
+                Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildAccept, m.UserID), METHOD.CallbackID_GuildAcceptResult).ReadInt());
+                Assert.Equal(1, Ask(c, Request(METHOD.RequestID_GuildAccept, m.UserID), METHOD.CallbackID_GuildAcceptResult).ReadInt());
+                Assert.Equal(g.Id, WaitLevel(m, GuildLevel.GuildLevel_Member).Id);
+                Assert.Equal(2, Members(c).Count);
+                Assert.Empty(Members(c, 1));
+                os = Ask(c, Request(METHOD.RequestID_GetGuildHRLog, 1, 10), METHOD.CallbackID_GuildLogRetrieve);
+                os.ReadInt();
+                Assert.True(os.ReadInt() >= 1);
+                Assert.Equal(2, Saved(g.Id, s => s.Members.Count == 2).Members.Count);
+            }
+        }
+
+        [Fact]
+        public void AnApplicationIsRejectedOrCancelled()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            using (TestPlayer m = TestPlayers.New(_server))
+            {
+                Guild g = Found(c);
+                PointTests.GiveTemple(m);
+                Assert.Equal(0, Ask(m, Request(METHOD.RequestID_GuildApply, g.Id), METHOD.CallbackID_GuildApplyResult).ReadInt());
+                Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildReject, m.UserID), METHOD.CallbackID_GuildRejectResult).ReadInt());
+                Assert.Empty(Members(c, 1));
+                Assert.Equal(2, Ask(c, Request(METHOD.RequestID_GuildAccept, m.UserID), METHOD.CallbackID_GuildAcceptResult).ReadInt());
+                Assert.Equal(0, Ask(m, Request(METHOD.RequestID_GuildApply, g.Id), METHOD.CallbackID_GuildApplyResult).ReadInt());
+                Assert.Equal(0, Ask(m, Request(METHOD.RequestID_CancelAudit, g.Id), METHOD.CallbackID_CancelAuditResult).ReadInt());
+                Assert.Empty(Members(c, 1));
+                AssertSilent(m, Request(METHOD.RequestID_MyAudit), METHOD.CallbackID_MyAuditResult);
+            }
+        }
+
+        [Fact]
+        public void AnApplicationToAnUnknownGuildIsRefused()
+        {
+            using (TestPlayer m = TestPlayers.New(_server))
+            {
+                PointTests.GiveTemple(m);
+                Assert.Equal(-1, Ask(m, Request(METHOD.RequestID_GuildApply, 987654), METHOD.CallbackID_GuildApplyResult).ReadInt());
+                Assert.Equal(-1, Ask(m, Request(METHOD.RequestID_GuildInviteAccept, 987654), METHOD.CallbackID_GuildInviteAcceptResult).ReadInt());
+            }
+        }
+
+        [Fact]
+        public void AnInvitationIsListedThenAcceptedOrRejected()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            using (TestPlayer a = TestPlayers.New(_server))
+            using (TestPlayer r = TestPlayers.New(_server))
+            {
+                Guild g = Found(c);
+                Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildInvite, a.EmperorName), METHOD.CallbackID_GuildInviteResult).ReadInt());
+                Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildInvite, r.EmperorName), METHOD.CallbackID_GuildInviteResult).ReadInt());
+                Assert.Equal(1, Ask(c, Request(METHOD.RequestID_GuildInvite, c.EmperorName), METHOD.CallbackID_GuildInviteResult).ReadInt());
+                OutStream os = Ask(a, Request(METHOD.RequestID_GuildUserInviteListView), METHOD.CallbackID_GuildUserInviteListRetrieve);
+                List<Guild> invites = ReadList<Guild>(os);
+                Assert.Equal(g.Id, ((Guild)Assert.Single(invites)).Id);
+                GuildMemberList invited;
+                GuildMemberList.Read(Ask(c, Request(METHOD.RequestID_GuildInviteListView), METHOD.CallbackID_GuildInviteListRetrieve), out invited);
+                Assert.Equal(2, invited.Count);
+                PointTests.GiveTemple(a);
+                Assert.Equal(0, Ask(a, Request(METHOD.RequestID_GuildInviteAccept, g.Id), METHOD.CallbackID_GuildInviteAcceptResult).ReadInt());
+                WaitLevel(a, GuildLevel.GuildLevel_Member);
+                Assert.Equal(0, Ask(r, Request(METHOD.RequestID_GuildInviteReject, g.Id), METHOD.CallbackID_GuildInviteRejectResult).ReadInt());
+                Assert.Equal(0, Ask(r, Request(METHOD.RequestID_GuildUserInviteListView), METHOD.CallbackID_GuildUserInviteListRetrieve).ReadInt());
+                PointTests.GiveTemple(r);
+                Assert.Equal(2, Ask(r, Request(METHOD.RequestID_GuildInviteAccept, g.Id), METHOD.CallbackID_GuildInviteAcceptResult).ReadInt());
+            }
+        }
+
+        // ---- ranks, chairman, leaving ----
+
+        [Fact]
+        public void RanksAreChangedByOfficersOnlyAndRevoked()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            using (TestPlayer m = TestPlayers.New(_server))
+            {
+                Guild g = Found(c);
+                Join(c, m, g.Id);
+                Ask(m, Request(METHOD.RequestID_GuildChangeLevel, c.UserID, GuildLevel.GuildLevel_Official), METHOD.CallbackID_GuildForbidden);
+                Ask(m, Request(METHOD.RequestID_GuildModifyInfo, "n", "b", "b"), METHOD.CallbackID_GuildForbidden);
+                Assert.Equal(1, Ask(c, Request(METHOD.RequestID_GuildChangeLevel, m.UserID, GuildLevel.GuildLevel_Chairman), METHOD.CallbackID_GuildChangeLevelResult).ReadInt());
+                Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildChangeLevel, m.UserID, GuildLevel.GuildLevel_Official), METHOD.CallbackID_GuildChangeLevelResult).ReadInt());
+                Assert.Equal(GuildLevel.GuildLevel_Official, Member(Members(c), m.UserID).Level);
+                Assert.Equal(0, Ask(m, Request(METHOD.RequestID_GuildRevoke), METHOD.CallbackID_GuildRevokeResult).ReadInt());
+                Assert.Equal(GuildLevel.GuildLevel_Member, Member(Members(c), m.UserID).Level);
+                Ask(m, Request(METHOD.RequestID_GuildRevoke), METHOD.CallbackID_GuildForbidden);
+                Assert.Equal(2, Ask(c, Request(METHOD.RequestID_GuildRevoke), METHOD.CallbackID_GuildRevokeResult).ReadInt());
+            }
+        }
+
+        [Fact]
+        public void TheChairmanIsGivenToAMember()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            using (TestPlayer m = TestPlayers.New(_server))
+            {
+                Guild g = Found(c);
+                Join(c, m, g.Id);
+                Assert.Equal(2, Ask(c, Request(METHOD.RequestID_GuildGiveChairman, TestPlayers.UniqueName("nobody")), METHOD.CallbackID_GuildGiveChairmanResult).ReadInt());
+                Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildGiveChairman, m.EmperorName), METHOD.CallbackID_GuildGiveChairmanResult).ReadInt());
+                WaitLevel(m, GuildLevel.GuildLevel_Chairman);
+                WaitLevel(c, GuildLevel.GuildLevel_Member);
+                Assert.Equal(m.UserID, Saved(g.Id, s => s.Chairman == m.UserID).Chairman);
+            }
+        }
+
+        [Fact]
+        public void AMemberQuitsOrIsFiredAndAChairmanWithMembersCannotQuit()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            using (TestPlayer q = TestPlayers.New(_server))
+            using (TestPlayer f = TestPlayers.New(_server))
+            {
+                Guild g = Found(c);
+                Join(c, q, g.Id);
+                Join(c, f, g.Id);
+                Assert.Equal(2, Ask(c, Request(METHOD.RequestID_GuildQuit), METHOD.CallbackID_GuildQuitResult).ReadInt());
+                Assert.Equal(0, Ask(q, Request(METHOD.RequestID_GuildQuit), METHOD.CallbackID_GuildQuitResult).ReadInt());
+                WaitLevel(q, (GuildLevel)(-1));
+                Ask(f, Request(METHOD.RequestID_GuildFire, c.EmperorName), METHOD.CallbackID_GuildForbidden);
+                Assert.Equal(2, Ask(c, Request(METHOD.RequestID_GuildFire, c.EmperorName), METHOD.CallbackID_GuildFireResult).ReadInt());
+                Assert.Equal(1, Ask(c, Request(METHOD.RequestID_GuildFire, TestPlayers.UniqueName("nobody")), METHOD.CallbackID_GuildFireResult).ReadInt());
+                Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildFire, f.EmperorName), METHOD.CallbackID_GuildFireResult).ReadInt());
+                WaitLevel(f, (GuildLevel)(-1));
+                Assert.Single(Saved(g.Id, s => s.Members.Count == 1).Members);
+            }
+        }
+
+        [Fact]
+        public void TheGuildsInfoIsModifiedAndSaved()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            {
+                Guild g = Found(c);
+                string name = TestPlayers.UniqueName("r");
+                Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildModifyInfo, name, "brief", "bulletin"), METHOD.CallbackID_GuildModifyInfoResult).ReadInt());
+                g = Read<Guild>(Ask(c, Request(METHOD.RequestID_GuildEnter), METHOD.CallbackID_GuildInfoRetrieve));
+                Assert.Equal(new[] { name, "brief", "bulletin" }, new[] { g.Name, g.Brief, g.Bulletin });
+                Assert.Equal("bulletin", Saved(g.Id, s => s.Name == name).Bulletin);
+            }
+        }
+
+        // ---- relations ----
+
+        [Fact]
+        public void RelationsAreAddedViewedLoggedAndRemoved()
+        {
+            using (TestPlayer a = TestPlayers.New(_server))
+            using (TestPlayer b = TestPlayers.New(_server))
+            {
+                Guild ga = Found(a);
+                Guild gb = Found(b);
+                Assert.Equal(6, Ask(a, Request(METHOD.RequestID_GuildAddRelation, TestPlayers.UniqueName("nobody"), GuildDiplomatismType.GuildDiplomatismType_Friend), METHOD.CallbackID_GuildAddRelationResult).ReadInt());
+                Assert.Equal(7, Ask(a, Request(METHOD.RequestID_GuildAddRelation, ga.Name, GuildDiplomatismType.GuildDiplomatismType_Friend), METHOD.CallbackID_GuildAddRelationResult).ReadInt());
+                Assert.Equal(0, Ask(a, Request(METHOD.RequestID_GuildAddRelation, gb.Name, GuildDiplomatismType.GuildDiplomatismType_Friend), METHOD.CallbackID_GuildAddRelationResult).ReadInt());
+                Assert.Equal(2, Ask(a, Request(METHOD.RequestID_GuildAddRelation, gb.Name, GuildDiplomatismType.GuildDiplomatismType_Friend), METHOD.CallbackID_GuildAddRelationResult).ReadInt());
+                Assert.Equal(gb.Id, ((Guild)Assert.Single(Relations(a, GuildDiplomatismType.GuildDiplomatismType_Friend))).Id);
+                Assert.Equal(gb.Id, Assert.Single(Saved(ga.Id, s => s.Friends.Count == 1).Friends).Id);
+                OutStream os = Ask(b, Request(METHOD.RequestID_GuildLogView, 1, 10), METHOD.CallbackID_GuildLogRetrieve);
+                os.ReadInt();
+                Assert.Equal(1, os.ReadInt());
+                Assert.Equal(0, Ask(a, Request(METHOD.RequestID_GuildRemoveRelation, gb.Name, GuildDiplomatismType.GuildDiplomatismType_Friend), METHOD.CallbackID_GuildRemoveRelationResult).ReadInt());
+                Assert.Equal(1, Ask(a, Request(METHOD.RequestID_GuildRemoveRelation, gb.Name, GuildDiplomatismType.GuildDiplomatismType_Friend), METHOD.CallbackID_GuildRemoveRelationResult).ReadInt());
+                Assert.Empty(Relations(a, GuildDiplomatismType.GuildDiplomatismType_Friend));
+                Assert.Equal(0, Ask(a, Request(METHOD.RequestID_GuildAddRelation, gb.Name, GuildDiplomatismType.GuildDiplomatismType_Enemy), METHOD.CallbackID_GuildAddRelationResult).ReadInt());
+                Assert.Single(Relations(a, GuildDiplomatismType.GuildDiplomatismType_Enemy));
+            }
+        }
+
+        // ---- assets: contribute, level up, profit, manifests, histories ----
+
+        [Fact]
+        public void AContributionMovesGoldIntoTheGuildAndIsListedEverywhere()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            {
+                Guild g = Found(c);
+                Assert.Equal(1, Ask(c, Request(METHOD.RequestID_GuildContribute, 0, 0), METHOD.CallbackID_GuildContributeResult).ReadInt());
+                Assert.Equal(2, Ask(c, Request(METHOD.RequestID_GuildContribute, 100000000, 0), METHOD.CallbackID_GuildContributeResult).ReadInt());
+                Assert.Equal(3, Ask(c, Request(METHOD.RequestID_GuildContribute, 0, 100000000), METHOD.CallbackID_GuildContributeResult).ReadInt());
+                Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildContribute, 100, 0), METHOD.CallbackID_GuildContributeResult).ReadInt());
+                GuildExtraInfo extra = Read<GuildExtraInfo>(Ask(c, Request(METHOD.RequestID_GetGuildExtraInfo), METHOD.CallbackID_GetGuildExtraInfoResult));
+                Assert.Equal("100", extra.Gold);
+                Assert.Equal(1, extra.Cities);
+                OutStream os = Ask(c, Request(METHOD.RequestID_GetGuildContributes, 1, 10), METHOD.CallbackID_GetGuildContributesResult);
+                os.ReadInt(); os.ReadInt();
+                List<GuildMemberContribute> contributes = ReadList<GuildMemberContribute>(os);
+                Assert.Equal("100", ((GuildMemberContribute)Assert.Single(contributes)).Cost);
+                foreach (InStream request in new[] { Request(METHOD.RequestID_GetGuildContributeHistory, 1, 10), Request(METHOD.RequestID_GetGuildMemberContributeHistory, c.UserID, 1, 10) })
+                {
+                    os = Ask(c, request, METHOD.CallbackID_GetGuildContributeHistoryResult);
+                    os.ReadInt(); os.ReadInt();
+                    List<GuildContributeHistory> history = ReadList<GuildContributeHistory>(os);
+                    Assert.Equal("100", ((GuildContributeHistory)Assert.Single(history)).Cost);
+                }
+                os = Ask(c, Request(METHOD.RequestID_GetGuildIncomeManifest, 1, 10), METHOD.CallbackID_GetGuildManifestResult);
+                os.ReadInt(); os.ReadInt();
+                List<GuildManifest> income = ReadList<GuildManifest>(os);
+                Assert.Equal(100, ((GuildManifest)Assert.Single(income)).Amount);
+                Assert.Equal(100, Saved(g.Id, s => s.Asset.Gold == 100).Asset.Gold);
+            }
+        }
+
+        [Fact]
+        public void LevelsAreListedAndALevelUpWantsMembers()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            {
+                Found(c);
+                List<GuildUp> ups = ReadList<GuildUp>(Ask(c, Request(METHOD.RequestID_GetGuildUp), METHOD.CallbackID_GetGuildUpResult));
+                Assert.Equal(1000, ((GuildUp)ups[0]).Gold);
+                Assert.Equal(3, Ask(c, Request(METHOD.RequestID_GuildLevelUp), METHOD.CallbackID_GuildLevelUpResult).ReadInt());
+            }
+        }
+
+        [Fact]
+        public void AProfitSharesTheGuildsMoneyOnceAMonth()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            using (TestPlayer m = TestPlayers.New(_server))
+            {
+                Guild g = Found(c);
+                Join(c, m, g.Id);
+                Assert.Equal(-1, Ask(m, Request(METHOD.RequestID_GuildProfit, 0, 10000), METHOD.CallbackID_GuildProfitResult).ReadInt());
+                Assert.Equal(3, Ask(c, Request(METHOD.RequestID_GuildProfit, 0, 10), METHOD.CallbackID_GuildProfitResult).ReadInt());
+                Assert.Equal(5, Ask(c, Request(METHOD.RequestID_GuildProfit, 0, 10000), METHOD.CallbackID_GuildProfitResult).ReadInt());
+                PointTests.OnServer(delegate { ServerGuild(g.Id).Asset.Money = 10000; });
+                Assert.Equal(6, Ask(c, Request(METHOD.RequestID_GuildProfit, 0, 10000), METHOD.CallbackID_GuildProfitResult).ReadInt());
+                PointTests.OnServer(delegate { ServerGuild(g.Id).Asset.ProfitTime = DateTime.Now.AddDays(-31); });
+                Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildProfit, 0, 10000), METHOD.CallbackID_GuildProfitResult).ReadInt());
+                OblationExResourceInfo info;
+                OblationExResourceInfo.Read(Ask(c, Request(METHOD.RequestID_ShowOblationExInfo), METHOD.CallbackID_ShowOblationExInfoRsp), out info);
+                Assert.Equal(10000, info.Money);
+                OutStream os = Ask(c, Request(METHOD.RequestID_GetGuildPayoutManifest, 1, 10), METHOD.CallbackID_GetGuildManifestResult);
+                os.ReadInt(); os.ReadInt();
+                List<GuildManifest> payout = ReadList<GuildManifest>(os);
+                Assert.Equal(10000, ((GuildManifest)Assert.Single(payout)).Unit);
+                Assert.Equal(0, Saved(g.Id, s => s.Asset.Money == 0).Asset.Money);
+            }
+        }
+
+        // ---- skills ----
+
+        private static GuildSkill Skill(TestPlayer p, int request, int reply, int id)
+        {
+            List<GuildSkill> list = ReadList<GuildSkill>(Ask(p, Request(request), reply));
+            foreach (GuildSkill s in list)
+                if (s.Id == id)
+                    return s;
+            throw new Exception("no skill " + id);
+        }
+
+        [Fact]
+        public void ASkillIsPricedResearchedAndMade()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            using (TestPlayer m = TestPlayers.New(_server))
+            {
+                Guild g = Found(c);
+                Join(c, m, g.Id);
+                Assert.Equal(100, Skill(c, METHOD.RequestID_GetGuildSkill, METHOD.CallbackID_GetGuildSkillResult, 1).Price);
+                Assert.Equal(-1, Ask(m, Request(METHOD.RequestID_SetGuildSkillPrice, 1, 120), METHOD.CallbackID_SetGuildSkillPriceResult).ReadInt());
+                Assert.Equal(1, Ask(c, Request(METHOD.RequestID_SetGuildSkillPrice, 99, 120), METHOD.CallbackID_SetGuildSkillPriceResult).ReadInt());
+                Assert.Equal(2, Ask(c, Request(METHOD.RequestID_SetGuildSkillPrice, 1, 500), METHOD.CallbackID_SetGuildSkillPriceResult).ReadInt());
+                Assert.Equal(0, Ask(c, Request(METHOD.RequestID_SetGuildSkillPrice, 1, 120), METHOD.CallbackID_SetGuildSkillPriceResult).ReadInt());
+                Assert.Equal(120, Skill(c, METHOD.RequestID_GetGuildSkill, METHOD.CallbackID_GetGuildSkillResult, 1).Price);
+
+                Assert.Equal(-1, Ask(m, Request(METHOD.RequestID_ResearchGuildSkill, 1), METHOD.CallbackID_ResearchGuildSkillResult).ReadInt());
+                Assert.Equal(4, Ask(c, Request(METHOD.RequestID_ResearchGuildSkill, 1), METHOD.CallbackID_ResearchGuildSkillResult).ReadInt());
+                PointTests.OnServer(delegate { ServerGuild(g.Id).Asset.Money = 100; });
+                Assert.Equal(0, Ask(c, Request(METHOD.RequestID_ResearchGuildSkill, 1), METHOD.CallbackID_ResearchGuildSkillResult).ReadInt());
+                Assert.Equal(5, Ask(c, Request(METHOD.RequestID_ResearchGuildSkill, 1), METHOD.CallbackID_ResearchGuildSkillResult).ReadInt());
+                FengShenServer.Game.GuildSkill saved = null;
+                Saved(g.Id, s => (saved = s.Skills.Find(k => k.SkillId == 1)) != null && saved.Status == 1 && saved.Price == 120);
+                Assert.InRange(saved.FinishTime, DateTime.Now.AddMinutes(55), DateTime.Now.AddMinutes(61));
+
+                Assert.Equal(1, Ask(m, Request(METHOD.RequestID_MakeGuildSkill, 1), METHOD.CallbackID_MakeGuildSkillResult).ReadInt());
+                PointTests.OnServer(delegate
+                {
+                    ServerGuild(g.Id).Skills.Find(k => k.SkillId == 1).Status = 2;
+                });
+                Assert.Equal(5, Ask(m, Request(METHOD.RequestID_MakeGuildSkill, 1), METHOD.CallbackID_MakeGuildSkillResult).ReadInt());
+                PointTests.OnServer(delegate { PlayerManager.Instance.GetPlayer(m.UserID).Money += 120; });
+                Assert.Equal(0, Ask(m, Request(METHOD.RequestID_MakeGuildSkill, 1), METHOD.CallbackID_MakeGuildSkillResult).ReadInt());
+                Assert.Equal(4, Ask(m, Request(METHOD.RequestID_MakeGuildSkill, 1), METHOD.CallbackID_MakeGuildSkillResult).ReadInt());
+                Assert.Equal(120, Skill(m, METHOD.RequestID_GetMemberSkill, METHOD.CallbackID_GetMemberSkillResult, 1).Price);
+                GuildExtraInfo extra = Read<GuildExtraInfo>(Ask(c, Request(METHOD.RequestID_GetGuildExtraInfo), METHOD.CallbackID_GetGuildExtraInfoResult));
+                Assert.Equal(120, extra.Money);
+            }
+        }
+
+        // ---- reports ----
+
+        [Fact]
+        public void AMembersReportListIsPaged()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            {
+                Found(c);
+                OutStream os = Ask(c, Request(METHOD.RequestID_GetGuildReport, 1, 10), METHOD.CallbackID_GetGuildReportResult);
+                Assert.Equal(0, os.ReadInt());
+                os.ReadInt();
+                Assert.Equal(0, os.ReadInt());
+                AssertSilent(c, Request(METHOD.RequestID_ViewGuildReport, 987654), METHOD.CallbackID_ViewGuildReportResult);
+            }
+        }
+
+        // ---- elohim ----
+
+        [Fact]
+        public void TheChairmanChangesTheElohimOfItsFaction()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            using (TestPlayer m = TestPlayers.New(_server))
+            {
+                Guild g = Found(c);
+                Join(c, m, g.Id);
+                GuildElohimBuffInfo info;
+                GuildElohimBuffInfo.Read(Ask(c, Request(METHOD.RequestID_GetGuilEloHimInfo), METHOD.CallbackID_GetGuidElohimRsp), out info);
+                Assert.Equal((int)EnumElohim.TianZun, info.elohimInfo.id);
+                Assert.Equal(8061, Ask(m, Request(METHOD.RequestID_ChangeGuildElohimReq, EnumElohim.XianWen), METHOD.CallbackID_ChangeGuildElohimRsp).ReadInt());
+                Assert.Equal(8062, Ask(c, Request(METHOD.RequestID_ChangeGuildElohimReq, EnumElohim.TianZun), METHOD.CallbackID_ChangeGuildElohimRsp).ReadInt());
+                Assert.Equal(8015, Ask(c, Request(METHOD.RequestID_ChangeGuildElohimReq, EnumElohim.ZhuJiao), METHOD.CallbackID_ChangeGuildElohimRsp).ReadInt());
+                Assert.Equal(8016, Ask(c, Request(METHOD.RequestID_ChangeGuildElohimReq, EnumElohim.XianWen), METHOD.CallbackID_ChangeGuildElohimRsp).ReadInt());
+                GuildElohimBuffInfo.Read(Ask(m, Request(METHOD.RequestID_GetGuilEloHimInfo), METHOD.CallbackID_GetGuidElohimRsp), out info);
+                Assert.Equal((int)EnumElohim.XianWen, info.elohimInfo.id);
+                Assert.Equal((int)EnumElohim.XianWen, Saved(g.Id, s => s.ElohimID == (int)EnumElohim.XianWen).ElohimID);
+            }
+        }
+
+        [Fact]
+        public void AnOfferingRaisesTheElohimsFriendship()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            {
+                Guild g = Found(c);
+                c.Client.Send(Request(METHOD.RequestID_ExEloHimFriendData, 100, 0, 0, 0, 0, 0, -1));
+                OutStream os = c.Client.Receive(METHOD.CallbackID_UpdateElohimFriendValue);
+                os.ReadInt();
+                Assert.True(long.Parse(os.ReadString()) > 0);
+                GuildElohimBuffInfo info;
+                GuildElohimBuffInfo.Read(Ask(c, Request(METHOD.RequestID_GetGuilEloHimInfo), METHOD.CallbackID_GetGuidElohimRsp), out info);
+                Assert.True(long.Parse(info.elohimInfo.friendValue) > 0);
+                Assert.True(Saved(g.Id, s => s.ElohimFriendValue > 0).ElohimFriendValue > 0);
             }
         }
     }

@@ -93,7 +93,7 @@ namespace GameServer.Tests
         /// Runs a set-up step on the server's own thread, for states no request reaches: a city
         /// with a guild temple, held soldiers, the owner of the point, a fought point.
         /// </summary>
-        private static void OnServer(System.Action action)
+        internal static void OnServer(System.Action action)
         {
             Exception error = null;
             using (ManualResetEventSlim done = new ManualResetEventSlim())
@@ -127,7 +127,7 @@ namespace GameServer.Tests
         /// p's city gets a level-2 guild temple (needed to found or join a guild) and the gold to
         /// found one.
         /// </summary>
-        private static void GiveTemple(TestPlayer p)
+        internal static void GiveTemple(TestPlayer p)
         {
             OnServer(delegate
             {

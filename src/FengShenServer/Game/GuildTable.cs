@@ -581,6 +581,7 @@ namespace FengShenServer.Game
         public int Apply(int userid, int guildid)
         {
             if (HasGuild(userid)) return 1;
+            if (GetGuild(guildid) == null) return -1;
             foreach (Guild guild in guilds.Values)
             {
                 if (guild.Audits.Exists((item) => item.UserId == userid))
@@ -1873,7 +1874,8 @@ namespace FengShenServer.Game
                 return;
             }
             EmperorInfo emp = EmperorManager.Instance.GetEmperor(User);
-            int ret = emp.UserID;
+            int ret = emp == null ? 0 : emp.UserID;
+            if (ret == 0) { FengShenNetwork.Instance.SvSendMsg((ushort)sessionID, GuildProtocolServer.GuildCallback.SendCallback.GuildFireResult(1)); return; }
             int ret2 = 0;
             Guild g = GetGuild(emp.League);
             if (g != null)
