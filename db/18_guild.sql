@@ -19,8 +19,8 @@ BEGIN
     IF EXISTS (SELECT 1 FROM guild WHERE name = p_name) THEN
         SET @ret = 1;
     ELSE
-        INSERT INTO guild (name, chairman, creator, guilderQQ, faction, createTime)
-        VALUES (p_name, p_userid, p_userid, IFNULL(guilderQQ, ''), p_faction, NOW());
+        INSERT INTO guild (name, chairman, creator, guilderQQ, faction, elohimID, elohimLev, createTime)
+        VALUES (p_name, p_userid, p_userid, IFNULL(guilderQQ, ''), p_faction, IF(p_faction = 1, 3, 1), 1, NOW());
         SELECT id, name, chairman, creator, guilderQQ, `rank`, exp, faction, elohimID, elohimFriendValue,
                elohimLev, brief, bulletin
         FROM guild WHERE id = LAST_INSERT_ID();

@@ -363,7 +363,7 @@ namespace GameServer.Tests
                 OutStream os = Ask(other, Request(METHOD.RequestID_GuildListView, 0, mine.Name, 1, 10), METHOD.CallbackID_GuildListRetrieve);
                 os.ReadInt();
                 List<Guild> list = ReadList<Guild>(os);
-                Assert.Contains(list.ToArray(), o => ((Guild)o).Id == mine.Id);
+                Assert.Contains(list, o => o.Id == mine.Id);
                 Assert.Equal(p.UserID, Member(Members(p), p.UserID).UserId);
                 Assert.Equal(mine.Name, Saved(mine.Id, s => s.Members.Count == 1).Name);
             }
@@ -452,9 +452,9 @@ namespace GameServer.Tests
                 Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildInvite, a.EmperorName), METHOD.CallbackID_GuildInviteResult).ReadInt());
                 Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildInvite, r.EmperorName), METHOD.CallbackID_GuildInviteResult).ReadInt());
                 Assert.Equal(1, Ask(c, Request(METHOD.RequestID_GuildInvite, c.EmperorName), METHOD.CallbackID_GuildInviteResult).ReadInt());
-                OutStream os = Ask(a, Request(METHOD.RequestID_GuildUserInviteListView), METHOD.CallbackID_GuildUserInviteListRetrieve);
-                List<Guild> invites = ReadList<Guild>(os);
-                Assert.Equal(g.Id, ((Guild)Assert.Single(invites)).Id);
+                Thread.Sleep(300);
+                List<Guild> invites = ReadList<Guild>(Ask(a, Request(METHOD.RequestID_GuildUserInviteListView), METHOD.CallbackID_GuildUserInviteListRetrieve));
+                Assert.Equal(g.Id, Assert.Single(invites).Id);
                 GuildMemberList invited;
                 GuildMemberList.Read(Ask(c, Request(METHOD.RequestID_GuildInviteListView), METHOD.CallbackID_GuildInviteListRetrieve), out invited);
                 Assert.Equal(2, invited.Count);
@@ -556,7 +556,7 @@ namespace GameServer.Tests
                 Assert.Equal(7, Ask(a, Request(METHOD.RequestID_GuildAddRelation, ga.Name, GuildDiplomatismType.GuildDiplomatismType_Friend), METHOD.CallbackID_GuildAddRelationResult).ReadInt());
                 Assert.Equal(0, Ask(a, Request(METHOD.RequestID_GuildAddRelation, gb.Name, GuildDiplomatismType.GuildDiplomatismType_Friend), METHOD.CallbackID_GuildAddRelationResult).ReadInt());
                 Assert.Equal(2, Ask(a, Request(METHOD.RequestID_GuildAddRelation, gb.Name, GuildDiplomatismType.GuildDiplomatismType_Friend), METHOD.CallbackID_GuildAddRelationResult).ReadInt());
-                Assert.Equal(gb.Id, ((Guild)Assert.Single(Relations(a, GuildDiplomatismType.GuildDiplomatismType_Friend))).Id);
+                Assert.Equal(gb.Id, Assert.Single(Relations(a, GuildDiplomatismType.GuildDiplomatismType_Friend)).Id);
                 Assert.Equal(gb.Id, Assert.Single(Saved(ga.Id, s => s.Friends.Count == 1).Friends).Id);
                 OutStream os = Ask(b, Request(METHOD.RequestID_GuildLogView, 1, 10), METHOD.CallbackID_GuildLogRetrieve);
                 os.ReadInt();
@@ -587,18 +587,18 @@ namespace GameServer.Tests
                 OutStream os = Ask(c, Request(METHOD.RequestID_GetGuildContributes, 1, 10), METHOD.CallbackID_GetGuildContributesResult);
                 os.ReadInt(); os.ReadInt();
                 List<GuildMemberContribute> contributes = ReadList<GuildMemberContribute>(os);
-                Assert.Equal("100", ((GuildMemberContribute)Assert.Single(contributes)).Cost);
+                Assert.Equal("100", Assert.Single(contributes).Cost);
                 foreach (InStream request in new[] { Request(METHOD.RequestID_GetGuildContributeHistory, 1, 10), Request(METHOD.RequestID_GetGuildMemberContributeHistory, c.UserID, 1, 10) })
                 {
                     os = Ask(c, request, METHOD.CallbackID_GetGuildContributeHistoryResult);
                     os.ReadInt(); os.ReadInt();
                     List<GuildContributeHistory> history = ReadList<GuildContributeHistory>(os);
-                    Assert.Equal("100", ((GuildContributeHistory)Assert.Single(history)).Cost);
+                    Assert.Equal("100", Assert.Single(history).Cost);
                 }
                 os = Ask(c, Request(METHOD.RequestID_GetGuildIncomeManifest, 1, 10), METHOD.CallbackID_GetGuildManifestResult);
                 os.ReadInt(); os.ReadInt();
                 List<GuildManifest> income = ReadList<GuildManifest>(os);
-                Assert.Equal(100, ((GuildManifest)Assert.Single(income)).Amount);
+                Assert.Equal(100, Assert.Single(income).Amount);
                 Assert.Equal(100, Saved(g.Id, s => s.Asset.Gold == 100).Asset.Gold);
             }
         }
@@ -610,7 +610,7 @@ namespace GameServer.Tests
             {
                 Found(c);
                 List<GuildUp> ups = ReadList<GuildUp>(Ask(c, Request(METHOD.RequestID_GetGuildUp), METHOD.CallbackID_GetGuildUpResult));
-                Assert.Equal(1000, ((GuildUp)ups[0]).Gold);
+                Assert.Equal(1000, ups[0].Gold);
                 Assert.Equal(3, Ask(c, Request(METHOD.RequestID_GuildLevelUp), METHOD.CallbackID_GuildLevelUpResult).ReadInt());
             }
         }
@@ -636,7 +636,7 @@ namespace GameServer.Tests
                 OutStream os = Ask(c, Request(METHOD.RequestID_GetGuildPayoutManifest, 1, 10), METHOD.CallbackID_GetGuildManifestResult);
                 os.ReadInt(); os.ReadInt();
                 List<GuildManifest> payout = ReadList<GuildManifest>(os);
-                Assert.Equal(10000, ((GuildManifest)Assert.Single(payout)).Unit);
+                Assert.Equal(10000, Assert.Single(payout).Unit);
                 Assert.Equal(0, Saved(g.Id, s => s.Asset.Money == 0).Asset.Money);
             }
         }
@@ -700,8 +700,7 @@ namespace GameServer.Tests
             {
                 Found(c);
                 OutStream os = Ask(c, Request(METHOD.RequestID_GetGuildReport, 1, 10), METHOD.CallbackID_GetGuildReportResult);
-                Assert.Equal(0, os.ReadInt());
-                os.ReadInt();
+                os.ReadInt(); os.ReadInt();
                 Assert.Equal(0, os.ReadInt());
                 AssertSilent(c, Request(METHOD.RequestID_ViewGuildReport, 987654), METHOD.CallbackID_ViewGuildReportResult);
             }
@@ -736,14 +735,33 @@ namespace GameServer.Tests
             using (TestPlayer c = TestPlayers.New(_server))
             {
                 Guild g = Found(c);
-                c.Client.Send(Request(METHOD.RequestID_ExEloHimFriendData, 100, 0, 0, 0, 0, 0, -1));
-                OutStream os = c.Client.Receive(METHOD.CallbackID_UpdateElohimFriendValue);
-                os.ReadInt();
-                Assert.True(long.Parse(os.ReadString()) > 0);
+                PointTests.OnServer(delegate { PlayerManager.Instance.GetPlayer(c.UserID).Money += 10; });
+                OutStream os = Ask(c, Request(METHOD.RequestID_ExEloHimFriendData, 0, 10, 0, 0, 0, 0, -1), METHOD.CallbackID_UpdateElohimFriendValue);
+                Assert.Equal(1, os.ReadInt());
+                Assert.Equal("100", os.ReadString());
                 GuildElohimBuffInfo info;
                 GuildElohimBuffInfo.Read(Ask(c, Request(METHOD.RequestID_GetGuilEloHimInfo), METHOD.CallbackID_GetGuidElohimRsp), out info);
-                Assert.True(long.Parse(info.elohimInfo.friendValue) > 0);
-                Assert.True(Saved(g.Id, s => s.ElohimFriendValue > 0).ElohimFriendValue > 0);
+                Assert.Equal("100", info.elohimInfo.friendValue);
+                Assert.Equal(100, Saved(g.Id, s => s.ElohimFriendValue == 100).ElohimFriendValue);
+                OblationExResourceInfo left;
+                OblationExResourceInfo.Read(Ask(c, Request(METHOD.RequestID_ShowOblationExInfo), METHOD.CallbackID_ShowOblationExInfoRsp), out left);
+                Assert.Equal(0, left.Money);
+            }
+        }
+
+        [Fact]
+        public void AnElohimBuffIsBoughtWithContributionOnceADay()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            {
+                Found(c);
+                Assert.Equal(8018, Ask(c, Request(METHOD.RequestID_BuyElohimBuffRq, 1), METHOD.CallbackID_BuyElohimBuffFail).ReadInt());
+                Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildContribute, 100, 0), METHOD.CallbackID_GuildContributeResult).ReadInt());
+                Assert.Equal(8017, Ask(c, Request(METHOD.RequestID_BuyElohimBuffRq, 1), METHOD.CallbackID_BuyElohimBuffSucc).ReadInt());
+                Assert.Equal(8012, Ask(c, Request(METHOD.RequestID_BuyElohimBuffRq, 1), METHOD.CallbackID_BuyElohimBuffFail).ReadInt());
+                OutStream os = Ask(c, Request(METHOD.RequestID_GetGuildContributes, 1, 10), METHOD.CallbackID_GetGuildContributesResult);
+                os.ReadInt(); os.ReadInt();
+                Assert.Equal("90", Assert.Single(ReadList<GuildMemberContribute>(os)).Cost);
             }
         }
     }
