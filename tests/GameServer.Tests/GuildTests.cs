@@ -604,14 +604,31 @@ namespace GameServer.Tests
         }
 
         [Fact]
-        public void LevelsAreListedAndALevelUpWantsMembers()
+        public void AGuildLevelsUpWithTenMembersAndItsAssets()
         {
-            using (TestPlayer c = TestPlayers.New(_server))
+            List<TestPlayer> players = new List<TestPlayer> { TestPlayers.New(_server) };
+            try
             {
-                Found(c);
+                TestPlayer c = players[0];
+                Guild g = Found(c);
                 List<GuildUp> ups = ReadList<GuildUp>(Ask(c, Request(METHOD.RequestID_GetGuildUp), METHOD.CallbackID_GetGuildUpResult));
-                Assert.Equal(1000, ups[0].Gold);
+                Assert.Equal(new[] { 1, 1000, 100 }, new[] { ups[0].Level, ups[0].Gold, ups[0].Money });
                 Assert.Equal(3, Ask(c, Request(METHOD.RequestID_GuildLevelUp), METHOD.CallbackID_GuildLevelUpResult).ReadInt());
+                for (int i = 0; i < 9; i++)
+                {
+                    players.Add(TestPlayers.New(_server));
+                    Join(c, players[i + 1], g.Id);
+                }
+                Assert.Equal(4, Ask(c, Request(METHOD.RequestID_GuildLevelUp), METHOD.CallbackID_GuildLevelUpResult).ReadInt());
+                PointTests.OnServer(delegate { ServerGuild(g.Id).Asset.Gold = 1500; ServerGuild(g.Id).Asset.Money = 100; });
+                Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildLevelUp), METHOD.CallbackID_GuildLevelUpResult).ReadInt());
+                GuildExtraInfo extra = Read<GuildExtraInfo>(Ask(players[1], Request(METHOD.RequestID_GetGuildExtraInfo), METHOD.CallbackID_GetGuildExtraInfoResult));
+                Assert.Equal(new object[] { 1, "500", 0, 10 }, new object[] { extra.Level, extra.Gold, extra.Money, extra.Cities });
+                Assert.Equal(500, Saved(g.Id, s => s.Level == 1 && s.Asset.Gold == 500).Asset.Gold);
+            }
+            finally
+            {
+                players.ForEach(p => p.Dispose());
             }
         }
 
@@ -694,15 +711,30 @@ namespace GameServer.Tests
         // ---- reports ----
 
         [Fact]
-        public void AMembersReportListIsPaged()
+        public void AMembersReportsAreListedAndViewed()
         {
             using (TestPlayer c = TestPlayers.New(_server))
             {
-                Found(c);
+                Guild g = Found(c);
                 OutStream os = Ask(c, Request(METHOD.RequestID_GetGuildReport, 1, 10), METHOD.CallbackID_GetGuildReportResult);
                 os.ReadInt(); os.ReadInt();
                 Assert.Equal(0, os.ReadInt());
                 AssertSilent(c, Request(METHOD.RequestID_ViewGuildReport, 987654), METHOD.CallbackID_ViewGuildReportResult);
+                // Reports come from fights; one is put in the guild's list as a fight does.
+                PointTests.OnServer(delegate
+                {
+                    ServerGuild(g.Id).Reports.Insert(0, new FengShenServer.Game.GuildReport { ReportId = 987655, GuildId = g.Id, Category = "1", Title = "siege",
+                        Start = "a", StartPos = "1*1", Occur = "b", OccurPos = "2*2", Content = "<Report/>", CreateTime = DateTime.Now, StartUser = "x", OccurUser = "y", OpponentGuild = "z" });
+                });
+                os = Ask(c, Request(METHOD.RequestID_GetGuildReport, 1, 10), METHOD.CallbackID_GetGuildReportResult);
+                os.ReadInt(); os.ReadInt();
+                Assert.Equal(1, os.ReadInt());
+                Assert.Equal(987655, os.ReadInt());
+                os = Ask(c, Request(METHOD.RequestID_ViewGuildReport, 987655), METHOD.CallbackID_ViewGuildReportResult);
+                Assert.Equal(987655, os.ReadInt());
+                Assert.Equal("siege", os.ReadString());
+                os.ReadString(); os.ReadString(); os.ReadString();
+                Assert.Equal("<Report/>", os.ReadString());
             }
         }
 
