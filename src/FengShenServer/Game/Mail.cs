@@ -1190,6 +1190,7 @@ namespace FengShenServer.Game
                     DbAccessPool.SecdDbAccess.Push(dbAccessItem);
                 }
             }
+            FengShenNetwork.Instance.SvSendMsg(sessionID, MailCallback.SendCallback.PickResult(l != null ? 0 : -1));
         }
 
         private void OnDeleteMailAttachmentsFinish(DbAccessItem dbAccessItem)
