@@ -1,6 +1,19 @@
 -- Mail, report and quest jobs (Mail, ReportTable, QuestTable and the fights that write reports).
 -- Loaded after db/01..03; reuses mail, mailattachments, report, questuserdata and citysoldierinfo.
 
+-- The online-time rewards (QuestTable.OnGetHortation / OnCompleteHortation): the low reward of each of
+-- the 5 slots (8756..8760 for vip 0, 8751..8755 otherwise) and the high reward by official level
+-- band (8761..8765); class 8 = Cimelia.
+INSERT INTO goodsinfo (GoodsID, GoodsName, GoodsClass, Price, GiftCertificateBuy, BackPrice, UseType, CanPresent) VALUES
+    (8751, 'BoundIngotS5', 8, 0, 0, 0, 0, 0), (8752, 'BoundIngotS30', 8, 0, 0, 0, 0, 0),
+    (8753, 'BoundIngotM5', 8, 0, 0, 0, 0, 0), (8754, 'BoundIngotM10', 8, 0, 0, 0, 0, 0),
+    (8755, 'BoundIngotM20', 8, 0, 0, 0, 0, 0), (8756, 'SilverIngotS5', 8, 0, 0, 0, 0, 0),
+    (8757, 'SilverIngotS30', 8, 0, 0, 0, 0, 0), (8758, 'SilverIngotM5', 8, 0, 0, 0, 0, 0),
+    (8759, 'SilverIngotM10', 8, 0, 0, 0, 0, 0), (8760, 'SilverIngotM20', 8, 0, 0, 0, 0, 0),
+    (8761, 'OnlineChest1', 8, 0, 0, 0, 0, 0), (8762, 'OnlineChest2', 8, 0, 0, 0, 0, 0),
+    (8763, 'OnlineChest3', 8, 0, 0, 0, 0, 0), (8764, 'OnlineChest4', 8, 0, 0, 0, 0, 0),
+    (8765, 'OnlineChest5', 8, 0, 0, 0, 0, 0);
+
 DELIMITER $$
 
 -- Mail.OnReadMail_old (DbAccessItemGen.GenSaveMailStatusItem): the letter's EnumLetterStatus.
