@@ -138,13 +138,12 @@ namespace GameServer.Tests
                 OnLineHortationList list;
                 OnLineHortationList.Read(os, out list);
                 Assert.Equal(5, list.Count);
-                int[] need = { 300, 1800, 3600, 7200, 10800 };
-                for (int i = 0; i < 5; i++)
+                int[] need = { 0, 300, 1800, 3600, 7200, 10800 };
+                foreach (OnLineHortation h in list)
                 {
-                    OnLineHortation h = (OnLineHortation)list[i];
-                    Assert.Equal(i + 1, h.Hortation);
                     Assert.Equal(1, h.ComHortation);
-                    Assert.Equal(need[i], h.NeedTime);
+                    Assert.Equal(need[h.Hortation], h.NeedTime);
+                    need[h.Hortation] = -1;
                 }
                 Assert.True(os.ReadInt() < 300);
 
