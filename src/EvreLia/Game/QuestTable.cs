@@ -2748,7 +2748,7 @@ namespace FengShenServer.Game
 
             if (p == null)
             {
-                SvLogger.Info("OnGetHortation Fail by user {1}.", sessionID);
+                SvLogger.Info("OnGetHortation Fail by user {0}.", sessionID);
                 string sb = string.Format(StringConfig.Instance.GetString("819"));
                 FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
                     CompleteHortationResult(0, sb));
@@ -2760,7 +2760,7 @@ namespace FengShenServer.Game
                 int limitState = p.Emperor.GetLimitState(p.Emperor);
                 if (limitState != 0)
                 {
-                    SvLogger.Info("OnGetHortation Fail by user {1}.", p.UserID);
+                    SvLogger.Info("OnGetHortation Fail by user {0}.", p.UserID);
                     string sb = string.Format(StringConfig.Instance.GetString("13016"));
                     FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
                         CompleteHortationResult(0, sb));
@@ -2778,7 +2778,7 @@ namespace FengShenServer.Game
                 //0:未接受 1：已接受未完成 2已接受完成 3：超时 4：可以奖励
                 if (ltbortation.ComHortation == 1)
                 {
-                    SvLogger.Info("OnGetHortation Fail by user {1}.", p.UserID);
+                    SvLogger.Info("OnGetHortation Fail by user {0}.", p.UserID);
 
                     string sb = "";
                     FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
@@ -2786,7 +2786,7 @@ namespace FengShenServer.Game
                 }
                 else if (ltbortation.ComHortation == 2)
                 {
-                    SvLogger.Info("OnGetHortation Fail by user {1}.", p.UserID);
+                    SvLogger.Info("OnGetHortation Fail by user {0}.", p.UserID);
 
                     string sb = "";
                     FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
@@ -2794,7 +2794,7 @@ namespace FengShenServer.Game
                 }
                 else if (ltbortation.ComHortation == 3)
                 {
-                    SvLogger.Info("OnGetHortation Fail by user {1}.", p.UserID);
+                    SvLogger.Info("OnGetHortation Fail by user {0}.", p.UserID);
 
                     string sb = "";
                     FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
@@ -2864,7 +2864,7 @@ namespace FengShenServer.Game
                     GoodsInfo goodshigh = GoodsManager.Instance.GetGoods(HortationHighID);
                     if (goodslow == null || goodshigh == null)
                     {
-                        SvLogger.Info("OnGetHortation Fail by user {1}.", p.UserID);
+                        SvLogger.Info("OnGetHortation Fail by user {0}.", p.UserID);
 
                         string sb = string.Format(StringConfig.Instance.GetString("843"));
                         FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
@@ -2877,7 +2877,7 @@ namespace FengShenServer.Game
                     ErrInfo err = p.AsyncReceiptBagGoods(HortationLowID, 1, false, 1, true);
                     if (err.ErrCode != 0)
                     {
-                        SvLogger.Info("OnGetHortation Fail by user {1}.", p.UserID);
+                        SvLogger.Info("OnGetHortation Fail by user {0}.", p.UserID);
                         FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
                          CompleteHortationResult(ltbortation.ComHortation, err.ErrMsg));
                         return;
@@ -2886,7 +2886,7 @@ namespace FengShenServer.Game
                     err = p.AsyncReceiptBagGoods(HortationHighID, 1, false, 1, true);
                     if (err.ErrCode != 0)
                     {
-                        SvLogger.Info("OnGetHortation Fail by user {1}.", p.UserID);
+                        SvLogger.Info("OnGetHortation Fail by user {0}.", p.UserID);
                         FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
                             CompleteHortationResult(ltbortation.ComHortation, err.ErrMsg));
                         return;
@@ -2950,7 +2950,7 @@ namespace FengShenServer.Game
             
             if (p == null)
             {
-                SvLogger.Info("OnGetHortation Fail by user {1}.", sessionID);
+                SvLogger.Info("OnGetHortation Fail by user {0}.", sessionID);
 
                 FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
                     GetGetHortationFail(0, 0));
@@ -3203,7 +3203,7 @@ namespace FengShenServer.Game
             if (onlinehortationlist.Count == 0)
             {
 
-                SvLogger.Info("OnGetHortation Fail by user {1}.", p.UserID);
+                SvLogger.Info("OnGetHortation Fail by user {0}.", p.UserID);
 
                 FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
                     GetGetHortationFail(1, p.UserID));
