@@ -287,5 +287,40 @@ namespace GameServer.Tests
                 Assert.Equal(1, count);
             }
         }
+
+        [Fact]
+        public void AReadLetterIsThereAfterARestart()
+        {
+            int port = ServerFixture.FreePort();
+            string database = ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_mail");
+            string title = TestPlayers.UniqueName("t");
+            string loginName;
+            using (ServerProcess server = new ServerProcess(port, database))
+            {
+                using (TestPlayer a = TestPlayers.New(server.Connect))
+                using (TestPlayer b = TestPlayers.New(server.Connect))
+                {
+                    loginName = b.LoginName;
+                    Assert.Equal(0, Send(a, b.EmperorName, title));
+                    InStream ins = new InStream();
+                    ins.WriteInt(ReadMail);
+                    ins.WriteInt(Find(b, 0, title).Value.MailId);
+                    ins.WriteInt(0);
+                    b.Client.Send(ins);
+                    b.Client.Receive(MailContent);
+                }
+                Assert.Equal(0, server.Stop());
+            }
+            using (ServerProcess server = new ServerProcess(port, database))
+            {
+                using (TestPlayer b = new TestPlayer { LoginName = loginName, Client = server.Connect() })
+                {
+                    TestPlayers.Expect(b.Client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                    Thread.Sleep(500);
+                    Assert.Equal(EnumLetterStatus.Read, Find(b, 0, title).Value.Status);
+                }
+                server.Stop();
+            }
+        }
     }
 }
