@@ -20,6 +20,7 @@ namespace FengShenServer.Game
 
         private Dictionary<int, List<Letter>> mailbox;
         private Dictionary<int, List<PartialLetter>> sendbox;
+        private HashSet<string> sysletterSaving = new HashSet<string>();     //保存中的系统邮件(用户id_系统邮件id)
 
         public Mail()
         {
@@ -360,9 +361,8 @@ namespace FengShenServer.Game
                 {
                     // SysId on a stored letter records which system letter it came from. That is
                     // what stops one system letter being delivered twice to the same mailbox. The
-                    // check only sees letters already added to the cache, though. A second fetch
-                    // that completes before the first save's job has run can queue the same letter
-                    // again.
+                    // check only sees letters already added to the cache, though; a letter still being
+                    // saved is held in sysletterSaving, so a second fetch does not queue it again.
                     if (!HasSystemMail(userid, letter.ID))
                     {
                         if ((letter.StartTime <= DateTime.Now) && (DateTime.Now <= letter.EndTime))
@@ -390,6 +390,8 @@ namespace FengShenServer.Game
                             L.Fee = 0;
                             L.Attachments = new List<Attachment>();
                             L.SysId = letter.ID;
+                            if (!sysletterSaving.Add(userid + "_" + letter.ID))
+                                continue;
                             Action action = delegate()
                             {
                                 //保存邮件
@@ -408,6 +410,7 @@ namespace FengShenServer.Game
                                             L.Content = "";
                                             mailbox[L.ReceiverId].Add(L);
                                         }
+                                        sysletterSaving.Remove(L.ReceiverId + "_" + L.SysId);
                                     }
                                     , null);
                                 }
