@@ -18,7 +18,7 @@ namespace GameServer.Tests
             Pick = -1632758157, GetRereadMail = 242804817;
         private const int MailList = 524947108, MailContent = -353226428, SendMailResult = 1127129505,
             DeleteMailResult = 683810050, PickResult = 1297108750, RereadMailResult = -250573526, AddItem = -710144307;
-        private const int Horn = 9001;
+        private const int Horn = 9001, BagGoods = -941252661, SendBagGoods = -2014262316;
 
         private readonly ServerFixture _server;
 
@@ -109,6 +109,35 @@ namespace GameServer.Tests
             TestPlayers.Expect(q.Client, TestPlayers.Login(p.LoginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
             Thread.Sleep(1100);
             return q;
+        }
+
+        /// <summary>
+        /// How many of the goods the bag holds (goods come into the bag once the database took them:
+        /// asked until the count is the expected one, or the time is over).
+        /// </summary>
+        private static int InBag(TestPlayer p, int goodsID, int expected)
+        {
+            DateTime until = DateTime.Now.AddSeconds(10);
+            int num;
+            while ((num = InBag(p, goodsID)) != expected && DateTime.Now < until)
+                Thread.Sleep(200);
+            return num;
+        }
+
+        private static int InBag(TestPlayer p, int goodsID)
+        {
+            InStream ins = new InStream();
+            ins.WriteInt(BagGoods);
+            ins.WriteString("");
+            p.Client.Send(ins);
+            OutStream os = p.Client.Receive(SendBagGoods);
+            os.ReadString();
+            FengShenServer.PtBagGoodsList list;
+            FengShenServer.PtBagGoodsList.Read(os, out list);
+            foreach (FengShenServer.PtBagGoodsInfo g in list)
+                if (g.GoodsID == goodsID)
+                    return g.Num;
+            return 0;
         }
 
         [Fact]
@@ -227,11 +256,17 @@ namespace GameServer.Tests
                     Assert.Equal(Horn, os.ReadInt());
                     Assert.Equal(2, os.ReadInt());
                     Assert.Equal(0, b.Client.Receive(PickResult).ReadInt());
+                    Assert.Equal(2, InBag(b, Horn, 2));
 
                     b = Relogin(b);
                     MailProtocolServer.Mail picked = Find(b, 0, title).Value;
                     Assert.False(picked.HasAtt);
                     Assert.Equal(EnumLetterStatus.Picked, picked.Status);
+                    b.Client.Send(ins);
+                    int got;
+                    b.Client.Receive(out got, AddItem, PickResult);
+                    Assert.Equal(PickResult, got);
+                    Assert.Equal(2, InBag(b, Horn, 2));
                 }
                 finally
                 {
