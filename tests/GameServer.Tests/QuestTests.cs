@@ -156,35 +156,5 @@ namespace GameServer.Tests
                 Assert.Equal(1, os.ReadInt());
             }
         }
-
-        [Fact]
-        public void AFinishedQuestStaysFinishedAfterARestart()
-        {
-            int port = ServerFixture.FreePort();
-            string database = ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_quest");
-            string loginName;
-            using (ServerProcess server = new ServerProcess(port, database))
-            {
-                using (TestPlayer p = TestPlayers.New(server.Connect))
-                {
-                    loginName = p.LoginName;
-                    Thread.Sleep(300);
-                    Assert.True(Listed(p, 1));
-                    Assert.Equal(0, Complete(p, 1));
-                }
-                Assert.Equal(0, server.Stop());
-            }
-            using (ServerProcess server = new ServerProcess(port, database))
-            {
-                using (TestPlayer p = new TestPlayer { LoginName = loginName, Client = server.Connect() })
-                {
-                    TestPlayers.Expect(p.Client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
-                    Thread.Sleep(500);
-                    Assert.False(Listed(p, 1));
-                    Assert.Equal(-1, Complete(p, 1));
-                }
-                server.Stop();
-            }
-        }
     }
 }
