@@ -310,16 +310,24 @@ namespace GameServer.Tests
                 string title = TestPlayers.UniqueName("s");
                 Sql("INSERT INTO systemmail (Receiver, Title, Contents, StartTime, EndTime, SendTime, GMName) " +
                     "VALUES ('', @p0, 'all', NOW() - INTERVAL 1 HOUR, NOW() + INTERVAL 1 HOUR, NOW(), 'staff')", title);
-                MailProtocolServer.Mail? got = Find(a, 0, title);
-                Assert.NotNull(got);
-                Assert.Equal(EnumLetterType.System, got.Value.Type);
-                Assert.Equal("staff", got.Value.Sender);
-                Thread.Sleep(1100);
-                int count = 0;
-                foreach (MailProtocolServer.Mail m in Box(a, 0))
-                    if (m.Title == title)
-                        count++;
-                Assert.Equal(1, count);
+                try
+                {
+                    MailProtocolServer.Mail? got = Find(a, 0, title);
+                    Assert.NotNull(got);
+                    Assert.Equal(EnumLetterType.System, got.Value.Type);
+                    Assert.Equal("staff", got.Value.Sender);
+                    Thread.Sleep(1100);
+                    int count = 0;
+                    foreach (MailProtocolServer.Mail m in Box(a, 0))
+                        if (m.Title == title)
+                            count++;
+                    Assert.Equal(1, count);
+                }
+                finally
+                {
+                    // The letter is for every player: the other tests' players do not get it.
+                    Sql("DELETE FROM systemmail WHERE Title = @p0", title);
+                }
             }
         }
 
