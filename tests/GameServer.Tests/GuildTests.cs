@@ -402,6 +402,7 @@ namespace GameServer.Tests
                 Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildAccept, m.UserID), METHOD.CallbackID_GuildAcceptResult).ReadInt());
                 Assert.Equal(1, Ask(c, Request(METHOD.RequestID_GuildAccept, m.UserID), METHOD.CallbackID_GuildAcceptResult).ReadInt());
                 Assert.Equal(g.Id, WaitLevel(m, GuildLevel.GuildLevel_Member).Id);
+                Assert.Single(ReportTests.Page(m, "3"));
                 Assert.Equal(2, Members(c).Count);
                 Assert.Empty(Members(c, 1));
                 os = Ask(c, Request(METHOD.RequestID_GetGuildHRLog, 1, 10), METHOD.CallbackID_GuildLogRetrieve);
@@ -525,6 +526,7 @@ namespace GameServer.Tests
                 Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildFire, f.EmperorName), METHOD.CallbackID_GuildFireResult).ReadInt());
                 WaitLevel(f, (GuildLevel)(-1));
                 Assert.Single(Saved(g.Id, s => s.Members.Count == 1).Members);
+                Assert.Equal(2, ReportTests.Page(f, "3").Count);
             }
         }
 

@@ -48,7 +48,7 @@ namespace GameServer.Tests
             holder.Client.Receive(BattleTests.NewReports);
         }
 
-        private static ReportList Page(TestPlayer p, string category, int page = 1)
+        internal static ReportList Page(TestPlayer p, string category, int page = 1)
         {
             InStream ins = new InStream();
             ins.WriteInt(category == null ? GetUnreadReports : GetReports);
