@@ -602,6 +602,7 @@ namespace GameServer.Tests
                 List<GuildManifest> income = ReadList<GuildManifest>(os);
                 Assert.Equal(100, Assert.Single(income).Amount);
                 Assert.Equal(100, Saved(g.Id, s => s.Asset.Gold == 100).Asset.Gold);
+                AssertSilent(c, Request(METHOD.RequestID_GetGuildMemberContributeHistory, 987654, 1, 10), METHOD.CallbackID_GetGuildContributeHistoryResult);
             }
         }
 
@@ -705,6 +706,10 @@ namespace GameServer.Tests
                 Assert.Equal(0, Ask(m, Request(METHOD.RequestID_MakeGuildSkill, 1), METHOD.CallbackID_MakeGuildSkillResult).ReadInt());
                 Assert.Equal(4, Ask(m, Request(METHOD.RequestID_MakeGuildSkill, 1), METHOD.CallbackID_MakeGuildSkillResult).ReadInt());
                 Assert.Equal(120, Skill(m, METHOD.RequestID_GetMemberSkill, METHOD.CallbackID_GetMemberSkillResult, 1).Price);
+                FengShenServer.Game.MemberSkill made = null;
+                for (int i = 0; i < 20 && made == null; i++, Thread.Sleep(100))
+                    PointTests.OnServer(delegate { made = DbAccess.Instance.GetGuildMemberSkill(g.Id).Find(k => k.MemberId == m.UserID && k.Status == 1); });
+                Assert.InRange(made.Finish, DateTime.Now, DateTime.Now.AddMinutes(1.1));
                 GuildExtraInfo extra = Read<GuildExtraInfo>(Ask(c, Request(METHOD.RequestID_GetGuildExtraInfo), METHOD.CallbackID_GetGuildExtraInfoResult));
                 Assert.Equal(120, extra.Money);
             }

@@ -2899,6 +2899,7 @@ namespace FengShenServer.Game
             Guild guild = GetUserGuild(player.UserID);
             if (guild == null) return;
             Member mem = guild.Members.Find(mem1 => mem1.UserId == UserId);
+            if (mem == null) return;
             SendContributeHistory(mem.ContributorHistory, Page, Size, sessionID);
         }
 
