@@ -319,10 +319,13 @@ namespace GameServer.Tests
             throw new Exception("the guild was not saved");
         }
 
-        private static GuildMemberList Members(TestPlayer p, int reply = 0)
+        /// <summary>
+        /// The first page of the guild's members, or of its applicants (audits).
+        /// </summary>
+        private static GuildMemberList Members(TestPlayer p, bool audits = false)
         {
-            OutStream os = Ask(p, Request(reply == 0 ? METHOD.RequestID_GuildMemberListView : METHOD.RequestID_GuildAuditListView, 1, 10),
-                reply == 0 ? METHOD.CallbackID_GuildMemberListRetrieve : METHOD.CallbackID_GuildAuditListRetrieve);
+            OutStream os = Ask(p, Request(audits ? METHOD.RequestID_GuildAuditListView : METHOD.RequestID_GuildMemberListView, 1, 10),
+                audits ? METHOD.CallbackID_GuildAuditListRetrieve : METHOD.CallbackID_GuildMemberListRetrieve);
             os.ReadInt();
             GuildMemberList list;
             GuildMemberList.Read(os, out list);
@@ -398,13 +401,13 @@ namespace GameServer.Tests
                 OutStream os = Ask(m, Request(METHOD.RequestID_MyAudit), METHOD.CallbackID_MyAuditResult);
                 Assert.Equal(g.Id, os.ReadInt());
                 Assert.Equal(g.Name, os.ReadString());
-                Assert.Equal(m.UserID, Member(Members(c, 1), m.UserID).UserId);
+                Assert.Equal(m.UserID, Member(Members(c, true), m.UserID).UserId);
                 Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildAccept, m.UserID), METHOD.CallbackID_GuildAcceptResult).ReadInt());
                 Assert.Equal(1, Ask(c, Request(METHOD.RequestID_GuildAccept, m.UserID), METHOD.CallbackID_GuildAcceptResult).ReadInt());
                 Assert.Equal(g.Id, WaitLevel(m, GuildLevel.GuildLevel_Member).Id);
                 Assert.Single(ReportTests.Page(m, "3"));
                 Assert.Equal(2, Members(c).Count);
-                Assert.Empty(Members(c, 1));
+                Assert.Empty(Members(c, true));
                 os = Ask(c, Request(METHOD.RequestID_GetGuildHRLog, 1, 10), METHOD.CallbackID_GuildLogRetrieve);
                 os.ReadInt();
                 Assert.True(os.ReadInt() >= 1);
@@ -422,11 +425,11 @@ namespace GameServer.Tests
                 PointTests.GiveTemple(m);
                 Assert.Equal(0, Ask(m, Request(METHOD.RequestID_GuildApply, g.Id), METHOD.CallbackID_GuildApplyResult).ReadInt());
                 Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildReject, m.UserID), METHOD.CallbackID_GuildRejectResult).ReadInt());
-                Assert.Empty(Members(c, 1));
+                Assert.Empty(Members(c, true));
                 Assert.Equal(2, Ask(c, Request(METHOD.RequestID_GuildAccept, m.UserID), METHOD.CallbackID_GuildAcceptResult).ReadInt());
                 Assert.Equal(0, Ask(m, Request(METHOD.RequestID_GuildApply, g.Id), METHOD.CallbackID_GuildApplyResult).ReadInt());
                 Assert.Equal(0, Ask(m, Request(METHOD.RequestID_CancelAudit, g.Id), METHOD.CallbackID_CancelAuditResult).ReadInt());
-                Assert.Empty(Members(c, 1));
+                Assert.Empty(Members(c, true));
                 AssertSilent(m, Request(METHOD.RequestID_MyAudit), METHOD.CallbackID_MyAuditResult);
             }
         }
@@ -481,6 +484,7 @@ namespace GameServer.Tests
                 Join(c, m, g.Id);
                 Ask(m, Request(METHOD.RequestID_GuildChangeLevel, c.UserID, GuildLevel.GuildLevel_Official), METHOD.CallbackID_GuildForbidden);
                 Ask(m, Request(METHOD.RequestID_GuildModifyInfo, "n", "b", "b"), METHOD.CallbackID_GuildForbidden);
+                Ask(m, Request(METHOD.RequestID_GuildAccept, c.UserID), METHOD.CallbackID_GuildForbidden);
                 Assert.Equal(1, Ask(c, Request(METHOD.RequestID_GuildChangeLevel, m.UserID, GuildLevel.GuildLevel_Chairman), METHOD.CallbackID_GuildChangeLevelResult).ReadInt());
                 Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildChangeLevel, m.UserID, GuildLevel.GuildLevel_Official), METHOD.CallbackID_GuildChangeLevelResult).ReadInt());
                 Assert.Equal(GuildLevel.GuildLevel_Official, Member(Members(c), m.UserID).Level);
