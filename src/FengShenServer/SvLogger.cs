@@ -39,7 +39,13 @@ namespace FengShenServer
 
         private static void Write(string level, string format, object[] args, Exception e)
         {
-            string text = (args != null && args.Length > 0) ? string.Format(format, args) : format;
+            string text = format;
+            if (args != null && args.Length > 0)
+            {
+                // A line whose format does not fit its arguments is written as it is, with them.
+                try { text = string.Format(format, args); }
+                catch (FormatException) { text = format + " | " + string.Join(", ", args); }
+            }
             string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " [" + level + "] " + text;
             lock (_lock)
             {
