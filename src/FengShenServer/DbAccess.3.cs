@@ -624,6 +624,26 @@ namespace FengShenServer
         }
 
         /// <summary>
+        /// Per army that stays on the BuZhou mountain: the floors its climb reached (db/1F_mountain2.sql).
+        /// </summary>
+        public ErrInfo LoadBuZhouMountainExplore(out DataTable dt)
+        {
+            ErrInfo ei = new ErrInfo();
+            lock (this)
+            {
+                ArrayList al = new ArrayList();
+                dt = new DataTable();
+                int zrt = _htdbf.ExecStoredProcedure("xsp_LoadBuZhouMountainExplore", ref al, ref dt, "");
+                if (zrt != 0)
+                {
+                    ei.ErrCode = zrt;
+                    ei.ErrMsg = zrt != -9999 ? "ErrCode=" + zrt : _htdbf.GetLastError();
+                }
+            }
+            return ei;
+        }
+
+        /// <summary>
         /// Any failure in the batch is reported as -9999 with the library's last error. On failure,
         /// ds may hold fewer tables than expected.
         /// </summary>

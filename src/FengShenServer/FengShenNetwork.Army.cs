@@ -611,19 +611,7 @@ namespace FengShenServer
                     err = ArmyManager.Instance.ArmyExploreDeal(city, city.Position, leadList, ConvertTimeSpend(encampmentTimeSpend), speedUp, out army, true);
                     if (err.ErrCode == 0)
                     {
-                        // The player's own copy of the mountain, its floor guards raised once around his city.
-                        BuZhouMountainInfo held = BuZhouMountainManager.Instance.GetBuZhouMountainInfoClone(mountainID);
-                        held.InitByCity(city.Position);
-                        city.Emperor.AddHoldBuZhouMountainInfo(held);
-                        if (city.Emperor.GetBuZhouMountainExplore(mountainID) == null)
-                        {
-                            BuZhouMountainExploreInfo explore = new BuZhouMountainExploreInfo();
-                            explore.buZhouMountainInfo = mountain;
-                            explore.ExploredFloor = 0;
-                            explore.ResidenceFloor = 1;
-                            explore.leaveExploreCnt = mountain.floorCnt;
-                            city.Emperor.AddBuZhouMountainExplore(explore);
-                        }
+                        HoldBuZhouMountain(city, mountain, 0, 1);
                         // type: what the floor fights yield (0 goods, 1 captured generals, 2 equipment).
                         PlayerInfo player = PlayerManager.Instance.GetPlayer(sessionID);
                         player.buzhoushanXiuLianType = type;
@@ -641,6 +629,45 @@ namespace FengShenServer
             }
             else
                 SvSendMsg(sessionID, SendCallback.OnRequestBuZhouMountainFail(err.ErrCode, err.ErrMsg, cityID, mountainID));
+        }
+
+        /// <summary>
+        /// The player's own copy of the mountain, its floor guards raised once around his city, and his
+        /// explore state on it (a new one starts on the given floors).
+        /// </summary>
+        private void HoldBuZhouMountain(PlayerCityInfo city, BuZhouMountainInfo mountain, int exploredFloor, int residenceFloor)
+        {
+            BuZhouMountainInfo held = BuZhouMountainManager.Instance.GetBuZhouMountainInfoClone(mountain.mountainID);
+            held.InitByCity(city.Position);
+            city.Emperor.AddHoldBuZhouMountainInfo(held);
+            if (city.Emperor.GetBuZhouMountainExplore(mountain.mountainID) == null)
+            {
+                BuZhouMountainExploreInfo explore = new BuZhouMountainExploreInfo();
+                explore.buZhouMountainInfo = mountain;
+                explore.ExploredFloor = exploredFloor;
+                explore.ResidenceFloor = residenceFloor;
+                explore.leaveExploreCnt = mountain.floorCnt;
+                city.Emperor.AddBuZhouMountainExplore(explore);
+            }
+        }
+
+        /// <summary>
+        /// Start-up (LoadAll, after the armies): an army that stays on the mountain gets back its
+        /// player's copy of the mountain and the floors its climb reached (db/1F_mountain2.sql). The
+        /// army row names no mountain: it is mountain 1, the one the floor fights settle (EmperorInfo.25).
+        /// </summary>
+        private bool InitBuZhouMountainExplore(System.Data.DataTable dt)
+        {
+            BuZhouMountainInfo mountain = BuZhouMountainManager.Instance.GetBuZhouMountainInfo(1);
+            foreach (System.Data.DataRow row in dt.Rows)
+            {
+                ArmyInfo army = ArmyManager.Instance.GetArmy(ServerUtility.HTBaseFunc.NullToStr(row["ArmyID"]));
+                if (mountain != null && army != null && army.Task == EnumArmyTask.Explore && (army.Status == EnumArmyStatus.GoUpTo
+                    || army.Status == EnumArmyStatus.Residence || army.Status == EnumArmyStatus.Fight))
+                    HoldBuZhouMountain(army.City, mountain, ServerUtility.HTBaseFunc.NullToInt(row["ExploredFloor"]),
+                        ServerUtility.HTBaseFunc.NullToInt(row["ResidenceFloor"]));
+            }
+            return true;
         }
 
         public void OnRequestVisitElfland(int elflandID, short sessionID)

@@ -346,6 +346,7 @@ namespace FengShenServer
             ei = db.LoadPointFightInfo(out dt); ok &= LoadStep("PointFightInfo", ei, ei.ErrCode == 0 && BeachheadBattleManager.Instance.LoadPointFightReprot(dt));
 
             ei = db.LoadArmyInfo(out ds); ok &= LoadStep("ArmyInfo", ei, ei.ErrCode == 0 && ArmyManager.Instance.Init(ds));
+            ei = db.LoadBuZhouMountainExplore(out dt); ok &= LoadStep("BuZhouMountainExplore", ei, ei.ErrCode == 0 && InitBuZhouMountainExplore(dt));
             ei = db.LoadBourseInfo(out ds); ok &= LoadStep("BourseInfo", ei, ei.ErrCode == 0 && BourseManager.Instance.Init(ds));
             Singleton<Merchant>.Instance.LoadMerchant();
             SvLogger.Info("Load Merchant Succ.");
