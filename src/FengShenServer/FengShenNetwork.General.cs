@@ -1212,13 +1212,7 @@ namespace FengShenServer
             int gold = 0;
             if (err.ErrCode == 0)
             {
-                if (general.EquipList != null)
-                    foreach (GeneralEquipInfo equip in general.EquipList.Values)
-                        if (equip.Endure < equip.CurrMaxEndure)
-                        {
-                            worn.Add(equip);
-                            gold += equip.RepairNeedGold;
-                        }
+                worn = GetWornEquips(general, false, out gold);
                 if (worn.Count == 0)
                     err = GeneralErr(4, "Nothing to repair");
                 else if (city.BaseInfo.Gold < gold)
@@ -1274,6 +1268,24 @@ namespace FengShenServer
             SvSendMsg(sessionID, GeneralCallback.SendCallback.OnRevampGeneralEquipOK(cityID, general.Name, ConvertGeneralInfo(general), ConvertGeneralEquipInfo(equip), money));
         }
 
+        /// <summary>
+        /// The general's pieces worn below their top endurance (revamp: whose top endurance is
+        /// worn below the full value) and what mending them all costs (gold, or money to revamp).
+        /// </summary>
+        private static ArrayList GetWornEquips(GeneralInfo general, bool revamp, out int cost)
+        {
+            ArrayList worn = new ArrayList();
+            cost = 0;
+            if (general.EquipList != null)
+                foreach (GeneralEquipInfo equip in general.EquipList.Values)
+                    if (revamp ? equip.CurrMaxEndure < equip.EquipEndure : equip.Endure < equip.CurrMaxEndure)
+                    {
+                        worn.Add(equip);
+                        cost += revamp ? equip.RevampNeedMoney : equip.RepairNeedGold;
+                    }
+            return worn;
+        }
+
         public void OnRevampAllGeneralEquip(int cityID, string generalName, short sessionID)
         {
             PlayerInfo player;
@@ -1284,13 +1296,7 @@ namespace FengShenServer
             int money = 0;
             if (err.ErrCode == 0)
             {
-                if (general.EquipList != null)
-                    foreach (GeneralEquipInfo equip in general.EquipList.Values)
-                        if (equip.CurrMaxEndure < equip.EquipEndure)
-                        {
-                            worn.Add(equip);
-                            money += equip.RevampNeedMoney;
-                        }
+                worn = GetWornEquips(general, true, out money);
                 if (worn.Count == 0)
                     err = GeneralErr(4, "Nothing to revamp");
                 else if (player.Money < money)

@@ -393,10 +393,13 @@ namespace FengShenServer
             SvSendMsg(sessionID, PVPRequestBack.SendCallback.OnRequestPVPGeneralUnEquipOK(GeneralName, EquipID, EquipPos, ConvertPVPGeneral(GeneralName)));
         }
 
-        public void OnRequestPlayerPVPGeneralList(string EmperorName, short sessionID)
+        /// <summary>
+        /// The PVP player of the session and the emperor of the given name (err: no such player,
+        /// an empty name or no emperor of that name).
+        /// </summary>
+        private EmperorInfo GetPVPNamedEmperor(short sessionID, string EmperorName, out PlayerInfo player, out ErrInfo err)
         {
-            ErrInfo err;
-            PlayerInfo player = GetPVPPlayer(sessionID, out err);
+            player = GetPVPPlayer(sessionID, out err);
             EmperorInfo emperor = null;
             if (player != null)
             {
@@ -406,6 +409,14 @@ namespace FengShenServer
                 else if (emperor == null)
                     err = new ErrInfo(PVPErrUnknownEmperor, "There is no emperor of that name.");
             }
+            return emperor;
+        }
+
+        public void OnRequestPlayerPVPGeneralList(string EmperorName, short sessionID)
+        {
+            ErrInfo err;
+            PlayerInfo player;
+            EmperorInfo emperor = GetPVPNamedEmperor(sessionID, EmperorName, out player, out err);
             if (err != null)
             {
                 SvSendMsg(sessionID, PVPRequestBack.SendCallback.OnRequestPlayerPVPGeneralListFail(EmperorName, err.ErrCode, err.ErrMsg));
@@ -657,16 +668,8 @@ namespace FengShenServer
         public void OnRequestGeneralRankInfoByEmperorName(string EmperorName, short sessionID)
         {
             ErrInfo err;
-            PlayerInfo player = GetPVPPlayer(sessionID, out err);
-            EmperorInfo emperor = null;
-            if (player != null)
-            {
-                emperor = string.IsNullOrEmpty(EmperorName) ? null : EmperorManager.Instance.GetEmperor(EmperorName);
-                if (string.IsNullOrEmpty(EmperorName))
-                    err = new ErrInfo(PVPErrEmptyName, "The emperor name is empty.");
-                else if (emperor == null)
-                    err = new ErrInfo(PVPErrUnknownEmperor, "There is no emperor of that name.");
-            }
+            PlayerInfo player;
+            EmperorInfo emperor = GetPVPNamedEmperor(sessionID, EmperorName, out player, out err);
             if (err != null)
             {
                 SvSendMsg(sessionID, PVPRequestBack.SendCallback.OnRequestGeneralRankInfoByEmperorNameFail(EmperorName, err.ErrCode, err.ErrMsg));
