@@ -47,8 +47,7 @@ namespace FengShenServer
         private PlayerCityInfo GetSessionCity(short sessionID, int cityID, out ErrInfo err)
         {
             err = new ErrInfo();
-            EmperorInfo emperor = GetSessionEmperor(sessionID);
-            PlayerCityInfo city = emperor != null ? emperor.GetCity(cityID) : null;
+            PlayerCityInfo city = GetSessionCity(sessionID, cityID);
             if (city == null)
             {
                 err.ErrCode = 100;
@@ -933,31 +932,12 @@ namespace FengShenServer
             MapPosInfo pos = new MapPosInfo(fieldPosX, fieldPosY);
             if (city != null)
                 err = ArmyManager.Instance.ArmyLookForFieldDeal(city, pos, holdTime);
-            ArmyInfo army = err.ErrCode == 0 ? GetFieldArmy(city, pos) : null;
-            if (army != null)
-                SvSendMsg(sessionID, SendCallback.OnRequestLookForOK(cityID, ConvertArmyInfo(army)));
-            else
-            {
-                if (err.ErrCode == 0) err = NewErr(102, "121");
-                SvSendMsg(sessionID, SendCallback.OnRequestLookForFaild(err.ErrCode, err.ErrMsg, cityID, fieldPosX, fieldPosY));
-            }
+            SendFieldGatherReply(sessionID, cityID, fieldPosX, fieldPosY, city, pos, err, SendCallback.OnRequestLookForOK, SendCallback.OnRequestLookForFaild);
         }
 
         public void OnRequestAnnulLookFor(int cityID, int fieldPosX, int fieldPosY, short sessionID)
         {
-            ErrInfo err;
-            PlayerCityInfo city = GetSessionCity(sessionID, cityID, out err);
-            if (city == null && GetSessionEmperor(sessionID) == null) return;
-            MapPosInfo pos = new MapPosInfo(fieldPosX, fieldPosY);
-            ArmyInfo army = city != null ? GetFieldArmy(city, pos) : null;
-            if (city != null && (army == null || army.Status != EnumArmyStatus.LookForField))
-                err = NewErr(102, "121");
-            else if (city != null)
-                err = ArmyManager.Instance.ArmyAnnulLookForFieldDeal(city, army, pos);
-            if (err.ErrCode == 0)
-                SvSendMsg(sessionID, SendCallback.OnRequestAnnulLookForOK(cityID, ConvertArmyInfo(army)));
-            else
-                SvSendMsg(sessionID, SendCallback.OnRequestAnnulLookForFaild(err.ErrCode, err.ErrMsg, cityID, fieldPosX, fieldPosY));
+            AnnulFieldGather(cityID, fieldPosX, fieldPosY, sessionID, EnumArmyStatus.LookForField, ArmyManager.Instance.ArmyAnnulLookForFieldDeal, SendCallback.OnRequestAnnulLookForOK, SendCallback.OnRequestAnnulLookForFaild);
         }
 
         public void OnRequestExploreField(int cityID, int fieldPosX, int fieldPosY, int holdTime, short sessionID)
@@ -968,31 +948,12 @@ namespace FengShenServer
             MapPosInfo pos = new MapPosInfo(fieldPosX, fieldPosY);
             if (city != null)
                 err = ArmyManager.Instance.ArmyExploreFieldDeal(city, pos, holdTime);
-            ArmyInfo army = err.ErrCode == 0 ? GetFieldArmy(city, pos) : null;
-            if (army != null)
-                SvSendMsg(sessionID, SendCallback.OnRequestExploreFieldOK(cityID, ConvertArmyInfo(army)));
-            else
-            {
-                if (err.ErrCode == 0) err = NewErr(102, "121");
-                SvSendMsg(sessionID, SendCallback.OnRequestExploreFieldFaild(err.ErrCode, err.ErrMsg, cityID, fieldPosX, fieldPosY));
-            }
+            SendFieldGatherReply(sessionID, cityID, fieldPosX, fieldPosY, city, pos, err, SendCallback.OnRequestExploreFieldOK, SendCallback.OnRequestExploreFieldFaild);
         }
 
         public void OnRequestAnnulExploreField(int cityID, int fieldPosX, int fieldPosY, short sessionID)
         {
-            ErrInfo err;
-            PlayerCityInfo city = GetSessionCity(sessionID, cityID, out err);
-            if (city == null && GetSessionEmperor(sessionID) == null) return;
-            MapPosInfo pos = new MapPosInfo(fieldPosX, fieldPosY);
-            ArmyInfo army = city != null ? GetFieldArmy(city, pos) : null;
-            if (city != null && (army == null || army.Status != EnumArmyStatus.ExploreField))
-                err = NewErr(102, "121");
-            else if (city != null)
-                err = ArmyManager.Instance.ArmyAnnulExploreFieldDeal(city, army, pos);
-            if (err.ErrCode == 0)
-                SvSendMsg(sessionID, SendCallback.OnRequestAnnulExploreFieldOK(cityID, ConvertArmyInfo(army)));
-            else
-                SvSendMsg(sessionID, SendCallback.OnRequestAnnulExploreFieldFaild(err.ErrCode, err.ErrMsg, cityID, fieldPosX, fieldPosY));
+            AnnulFieldGather(cityID, fieldPosX, fieldPosY, sessionID, EnumArmyStatus.ExploreField, ArmyManager.Instance.ArmyAnnulExploreFieldDeal, SendCallback.OnRequestAnnulExploreFieldOK, SendCallback.OnRequestAnnulExploreFieldFaild);
         }
 
         /// <summary>
@@ -1030,14 +991,7 @@ namespace FengShenServer
                     }
                 }
             }
-            ArmyInfo army = err.ErrCode == 0 ? GetFieldArmy(city, pos) : null;
-            if (army != null)
-                SvSendMsg(sessionID, SendCallback.OnRequestCultivateOK(cityID, ConvertArmyInfo(army)));
-            else
-            {
-                if (err.ErrCode == 0) err = NewErr(102, "121");
-                SvSendMsg(sessionID, SendCallback.OnRequestCultivateFaild(err.ErrCode, err.ErrMsg, cityID, fieldPosX, fieldPosY));
-            }
+            SendFieldGatherReply(sessionID, cityID, fieldPosX, fieldPosY, city, pos, err, SendCallback.OnRequestCultivateOK, SendCallback.OnRequestCultivateFaild);
         }
 
         public void OnRequestAnnulCultivate(int cityID, int fieldPosX, int fieldPosY, short sessionID)
@@ -1057,6 +1011,42 @@ namespace FengShenServer
                 SvSendMsg(sessionID, SendCallback.OnRequestAnnulCultivateOK(cityID, ConvertArmyInfo(army)));
             else
                 SvSendMsg(sessionID, SendCallback.OnRequestAnnulCultivateFaild(err.ErrCode, err.ErrMsg, cityID, fieldPosX, fieldPosY));
+        }
+
+        /// <summary>
+        /// The reply to a gather order (search, explore, cultivate): OK with the army now on the
+        /// field, otherwise Fail with the error (102 when the army is not there).
+        /// </summary>
+        private void SendFieldGatherReply(short sessionID, int cityID, int fieldPosX, int fieldPosY, PlayerCityInfo city, MapPosInfo pos, ErrInfo err, System.Func<int, PtArmyInfo, byte[]> ok, System.Func<int, string, int, int, int, byte[]> fail)
+        {
+            ArmyInfo army = err.ErrCode == 0 ? GetFieldArmy(city, pos) : null;
+            if (army != null)
+                SvSendMsg(sessionID, ok(cityID, ConvertArmyInfo(army)));
+            else
+            {
+                if (err.ErrCode == 0) err = NewErr(102, "121");
+                SvSendMsg(sessionID, fail(err.ErrCode, err.ErrMsg, cityID, fieldPosX, fieldPosY));
+            }
+        }
+
+        /// <summary>
+        /// Calls off a gather (search, explore): the army on the field must be in the given status.
+        /// </summary>
+        private void AnnulFieldGather(int cityID, int fieldPosX, int fieldPosY, short sessionID, EnumArmyStatus status, System.Func<PlayerCityInfo, ArmyInfo, MapPosInfo, ErrInfo> deal, System.Func<int, PtArmyInfo, byte[]> ok, System.Func<int, string, int, int, int, byte[]> fail)
+        {
+            ErrInfo err;
+            PlayerCityInfo city = GetSessionCity(sessionID, cityID, out err);
+            if (city == null && GetSessionEmperor(sessionID) == null) return;
+            MapPosInfo pos = new MapPosInfo(fieldPosX, fieldPosY);
+            ArmyInfo army = city != null ? GetFieldArmy(city, pos) : null;
+            if (city != null && (army == null || army.Status != status))
+                err = NewErr(102, "121");
+            else if (city != null)
+                err = deal(city, army, pos);
+            if (err.ErrCode == 0)
+                SvSendMsg(sessionID, ok(cityID, ConvertArmyInfo(army)));
+            else
+                SvSendMsg(sessionID, fail(err.ErrCode, err.ErrMsg, cityID, fieldPosX, fieldPosY));
         }
 
         public void OnRequestAnnulAllGather(short sessionID)

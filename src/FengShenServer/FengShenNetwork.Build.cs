@@ -28,10 +28,8 @@ namespace FengShenServer
         /// </summary>
         private PlayerCityInfo GetSessionCity(short sessionID, int cityID)
         {
-            PlayerInfo player = PlayerManager.Instance.GetPlayer(sessionID);
-            if (player == null || player.Emperor == null)
-                return null;
-            return player.Emperor.GetCity(cityID);
+            EmperorInfo emperor = GetSessionEmperor(sessionID);
+            return emperor != null ? emperor.GetCity(cityID) : null;
         }
 
         /// <summary>
