@@ -316,14 +316,7 @@ namespace FengShenServer
                 leadList = ConvertSoldierLeadList(ptGeneralLeadList, out err);
             if (leadList != null)
                 err = ArmyManager.Instance.ArmyTranslateDeal(city, new MapPosInfo(targetPosX, targetPosY), leadList, ConvertResourceTakeList(ptResourceTakeList), ConvertTimeSpend(encampmentTimeSpend), speedUp, out army);
-            if (err.ErrCode == 0)
-            {
-                int cimeliaID, cimeliaConsumeNum;
-                GetSpeedUpCimelia(army, out cimeliaID, out cimeliaConsumeNum);
-                SvSendMsg(sessionID, SendCallback.OnRequestTranslateOK(cityID, ConvertArmyInfo(army), cimeliaID, cimeliaConsumeNum));
-            }
-            else
-                SvSendMsg(sessionID, SendCallback.OnRequestTranslateFail(err.ErrCode, err.ErrMsg, cityID, targetPosX, targetPosY));
+            SendArmyMoveReply(sessionID, cityID, targetPosX, targetPosY, err, army, SendCallback.OnRequestTranslateOK, SendCallback.OnRequestTranslateFail);
         }
 
         public void OnRequestDispatch(int cityID, int targetPosX, int targetPosY, PtArmyGeneralLeadList ptGeneralLeadList, PtArmyResourceTakeList ptResourceTakeList, PtTimeSpend encampmentTimeSpend, bool speedUp, short sessionID)
@@ -337,18 +330,27 @@ namespace FengShenServer
                 leadList = ConvertGeneralLeadList(city, ptGeneralLeadList, out err);
             if (leadList != null)
                 err = ArmyManager.Instance.ArmyDispatchDeal(city, new MapPosInfo(targetPosX, targetPosY), leadList, ConvertResourceTakeList(ptResourceTakeList), ConvertTimeSpend(encampmentTimeSpend), speedUp, out army);
-            if (err.ErrCode == 0)
-            {
-                int cimeliaID, cimeliaConsumeNum;
-                GetSpeedUpCimelia(army, out cimeliaID, out cimeliaConsumeNum);
-                SvSendMsg(sessionID, SendCallback.OnRequestDispatchOK(cityID, ConvertArmyInfo(army), cimeliaID, cimeliaConsumeNum));
-            }
-            else
-                SvSendMsg(sessionID, SendCallback.OnRequestDispatchFail(err.ErrCode, err.ErrMsg, cityID, targetPosX, targetPosY));
+            SendArmyMoveReply(sessionID, cityID, targetPosX, targetPosY, err, army, SendCallback.OnRequestDispatchOK, SendCallback.OnRequestDispatchFail);
         }
         #endregion
 
         #region 掠夺、攻占、兴师、班师
+        /// <summary>
+        /// The reply to an army sent out (translate, dispatch, rob, occupy, revolt): OK with the
+        /// army and the speed-up goods it used, otherwise Fail with the error.
+        /// </summary>
+        private void SendArmyMoveReply(short sessionID, int cityID, int targetPosX, int targetPosY, ErrInfo err, ArmyInfo army, System.Func<int, PtArmyInfo, int, int, byte[]> ok, System.Func<int, string, int, int, int, byte[]> fail)
+        {
+            if (err.ErrCode == 0)
+            {
+                int cimeliaID, cimeliaConsumeNum;
+                GetSpeedUpCimelia(army, out cimeliaID, out cimeliaConsumeNum);
+                SvSendMsg(sessionID, ok(cityID, ConvertArmyInfo(army), cimeliaID, cimeliaConsumeNum));
+            }
+            else
+                SvSendMsg(sessionID, fail(err.ErrCode, err.ErrMsg, cityID, targetPosX, targetPosY));
+        }
+
         public void OnRequestRob(int cityID, int targetPosX, int targetPosY, PtArmyGeneralLeadList ptGeneralLeadList, PtTimeSpend encampmentTimeSpend, bool speedUp, short sessionID)
         {
             ErrInfo err;
@@ -362,14 +364,7 @@ namespace FengShenServer
                 err = NewErr(101, "1072");
             else if (leadList != null)
                 err = ArmyManager.Instance.ArmyRobDeal(city, new MapPosInfo(targetPosX, targetPosY), leadList, ConvertTimeSpend(encampmentTimeSpend), speedUp, out army);
-            if (err.ErrCode == 0)
-            {
-                int cimeliaID, cimeliaConsumeNum;
-                GetSpeedUpCimelia(army, out cimeliaID, out cimeliaConsumeNum);
-                SvSendMsg(sessionID, SendCallback.OnRequestRobOK(cityID, ConvertArmyInfo(army), cimeliaID, cimeliaConsumeNum));
-            }
-            else
-                SvSendMsg(sessionID, SendCallback.OnRequestRobFail(err.ErrCode, err.ErrMsg, cityID, targetPosX, targetPosY));
+            SendArmyMoveReply(sessionID, cityID, targetPosX, targetPosY, err, army, SendCallback.OnRequestRobOK, SendCallback.OnRequestRobFail);
         }
 
         /// <summary>
@@ -458,14 +453,7 @@ namespace FengShenServer
         {
             ArmyInfo army;
             ErrInfo err = ArmyManager.Instance.ArmyOccupyDeal(city, new MapPosInfo(targetPosX, targetPosY), leadList, encampmentTimeSpend, speedUp, frozenCityID, out army);
-            if (err.ErrCode == 0)
-            {
-                int cimeliaID, cimeliaConsumeNum;
-                GetSpeedUpCimelia(army, out cimeliaID, out cimeliaConsumeNum);
-                SvSendMsg(sessionID, SendCallback.OnRequestOccupyOK(city.CityID, ConvertArmyInfo(army), cimeliaID, cimeliaConsumeNum));
-            }
-            else
-                SvSendMsg(sessionID, SendCallback.OnRequestOccupyFail(err.ErrCode, err.ErrMsg, city.CityID, targetPosX, targetPosY));
+            SendArmyMoveReply(sessionID, city.CityID, targetPosX, targetPosY, err, army, SendCallback.OnRequestOccupyOK, SendCallback.OnRequestOccupyFail);
         }
 
         public void OnRequestRevolt(int cityID, int targetPosX, int targetPosY, PtArmyGeneralLeadList ptGeneralLeadList, PtTimeSpend encampmentTimeSpend, bool speedUp, short sessionID)
@@ -481,14 +469,7 @@ namespace FengShenServer
                 err = NewErr(101, "1072");
             else if (leadList != null)
                 err = ArmyManager.Instance.ArmyRevoltDeal(city, new MapPosInfo(targetPosX, targetPosY), leadList, ConvertTimeSpend(encampmentTimeSpend), speedUp, out army);
-            if (err.ErrCode == 0)
-            {
-                int cimeliaID, cimeliaConsumeNum;
-                GetSpeedUpCimelia(army, out cimeliaID, out cimeliaConsumeNum);
-                SvSendMsg(sessionID, SendCallback.OnRequestRevoltOK(cityID, ConvertArmyInfo(army), cimeliaID, cimeliaConsumeNum));
-            }
-            else
-                SvSendMsg(sessionID, SendCallback.OnRequestRevoltFail(err.ErrCode, err.ErrMsg, cityID, targetPosX, targetPosY));
+            SendArmyMoveReply(sessionID, cityID, targetPosX, targetPosY, err, army, SendCallback.OnRequestRevoltOK, SendCallback.OnRequestRevoltFail);
         }
 
         /// <summary>
