@@ -55,6 +55,21 @@ namespace FengShenServer
         }
 
         /// <summary>
+        /// The player, his city and a captive general held in that city.
+        /// </summary>
+        private ErrInfo GetCaptiveInCity(short sessionID, int cityID, string generalName, out PlayerInfo player, out PlayerCityInfo city, out GeneralInfo general)
+        {
+            general = null;
+            ErrInfo err = GetGeneralCity(sessionID, cityID, out player, out city);
+            if (err.ErrCode != 0)
+                return err;
+            general = city.GetCaptivedGeneral(generalName ?? "");
+            if (general == null)
+                return GeneralErr(3, "No such captive");
+            return err;
+        }
+
+        /// <summary>
         /// A recruited general of any city of the emperor.
         /// </summary>
         private GeneralInfo FindEmperorGeneral(EmperorInfo emperor, string generalName, out PlayerCityInfo city)
@@ -353,14 +368,8 @@ namespace FengShenServer
         {
             PlayerInfo player;
             PlayerCityInfo city;
-            GeneralInfo general = null;
-            ErrInfo err = GetGeneralCity(sessionID, cityID, out player, out city);
-            if (err.ErrCode == 0)
-            {
-                general = city.GetCaptivedGeneral(generalName ?? "");
-                if (general == null)
-                    err = GeneralErr(3, "No such captive");
-            }
+            GeneralInfo general;
+            ErrInfo err = GetCaptiveInCity(sessionID, cityID, generalName, out player, out city, out general);
             if (err.ErrCode != 0)
             {
                 SvSendMsg(sessionID, GeneralCallback.SendCallback.OnRequestRecruitCaptivedGeneralFail(err.ErrCode, err.ErrMsg, cityID, generalName));
@@ -416,14 +425,8 @@ namespace FengShenServer
         {
             PlayerInfo player;
             PlayerCityInfo city;
-            GeneralInfo general = null;
-            ErrInfo err = GetGeneralCity(sessionID, cityID, out player, out city);
-            if (err.ErrCode == 0)
-            {
-                general = city.GetCaptivedGeneral(generalName ?? "");
-                if (general == null)
-                    err = GeneralErr(3, "No such captive");
-            }
+            GeneralInfo general;
+            ErrInfo err = GetCaptiveInCity(sessionID, cityID, generalName, out player, out city, out general);
             if (err.ErrCode != 0)
             {
                 SvSendMsg(sessionID, GeneralCallback.SendCallback.OnRequestReleaseCaptivedGeneralFail(err.ErrCode, err.ErrMsg, cityID, generalName));
