@@ -55,6 +55,21 @@ namespace FengShenServer
         }
 
         /// <summary>
+        /// The player, his city and a captive general held in that city.
+        /// </summary>
+        private ErrInfo GetCaptiveInCity(short sessionID, int cityID, string generalName, out PlayerInfo player, out PlayerCityInfo city, out GeneralInfo general)
+        {
+            general = null;
+            ErrInfo err = GetGeneralCity(sessionID, cityID, out player, out city);
+            if (err.ErrCode != 0)
+                return err;
+            general = city.GetCaptivedGeneral(generalName ?? "");
+            if (general == null)
+                return GeneralErr(3, "No such captive");
+            return err;
+        }
+
+        /// <summary>
         /// A recruited general of any city of the emperor.
         /// </summary>
         private GeneralInfo FindEmperorGeneral(EmperorInfo emperor, string generalName, out PlayerCityInfo city)
@@ -353,14 +368,8 @@ namespace FengShenServer
         {
             PlayerInfo player;
             PlayerCityInfo city;
-            GeneralInfo general = null;
-            ErrInfo err = GetGeneralCity(sessionID, cityID, out player, out city);
-            if (err.ErrCode == 0)
-            {
-                general = city.GetCaptivedGeneral(generalName ?? "");
-                if (general == null)
-                    err = GeneralErr(3, "No such captive");
-            }
+            GeneralInfo general;
+            ErrInfo err = GetCaptiveInCity(sessionID, cityID, generalName, out player, out city, out general);
             if (err.ErrCode != 0)
             {
                 SvSendMsg(sessionID, GeneralCallback.SendCallback.OnRequestRecruitCaptivedGeneralFail(err.ErrCode, err.ErrMsg, cityID, generalName));
@@ -416,14 +425,8 @@ namespace FengShenServer
         {
             PlayerInfo player;
             PlayerCityInfo city;
-            GeneralInfo general = null;
-            ErrInfo err = GetGeneralCity(sessionID, cityID, out player, out city);
-            if (err.ErrCode == 0)
-            {
-                general = city.GetCaptivedGeneral(generalName ?? "");
-                if (general == null)
-                    err = GeneralErr(3, "No such captive");
-            }
+            GeneralInfo general;
+            ErrInfo err = GetCaptiveInCity(sessionID, cityID, generalName, out player, out city, out general);
             if (err.ErrCode != 0)
             {
                 SvSendMsg(sessionID, GeneralCallback.SendCallback.OnRequestReleaseCaptivedGeneralFail(err.ErrCode, err.ErrMsg, cityID, generalName));
@@ -1212,13 +1215,7 @@ namespace FengShenServer
             int gold = 0;
             if (err.ErrCode == 0)
             {
-                if (general.EquipList != null)
-                    foreach (GeneralEquipInfo equip in general.EquipList.Values)
-                        if (equip.Endure < equip.CurrMaxEndure)
-                        {
-                            worn.Add(equip);
-                            gold += equip.RepairNeedGold;
-                        }
+                worn = GetWornEquips(general, false, out gold);
                 if (worn.Count == 0)
                     err = GeneralErr(4, "Nothing to repair");
                 else if (city.BaseInfo.Gold < gold)
@@ -1274,6 +1271,24 @@ namespace FengShenServer
             SvSendMsg(sessionID, GeneralCallback.SendCallback.OnRevampGeneralEquipOK(cityID, general.Name, ConvertGeneralInfo(general), ConvertGeneralEquipInfo(equip), money));
         }
 
+        /// <summary>
+        /// The general's pieces worn below their top endurance (revamp: whose top endurance is
+        /// worn below the full value) and what mending them all costs (gold, or money to revamp).
+        /// </summary>
+        private static ArrayList GetWornEquips(GeneralInfo general, bool revamp, out int cost)
+        {
+            ArrayList worn = new ArrayList();
+            cost = 0;
+            if (general.EquipList != null)
+                foreach (GeneralEquipInfo equip in general.EquipList.Values)
+                    if (revamp ? equip.CurrMaxEndure < equip.EquipEndure : equip.Endure < equip.CurrMaxEndure)
+                    {
+                        worn.Add(equip);
+                        cost += revamp ? equip.RevampNeedMoney : equip.RepairNeedGold;
+                    }
+            return worn;
+        }
+
         public void OnRevampAllGeneralEquip(int cityID, string generalName, short sessionID)
         {
             PlayerInfo player;
@@ -1284,13 +1299,7 @@ namespace FengShenServer
             int money = 0;
             if (err.ErrCode == 0)
             {
-                if (general.EquipList != null)
-                    foreach (GeneralEquipInfo equip in general.EquipList.Values)
-                        if (equip.CurrMaxEndure < equip.EquipEndure)
-                        {
-                            worn.Add(equip);
-                            money += equip.RevampNeedMoney;
-                        }
+                worn = GetWornEquips(general, true, out money);
                 if (worn.Count == 0)
                     err = GeneralErr(4, "Nothing to revamp");
                 else if (player.Money < money)
