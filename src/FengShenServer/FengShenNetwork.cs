@@ -448,19 +448,19 @@ namespace FengShenServer
                     return;
                 }
                 if (FengShenProtocolServer.FengShenRequest.ReceiveRequest.Parse(this, message, sessionID)) return;
-                if (ParseGroup<FengShenProtocolServer.LoginRequest.IReceiveRequest>(FengShenProtocolServer.LoginRequest.ReceiveRequest.Parse, message, sessionID)) return;
-                if (ParseGroup<FengShenProtocolServer.MapRequest.IReceiveRequest>(FengShenProtocolServer.MapRequest.ReceiveRequest.Parse, message, sessionID)) return;
-                if (ParseGroup<FengShenProtocolServer.BuildRequest.IReceiveRequest>(FengShenProtocolServer.BuildRequest.ReceiveRequest.Parse, message, sessionID)) return;
-                if (ParseGroup<FengShenProtocolServer.GeneralRequest.IReceiveRequest>(FengShenProtocolServer.GeneralRequest.ReceiveRequest.Parse, message, sessionID)) return;
-                if (ParseGroup<FengShenProtocolServer.MilitaryRequest.IReceiveRequest>(FengShenProtocolServer.MilitaryRequest.ReceiveRequest.Parse, message, sessionID)) return;
-                if (ParseGroup<FengShenProtocolServer.ArmyRequest.IReceiveRequest>(FengShenProtocolServer.ArmyRequest.ReceiveRequest.Parse, message, sessionID)) return;
-                if (ParseGroup<FengShenProtocolServer.MallRequest.IReceiveRequest>(FengShenProtocolServer.MallRequest.ReceiveRequest.Parse, message, sessionID)) return;
-                if (ParseGroup<FengShenProtocolServer.BourseRequest.IReceiveRequest>(FengShenProtocolServer.BourseRequest.ReceiveRequest.Parse, message, sessionID)) return;
-                if (ParseGroup<FengShenProtocolServer.OperRequest.IReceiveRequest>(FengShenProtocolServer.OperRequest.ReceiveRequest.Parse, message, sessionID)) return;
-                if (ParseGroup<FengShenProtocolServer.ChatRequest.IReceiveRequest>(FengShenProtocolServer.ChatRequest.ReceiveRequest.Parse, message, sessionID)) return;
-                if (ParseGroup<FengShenProtocolServer.PVPRequest.IReceiveRequest>(FengShenProtocolServer.PVPRequest.ReceiveRequest.Parse, message, sessionID)) return;
-                if (ParseGroup<FengShenProtocolServer.PointRequest.IReceiveRequest>(FengShenProtocolServer.PointRequest.ReceiveRequest.Parse, message, sessionID)) return;
-                if (ParseGroup<GmProtocolServer.GmRequest.IReceiveRequest>(GmProtocolServer.GmRequest.ReceiveRequest.Parse, message, sessionID)) return;
+                if (FengShenProtocolServer.LoginRequest.ReceiveRequest.Parse(this, message, sessionID)) return;
+                if (FengShenProtocolServer.MapRequest.ReceiveRequest.Parse(this, message, sessionID)) return;
+                if (FengShenProtocolServer.BuildRequest.ReceiveRequest.Parse(this, message, sessionID)) return;
+                if (FengShenProtocolServer.GeneralRequest.ReceiveRequest.Parse(this, message, sessionID)) return;
+                if (FengShenProtocolServer.MilitaryRequest.ReceiveRequest.Parse(this, message, sessionID)) return;
+                if (FengShenProtocolServer.ArmyRequest.ReceiveRequest.Parse(this, message, sessionID)) return;
+                if (FengShenProtocolServer.MallRequest.ReceiveRequest.Parse(this, message, sessionID)) return;
+                if (FengShenProtocolServer.BourseRequest.ReceiveRequest.Parse(this, message, sessionID)) return;
+                if (FengShenProtocolServer.OperRequest.ReceiveRequest.Parse(this, message, sessionID)) return;
+                if (FengShenProtocolServer.ChatRequest.ReceiveRequest.Parse(this, message, sessionID)) return;
+                if (FengShenProtocolServer.PVPRequest.ReceiveRequest.Parse(this, message, sessionID)) return;
+                if (FengShenProtocolServer.PointRequest.ReceiveRequest.Parse(this, message, sessionID)) return;
+                if (GmProtocolServer.GmRequest.ReceiveRequest.Parse(this, message, sessionID)) return;
                 if (BattleProtocolServer.BattleRequest.ReceiveRequest.Parse(Singleton<FightManager>.Instance, message, sessionID)) return;
                 if (GuildProtocolServer.GuildRequest.ReceiveRequest.Parse(Singleton<GuildTable>.Instance, message, sessionID)) return;
                 if (MailProtocolServer.MailRequest.ReceiveRequest.Parse(Singleton<Mail>.Instance, message, sessionID)) return;
@@ -473,15 +473,6 @@ namespace FengShenServer
             {
                 SvLogger.Fatal(e, "Request Fail : SessionID = {0}, Length = {1}.", sessionID, message.Length);
             }
-        }
-
-        /// <summary>
-        /// A request group whose handlers this class does not implement is passed over.
-        /// </summary>
-        private bool ParseGroup<T>(System.Func<T, byte[], short, bool> parse, byte[] message, short sessionID) where T : class
-        {
-            T receiver = this as T;
-            return receiver != null && parse(receiver, message, sessionID);
         }
 
         public void SvSendMsg(short sessionID, byte[] msg)
