@@ -205,4 +205,18 @@ BEGIN
     END IF;
 END$$
 
+-- One small round's report of a beachhead battle (SingleBeachheadBattle.DealFightInfoReport); the
+-- report is either text or compressed bytes, the other one empty (LoadPointFightReprot reads both).
+DROP PROCEDURE IF EXISTS xspz_SavePointFightReportRecord$$
+CREATE PROCEDURE xspz_SavePointFightReportRecord(IN p_PointID INT, IN p_RoundNum INT, IN p_RoundID INT,
+    IN p_SRoundID INT, IN p_Type INT, IN p_LeftMainGuild VARCHAR(50), IN p_LeftGuildName VARCHAR(50),
+    IN p_LeftIsWin INT, IN p_RightMainGuild VARCHAR(50), IN p_RightGuildName VARCHAR(50),
+    IN p_content MEDIUMTEXT, IN p_blobContent MEDIUMBLOB, IN p_RecordTime DATETIME)
+BEGIN
+    INSERT INTO pointfightinforecord (PointID, RoundNum, RoundID, SRoundID, Type, LeftMainGuild, LeftGuildName,
+        LeftIsWin, RightMainGuild, RightGuildName, Reprot, ReprotStr, RecordTime)
+    VALUES (p_PointID, p_RoundNum, p_RoundID, p_SRoundID, p_Type, p_LeftMainGuild, p_LeftGuildName,
+        p_LeftIsWin, p_RightMainGuild, p_RightGuildName, IFNULL(p_blobContent, ''), IFNULL(p_content, ''), p_RecordTime);
+END$$
+
 DELIMITER ;

@@ -234,6 +234,208 @@ namespace GameServer.Tests
             }
         }
 
+        private const int PointInfo = 677794021, PointInfoOK = 803738409, PointInfoFail = 52838268;
+        private const int PartIn = 1303719297, PartInOK = 1626330039, PartInFail = 262955069;
+        private const int Offer = -1705036840, OfferOK = 865462059, OfferFail = 1301121935;
+        private const int GeneralSet = 1070024077, GeneralSetOK = 368023436, GeneralSetFail = 1014428810;
+        private const int BattleReady = 237076327, BeachHeadInfo = -1554679461, OwnerChanged = -1705924973;
+        private const int StartTime = -484599226, StartTimeReply = 98482660;
+        private const int InfluenceMap = -1377164671, InfluenceMapReply = 1551686966;
+        private const int Battle = -607008189, BattleOK = -1373541175, BattleFail = -1270249109;
+
+        /// <summary>
+        /// The client founds a guild (its city has the temple and the gold) and reads its id.
+        /// </summary>
+        private static int FoundGuild(TestClient client)
+        {
+            InStream create = Request(GuildProtocolServer.METHOD.RequestID_GuildCreate);
+            create.WriteString(TestPlayers.UniqueName("g"));
+            create.WriteInt(0);
+            create.WriteString("qq");
+            client.Send(create);
+            Assert.Equal(0, client.Receive(GuildProtocolServer.METHOD.CallbackID_GuildCreateResult).ReadInt());
+            for (int i = 0; i < 100; i++)
+            {
+                client.Send(Request(PointInfo));
+                int id;
+                OutStream os = client.Receive(out id, PointInfoOK, PointInfoFail);
+                if (id == PointInfoOK)
+                {
+                    os.ReadBool();
+                    PtByteList bytes;
+                    PtByteList.Read(os, out bytes);
+                    byte[] raw = new byte[bytes.Count];
+                    bytes.CopyTo(raw);
+                    PtGuildPointInfo info;
+                    PtGuildPointInfo.Read(new OutStream(raw), out info);
+                    return info.GuildID;
+                }
+                Thread.Sleep(100);
+            }
+            throw new Exception("the guild was not founded");
+        }
+
+        private static PtStrongPointInfo StrongPoint(TestClient client, int pointID)
+        {
+            client.Send(Request(InfluenceMap));
+            PtStrongPointList points;
+            PtStrongPointList.Read(client.Receive(InfluenceMapReply), out points);
+            foreach (PtStrongPointInfo point in points)
+            {
+                if (point.PointID == pointID)
+                    return point;
+            }
+            throw new Exception("no strong point " + pointID);
+        }
+
+        /// <summary>
+        /// The one small round of the point's battle, as the battle info request shows it.
+        /// </summary>
+        private static PtSmallRound PointBattle(TestClient client, int pointID)
+        {
+            InStream ins = Request(Battle);
+            ins.WriteInt(pointID);
+            OutStream os = TestPlayers.Expect(client, ins, BattleOK, BattleFail);
+            Assert.Equal(pointID, os.ReadInt());
+            PtBigRoundList rounds;
+            PtBigRoundList.Read(os, out rounds);
+            PtRoundInfo round = (PtRoundInfo)Assert.Single(((PtBigRound)Assert.Single(rounds)).RoundInfoList);
+            return (PtSmallRound)Assert.Single(round.SmallRoundList);
+        }
+
+        private static DateTime NextPointFight(TestClient client)
+        {
+            client.Send(Request(StartTime));
+            return DateTime.Parse(client.Receive(StartTimeReply).ReadString());
+        }
+
+        private static void Login(TestClient client, string loginName)
+        {
+            TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+        }
+
+        /// <summary>
+        /// A guild owning strong point 1 and one that signed up to attack it with a general leading
+        /// soldiers fight at the round's time: both chairmen are shown the battle and get ready, the
+        /// unarmed owner loses, both are told of the new owner, the winner gets the prize letter,
+        /// the next round is the configured one; the new owner stays after a restart.
+        /// </summary>
+        [Fact]
+        public void GuildsFightForAPointAndTheWinnerHoldsIt()
+        {
+            const int point = 1, soldierID = 1;
+            int port = ServerFixture.FreePort();
+            string database = OwnDatabase("_jobspointfight");
+            string ownerName, attackerName;
+            int ownerCityID, attackerCityID, ownerGuild, attackGuild;
+            using (ServerProcess server = new ServerProcess(port, database))
+            {
+                using (TestPlayer owner = TestPlayers.New(server.Connect))
+                using (TestPlayer attacker = TestPlayers.New(server.Connect))
+                {
+                    ownerName = owner.LoginName; ownerCityID = owner.CityID;
+                    attackerName = attacker.LoginName; attackerCityID = attacker.CityID;
+                }
+                Assert.Equal(0, server.Stop());
+            }
+            // What founding a guild needs (a level-2 guild temple, 20000 gold), and soldiers to offer.
+            Sql(database, string.Format("insert into citymanagebuildinfo(CityID, Position, NamedID, Level) values ({0}, 99, 29, 2), ({1}, 99, 29, 2); " +
+                "update cityinfo set Gold = Gold + 20000 where CityID in ({0}, {1}); " +
+                "insert into citysoldierinfo(CityID, SoldierID, Num) values ({1}, {2}, 100) on duplicate key update Num = 100", ownerCityID, attackerCityID, soldierID));
+            using (ServerProcess server = new ServerProcess(port, database))
+            {
+                using (TestClient owner = server.Connect())
+                using (TestClient attacker = server.Connect())
+                {
+                    Login(owner, ownerName);
+                    Login(attacker, attackerName);
+                    ownerGuild = FoundGuild(owner);
+                    attackGuild = FoundGuild(attacker);
+
+                    InStream partIn = Request(PartIn);
+                    partIn.WriteInt(point);
+                    partIn.WriteByte(2);   // main attack
+                    partIn.WriteInt(0);
+                    TestPlayers.Expect(attacker, partIn, PartInOK, PartInFail);
+
+                    InStream enter = Request(TestPlayers.EnterCityRequest);
+                    enter.WriteInt(attackerCityID);
+                    PtCityInfo city;
+                    PtCityInfo.Read(TestPlayers.Expect(attacker, enter, TestPlayers.EnterCityOK, TestPlayers.EnterCityFail), out city);
+                    string general = ((PtGeneralInfo)city.CityGeneralList[0]).Name;
+                    InStream offer = Request(Offer);
+                    offer.WriteInt(attackerCityID);
+                    PtStringList generals = new PtStringList();
+                    generals.Add(general);
+                    PtStringList.Write(offer, generals);
+                    PtGuildSoldierList soldiers = new PtGuildSoldierList();
+                    soldiers.Add(new PtGuildSoldierInfo { SoldierID = soldierID, Num = 50 });
+                    PtGuildSoldierList.Write(offer, soldiers);
+                    PtGuildGoodsTakeList.Write(offer, new PtGuildGoodsTakeList());
+                    TestPlayers.Expect(attacker, offer, OfferOK, OfferFail);
+
+                    InStream place = Request(GeneralSet);
+                    place.WriteInt(point);
+                    PtGuildGeneralSetList set = new PtGuildGeneralSetList();
+                    set.Add(new PtGuildGeneralSetInfo { OrderID = 1, GeneralName = general, SoldierID = soldierID, TakeNum = 1 });
+                    PtGuildGeneralSetList.Write(place, set);
+                    PtGuildGoodsTakeList.Write(place, new PtGuildGoodsTakeList());
+                    TestPlayers.Expect(attacker, place, GeneralSetOK, GeneralSetFail);
+                }
+                Assert.Equal(0, server.Stop());
+            }
+            DateTime start = DateTime.Now.AddSeconds(Lead);
+            Sql(database, string.Format("update strongpointinfo set OwnerGuildID = {0} where PointID = {1}; " +
+                "delete from strongpointfighttime; insert into strongpointfighttime(LastStartTime, LastEndTime, NextStartTime, NextEndTime) values ('{2:yyyy-MM-dd HH:mm:ss}', '{3:yyyy-MM-dd HH:mm:ss}', '{4:yyyy-MM-dd HH:mm:ss}', '{5:yyyy-MM-dd HH:mm:ss}')",
+                ownerGuild, point, start.AddDays(-7), start.AddDays(-7).AddHours(1), start, start.AddHours(1)));
+            DateTime next = DateTime.Now.Date.AddHours(20);   // the config: Thursday, 20:00
+            while (next.DayOfWeek != DayOfWeek.Thursday || next <= start)
+                next = next.AddDays(1);
+            using (ServerProcess server = new ServerProcess(port, database))
+            {
+                using (TestClient owner = server.Connect())
+                using (TestClient attacker = server.Connect())
+                {
+                    Login(owner, ownerName);
+                    Login(attacker, attackerName);
+                    Assert.Equal(BeachHeadInfo, WaitFor(attacker, TimeSpan.FromSeconds(2 * Lead), BeachHeadInfo));
+                    Assert.True(DateTime.Now >= start.AddSeconds(-1));
+                    Assert.Equal(BeachHeadInfo, WaitFor(owner, TimeSpan.FromSeconds(10), BeachHeadInfo));
+                    foreach (TestClient chairman in new TestClient[] { attacker, owner })
+                    {
+                        InStream ready = Request(BattleReady);
+                        ready.WriteInt(point);
+                        GuildOrderList.Write(ready, new GuildOrderList());
+                        PtBattleAlloSoldierInfoList.Write(ready, new PtBattleAlloSoldierInfoList());
+                        chairman.Send(ready);
+                    }
+                    foreach (TestClient chairman in new TestClient[] { owner, attacker })
+                    {
+                        OutStream changed;
+                        Assert.Equal(OwnerChanged, WaitFor(chairman, TimeSpan.FromSeconds(30), out changed, OwnerChanged));
+                        Assert.Equal(ownerGuild, changed.ReadInt());
+                        Assert.Equal(attackGuild, changed.ReadInt());
+                    }
+                    Assert.Equal(MailNotify, WaitFor(attacker, TimeSpan.FromSeconds(10), MailNotify));
+                    Assert.Equal(attackGuild, StrongPoint(owner, point).OwnerGuildID);
+                    Assert.Equal(next, NextPointFight(owner));
+                    PtSmallRound fought = PointBattle(owner, point);
+                    Assert.True(fought.LeftWin && !fought.RightWin && !fought.IsFighting);
+                }
+                Thread.Sleep(2000); File.WriteAllText("/tmp/pointend_fight.log", server.Log); // TEMP
+                Assert.Equal(0, server.Stop());
+            }
+            using (ServerProcess server = new ServerProcess(port, database))
+            using (TestClient owner = server.Connect())
+            {
+                Login(owner, ownerName);
+                Assert.Equal(attackGuild, StrongPoint(owner, point).OwnerGuildID);
+                Assert.Equal(next, NextPointFight(owner));
+                Assert.True(PointBattle(owner, point).LeftWin);   // the report saved with the round
+                server.Stop();
+            }
+        }
+
         /// <summary>
         /// A vassal held for EnslaveAutoFreeHours (168, the config) is freed at that time, also when
         /// it was taken before a restart: the laird and the vassal are told.
