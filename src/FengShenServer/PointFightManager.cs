@@ -128,11 +128,12 @@ using PointCallback = FengShenProtocolServer.PointCallback;
                 this.BeforeAllPointFightStart();
             }
             bool hasPendingFight = false;
+            DateTime startTime = this._pointFightTime.NextStartTime;
             foreach (StrongPointInfo info2 in pointList)
             {
                 // Only points not yet settled this round are started, so a restart resumes the
                 // remaining points instead of refighting finished ones.
-                if (info2.LastFightTime < this._pointFightTime.NextStartTime)
+                if (info2.LastFightTime < startTime)
                 {
                     hasPendingFight = true;
                     List<List<GuildPointInfo>> attackList = GuildPointManager.Instance.GetPointFightAttackList(info2);
@@ -150,12 +151,13 @@ using PointCallback = FengShenProtocolServer.PointCallback;
                 }
             }
             // If every point was already settled, the round is closed right away. Otherwise a
-            // timer closes it at the scheduled end time, whether or not every battle has finished.
+            // timer closes it at the scheduled end time, whether or not every battle has finished;
+            // none when the points settled above (no attackers, no defender) already closed it.
             if (!hasPendingFight)
             {
                 this.AfterAllPointFightOver();
             }
-            else
+            else if (this._pointFightTime.NextStartTime == startTime)
             {
                 this._allPointFightOverTimerID = SortedParamTimer.GetInstance().AddTimer((times, elapsed, timerID, param) => {
                     this.AfterAllPointFightOver();

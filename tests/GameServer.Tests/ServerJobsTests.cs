@@ -238,7 +238,7 @@ namespace GameServer.Tests
         private const int PartIn = 1303719297, PartInOK = 1626330039, PartInFail = 262955069;
         private const int Offer = -1705036840, OfferOK = 865462059, OfferFail = 1301121935;
         private const int GeneralSet = 1070024077, GeneralSetOK = 368023436, GeneralSetFail = 1014428810;
-        private const int BattleReady = 237076327, BeachHeadInfo = -1554679461, OwnerChanged = -1705924973;
+        private const int BattleReady = 237076327, BeachHeadInfo = -1554679461, BattleIcon = -1269914303, OwnerChanged = -1705924973;
         private const int StartTime = -484599226, StartTimeReply = 98482660;
         private const int InfluenceMap = -1377164671, InfluenceMapReply = 1551686966;
         private const int Battle = -607008189, BattleOK = -1373541175, BattleFail = -1270249109;
@@ -309,6 +309,37 @@ namespace GameServer.Tests
             return DateTime.Parse(client.Receive(StartTimeReply).ReadString());
         }
 
+        /// <summary>
+        /// The chairman offers his city's general and soldiers to his guild and places the general
+        /// on the point leading them.
+        /// </summary>
+        private static void PlaceGeneral(TestClient client, int cityID, int pointID, int soldierID, int lead)
+        {
+            InStream enter = Request(TestPlayers.EnterCityRequest);
+            enter.WriteInt(cityID);
+            PtCityInfo city;
+            PtCityInfo.Read(TestPlayers.Expect(client, enter, TestPlayers.EnterCityOK, TestPlayers.EnterCityFail), out city);
+            string general = ((PtGeneralInfo)city.CityGeneralList[0]).Name;
+            InStream offer = Request(Offer);
+            offer.WriteInt(cityID);
+            PtStringList generals = new PtStringList();
+            generals.Add(general);
+            PtStringList.Write(offer, generals);
+            PtGuildSoldierList soldiers = new PtGuildSoldierList();
+            soldiers.Add(new PtGuildSoldierInfo { SoldierID = soldierID, Num = lead });
+            PtGuildSoldierList.Write(offer, soldiers);
+            PtGuildGoodsTakeList.Write(offer, new PtGuildGoodsTakeList());
+            TestPlayers.Expect(client, offer, OfferOK, OfferFail);
+
+            InStream place = Request(GeneralSet);
+            place.WriteInt(pointID);
+            PtGuildGeneralSetList set = new PtGuildGeneralSetList();
+            set.Add(new PtGuildGeneralSetInfo { OrderID = 1, GeneralName = general, SoldierID = soldierID, TakeNum = lead });
+            PtGuildGeneralSetList.Write(place, set);
+            PtGuildGoodsTakeList.Write(place, new PtGuildGoodsTakeList());
+            TestPlayers.Expect(client, place, GeneralSetOK, GeneralSetFail);
+        }
+
         private static void Login(TestClient client, string loginName)
         {
             TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
@@ -341,7 +372,7 @@ namespace GameServer.Tests
             // What founding a guild needs (a level-2 guild temple, 20000 gold), and soldiers to offer.
             Sql(database, string.Format("insert into citymanagebuildinfo(CityID, Position, NamedID, Level) values ({0}, 99, 29, 2), ({1}, 99, 29, 2); " +
                 "update cityinfo set Gold = Gold + 20000 where CityID in ({0}, {1}); " +
-                "insert into citysoldierinfo(CityID, SoldierID, Num) values ({1}, {2}, 100) on duplicate key update Num = 100", ownerCityID, attackerCityID, soldierID));
+                "insert into citysoldierinfo(CityID, SoldierID, Num) values ({0}, {2}, 100), ({1}, {2}, 100) on duplicate key update Num = 100", ownerCityID, attackerCityID, soldierID));
             using (ServerProcess server = new ServerProcess(port, database))
             {
                 using (TestClient owner = server.Connect())
@@ -358,29 +389,7 @@ namespace GameServer.Tests
                     partIn.WriteInt(0);
                     TestPlayers.Expect(attacker, partIn, PartInOK, PartInFail);
 
-                    InStream enter = Request(TestPlayers.EnterCityRequest);
-                    enter.WriteInt(attackerCityID);
-                    PtCityInfo city;
-                    PtCityInfo.Read(TestPlayers.Expect(attacker, enter, TestPlayers.EnterCityOK, TestPlayers.EnterCityFail), out city);
-                    string general = ((PtGeneralInfo)city.CityGeneralList[0]).Name;
-                    InStream offer = Request(Offer);
-                    offer.WriteInt(attackerCityID);
-                    PtStringList generals = new PtStringList();
-                    generals.Add(general);
-                    PtStringList.Write(offer, generals);
-                    PtGuildSoldierList soldiers = new PtGuildSoldierList();
-                    soldiers.Add(new PtGuildSoldierInfo { SoldierID = soldierID, Num = 50 });
-                    PtGuildSoldierList.Write(offer, soldiers);
-                    PtGuildGoodsTakeList.Write(offer, new PtGuildGoodsTakeList());
-                    TestPlayers.Expect(attacker, offer, OfferOK, OfferFail);
-
-                    InStream place = Request(GeneralSet);
-                    place.WriteInt(point);
-                    PtGuildGeneralSetList set = new PtGuildGeneralSetList();
-                    set.Add(new PtGuildGeneralSetInfo { OrderID = 1, GeneralName = general, SoldierID = soldierID, TakeNum = 1 });
-                    PtGuildGeneralSetList.Write(place, set);
-                    PtGuildGoodsTakeList.Write(place, new PtGuildGoodsTakeList());
-                    TestPlayers.Expect(attacker, place, GeneralSetOK, GeneralSetFail);
+                    PlaceGeneral(attacker, attackerCityID, point, soldierID, 20);
                 }
                 Assert.Equal(0, server.Stop());
             }
@@ -398,6 +407,7 @@ namespace GameServer.Tests
                 {
                     Login(owner, ownerName);
                     Login(attacker, attackerName);
+                    PlaceGeneral(owner, ownerCityID, point, soldierID, 1);   // the owner's defence: weaker
                     Assert.Equal(BeachHeadInfo, WaitFor(attacker, TimeSpan.FromSeconds(2 * Lead), BeachHeadInfo));
                     Assert.True(DateTime.Now >= start.AddSeconds(-1));
                     Assert.Equal(BeachHeadInfo, WaitFor(owner, TimeSpan.FromSeconds(10), BeachHeadInfo));
@@ -409,10 +419,13 @@ namespace GameServer.Tests
                         PtBattleAlloSoldierInfoList.Write(ready, new PtBattleAlloSoldierInfoList());
                         chairman.Send(ready);
                     }
+                    OutStream icon;   // both ready: the two armies fight
+                    Assert.Equal(BattleIcon, WaitFor(attacker, TimeSpan.FromSeconds(30), out icon, BattleIcon));
+                    Assert.Equal(point, icon.ReadInt());
                     foreach (TestClient chairman in new TestClient[] { owner, attacker })
                     {
                         OutStream changed;
-                        Assert.Equal(OwnerChanged, WaitFor(chairman, TimeSpan.FromSeconds(30), out changed, OwnerChanged));
+                        Assert.Equal(OwnerChanged, WaitFor(chairman, TimeSpan.FromMinutes(2), out changed, OwnerChanged));
                         Assert.Equal(ownerGuild, changed.ReadInt());
                         Assert.Equal(attackGuild, changed.ReadInt());
                     }
@@ -422,7 +435,6 @@ namespace GameServer.Tests
                     PtSmallRound fought = PointBattle(owner, point);
                     Assert.True(fought.LeftWin && !fought.RightWin && !fought.IsFighting);
                 }
-                Thread.Sleep(2000); File.WriteAllText("/tmp/pointend_fight.log", server.Log); // TEMP
                 Assert.Equal(0, server.Stop());
             }
             using (ServerProcess server = new ServerProcess(port, database))
