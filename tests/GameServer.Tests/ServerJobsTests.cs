@@ -346,10 +346,11 @@ namespace GameServer.Tests
         }
 
         /// <summary>
-        /// A guild owning strong point 1 and one that signed up to attack it with a general leading
-        /// soldiers fight at the round's time: both chairmen are shown the battle and get ready, the
-        /// unarmed owner loses, both are told of the new owner, the winner gets the prize letter,
-        /// the next round is the configured one; the new owner stays after a restart.
+        /// A guild owning strong point 1 and one that signed up to attack it, each with a general
+        /// leading soldiers, fight at the round's time: both chairmen are shown the battle and get
+        /// ready, the armies fight, the weaker owner loses, both are told of the new owner, the
+        /// winner gets the prize letter, the next round is the configured one; the new owner and
+        /// the round's report stay after a restart.
         /// </summary>
         [Fact]
         public void GuildsFightForAPointAndTheWinnerHoldsIt()
