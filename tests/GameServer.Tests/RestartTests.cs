@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
 using FengShenServer;
 using VirtualWorld;
 using Xunit;
@@ -42,6 +46,138 @@ namespace GameServer.Tests
                 PtCityInfo city;
                 PtCityInfo.Read(TestPlayers.Expect(client, enter, TestPlayers.EnterCityOK, TestPlayers.EnterCityFail), out city);
                 Assert.Equal(cityName, city.CityName);
+                server.Stop();
+            }
+        }
+
+        private const int Ping = -1631971722, PingReply = 1360438950;
+        private const int BuildUpgrade = -633842058, BuildUpgradeOK = 614447503, BuildUpgradeFail = 1695257369,
+            BuildUpgradeDone = -429314519, TechResearch = 605666520, TechOK = 1911808448, TechFail = -1409544534,
+            TechDone = 2114410831, Recruit = 1488434999, RecruitOK = -360427754, RecruitFail = -917129333,
+            TrainDone = 1832155038, BuildDefence = -510288175, DefenceOK = 1632563904, DefenceFail = -204847028,
+            DefenceDone = 1997679032;
+        private const int Barrack = 23, Rampart = 30, GrowTech = 31, Swordsman = 1, Trap = 1;
+        /// <summary>
+        /// Seconds a research, a training and a defence take here: past the stop, the start and
+        /// the login that come first, also on a loaded machine.
+        /// </summary>
+        private const int Lead = 75;
+
+        private static InStream Request(int id, int cityID)
+        {
+            InStream ins = new InStream();
+            ins.WriteInt(id);
+            ins.WriteInt(cityID);
+            return ins;
+        }
+
+        /// <summary>
+        /// SQL in the test's own database, through the client db/setup.sh uses.
+        /// </summary>
+        private static void Sql(string database, string sql)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mariadb");
+            foreach (string arg in new string[] { "-h127.0.0.1", "-ugameserver", "-pgameserver", database, "-e", sql })
+                start.ArgumentList.Add(arg);
+            start.RedirectStandardError = true;
+            using (Process p = Process.Start(start))
+            {
+                string err = p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                Assert.True(p.ExitCode == 0, err);
+            }
+        }
+
+        /// <summary>
+        /// Pings and reads up to the reply, taking each Done read out of the left ones: a Done
+        /// not among them (a second one, from a timer armed twice) fails.
+        /// </summary>
+        private static void PingAndRead(TestClient client, HashSet<int> left)
+        {
+            InStream ping = new InStream();
+            ping.WriteInt(Ping);
+            ping.WriteInt(1);
+            client.Send(ping);
+            while (true)
+            {
+                int id;
+                client.Receive(out id, TechDone, TrainDone, DefenceDone, PingReply);
+                if (id == PingReply)
+                    return;
+                Assert.True(left.Remove(id), "a second Done " + id);
+            }
+        }
+
+        /// <summary>
+        /// A research, a soldier training and a defence build started before a stop are re-armed
+        /// from the saved state at start-up: each finishes after the restart, once (one Done each,
+        /// the level and the counts up by one).
+        /// </summary>
+        [Fact]
+        public void ResearchTrainingAndDefenceRunningAtARestartFinishOnceAfterIt()
+        {
+            int port = ServerFixture.FreePort();
+            string database = ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_rearm");
+            Sql(database, "update technologylevel set BuildSpendSecond = " + Lead + " where NamedID = " + GrowTech + " and Level = 1; " +
+                "update soldierinfo set TrainSpendSecond = " + Lead + " where SoldierID = " + Swordsman + "; " +
+                "update defenceinfo set BuildSpendSecond = " + Lead + " where DefenceID = " + Trap);
+            string loginName;
+            int cityID;
+            using (ServerProcess server = new ServerProcess(port, database))
+            {
+                using (TestPlayer p = TestPlayers.New(server.Connect))
+                {
+                    loginName = p.LoginName;
+                    cityID = p.CityID;
+                    foreach (int[] build in new int[][] { new int[] { Barrack, 4 }, new int[] { Rampart, 0 } })
+                    {
+                        InStream upgrade = Request(BuildUpgrade, cityID);
+                        upgrade.WriteInt(build[0]);
+                        upgrade.WriteByte((byte)build[1]);
+                        upgrade.WriteByte(2);
+                        TestPlayers.Expect(p.Client, upgrade, BuildUpgradeOK, BuildUpgradeFail);
+                    }
+                    p.Client.Receive(BuildUpgradeDone);
+                    p.Client.Receive(BuildUpgradeDone);
+                    InStream research = Request(TechResearch, cityID);
+                    research.WriteInt(GrowTech);
+                    research.WriteByte(1);
+                    TestPlayers.Expect(p.Client, research, TechOK, TechFail);
+                    InStream recruit = Request(Recruit, cityID);
+                    recruit.WriteByte(4);
+                    recruit.WriteInt(Swordsman);
+                    recruit.WriteInt(1);
+                    recruit.WriteByte(1);
+                    TestPlayers.Expect(p.Client, recruit, RecruitOK, RecruitFail);
+                    InStream defence = Request(BuildDefence, cityID);
+                    defence.WriteInt(Trap);
+                    defence.WriteInt(1);
+                    defence.WriteByte(1);
+                    TestPlayers.Expect(p.Client, defence, DefenceOK, DefenceFail);
+                }
+                Assert.Equal(0, server.Stop());
+            }
+            using (ServerProcess server = new ServerProcess(port, database))
+            using (TestClient client = server.Connect())
+            {
+                TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                HashSet<int> left = new HashSet<int> { TechDone, TrainDone, DefenceDone };
+                DateTime until = DateTime.Now.AddSeconds(2 * Lead);
+                while (left.Count > 0)
+                {
+                    Assert.True(DateTime.Now < until, "still waiting for " + string.Join(", ", left));
+                    PingAndRead(client, left);
+                    Thread.Sleep(5000);
+                }
+                Thread.Sleep(3000);
+                PingAndRead(client, left);
+
+                InStream enter = Request(TestPlayers.EnterCityRequest, cityID);
+                PtCityInfo city;
+                PtCityInfo.Read(TestPlayers.Expect(client, enter, TestPlayers.EnterCityOK, TestPlayers.EnterCityFail), out city);
+                Assert.Equal(1, ((PtCityTechnologyInfo)city.CityTechnologyList[0]).Level);
+                Assert.Equal(1, ((PtCitySoldierInfo)city.CitySoldierList[0]).Num);
+                Assert.Equal(1, ((PtCityDefenceInfo)city.CityDefenceList[0]).Num);
                 server.Stop();
             }
         }
