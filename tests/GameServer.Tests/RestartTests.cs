@@ -55,8 +55,8 @@ namespace GameServer.Tests
             BuildUpgradeDone = -429314519, TechResearch = 605666520, TechOK = 1911808448, TechFail = -1409544534,
             TechDone = 2114410831, Recruit = 1488434999, RecruitOK = -360427754, RecruitFail = -917129333,
             TrainDone = 1832155038, BuildDefence = -510288175, DefenceOK = 1632563904, DefenceFail = -204847028,
-            DefenceDone = 1997679032;
-        private const int Barrack = 23, Rampart = 30, GrowTech = 31, Swordsman = 1, Trap = 1;
+            DefenceDone = 1997679032, PlayerStatusChanged = -619810357;
+        private const int Barrack = 23, Rampart = 30, GrowTech = 31, LopTech = 32, Swordsman = 1, Trap = 1;
         /// <summary>
         /// Seconds a research, a training and a defence take here: past the stop, the start and
         /// the login that come first, also on a loaded machine.
@@ -89,8 +89,38 @@ namespace GameServer.Tests
         }
 
         /// <summary>
-        /// Pings and reads up to the reply, taking each Done read out of the left ones: a Done
-        /// not among them (a second one, from a timer armed twice) fails.
+        /// Starts a research of the technology, a training of one swordsman (barrack at 4) and a
+        /// defence build of one trap; returns whether the training and the defence wait in a queue.
+        /// </summary>
+        private static bool[] StartWork(TestClient client, int cityID, int technology)
+        {
+            InStream research = Request(TechResearch, cityID);
+            research.WriteInt(technology);
+            research.WriteByte(1);
+            TestPlayers.Expect(client, research, TechOK, TechFail);
+            InStream recruit = Request(Recruit, cityID);
+            recruit.WriteByte(4);
+            recruit.WriteInt(Swordsman);
+            recruit.WriteInt(1);
+            recruit.WriteByte(1);
+            OutStream reply = TestPlayers.Expect(client, recruit, RecruitOK, RecruitFail);
+            reply.ReadInt(); reply.ReadByte(); reply.ReadInt(); reply.ReadInt(); reply.ReadString();
+            PtTimeSpend spend;
+            PtTimeSpend.Read(reply, out spend);
+            bool trainingWaits = reply.ReadBool();
+            InStream defence = Request(BuildDefence, cityID);
+            defence.WriteInt(Trap);
+            defence.WriteInt(1);
+            defence.WriteByte(1);
+            reply = TestPlayers.Expect(client, defence, DefenceOK, DefenceFail);
+            reply.ReadInt(); reply.ReadInt(); reply.ReadInt(); reply.ReadString();
+            PtTimeSpend.Read(reply, out spend);
+            return new bool[] { trainingWaits, reply.ReadBool() };
+        }
+
+        /// <summary>
+        /// Pings and reads up to the reply, taking each Done (or status change) read out of the left
+        /// ones: one not among them (a second one, from a timer armed twice) fails.
         /// </summary>
         private static void PingAndRead(TestClient client, HashSet<int> left)
         {
@@ -101,7 +131,7 @@ namespace GameServer.Tests
             while (true)
             {
                 int id;
-                client.Receive(out id, TechDone, TrainDone, DefenceDone, PingReply);
+                client.Receive(out id, TechDone, TrainDone, DefenceDone, PlayerStatusChanged, PingReply);
                 if (id == PingReply)
                     return;
                 Assert.True(left.Remove(id), "a second Done " + id);
@@ -111,10 +141,11 @@ namespace GameServer.Tests
         /// <summary>
         /// A research, a soldier training and a defence build started before a stop are re-armed
         /// from the saved state at start-up: each finishes after the restart, once (one Done each,
-        /// the level and the counts up by one).
+        /// the level and the counts up by one, the queue place given back). So does the new
+        /// player's status, its end put near while the server is stopped.
         /// </summary>
         [Fact]
-        public void ResearchTrainingAndDefenceRunningAtARestartFinishOnceAfterIt()
+        public void ResearchTrainingDefenceAndNewStatusRunningAtARestartEndOnceAfterIt()
         {
             int port = ServerFixture.FreePort();
             string database = ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_rearm");
@@ -122,13 +153,14 @@ namespace GameServer.Tests
                 "update soldierinfo set TrainSpendSecond = " + Lead + " where SoldierID = " + Swordsman + "; " +
                 "update defenceinfo set BuildSpendSecond = " + Lead + " where DefenceID = " + Trap);
             string loginName;
-            int cityID;
+            int cityID, userID;
             using (ServerProcess server = new ServerProcess(port, database))
             {
                 using (TestPlayer p = TestPlayers.New(server.Connect))
                 {
                     loginName = p.LoginName;
                     cityID = p.CityID;
+                    userID = p.UserID;
                     foreach (int[] build in new int[][] { new int[] { Barrack, 4 }, new int[] { Rampart, 0 } })
                     {
                         InStream upgrade = Request(BuildUpgrade, cityID);
@@ -139,29 +171,16 @@ namespace GameServer.Tests
                     }
                     p.Client.Receive(BuildUpgradeDone);
                     p.Client.Receive(BuildUpgradeDone);
-                    InStream research = Request(TechResearch, cityID);
-                    research.WriteInt(GrowTech);
-                    research.WriteByte(1);
-                    TestPlayers.Expect(p.Client, research, TechOK, TechFail);
-                    InStream recruit = Request(Recruit, cityID);
-                    recruit.WriteByte(4);
-                    recruit.WriteInt(Swordsman);
-                    recruit.WriteInt(1);
-                    recruit.WriteByte(1);
-                    TestPlayers.Expect(p.Client, recruit, RecruitOK, RecruitFail);
-                    InStream defence = Request(BuildDefence, cityID);
-                    defence.WriteInt(Trap);
-                    defence.WriteInt(1);
-                    defence.WriteByte(1);
-                    TestPlayers.Expect(p.Client, defence, DefenceOK, DefenceFail);
+                    Assert.Equal(new bool[] { false, false }, StartWork(p.Client, cityID, GrowTech));
                 }
                 Assert.Equal(0, server.Stop());
             }
+            Sql(database, "update emperorinfo set PlayerStatusEndTime = now() + interval " + Lead + " second where UserID = " + userID);
             using (ServerProcess server = new ServerProcess(port, database))
             using (TestClient client = server.Connect())
             {
                 TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
-                HashSet<int> left = new HashSet<int> { TechDone, TrainDone, DefenceDone };
+                HashSet<int> left = new HashSet<int> { TechDone, TrainDone, DefenceDone, PlayerStatusChanged };
                 DateTime until = DateTime.Now.AddSeconds(2 * Lead);
                 while (left.Count > 0)
                 {
@@ -178,6 +197,8 @@ namespace GameServer.Tests
                 Assert.Equal(1, ((PtCityTechnologyInfo)city.CityTechnologyList[0]).Level);
                 Assert.Equal(1, ((PtCitySoldierInfo)city.CitySoldierList[0]).Num);
                 Assert.Equal(1, ((PtCityDefenceInfo)city.CityDefenceList[0]).Num);
+                // Each finished work gave its queue place back once: the next ones start at once.
+                Assert.Equal(new bool[] { false, false }, StartWork(client, cityID, LopTech));
                 server.Stop();
             }
         }
