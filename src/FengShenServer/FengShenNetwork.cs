@@ -360,6 +360,7 @@ namespace FengShenServer
             Singleton<Misc>.Instance.Load();
             Singleton<Misc>.Instance.LoadAllRank();
             ei = db.LoadBulletinInfo(GetTime(), out dt); ok &= LoadStep("BulletinInfo", ei, ei.ErrCode == 0 && BulletinManager.Instance.Init(dt));
+            db.LoadUserStat();
             Singleton<GameStat>.Instance.Start();
             Singleton<FengShenServer.Game.AI.AI>.Instance.Init();
             ScriptCore.Load();

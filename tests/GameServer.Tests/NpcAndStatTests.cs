@@ -14,6 +14,9 @@ namespace GameServer.Tests
     public class NpcAndStatTests
     {
         private const int ActivePing = 1658061966;
+        private const int Spy = -1977919485, SpyOK = -763352347, SpyFail = -1220748478, NewReports = 974078478;
+        private const int GetUnreadReports = -307659197, ReadReport = -1050171112, ReportsPage = 1930678793,
+            ReportContent = -781778868;
 
         /// <summary>
         /// SQL in a test's own database, through the client db/setup.sh uses; returns what it prints.
@@ -84,8 +87,8 @@ namespace GameServer.Tests
         }
 
         /// <summary>
-        /// At each whole minute the players active since the last check are counted by sign-up
-        /// source and written to loginlog.
+        /// At each whole minute the players active since the last check, and the accounts there
+        /// were at start-up, are counted by sign-up source and written to loginlog / totalcharlog.
         /// </summary>
         [Fact]
         public void TheActivePlayersAreLoggedEachMinute()
@@ -96,17 +99,69 @@ namespace GameServer.Tests
                 using (TestPlayer p = TestPlayers.New(server.Connect))
                 {
                     DateTime until = DateTime.Now.AddMinutes(2);
-                    string amount = "";
-                    while (amount == "" && DateTime.Now < until)
+                    string amounts = "NULL";
+                    while (amounts.Contains("NULL") && DateTime.Now < until)
                     {
                         InStream ping = new InStream();
                         ping.WriteInt(ActivePing);
                         p.Client.Send(ping);
                         Thread.Sleep(5000);
-                        amount = Sql(database, "select amount from loginlog where flag = 'Calvilia' order by id desc limit 1");
+                        amounts = Sql(database, "select (select amount from loginlog where flag = 'Calvilia' limit 1),"
+                            + " (select amount from totalcharlog where flag = 'Calvilia' limit 1)");
                     }
-                    Assert.Equal("1", amount);
+                    // One player active; one account (the GM's) at start-up.
+                    Assert.Equal("1\t1", amounts);
                 }
+                server.Stop();
+            }
+        }
+
+        /// <summary>
+        /// At start-up the daily AI works for every NPC emperor: his city guard, a new general of
+        /// level 1, gains a day's experience (20150: level 8) and leads his full command. A
+        /// scout of a player (a skirmisher barrack sure to see all) brings it back in his report.
+        /// </summary>
+        [Fact]
+        public void TheDailyAIWorksForTheNPCsAtStartUp()
+        {
+            int port = ServerFixture.FreePort();
+            string database = OwnDatabase("_npc");
+            TestPlayer npc = PlayerOfAFirstRun(port, database);
+            TestPlayer scout = PlayerOfAFirstRun(port, database);
+            Sql(database, "update emperorinfo set PlayerStatus = 1, IsNPC = UserID = " + npc.UserID
+                + "; insert into citymanagebuildinfo (CityID, Position, NamedID, Level) values (" + scout.CityID + ", 9, 24, 1)"
+                + "; update managebuildlevel set SupperNumber = 100 where NamedID = 24 and Level = 1");
+            string[] target = Sql(database, "select PosX, PosY from cityinfo where CityID = " + npc.CityID).Split('\t');
+            using (ServerProcess server = new ServerProcess(port, database, "<ArmySpySpeed>600000</ArmySpySpeed><ReportCompress>0</ReportCompress>"))
+            using (TestClient client = server.Connect())
+            {
+                TestPlayers.Expect(client, TestPlayers.Login(scout.LoginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                InStream spy = new InStream();
+                spy.WriteInt(Spy);
+                spy.WriteInt(scout.CityID);
+                spy.WriteInt(int.Parse(target[0]));
+                spy.WriteInt(int.Parse(target[1]));
+                TestPlayers.Expect(client, spy, SpyOK, SpyFail);
+                client.Receive(NewReports);
+
+                InStream unread = new InStream();
+                unread.WriteInt(GetUnreadReports);
+                unread.WriteInt(1);
+                client.Send(unread);
+                OutStream os = client.Receive(ReportsPage);
+                os.ReadInt();
+                os.ReadInt();
+                ReportProtocolServer.ReportList reports;
+                ReportProtocolServer.ReportList.Read(os, out reports);
+                InStream read = new InStream();
+                read.WriteInt(ReadReport);
+                read.WriteInt(((ReportProtocolServer.Report)reports[0]).ReportID);
+                client.Send(read);
+                os = client.Receive(ReportContent);
+                os.ReadInt();
+                string report = os.ReadString();
+                Assert.Contains("Level=\"8\"", report);
+                Assert.DoesNotContain("LeadSoldierNum=\"0\"", report);
                 server.Stop();
             }
         }

@@ -422,10 +422,10 @@ namespace FengShenServer.Game.AI
             EmperorInfo emperor = EmperorManager.Instance.GetEmperor(userid);
             // Adds 1.2 times the current outputs on top of stock, e.g. gold output 500 adds 600.
             emperor.MainCity.BaseInfo.Gold += emperor.MainCity.GoldOutput*1.2;
-            (emperor.MainCity.BaseInfo.ResourceList[EnumNamed.FoodYield] as CityResourceInfo).Num += emperor.MainCity.GetResourceProduceInfo().FoodTotalOutput*1.2;
-            (emperor.MainCity.BaseInfo.ResourceList[EnumNamed.WoodYield] as CityResourceInfo).Num += emperor.MainCity.GetResourceProduceInfo().WoodTotalOutput*1.2;
-            (emperor.MainCity.BaseInfo.ResourceList[EnumNamed.IronYield] as CityResourceInfo).Num += emperor.MainCity.GetResourceProduceInfo().IronTotalOutput*1.2;
-            (emperor.MainCity.BaseInfo.ResourceList[EnumNamed.StoneYield] as CityResourceInfo).Num += emperor.MainCity.GetResourceProduceInfo().StoneTotalOutput*1.2 ;
+            (emperor.MainCity.BaseInfo.ResourceList[EnumNamed.Food] as CityResourceInfo).Num += emperor.MainCity.GetResourceProduceInfo().FoodTotalOutput*1.2;
+            (emperor.MainCity.BaseInfo.ResourceList[EnumNamed.Wood] as CityResourceInfo).Num += emperor.MainCity.GetResourceProduceInfo().WoodTotalOutput*1.2;
+            (emperor.MainCity.BaseInfo.ResourceList[EnumNamed.Iron] as CityResourceInfo).Num += emperor.MainCity.GetResourceProduceInfo().IronTotalOutput*1.2;
+            (emperor.MainCity.BaseInfo.ResourceList[EnumNamed.Stone] as CityResourceInfo).Num += emperor.MainCity.GetResourceProduceInfo().StoneTotalOutput*1.2 ;
             // Morale is tied to tax, e.g. tax rate 20 gives morale 80.
             emperor.MainCity.BaseInfo.Morale = 100 - emperor.MainCity.BaseInfo.TaxRate;
             // Complaints are cleared every time this runs.

@@ -11,7 +11,11 @@ namespace FengShenServer.Game.AI
             // The upper bound of Next is exclusive, so Stratagem itself is never chosen. Only
             // values between the two in enum order are chosen.
             EnumNamed techType = (EnumNamed)rand.Next((int)EnumNamed.HiGunneryTech, (int)EnumNamed.Stratagem);
-            emperor.GetTechnology(techType).Level++;
+            // An emperor holds only the technologies he has (never the reserved ones), so a pick
+            // may find none.
+            EmperorTechnologyInfo technology = emperor.GetTechnology(techType);
+            if (technology != null)
+                technology.Level++;
         }
         
     }
