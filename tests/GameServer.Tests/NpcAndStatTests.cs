@@ -128,7 +128,8 @@ namespace GameServer.Tests
             string database = OwnDatabase("_npc");
             TestPlayer npc = PlayerOfAFirstRun(port, database);
             TestPlayer scout = PlayerOfAFirstRun(port, database);
-            Sql(database, "update emperorinfo set PlayerStatus = 1, IsNPC = UserID = " + npc.UserID
+            // Both out of the new-player status (no scouting there), one an NPC.
+            Sql(database, "update emperorinfo set PlayerStatus = 1; update emperorinfo set IsNPC = 1 where UserID = " + npc.UserID
                 + "; insert into citymanagebuildinfo (CityID, Position, NamedID, Level) values (" + scout.CityID + ", 9, 24, 1)"
                 + "; update managebuildlevel set SupperNumber = 100 where NamedID = 24 and Level = 1");
             string[] target = Sql(database, "select PosX, PosY from cityinfo where CityID = " + npc.CityID).Split('\t');
