@@ -1,0 +1,170 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using VirtualWorld;
+using Xunit;
+using M = MiscProtocolServer.METHOD;
+
+namespace GameServer.Tests
+{
+    /// <summary>
+    /// Jobs the start-up begins, each on a server process of its own database: the rank cache, the
+    /// per-minute statistics and the daily AI tick of the NPC emperors.
+    /// </summary>
+    public class NpcAndStatTests
+    {
+        private const int ActivePing = 1658061966;
+        private const int Spy = -1977919485, SpyOK = -763352347, SpyFail = -1220748478, NewReports = 974078478;
+        private const int GetUnreadReports = -307659197, ReadReport = -1050171112, ReportsPage = 1930678793,
+            ReportContent = -781778868;
+
+        /// <summary>
+        /// SQL in a test's own database, through the client db/setup.sh uses; returns what it prints.
+        /// </summary>
+        private static string Sql(string database, string sql)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mariadb");
+            foreach (string arg in new string[] { "-h127.0.0.1", "-ugameserver", "-pgameserver", "-N", "-B", database, "-e", sql })
+                start.ArgumentList.Add(arg);
+            start.RedirectStandardOutput = true;
+            start.RedirectStandardError = true;
+            using (Process p = Process.Start(start))
+            {
+                string output = p.StandardOutput.ReadToEnd();
+                string err = p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                Assert.True(p.ExitCode == 0, err);
+                return output.Trim();
+            }
+        }
+
+        private static string OwnDatabase(string suffix)
+        {
+            return ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + suffix);
+        }
+
+        /// <summary>
+        /// A player made in a first run of the server, which is then stopped.
+        /// </summary>
+        private static TestPlayer PlayerOfAFirstRun(int port, string database)
+        {
+            using (ServerProcess server = new ServerProcess(port, database))
+            {
+                TestPlayer p = TestPlayers.New(server.Connect);
+                p.Dispose();
+                Assert.Equal(0, server.Stop());
+                return p;
+            }
+        }
+
+        /// <summary>
+        /// The ranking is served from the cache the start-up fills: a player saved before the start
+        /// is found by name.
+        /// </summary>
+        [Fact]
+        public void APlayerPresentAtStartUpIsInTheRanking()
+        {
+            int port = ServerFixture.FreePort();
+            string database = OwnDatabase("_rank");
+            TestPlayer p = PlayerOfAFirstRun(port, database);
+            using (ServerProcess server = new ServerProcess(port, database))
+            using (TestClient client = server.Connect())
+            {
+                TestPlayers.Expect(client, TestPlayers.Login(p.LoginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                InStream ask = new InStream();
+                ask.WriteInt(M.RequestID_GetUserRank);
+                ask.WriteString(p.EmperorName);
+                client.Send(ask);
+                OutStream os = client.Receive(M.CallbackID_RanksResult);
+                os.ReadInt();
+                os.ReadInt();
+                Assert.Equal(1, os.ReadInt());
+                Assert.Equal(1, os.ReadInt());
+                Assert.Equal(p.UserID, os.ReadInt());
+                Assert.Equal(p.EmperorName, os.ReadString());
+                server.Stop();
+            }
+        }
+
+        /// <summary>
+        /// At each whole minute the players active since the last check, and the accounts there
+        /// were at start-up, are counted by sign-up source and written to loginlog / totalcharlog.
+        /// </summary>
+        [Fact]
+        public void TheActivePlayersAreLoggedEachMinute()
+        {
+            string database = OwnDatabase("_stat");
+            using (ServerProcess server = new ServerProcess(ServerFixture.FreePort(), database))
+            {
+                using (TestPlayer p = TestPlayers.New(server.Connect))
+                {
+                    DateTime until = DateTime.Now.AddMinutes(2);
+                    string amounts = "NULL";
+                    while (amounts.Contains("NULL") && DateTime.Now < until)
+                    {
+                        InStream ping = new InStream();
+                        ping.WriteInt(ActivePing);
+                        p.Client.Send(ping);
+                        Thread.Sleep(5000);
+                        amounts = Sql(database, "select (select amount from loginlog where flag = 'Calvilia' limit 1),"
+                            + " (select amount from totalcharlog where flag = 'Calvilia' limit 1)");
+                    }
+                    // One player active; one account (the GM's) at start-up.
+                    Assert.Equal("1\t1", amounts);
+                }
+                server.Stop();
+            }
+        }
+
+        /// <summary>
+        /// At start-up the daily AI works for every NPC emperor: his city guard, a new general of
+        /// level 1, gains a day's experience (20150: level 8) and leads his full command. A
+        /// scout of a player (a skirmisher barrack sure to see all) brings it back in his report.
+        /// </summary>
+        [Fact]
+        public void TheDailyAIWorksForTheNPCsAtStartUp()
+        {
+            int port = ServerFixture.FreePort();
+            string database = OwnDatabase("_npc");
+            TestPlayer npc = PlayerOfAFirstRun(port, database);
+            TestPlayer scout = PlayerOfAFirstRun(port, database);
+            // Both out of the new-player status (no scouting there), one an NPC.
+            Sql(database, "update emperorinfo set PlayerStatus = 1; update emperorinfo set IsNPC = 1 where UserID = " + npc.UserID
+                + "; insert into citymanagebuildinfo (CityID, Position, NamedID, Level) values (" + scout.CityID + ", 9, 24, 1)"
+                + "; update managebuildlevel set SupperNumber = 100 where NamedID = 24 and Level = 1");
+            string[] target = Sql(database, "select PosX, PosY from cityinfo where CityID = " + npc.CityID).Split('\t');
+            using (ServerProcess server = new ServerProcess(port, database, "<ArmySpySpeed>600000</ArmySpySpeed><ReportCompress>0</ReportCompress>"))
+            using (TestClient client = server.Connect())
+            {
+                TestPlayers.Expect(client, TestPlayers.Login(scout.LoginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                InStream spy = new InStream();
+                spy.WriteInt(Spy);
+                spy.WriteInt(scout.CityID);
+                spy.WriteInt(int.Parse(target[0]));
+                spy.WriteInt(int.Parse(target[1]));
+                TestPlayers.Expect(client, spy, SpyOK, SpyFail);
+                client.Receive(NewReports);
+
+                InStream unread = new InStream();
+                unread.WriteInt(GetUnreadReports);
+                unread.WriteInt(1);
+                client.Send(unread);
+                OutStream os = client.Receive(ReportsPage);
+                os.ReadInt();
+                os.ReadInt();
+                ReportProtocolServer.ReportList reports;
+                ReportProtocolServer.ReportList.Read(os, out reports);
+                InStream read = new InStream();
+                read.WriteInt(ReadReport);
+                read.WriteInt(((ReportProtocolServer.Report)reports[0]).ReportID);
+                client.Send(read);
+                os = client.Receive(ReportContent);
+                os.ReadInt();
+                string report = os.ReadString();
+                Assert.Contains("Level=\"8\"", report);
+                Assert.DoesNotContain("LeadSoldierNum=\"0\"", report);
+                server.Stop();
+            }
+        }
+    }
+}
