@@ -93,15 +93,6 @@ namespace GameServer.Tests
             return FreeField(CityPos(p), n);
         }
 
-        private static InStream Request(int id, params int[] ints)
-        {
-            InStream ins = new InStream();
-            ins.WriteInt(id);
-            foreach (int i in ints)
-                ins.WriteInt(i);
-            return ins;
-        }
-
         private static PtArmyInfo ReadArmy(OutStream os)
         {
             PtArmyInfo army;
@@ -154,7 +145,7 @@ namespace GameServer.Tests
         /// </summary>
         private static InStream GoWar(int id, TestPlayer p, MapPosInfo target, int num = 0, string general = null)
         {
-            InStream ins = Request(id, p.CityID, target.X, target.Y);
+            InStream ins = TestPlayers.Request(id, p.CityID, target.X, target.Y);
             WriteGenerals(ins, p, num, general);
             PtTimeSpend.Write(ins, new PtTimeSpend());
             ins.WriteBool(false);
@@ -216,12 +207,12 @@ namespace GameServer.Tests
                 city.AddManageBuild(hotel);
                 city.BaseInfo.Gold += 100000;
             });
-            OutStream os = Expect(p, Request(HotelGenerals, p.CityID), HotelGeneralsOK, HotelGeneralsFail);
+            OutStream os = Expect(p, TestPlayers.Request(HotelGenerals, p.CityID), HotelGeneralsOK, HotelGeneralsFail);
             os.ReadInt();
             PtGeneralList hotelList;
             PtGeneralList.Read(os, out hotelList);
             string name = ((PtGeneralInfo)hotelList[0]).Name;
-            InStream recruit = Request(RecruitInHotel, p.CityID);
+            InStream recruit = TestPlayers.Request(RecruitInHotel, p.CityID);
             recruit.WriteString(name);
             Expect(p, recruit, RecruitInHotelOK, RecruitInHotelFail);
             return name;
@@ -242,7 +233,7 @@ namespace GameServer.Tests
                 foreach (ResourceInfo resource in ResourceInfoManager.Instance.GetNeedProduceResourceList())
                     emperor.GetCity(p.CityID).BaseInfo.GetResource(resource.NamedID).Num += ConfigInfo.Instance.BuildCityNeedResourceNum;
             });
-            OutStream os = Expect(p, Request(BuildCity, field.X, field.Y), BuildCityOK, BuildCityFail);
+            OutStream os = Expect(p, TestPlayers.Request(BuildCity, field.X, field.Y), BuildCityOK, BuildCityFail);
             os.ReadInt();
             os.ReadString();
             PtCityInfo city;
@@ -313,7 +304,7 @@ namespace GameServer.Tests
         {
             using (TestPlayer p = TestPlayers.New(_server))
             {
-                p.Client.Send(Request(GetMainCityID));
+                p.Client.Send(TestPlayers.Request(GetMainCityID));
                 Assert.Equal(p.CityID, p.Client.Receive(SendMainCityID).ReadInt());
             }
         }
@@ -325,7 +316,7 @@ namespace GameServer.Tests
             {
                 ConfigInfo.Instance.ArmyMoveAdjustValue = 600;
                 MapPosInfo target = Beside(p);
-                OutStream os = Expect(p, Request(Spy, p.CityID, target.X, target.Y), SpyOK, SpyFail);
+                OutStream os = Expect(p, TestPlayers.Request(Spy, p.CityID, target.X, target.Y), SpyOK, SpyFail);
                 Assert.Equal(p.CityID, os.ReadInt());
                 PtArmyInfo army = ReadArmy(os);
                 Assert.Equal(EnumArmyTask.Spy, army.Task);
@@ -348,8 +339,8 @@ namespace GameServer.Tests
             using (TestPlayer other = TestPlayers.New(_server))
             {
                 MapPosInfo target = Beside(p);
-                Assert.Equal(100, ExpectFail(p, Request(Spy, other.CityID, target.X, target.Y), SpyOK, SpyFail));
-                Assert.Equal(102, ExpectFail(p, Request(Spy, p.CityID, 500, 500), SpyOK, SpyFail));
+                Assert.Equal(100, ExpectFail(p, TestPlayers.Request(Spy, other.CityID, target.X, target.Y), SpyOK, SpyFail));
+                Assert.Equal(102, ExpectFail(p, TestPlayers.Request(Spy, p.CityID, 500, 500), SpyOK, SpyFail));
                 Assert.Empty(ArmyList(p, EnumArmyTask.Spy));
             }
         }
@@ -361,7 +352,7 @@ namespace GameServer.Tests
             {
                 ConfigInfo.Instance.ArmyMoveAdjustValue = 300000;
                 MapPosInfo target = Beside(p);
-                OutStream os = Expect(p, Request(Spy, p.CityID, target.X, target.Y), SpyOK, SpyFail);
+                OutStream os = Expect(p, TestPlayers.Request(Spy, p.CityID, target.X, target.Y), SpyOK, SpyFail);
                 os.ReadInt();
                 string armyID = ReadArmy(os).ArmyID;
                 ConfigInfo.Instance.ArmyMoveAdjustValue = 1;
@@ -389,25 +380,25 @@ namespace GameServer.Tests
                 PtArmyInfo army = OccupyField(p, field);
                 int[] pos = { p.CityID, field.X, field.Y };
 
-                Expect(p, Request(LookFor, p.CityID, field.X, field.Y, 1), LookForOK, LookForFail);
-                Expect(p, Request(AnnulLookFor, pos), AnnulLookForOK, AnnulLookForFail);
-                Expect(p, Request(ExploreField, p.CityID, field.X, field.Y, 4), ExploreFieldOK, ExploreFieldFail);
-                Expect(p, Request(AnnulExploreField, pos), AnnulExploreFieldOK, AnnulExploreFieldFail);
-                Expect(p, Request(Cultivate, p.CityID, field.X, field.Y, 8, 0), CultivateOK, CultivateFail);
-                Expect(p, Request(AnnulCultivate, pos), AnnulCultivateOK, AnnulCultivateFail);
-                Assert.Equal(102, ExpectFail(p, Request(AnnulCultivate, pos), AnnulCultivateOK, AnnulCultivateFail));
+                Expect(p, TestPlayers.Request(LookFor, p.CityID, field.X, field.Y, 1), LookForOK, LookForFail);
+                Expect(p, TestPlayers.Request(AnnulLookFor, pos), AnnulLookForOK, AnnulLookForFail);
+                Expect(p, TestPlayers.Request(ExploreField, p.CityID, field.X, field.Y, 4), ExploreFieldOK, ExploreFieldFail);
+                Expect(p, TestPlayers.Request(AnnulExploreField, pos), AnnulExploreFieldOK, AnnulExploreFieldFail);
+                Expect(p, TestPlayers.Request(Cultivate, p.CityID, field.X, field.Y, 8, 0), CultivateOK, CultivateFail);
+                Expect(p, TestPlayers.Request(AnnulCultivate, pos), AnnulCultivateOK, AnnulCultivateFail);
+                Assert.Equal(102, ExpectFail(p, TestPlayers.Request(AnnulCultivate, pos), AnnulCultivateOK, AnnulCultivateFail));
 
-                Expect(p, Request(AllLookFor, 1), AllLookForOK, AllLookForFail);
-                Expect(p, Request(AnnulAllGather), AnnulAllGatherOK, AnnulAllGatherFail);
-                Expect(p, Request(AllExploreField, 1), AllExploreFieldOK, AllExploreFieldFail);
-                Expect(p, Request(AnnulAllGather), AnnulAllGatherOK, AnnulAllGatherFail);
-                Expect(p, Request(AllCultivate, 1), AllCultivateOK, AllCultivateFail);
-                Expect(p, Request(AnnulAllGather), AnnulAllGatherOK, AnnulAllGatherFail);
-                Assert.Equal(101, ExpectFail(p, Request(AllLookFor, 3), AllLookForOK, AllLookForFail));
+                Expect(p, TestPlayers.Request(AllLookFor, 1), AllLookForOK, AllLookForFail);
+                Expect(p, TestPlayers.Request(AnnulAllGather), AnnulAllGatherOK, AnnulAllGatherFail);
+                Expect(p, TestPlayers.Request(AllExploreField, 1), AllExploreFieldOK, AllExploreFieldFail);
+                Expect(p, TestPlayers.Request(AnnulAllGather), AnnulAllGatherOK, AnnulAllGatherFail);
+                Expect(p, TestPlayers.Request(AllCultivate, 1), AllCultivateOK, AllCultivateFail);
+                Expect(p, TestPlayers.Request(AnnulAllGather), AnnulAllGatherOK, AnnulAllGatherFail);
+                Assert.Equal(101, ExpectFail(p, TestPlayers.Request(AllLookFor, 3), AllLookForOK, AllLookForFail));
 
-                Expect(p, Request(AllArmyBack), AllArmyBackOK, AllArmyBackFail);
+                Expect(p, TestPlayers.Request(AllArmyBack), AllArmyBackOK, AllArmyBackFail);
                 WaitHome(p, army.ArmyID);
-                Assert.Equal(102, ExpectFail(p, Request(AllArmyBack), AllArmyBackOK, AllArmyBackFail));
+                Assert.Equal(102, ExpectFail(p, TestPlayers.Request(AllArmyBack), AllArmyBackOK, AllArmyBackFail));
             }
         }
         [Fact]
@@ -418,17 +409,17 @@ namespace GameServer.Tests
                 MapPosInfo field = Beside(p);
                 PtArmyInfo occupier = OccupyField(p, field);
                 // The emperor stays with the occupying army and cannot be sent twice.
-                InStream dispatch = Request(Dispatch, p.CityID, field.X, field.Y);
+                InStream dispatch = TestPlayers.Request(Dispatch, p.CityID, field.X, field.Y);
                 WriteGenerals(dispatch, p, 0);
                 PtArmyResourceTakeList.Write(dispatch, new PtArmyResourceTakeList());
                 PtTimeSpend.Write(dispatch, new PtTimeSpend());
                 dispatch.WriteBool(false);
                 Assert.Equal(101, ExpectFail(p, dispatch, DispatchOK, DispatchFail));
-                Expect(p, Request(AllArmyBack), AllArmyBackOK, AllArmyBackFail);
+                Expect(p, TestPlayers.Request(AllArmyBack), AllArmyBackOK, AllArmyBackFail);
                 WaitHome(p, occupier.ArmyID);
 
                 GiveSoldiers(p, 20);
-                dispatch = Request(Dispatch, p.CityID, field.X, field.Y);
+                dispatch = TestPlayers.Request(Dispatch, p.CityID, field.X, field.Y);
                 WriteGenerals(dispatch, p, 10);
                 PtArmyResourceTakeList resources = new PtArmyResourceTakeList();
                 resources.Add(new PtArmyResourceTakeInfo { ResourceNamedID = EnumNamed.Gold, TakeNum = 100 });
@@ -456,7 +447,7 @@ namespace GameServer.Tests
             using (TestPlayer p = TestPlayers.New(_server))
             {
                 MapPosInfo wild = Beside(p);
-                InStream dispatch = Request(Dispatch, p.CityID, wild.X, wild.Y);
+                InStream dispatch = TestPlayers.Request(Dispatch, p.CityID, wild.X, wild.Y);
                 WriteGenerals(dispatch, p, 0);
                 PtArmyResourceTakeList.Write(dispatch, new PtArmyResourceTakeList());
                 PtTimeSpend.Write(dispatch, new PtTimeSpend());
@@ -464,12 +455,12 @@ namespace GameServer.Tests
                 Assert.Equal(105, ExpectFail(p, dispatch, DispatchOK, DispatchFail));
 
                 MapPosInfo home = CityPos(p);
-                InStream transit = Request(Transit, p.CityID, home.X, home.Y);
+                InStream transit = TestPlayers.Request(Transit, p.CityID, home.X, home.Y);
                 PtArmyResourceTakeList.Write(transit, new PtArmyResourceTakeList());
                 PtTimeSpend.Write(transit, new PtTimeSpend());
                 Assert.Equal(105, ExpectFail(p, transit, TransitOK, TransitFail));
 
-                InStream translate = Request(Translate, p.CityID, wild.X, wild.Y);
+                InStream translate = TestPlayers.Request(Translate, p.CityID, wild.X, wild.Y);
                 WriteGenerals(translate, p, 5);
                 PtArmyResourceTakeList.Write(translate, new PtArmyResourceTakeList());
                 PtTimeSpend.Write(translate, new PtTimeSpend());
@@ -502,7 +493,7 @@ namespace GameServer.Tests
 
                 WaitArmy(robber, army.ArmyID, EnumArmyStatus.Fight);
                 // Nobody steers the fight: it runs on by its timers.
-                robber.Client.Send(Request(AutoFight));
+                robber.Client.Send(TestPlayers.Request(AutoFight));
                 WaitHome(robber, army.ArmyID);
             }
         }
@@ -528,14 +519,14 @@ namespace GameServer.Tests
         {
             using (TestPlayer p = TestPlayers.New(_server))
             {
-                InStream ins = Request(ExploreElfland, p.CityID, 2);
+                InStream ins = TestPlayers.Request(ExploreElfland, p.CityID, 2);
                 WriteGenerals(ins, p, 0);
                 PtTimeSpend.Write(ins, new PtTimeSpend());
                 ins.WriteBool(false);
                 Assert.Equal(102, ExpectFail(p, ins, ExploreElflandOK, ExploreElflandFail));
-                Assert.Equal(103, ExpectFail(p, Request(VisitElfland, 1), VisitElflandOK, VisitElflandFail));
+                Assert.Equal(103, ExpectFail(p, TestPlayers.Request(VisitElfland, 1), VisitElflandOK, VisitElflandFail));
 
-                ins = Request(ExploreElflandByPos, p.CityID, 10, 31);
+                ins = TestPlayers.Request(ExploreElflandByPos, p.CityID, 10, 31);
                 WriteGenerals(ins, p, 0);
                 PtTimeSpend.Write(ins, new PtTimeSpend());
                 ins.WriteBool(false);
@@ -546,34 +537,34 @@ namespace GameServer.Tests
                 Assert.Equal(EnumArmyTask.Explore, army.Task);
                 WaitArmy(p, army.ArmyID, EnumArmyStatus.Residence);
 
-                os = Expect(p, Request(VisitElfland, 1), VisitElflandOK, VisitElflandFail);
+                os = Expect(p, TestPlayers.Request(VisitElfland, 1), VisitElflandOK, VisitElflandFail);
                 Assert.Equal(army.ArmyID, os.ReadString());
-                os = Expect(p, Request(VisitElflandByMainPos, 10, 31), VisitElflandOK, VisitElflandFail);
+                os = Expect(p, TestPlayers.Request(VisitElflandByMainPos, 10, 31), VisitElflandOK, VisitElflandFail);
                 Assert.Equal(army.ArmyID, os.ReadString());
 
-                ins = Request(GotoElflandFloor, 1);
+                ins = TestPlayers.Request(GotoElflandFloor, 1);
                 ins.WriteByte(1);
                 Assert.Equal(army.ArmyID, Expect(p, ins, GotoElflandFloorOK, GotoElflandFloorFail).ReadString());
-                ins = Request(GotoElflandFloor, 1);
+                ins = TestPlayers.Request(GotoElflandFloor, 1);
                 ins.WriteByte(3);
                 Assert.Equal(104, ExpectFail(p, ins, GotoElflandFloorOK, GotoElflandFloorFail));
 
-                ins = Request(ChallengeElflandFloor, 1);
+                ins = TestPlayers.Request(ChallengeElflandFloor, 1);
                 ins.WriteByte(1);
                 os = Expect(p, ins, ChallengeElflandFloorOK, ChallengeElflandFloorFail);
                 Assert.Equal(1, os.ReadInt());
                 Assert.Equal(1, os.ReadByte());
-                os = Expect(p, Request(ChallengeElflandByMainPos, 10, 31), ChallengeElflandFloorOK, ChallengeElflandFloorFail);
+                os = Expect(p, TestPlayers.Request(ChallengeElflandByMainPos, 10, 31), ChallengeElflandFloorOK, ChallengeElflandFloorFail);
                 Assert.Equal(1, os.ReadInt());
 
-                os = Expect(p, Request(ElflandEvacuate, 1), ElflandEvacuateOK, ElflandEvacuateFail);
+                os = Expect(p, TestPlayers.Request(ElflandEvacuate, 1), ElflandEvacuateOK, ElflandEvacuateFail);
                 Assert.Equal(1, os.ReadInt());
                 Assert.Equal(p.CityID, os.ReadInt());
                 WaitHome(p, army.ArmyID);
-                Assert.Equal(103, ExpectFail(p, Request(ElflandEvacuate, 1), ElflandEvacuateOK, ElflandEvacuateFail));
+                Assert.Equal(103, ExpectFail(p, TestPlayers.Request(ElflandEvacuate, 1), ElflandEvacuateOK, ElflandEvacuateFail));
 
                 // Sent again and called back: the elfland view is updated as well.
-                ins = Request(ExploreElfland, p.CityID, 1);
+                ins = TestPlayers.Request(ExploreElfland, p.CityID, 1);
                 WriteGenerals(ins, p, 0);
                 PtTimeSpend.Write(ins, new PtTimeSpend());
                 ins.WriteBool(false);
@@ -605,12 +596,12 @@ namespace GameServer.Tests
                 PtArmyInfo army = ReadArmy(os);
                 Assert.Equal(EnumArmyTask.Occupy, army.Task);
                 PtArmyInfo arrived = WaitArmyAny(attacker, army.ArmyID, EnumArmyStatus.Fight, EnumArmyStatus.Return, EnumArmyStatus.Residence);
-                attacker.Client.Send(Request(AutoFight));
+                attacker.Client.Send(TestPlayers.Request(AutoFight));
                 if (arrived.Status != EnumArmyStatus.Residence)
                     WaitHome(attacker, army.ArmyID);
 
                 // An occupy order waiting for a city to freeze is known only to its player.
-                InStream sel = Request(SelFrozenCity, 12345, attacker.CityID);
+                InStream sel = TestPlayers.Request(SelFrozenCity, 12345, attacker.CityID);
                 Assert.Equal(101, ExpectFail(attacker, sel, OccupyOK, OccupyFail));
             }
         }
@@ -622,10 +613,10 @@ namespace GameServer.Tests
             {
                 MapPosInfo field = Beside(p);
                 PtArmyInfo army = OccupyField(p, field);
-                InStream ins = Request(Repatriate, p.CityID, field.X, field.Y);
+                InStream ins = TestPlayers.Request(Repatriate, p.CityID, field.X, field.Y);
                 ins.WriteString(army.ArmyID);
                 Assert.Equal(101, ExpectFail(p, ins, RepatriateOK, RepatriateFail));
-                ins = Request(Repatriate, p.CityID, field.X, field.Y);
+                ins = TestPlayers.Request(Repatriate, p.CityID, field.X, field.Y);
                 ins.WriteString("no-such-army");
                 Assert.Equal(101, ExpectFail(p, ins, RepatriateOK, RepatriateFail));
                 Assert.Single(ArmyList(p, EnumArmyTask.Occupy));
@@ -639,10 +630,10 @@ namespace GameServer.Tests
             {
                 MapPosInfo field = Beside(p);
                 OccupyField(p, field);
-                Assert.Equal(103, ExpectFail(p, Request(Cultivate, p.CityID, field.X, field.Y, 8, 1000000), CultivateOK, CultivateFail));
-                Assert.Equal(101, ExpectFail(p, Request(Cultivate, p.CityID, field.X, field.Y, 3, 0), CultivateOK, CultivateFail));
+                Assert.Equal(103, ExpectFail(p, TestPlayers.Request(Cultivate, p.CityID, field.X, field.Y, 8, 1000000), CultivateOK, CultivateFail));
+                Assert.Equal(101, ExpectFail(p, TestPlayers.Request(Cultivate, p.CityID, field.X, field.Y, 3, 0), CultivateOK, CultivateFail));
                 MapPosInfo other = Beside(p, 1);
-                Assert.Equal(101, ExpectFail(p, Request(Cultivate, p.CityID, other.X, other.Y, 8, 0), CultivateOK, CultivateFail));
+                Assert.Equal(101, ExpectFail(p, TestPlayers.Request(Cultivate, p.CityID, other.X, other.Y, 8, 0), CultivateOK, CultivateFail));
             }
         }
 
@@ -651,21 +642,21 @@ namespace GameServer.Tests
         {
             using (TestPlayer p = TestPlayers.New(_server))
             {
-                InStream ins = Request(BuZhouMountain, p.CityID, 99);
+                InStream ins = TestPlayers.Request(BuZhouMountain, p.CityID, 99);
                 WriteGenerals(ins, p, 0);
                 PtTimeSpend.Write(ins, new PtTimeSpend());
                 ins.WriteBool(false);
                 ins.WriteInt(0);
                 Assert.Equal(102, ExpectFail(p, ins, BuZhouMountainOK, BuZhouMountainFail));
-                Assert.Equal(102, ExpectFail(p, Request(VisitBuZhouMountain, 99), VisitBuZhouMountainOK, VisitBuZhouMountainFail));
-                Assert.Equal(102, ExpectFail(p, Request(VisitBuZhouMountainCount, 99), BuZhouMountainCountOK, BuZhouMountainCountFail));
-                ins = Request(GotoBuZhouMountainFloor, 99);
+                Assert.Equal(102, ExpectFail(p, TestPlayers.Request(VisitBuZhouMountain, 99), VisitBuZhouMountainOK, VisitBuZhouMountainFail));
+                Assert.Equal(102, ExpectFail(p, TestPlayers.Request(VisitBuZhouMountainCount, 99), BuZhouMountainCountOK, BuZhouMountainCountFail));
+                ins = TestPlayers.Request(GotoBuZhouMountainFloor, 99);
                 ins.WriteByte(1);
                 Assert.Equal(102, ExpectFail(p, ins, GotoBuZhouMountainFloorOK, GotoBuZhouMountainFloorFail));
-                ins = Request(ChallengeBuZhouMountainFloor, 99);
+                ins = TestPlayers.Request(ChallengeBuZhouMountainFloor, 99);
                 ins.WriteByte(1);
                 Assert.Equal(102, ExpectFail(p, ins, ChallengeBuZhouMountainFloorOK, ChallengeBuZhouMountainFloorFail));
-                Assert.Equal(103, ExpectFail(p, Request(BuZhouMountainEvacuate, p.CityID, 99), BuZhouMountainEvacuateOK, BuZhouMountainEvacuateFail));
+                Assert.Equal(103, ExpectFail(p, TestPlayers.Request(BuZhouMountainEvacuate, p.CityID, 99), BuZhouMountainEvacuateOK, BuZhouMountainEvacuateFail));
                 Assert.Empty(ArmyList(p, EnumArmyTask.Idle));
             }
         }
@@ -678,7 +669,7 @@ namespace GameServer.Tests
                 int otherCityID = SecondCity(p, out other);
                 PtArmyResourceTakeList resources = new PtArmyResourceTakeList();
                 resources.Add(new PtArmyResourceTakeInfo { ResourceNamedID = EnumNamed.Gold, TakeNum = 100 });
-                InStream transit = Request(Transit, p.CityID, other.X, other.Y);
+                InStream transit = TestPlayers.Request(Transit, p.CityID, other.X, other.Y);
                 PtArmyResourceTakeList.Write(transit, resources);
                 PtTimeSpend.Write(transit, new PtTimeSpend());
                 OutStream os = Expect(p, transit, TransitOK, TransitFail);
@@ -689,13 +680,13 @@ namespace GameServer.Tests
                 WaitHome(p, army.ArmyID);
 
                 resources[0] = new PtArmyResourceTakeInfo { ResourceNamedID = EnumNamed.Gold, TakeNum = 100000000 };
-                transit = Request(Transit, p.CityID, other.X, other.Y);
+                transit = TestPlayers.Request(Transit, p.CityID, other.X, other.Y);
                 PtArmyResourceTakeList.Write(transit, resources);
                 PtTimeSpend.Write(transit, new PtTimeSpend());
                 Assert.Equal(301, ExpectFail(p, transit, TransitOK, TransitFail));
 
                 GiveSoldiers(p, 10);
-                InStream translate = Request(Translate, p.CityID, other.X, other.Y);
+                InStream translate = TestPlayers.Request(Translate, p.CityID, other.X, other.Y);
                 WriteGenerals(translate, p, 5);
                 PtArmyResourceTakeList.Write(translate, new PtArmyResourceTakeList());
                 PtTimeSpend.Write(translate, new PtTimeSpend());
@@ -716,7 +707,7 @@ namespace GameServer.Tests
         public void AnArmyStayingOnAFieldIsThereAfterARestart()
         {
             int port = ServerFixture.FreePort();
-            string database = ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_army");
+            string database = ServerProcess.OwnDatabase("_army");
             string loginName;
             PtArmyInfo army;
             using (ServerProcess server = new ServerProcess(port, database))
@@ -725,7 +716,7 @@ namespace GameServer.Tests
                 {
                     loginName = p.LoginName;
                     PtCityInfo city;
-                    PtCityInfo.Read(Expect(p, Request(TestPlayers.EnterCityRequest, p.CityID), TestPlayers.EnterCityOK, TestPlayers.EnterCityFail), out city);
+                    PtCityInfo.Read(Expect(p, TestPlayers.Request(TestPlayers.EnterCityRequest, p.CityID), TestPlayers.EnterCityOK, TestPlayers.EnterCityFail), out city);
                     MapPosInfo field = FreeField(new MapPosInfo(city.PosX, city.PosY));
                     OutStream os = Expect(p, GoWar(Occupy, p, field), OccupyOK, OccupyFail);
                     os.ReadInt();
@@ -762,18 +753,18 @@ namespace GameServer.Tests
                 PtIntList.Read(os, out canFrozen);
                 Assert.Equal(new object[] { secondCityID }, canFrozen.ToArray());
                 // The main city cannot be frozen.
-                Assert.Equal(103, ExpectFail(p, Request(SelFrozenCity, cacheID, p.CityID), OccupyOK, OccupyFail));
+                Assert.Equal(103, ExpectFail(p, TestPlayers.Request(SelFrozenCity, cacheID, p.CityID), OccupyOK, OccupyFail));
 
                 p.Client.Send(GoWar(Occupy, p, CityPos(holder), 0, general));
                 cacheID = p.Client.Receive(NeedSelFrozenCity).ReadInt();
-                os = Expect(p, Request(SelFrozenCity, cacheID, secondCityID), OccupyOK, OccupyFail);
+                os = Expect(p, TestPlayers.Request(SelFrozenCity, cacheID, secondCityID), OccupyOK, OccupyFail);
                 Assert.Equal(p.CityID, os.ReadInt());
                 PtArmyInfo army = ReadArmy(os);
                 Assert.Equal(EnumArmyTask.Occupy, army.Task);
                 // The order is used up.
-                Assert.Equal(101, ExpectFail(p, Request(SelFrozenCity, cacheID, secondCityID), OccupyOK, OccupyFail));
+                Assert.Equal(101, ExpectFail(p, TestPlayers.Request(SelFrozenCity, cacheID, secondCityID), OccupyOK, OccupyFail));
                 PtArmyInfo arrived = WaitArmyAny(p, army.ArmyID, EnumArmyStatus.Fight, EnumArmyStatus.Return, EnumArmyStatus.Residence);
-                p.Client.Send(Request(AutoFight));
+                p.Client.Send(TestPlayers.Request(AutoFight));
                 if (arrived.Status != EnumArmyStatus.Residence)
                     WaitHome(p, army.ArmyID);
             }

@@ -619,7 +619,7 @@ namespace GameServer.Tests
         public void TheCityKeepsItsBuildingsAcrossARestart()
         {
             int port = ServerFixture.FreePort();
-            string database = ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_buildrestart");
+            string database = ServerProcess.OwnDatabase("_buildrestart");
             string loginName;
             using (ServerProcess server = new ServerProcess(port, database))
             {

@@ -398,7 +398,7 @@ namespace GameServer.Tests
         public void MoneyBulletinReputationAndChatBanOutliveARestart()
         {
             int port = ServerFixture.FreePort();
-            string database = ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_gmrestart");
+            string database = ServerProcess.OwnDatabase("_gmrestart");
             string loginName, emperorName, text = TestPlayers.UniqueName("b");
             int money, bulletinID;
             long reputation;

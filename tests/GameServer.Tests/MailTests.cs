@@ -335,7 +335,7 @@ namespace GameServer.Tests
         public void AReadLetterIsThereAfterARestart()
         {
             int port = ServerFixture.FreePort();
-            string database = ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_mail");
+            string database = ServerProcess.OwnDatabase("_mail");
             string title = TestPlayers.UniqueName("t");
             string loginName;
             using (ServerProcess server = new ServerProcess(port, database))

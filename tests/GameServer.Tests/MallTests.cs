@@ -566,7 +566,7 @@ namespace GameServer.Tests
         public void MovedCityBagEffectAndListingAreThereAfterARestart()
         {
             int port = ServerFixture.FreePort();
-            string database = ServerProcess.CreateDatabase((System.Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_mallrestart");
+            string database = ServerProcess.OwnDatabase("_mallrestart");
             string loginName;
             int cityID;
             PtMapFieldInfo newField;

@@ -781,7 +781,7 @@ namespace GameServer.Tests
         public void FriendsAndTheBlackListAreThereAfterARestart()
         {
             int port = ServerFixture.FreePort();
-            string database = ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_miscrestart");
+            string database = ServerProcess.OwnDatabase("_miscrestart");
             string loginName, friend, black;
             using (ServerProcess server = new ServerProcess(port, database))
             {

@@ -21,18 +21,9 @@ namespace GameServer.Tests
         const int Challenge = -625147675, ChallengeOK = -1822455657, ChallengeFail = 235325213;
         const int Mountain = 1;
 
-        private static InStream Request(int id, params int[] ints)
-        {
-            InStream ins = new InStream();
-            ins.WriteInt(id);
-            foreach (int i in ints)
-                ins.WriteInt(i);
-            return ins;
-        }
-
         private static InStream Floor(int id, int floor)
         {
-            InStream ins = Request(id, Mountain);
+            InStream ins = TestPlayers.Request(id, Mountain);
             ins.WriteByte((byte)floor);
             return ins;
         }
@@ -42,7 +33,7 @@ namespace GameServer.Tests
         /// </summary>
         private static string Climb(TestClient client, int cityID, string emperorName, int num)
         {
-            InStream ins = Request(BuZhouMountain, cityID, Mountain);
+            InStream ins = TestPlayers.Request(BuZhouMountain, cityID, Mountain);
             PtArmyGeneralLeadList list = new PtArmyGeneralLeadList();
             list.Add(new PtArmyGeneralLeadInfo { GeneralName = "_" + emperorName, GeneralShowName = "", SoldierID = 1, TakeNum = num, BlearNum = "" });
             PtArmyGeneralLeadList.Write(ins, list);
@@ -70,7 +61,7 @@ namespace GameServer.Tests
         /// </summary>
         private static int VisitFloor(TestClient client, string armyID)
         {
-            OutStream os = TestPlayers.Expect(client, Request(Visit, Mountain), VisitOK, VisitFail);
+            OutStream os = TestPlayers.Expect(client, TestPlayers.Request(Visit, Mountain), VisitOK, VisitFail);
             Assert.Equal(armyID, os.ReadString());
             PtMountainInfo mountain;
             PtMountainInfo.Read(os, out mountain);
@@ -87,7 +78,7 @@ namespace GameServer.Tests
         {
             TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
             int cityID = TestPlayers.ReadCurrentCityID(client.Receive(TestPlayers.RefreshEmperorAndCityList));
-            TestPlayers.Expect(client, Request(TestPlayers.EnterCityRequest, cityID), TestPlayers.EnterCityOK, TestPlayers.EnterCityFail);
+            TestPlayers.Expect(client, TestPlayers.Request(TestPlayers.EnterCityRequest, cityID), TestPlayers.EnterCityOK, TestPlayers.EnterCityFail);
             return cityID;
         }
 
@@ -104,7 +95,7 @@ namespace GameServer.Tests
         public void TheArmyOnTheMountainIsStillThereAfterARestart()
         {
             int port = ServerFixture.FreePort();
-            string database = ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_mountain");
+            string database = ServerProcess.OwnDatabase("_mountain");
             string loginName, armyID;
             using (ServerProcess server = new ServerProcess(port, database))
             {
@@ -121,15 +112,15 @@ namespace GameServer.Tests
             {
                 int cityID = Enter(client, loginName);
                 Assert.Equal(1, VisitFloor(client, armyID));
-                Assert.Equal(2, TestPlayers.Expect(client, Request(Count, Mountain), CountOK, CountFail).ReadInt());
-                OutStream os = TestPlayers.Expect(client, Request(Evacuate, cityID, Mountain), EvacuateOK, EvacuateFail);
+                Assert.Equal(2, TestPlayers.Expect(client, TestPlayers.Request(Count, Mountain), CountOK, CountFail).ReadInt());
+                OutStream os = TestPlayers.Expect(client, TestPlayers.Request(Evacuate, cityID, Mountain), EvacuateOK, EvacuateFail);
                 Assert.Equal(Mountain, os.ReadInt());
                 Assert.Equal(cityID, os.ReadInt());
                 PtArmyInfo army;
                 PtArmyInfo.Read(os, out army);
                 Assert.Equal(armyID, army.ArmyID);
                 Assert.Equal(EnumArmyStatus.Return, army.Status);
-                Assert.Equal(102, ExpectFail(client, Request(Visit, Mountain), VisitOK, VisitFail));
+                Assert.Equal(102, ExpectFail(client, TestPlayers.Request(Visit, Mountain), VisitOK, VisitFail));
                 server.Stop();
             }
         }
@@ -138,7 +129,7 @@ namespace GameServer.Tests
         public void TheFloorsWonAreRememberedAfterARestart()
         {
             int port = ServerFixture.FreePort();
-            string database = ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_mountain2");
+            string database = ServerProcess.OwnDatabase("_mountain2");
             string loginName, emperorName, armyID;
             int cityID;
             using (ServerProcess server = new ServerProcess(port, database))
@@ -166,7 +157,7 @@ namespace GameServer.Tests
                     Enter(client, loginName);
                     armyID = Climb(client, cityID, emperorName, 100);
                     TestPlayers.Expect(client, Floor(Challenge, 1), ChallengeOK, ChallengeFail);
-                    client.Send(Request(AutoFight));
+                    client.Send(TestPlayers.Request(AutoFight));
                     // Floor 1 is won when the army may go up to floor 2.
                     DateTime until = DateTime.Now.AddSeconds(15);
                     while (true)

@@ -37,18 +37,9 @@ namespace GameServer.Tests
             ConfigInfo.Instance.ArmyMoveAdjustValue = _moveAdjust;
         }
 
-        private static InStream Request(int id, params int[] ints)
-        {
-            InStream ins = new InStream();
-            ins.WriteInt(id);
-            foreach (int i in ints)
-                ins.WriteInt(i);
-            return ins;
-        }
-
         private static InStream Floor(int id, int floor)
         {
-            InStream ins = Request(id, Mountain);
+            InStream ins = TestPlayers.Request(id, Mountain);
             ins.WriteByte((byte)floor);
             return ins;
         }
@@ -58,7 +49,7 @@ namespace GameServer.Tests
         /// </summary>
         private static InStream GoUp(TestPlayer p, int cityID, int num, int type = 0)
         {
-            InStream ins = Request(BuZhouMountain, cityID, Mountain);
+            InStream ins = TestPlayers.Request(BuZhouMountain, cityID, Mountain);
             PtArmyGeneralLeadList list = new PtArmyGeneralLeadList();
             list.Add(new PtArmyGeneralLeadInfo { GeneralName = "_" + p.EmperorName, GeneralShowName = "", SoldierID = 1, TakeNum = num, BlearNum = "" });
             PtArmyGeneralLeadList.Write(ins, list);
@@ -150,7 +141,7 @@ namespace GameServer.Tests
 
         private static PtBuZhouMountainFloorInfo VisitFloor(TestPlayer p, string armyID)
         {
-            OutStream os = Expect(p, Request(Visit, Mountain), VisitOK, VisitFail);
+            OutStream os = Expect(p, TestPlayers.Request(Visit, Mountain), VisitOK, VisitFail);
             Assert.Equal(armyID, os.ReadString());
             PtMountainInfo mountain;
             PtMountainInfo.Read(os, out mountain);
@@ -186,7 +177,7 @@ namespace GameServer.Tests
             {
                 string armyID = Climb(p, 100);
 
-                OutStream os = Expect(p, Request(Count, Mountain), CountOK, CountFail);
+                OutStream os = Expect(p, TestPlayers.Request(Count, Mountain), CountOK, CountFail);
                 Assert.Equal(2, os.ReadInt());
                 Assert.Equal(ConfigInfo.Instance.buZhouMountainUseMoney, os.ReadInt());
 
@@ -198,7 +189,7 @@ namespace GameServer.Tests
                 Assert.Equal(armyID, os.ReadString());
                 // Nobody steers the fight: it runs on by its timers. Floor 1 won, the army, staying
                 // on the mountain again, may go up to floor 2.
-                p.Client.Send(Request(AutoFight));
+                p.Client.Send(TestPlayers.Request(AutoFight));
                 os = GotoWhenWon(p, 2);
                 Assert.Equal(armyID, os.ReadString());
                 PtBuZhouMountainFloorInfo floor;
@@ -206,14 +197,14 @@ namespace GameServer.Tests
                 Assert.Equal(2, floor.FloorID);
                 Assert.Equal(2, VisitFloor(p, armyID).FloorID);
 
-                os = Expect(p, Request(Evacuate, p.CityID, Mountain), EvacuateOK, EvacuateFail);
+                os = Expect(p, TestPlayers.Request(Evacuate, p.CityID, Mountain), EvacuateOK, EvacuateFail);
                 Assert.Equal(Mountain, os.ReadInt());
                 Assert.Equal(p.CityID, os.ReadInt());
                 PtArmyInfo army;
                 PtArmyInfo.Read(os, out army);
                 Assert.Equal(armyID, army.ArmyID);
                 Assert.Equal(EnumArmyStatus.Return, army.Status);
-                Assert.Equal(102, ExpectFail(p, Request(Visit, Mountain), VisitOK, VisitFail));
+                Assert.Equal(102, ExpectFail(p, TestPlayers.Request(Visit, Mountain), VisitOK, VisitFail));
             }
         }
 
@@ -224,7 +215,7 @@ namespace GameServer.Tests
             {
                 string armyID = Climb(p, 1);
                 Expect(p, Floor(Challenge, 1), ChallengeOK, ChallengeFail);
-                p.Client.Send(Request(AutoFight));
+                p.Client.Send(TestPlayers.Request(AutoFight));
                 DateTime until = DateTime.Now.AddSeconds(15);
                 while (IsOut(p, armyID))
                 {
@@ -232,7 +223,7 @@ namespace GameServer.Tests
                     System.Threading.Thread.Sleep(100);
                 }
                 // The climb is over: the mountain is climbed again from floor 1 by a new army.
-                Assert.Equal(103, ExpectFail(p, Request(Visit, Mountain), VisitOK, VisitFail));
+                Assert.Equal(103, ExpectFail(p, TestPlayers.Request(Visit, Mountain), VisitOK, VisitFail));
                 Assert.NotEqual(armyID, Climb(p, 100));
             }
         }
@@ -255,12 +246,12 @@ namespace GameServer.Tests
         {
             using (TestPlayer p = TestPlayers.New(_server))
             {
-                OutStream os = Expect(p, Request(Count, Mountain), CountOK, CountFail);
+                OutStream os = Expect(p, TestPlayers.Request(Count, Mountain), CountOK, CountFail);
                 Assert.Equal(2, os.ReadInt());
-                Assert.Equal(102, ExpectFail(p, Request(Visit, Mountain), VisitOK, VisitFail));
+                Assert.Equal(102, ExpectFail(p, TestPlayers.Request(Visit, Mountain), VisitOK, VisitFail));
                 Assert.Equal(102, ExpectFail(p, Floor(Goto, 1), GotoOK, GotoFail));
                 Assert.Equal(102, ExpectFail(p, Floor(Challenge, 1), ChallengeOK, ChallengeFail));
-                Assert.Equal(103, ExpectFail(p, Request(Evacuate, p.CityID, Mountain), EvacuateOK, EvacuateFail));
+                Assert.Equal(103, ExpectFail(p, TestPlayers.Request(Evacuate, p.CityID, Mountain), EvacuateOK, EvacuateFail));
             }
         }
 
@@ -273,7 +264,7 @@ namespace GameServer.Tests
                 Assert.Equal(100, ExpectFail(p, GoUp(p, other.CityID, 10), BuZhouMountainOK, BuZhouMountainFail));
                 // No soldiers in the city yet.
                 Assert.Equal(202, ExpectFail(p, GoUp(p, p.CityID, 10), BuZhouMountainOK, BuZhouMountainFail));
-                Assert.Equal(102, ExpectFail(p, Request(Visit, Mountain), VisitOK, VisitFail));
+                Assert.Equal(102, ExpectFail(p, TestPlayers.Request(Visit, Mountain), VisitOK, VisitFail));
             }
         }
 
@@ -294,7 +285,7 @@ namespace GameServer.Tests
                 Assert.Equal(104, ExpectFail(p, Floor(Goto, 3), GotoOK, GotoFail));
                 Assert.Equal(104, ExpectFail(p, Floor(Challenge, 2), ChallengeOK, ChallengeFail));
                 Assert.Equal(1, VisitFloor(p, armyID).FloorID);
-                Assert.Equal(100, ExpectFail(p, Request(Evacuate, p.CityID + 100000, Mountain), EvacuateOK, EvacuateFail));
+                Assert.Equal(100, ExpectFail(p, TestPlayers.Request(Evacuate, p.CityID + 100000, Mountain), EvacuateOK, EvacuateFail));
             }
         }
     }

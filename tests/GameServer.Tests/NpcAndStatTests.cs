@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Threading;
 using VirtualWorld;
 using Xunit;
@@ -17,31 +16,6 @@ namespace GameServer.Tests
         private const int Spy = -1977919485, SpyOK = -763352347, SpyFail = -1220748478, NewReports = 974078478;
         private const int GetUnreadReports = -307659197, ReadReport = -1050171112, ReportsPage = 1930678793,
             ReportContent = -781778868;
-
-        /// <summary>
-        /// SQL in a test's own database, through the client db/setup.sh uses; returns what it prints.
-        /// </summary>
-        private static string Sql(string database, string sql)
-        {
-            ProcessStartInfo start = new ProcessStartInfo("mariadb");
-            foreach (string arg in new string[] { "-h127.0.0.1", "-ugameserver", "-pgameserver", "-N", "-B", database, "-e", sql })
-                start.ArgumentList.Add(arg);
-            start.RedirectStandardOutput = true;
-            start.RedirectStandardError = true;
-            using (Process p = Process.Start(start))
-            {
-                string output = p.StandardOutput.ReadToEnd();
-                string err = p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                Assert.True(p.ExitCode == 0, err);
-                return output.Trim();
-            }
-        }
-
-        private static string OwnDatabase(string suffix)
-        {
-            return ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + suffix);
-        }
 
         /// <summary>
         /// A player made in a first run of the server, which is then stopped.
@@ -65,7 +39,7 @@ namespace GameServer.Tests
         public void APlayerPresentAtStartUpIsInTheRanking()
         {
             int port = ServerFixture.FreePort();
-            string database = OwnDatabase("_rank");
+            string database = ServerProcess.OwnDatabase("_rank");
             TestPlayer p = PlayerOfAFirstRun(port, database);
             using (ServerProcess server = new ServerProcess(port, database))
             using (TestClient client = server.Connect())
@@ -93,7 +67,7 @@ namespace GameServer.Tests
         [Fact]
         public void TheActivePlayersAreLoggedEachMinute()
         {
-            string database = OwnDatabase("_stat");
+            string database = ServerProcess.OwnDatabase("_stat");
             using (ServerProcess server = new ServerProcess(ServerFixture.FreePort(), database))
             {
                 using (TestPlayer p = TestPlayers.New(server.Connect))
@@ -106,7 +80,7 @@ namespace GameServer.Tests
                         ping.WriteInt(ActivePing);
                         p.Client.Send(ping);
                         Thread.Sleep(5000);
-                        amounts = Sql(database, "select (select amount from loginlog where flag = 'Calvilia' limit 1),"
+                        amounts = ServerProcess.Sql(database, "select (select amount from loginlog where flag = 'Calvilia' limit 1),"
                             + " (select amount from totalcharlog where flag = 'Calvilia' limit 1)");
                     }
                     // One player active; one account (the GM's) at start-up.
@@ -125,14 +99,14 @@ namespace GameServer.Tests
         public void TheDailyAIWorksForTheNPCsAtStartUp()
         {
             int port = ServerFixture.FreePort();
-            string database = OwnDatabase("_npc");
+            string database = ServerProcess.OwnDatabase("_npc");
             TestPlayer npc = PlayerOfAFirstRun(port, database);
             TestPlayer scout = PlayerOfAFirstRun(port, database);
             // Both out of the new-player status (no scouting there), one an NPC.
-            Sql(database, "update emperorinfo set PlayerStatus = 1; update emperorinfo set IsNPC = 1 where UserID = " + npc.UserID
+            ServerProcess.Sql(database, "update emperorinfo set PlayerStatus = 1; update emperorinfo set IsNPC = 1 where UserID = " + npc.UserID
                 + "; insert into citymanagebuildinfo (CityID, Position, NamedID, Level) values (" + scout.CityID + ", 9, 24, 1)"
                 + "; update managebuildlevel set SupperNumber = 100 where NamedID = 24 and Level = 1");
-            string[] target = Sql(database, "select PosX, PosY from cityinfo where CityID = " + npc.CityID).Split('\t');
+            string[] target = ServerProcess.Sql(database, "select PosX, PosY from cityinfo where CityID = " + npc.CityID).Split('\t');
             using (ServerProcess server = new ServerProcess(port, database, "<ArmySpySpeed>600000</ArmySpySpeed><ReportCompress>0</ReportCompress>"))
             using (TestClient client = server.Connect())
             {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Threading;
 using FengShenServer;
 using VirtualWorld;
@@ -18,7 +17,7 @@ namespace GameServer.Tests
         public void ARenamedCityKeepsItsNameAcrossARestart()
         {
             int port = ServerFixture.FreePort();
-            string database = ServerProcess.CreateDatabase((System.Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_restart");
+            string database = ServerProcess.OwnDatabase("_restart");
             string loginName;
             string cityName = TestPlayers.UniqueName("c");
             using (ServerProcess server = new ServerProcess(port, database))
@@ -63,42 +62,17 @@ namespace GameServer.Tests
         /// </summary>
         private const int Lead = 75;
 
-        private static InStream Request(int id, int cityID)
-        {
-            InStream ins = new InStream();
-            ins.WriteInt(id);
-            ins.WriteInt(cityID);
-            return ins;
-        }
-
-        /// <summary>
-        /// SQL in the test's own database, through the client db/setup.sh uses.
-        /// </summary>
-        private static void Sql(string database, string sql)
-        {
-            ProcessStartInfo start = new ProcessStartInfo("mariadb");
-            foreach (string arg in new string[] { "-h127.0.0.1", "-ugameserver", "-pgameserver", database, "-e", sql })
-                start.ArgumentList.Add(arg);
-            start.RedirectStandardError = true;
-            using (Process p = Process.Start(start))
-            {
-                string err = p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                Assert.True(p.ExitCode == 0, err);
-            }
-        }
-
         /// <summary>
         /// Starts a research of the technology, a training of one swordsman (barrack at 4) and a
         /// defence build of one trap; returns whether the training and the defence wait in a queue.
         /// </summary>
         private static bool[] StartWork(TestClient client, int cityID, int technology)
         {
-            InStream research = Request(TechResearch, cityID);
+            InStream research = TestPlayers.Request(TechResearch, cityID);
             research.WriteInt(technology);
             research.WriteByte(1);
             TestPlayers.Expect(client, research, TechOK, TechFail);
-            InStream recruit = Request(Recruit, cityID);
+            InStream recruit = TestPlayers.Request(Recruit, cityID);
             recruit.WriteByte(4);
             recruit.WriteInt(Swordsman);
             recruit.WriteInt(1);
@@ -108,7 +82,7 @@ namespace GameServer.Tests
             PtTimeSpend spend;
             PtTimeSpend.Read(reply, out spend);
             bool trainingWaits = reply.ReadBool();
-            InStream defence = Request(BuildDefence, cityID);
+            InStream defence = TestPlayers.Request(BuildDefence, cityID);
             defence.WriteInt(Trap);
             defence.WriteInt(1);
             defence.WriteByte(1);
@@ -148,8 +122,8 @@ namespace GameServer.Tests
         public void ResearchTrainingDefenceAndNewStatusRunningAtARestartEndOnceAfterIt()
         {
             int port = ServerFixture.FreePort();
-            string database = ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "_rearm");
-            Sql(database, "update technologylevel set BuildSpendSecond = " + Lead + " where NamedID = " + GrowTech + " and Level = 1; " +
+            string database = ServerProcess.OwnDatabase("_rearm");
+            ServerProcess.Sql(database, "update technologylevel set BuildSpendSecond = " + Lead + " where NamedID = " + GrowTech + " and Level = 1; " +
                 "update soldierinfo set TrainSpendSecond = " + Lead + " where SoldierID = " + Swordsman + "; " +
                 "update defenceinfo set BuildSpendSecond = " + Lead + " where DefenceID = " + Trap);
             string loginName;
@@ -163,7 +137,7 @@ namespace GameServer.Tests
                     userID = p.UserID;
                     foreach (int[] build in new int[][] { new int[] { Barrack, 4 }, new int[] { Rampart, 0 } })
                     {
-                        InStream upgrade = Request(BuildUpgrade, cityID);
+                        InStream upgrade = TestPlayers.Request(BuildUpgrade, cityID);
                         upgrade.WriteInt(build[0]);
                         upgrade.WriteByte((byte)build[1]);
                         upgrade.WriteByte(2);
@@ -175,7 +149,7 @@ namespace GameServer.Tests
                 }
                 Assert.Equal(0, server.Stop());
             }
-            Sql(database, "update emperorinfo set PlayerStatusEndTime = now() + interval " + Lead + " second where UserID = " + userID);
+            ServerProcess.Sql(database, "update emperorinfo set PlayerStatusEndTime = now() + interval " + Lead + " second where UserID = " + userID);
             using (ServerProcess server = new ServerProcess(port, database))
             using (TestClient client = server.Connect())
             {
@@ -191,7 +165,7 @@ namespace GameServer.Tests
                 Thread.Sleep(3000);
                 PingAndRead(client, left);
 
-                InStream enter = Request(TestPlayers.EnterCityRequest, cityID);
+                InStream enter = TestPlayers.Request(TestPlayers.EnterCityRequest, cityID);
                 PtCityInfo city;
                 PtCityInfo.Read(TestPlayers.Expect(client, enter, TestPlayers.EnterCityOK, TestPlayers.EnterCityFail), out city);
                 Assert.Equal(1, ((PtCityTechnologyInfo)city.CityTechnologyList[0]).Level);

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using FengShenServer;
@@ -36,16 +35,9 @@ namespace GameServer.Tests
             _server = server;
         }
 
-        private static InStream Request(int id)
-        {
-            InStream ins = new InStream();
-            ins.WriteInt(id);
-            return ins;
-        }
-
         private static InStream PingRequest()
         {
-            InStream ins = Request(Ping);
+            InStream ins = TestPlayers.Request(Ping);
             ins.WriteInt(1);
             return ins;
         }
@@ -79,28 +71,6 @@ namespace GameServer.Tests
         }
 
         /// <summary>
-        /// SQL in a test's own database, through the client db/setup.sh uses (times set near now).
-        /// </summary>
-        private static void Sql(string database, string sql)
-        {
-            ProcessStartInfo start = new ProcessStartInfo("mariadb");
-            foreach (string arg in new string[] { "-h127.0.0.1", "-ugameserver", "-pgameserver", database, "-e", sql })
-                start.ArgumentList.Add(arg);
-            start.RedirectStandardError = true;
-            using (Process p = Process.Start(start))
-            {
-                string err = p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                Assert.True(p.ExitCode == 0, err);
-            }
-        }
-
-        private static string OwnDatabase(string suffix)
-        {
-            return ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + suffix);
-        }
-
-        /// <summary>
         /// A farm started before a restart is re-armed from the saved city at start-up: it finishes
         /// at its time, once (one Done, the level goes up by one).
         /// </summary>
@@ -108,8 +78,8 @@ namespace GameServer.Tests
         public void ABuildRunningAtARestartFinishesOnceAfterIt()
         {
             int port = ServerFixture.FreePort();
-            string database = OwnDatabase("_jobsbuild");
-            Sql(database, "update resourcebuildlevel set BuildSpendSecond = " + Lead + " where NamedID = 9 and Level = 1");
+            string database = ServerProcess.OwnDatabase("_jobsbuild");
+            ServerProcess.Sql(database, "update resourcebuildlevel set BuildSpendSecond = " + Lead + " where NamedID = 9 and Level = 1");
             string loginName;
             int cityID;
             using (ServerProcess server = new ServerProcess(port, database))
@@ -118,7 +88,7 @@ namespace GameServer.Tests
                 {
                     loginName = p.LoginName;
                     cityID = p.CityID;
-                    InStream upgrade = Request(BuildUpgrade);
+                    InStream upgrade = TestPlayers.Request(BuildUpgrade);
                     upgrade.WriteInt(p.CityID);
                     upgrade.WriteInt(Farm);
                     upgrade.WriteByte(2);
@@ -138,7 +108,7 @@ namespace GameServer.Tests
                 client.Receive(out id, BuildUpgradeDone, PingReply);
                 Assert.Equal(PingReply, id);
 
-                InStream enter = Request(TestPlayers.EnterCityRequest);
+                InStream enter = TestPlayers.Request(TestPlayers.EnterCityRequest);
                 enter.WriteInt(cityID);
                 PtCityInfo city;
                 PtCityInfo.Read(TestPlayers.Expect(client, enter, TestPlayers.EnterCityOK, TestPlayers.EnterCityFail), out city);
@@ -168,7 +138,7 @@ namespace GameServer.Tests
                 {
                     Assert.Equal(ActiveTimeOut, WaitFor(silent.Client, TimeSpan.FromMinutes(3), ActiveTimeOut));
                     Assert.Equal(ActiveTimeOut, WaitFor(answering.Client, TimeSpan.FromMinutes(1), ActiveTimeOut));
-                    answering.Client.Send(Request(ActivePing));
+                    answering.Client.Send(TestPlayers.Request(ActivePing));
 
                     // No pings here: one written after the server closed the session would fail
                     // before the close frame is read. A read times out after a minute.
@@ -207,10 +177,10 @@ namespace GameServer.Tests
         public void ThePointFightStartsAtItsTimeAndTheNextRoundIsScheduled()
         {
             int port = ServerFixture.FreePort();
-            string database = OwnDatabase("_jobspoint");
+            string database = ServerProcess.OwnDatabase("_jobspoint");
             DateTime start = DateTime.Now.AddSeconds(Lead);
             start = start.AddTicks(-(start.Ticks % TimeSpan.TicksPerSecond));
-            Sql(database, string.Format("delete from strongpointfighttime; insert into strongpointfighttime(LastStartTime, LastEndTime, NextStartTime, NextEndTime) values ('{0:yyyy-MM-dd HH:mm:ss}', '{1:yyyy-MM-dd HH:mm:ss}', '{2:yyyy-MM-dd HH:mm:ss}', '{3:yyyy-MM-dd HH:mm:ss}')",
+            ServerProcess.Sql(database, string.Format("delete from strongpointfighttime; insert into strongpointfighttime(LastStartTime, LastEndTime, NextStartTime, NextEndTime) values ('{0:yyyy-MM-dd HH:mm:ss}', '{1:yyyy-MM-dd HH:mm:ss}', '{2:yyyy-MM-dd HH:mm:ss}', '{3:yyyy-MM-dd HH:mm:ss}')",
                 start.AddDays(-7), start.AddDays(-7).AddHours(1), start, start.AddHours(1)));
             using (ServerProcess server = new ServerProcess(port, database))
             {
@@ -248,7 +218,7 @@ namespace GameServer.Tests
         /// </summary>
         private static int FoundGuild(TestClient client)
         {
-            InStream create = Request(GuildProtocolServer.METHOD.RequestID_GuildCreate);
+            InStream create = TestPlayers.Request(GuildProtocolServer.METHOD.RequestID_GuildCreate);
             create.WriteString(TestPlayers.UniqueName("g"));
             create.WriteInt(0);
             create.WriteString("qq");
@@ -256,7 +226,7 @@ namespace GameServer.Tests
             Assert.Equal(0, client.Receive(GuildProtocolServer.METHOD.CallbackID_GuildCreateResult).ReadInt());
             for (int i = 0; i < 100; i++)
             {
-                client.Send(Request(PointInfo));
+                client.Send(TestPlayers.Request(PointInfo));
                 int id;
                 OutStream os = client.Receive(out id, PointInfoOK, PointInfoFail);
                 if (id == PointInfoOK)
@@ -277,7 +247,7 @@ namespace GameServer.Tests
 
         private static PtStrongPointInfo StrongPoint(TestClient client, int pointID)
         {
-            client.Send(Request(InfluenceMap));
+            client.Send(TestPlayers.Request(InfluenceMap));
             PtStrongPointList points;
             PtStrongPointList.Read(client.Receive(InfluenceMapReply), out points);
             foreach (PtStrongPointInfo point in points)
@@ -293,7 +263,7 @@ namespace GameServer.Tests
         /// </summary>
         private static PtSmallRound PointBattle(TestClient client, int pointID)
         {
-            InStream ins = Request(Battle);
+            InStream ins = TestPlayers.Request(Battle);
             ins.WriteInt(pointID);
             OutStream os = TestPlayers.Expect(client, ins, BattleOK, BattleFail);
             Assert.Equal(pointID, os.ReadInt());
@@ -305,7 +275,7 @@ namespace GameServer.Tests
 
         private static DateTime NextPointFight(TestClient client)
         {
-            client.Send(Request(StartTime));
+            client.Send(TestPlayers.Request(StartTime));
             return DateTime.Parse(client.Receive(StartTimeReply).ReadString());
         }
 
@@ -315,12 +285,12 @@ namespace GameServer.Tests
         /// </summary>
         private static void PlaceGeneral(TestClient client, int cityID, int pointID, int soldierID, int lead)
         {
-            InStream enter = Request(TestPlayers.EnterCityRequest);
+            InStream enter = TestPlayers.Request(TestPlayers.EnterCityRequest);
             enter.WriteInt(cityID);
             PtCityInfo city;
             PtCityInfo.Read(TestPlayers.Expect(client, enter, TestPlayers.EnterCityOK, TestPlayers.EnterCityFail), out city);
             string general = ((PtGeneralInfo)city.CityGeneralList[0]).Name;
-            InStream offer = Request(Offer);
+            InStream offer = TestPlayers.Request(Offer);
             offer.WriteInt(cityID);
             PtStringList generals = new PtStringList();
             generals.Add(general);
@@ -331,7 +301,7 @@ namespace GameServer.Tests
             PtGuildGoodsTakeList.Write(offer, new PtGuildGoodsTakeList());
             TestPlayers.Expect(client, offer, OfferOK, OfferFail);
 
-            InStream place = Request(GeneralSet);
+            InStream place = TestPlayers.Request(GeneralSet);
             place.WriteInt(pointID);
             PtGuildGeneralSetList set = new PtGuildGeneralSetList();
             set.Add(new PtGuildGeneralSetInfo { OrderID = 1, GeneralName = general, SoldierID = soldierID, TakeNum = lead });
@@ -357,7 +327,7 @@ namespace GameServer.Tests
         {
             const int point = 1, soldierID = 1;
             int port = ServerFixture.FreePort();
-            string database = OwnDatabase("_jobspointfight");
+            string database = ServerProcess.OwnDatabase("_jobspointfight");
             string ownerName, attackerName;
             int ownerCityID, attackerCityID, ownerGuild, attackGuild;
             using (ServerProcess server = new ServerProcess(port, database))
@@ -371,7 +341,7 @@ namespace GameServer.Tests
                 Assert.Equal(0, server.Stop());
             }
             // What founding a guild needs (a level-2 guild temple, 20000 gold), and soldiers to offer.
-            Sql(database, string.Format("insert into citymanagebuildinfo(CityID, Position, NamedID, Level) values ({0}, 99, 29, 2), ({1}, 99, 29, 2); " +
+            ServerProcess.Sql(database, string.Format("insert into citymanagebuildinfo(CityID, Position, NamedID, Level) values ({0}, 99, 29, 2), ({1}, 99, 29, 2); " +
                 "update cityinfo set Gold = Gold + 20000 where CityID in ({0}, {1}); " +
                 "insert into citysoldierinfo(CityID, SoldierID, Num) values ({0}, {2}, 100), ({1}, {2}, 100) on duplicate key update Num = 100", ownerCityID, attackerCityID, soldierID));
             using (ServerProcess server = new ServerProcess(port, database))
@@ -384,7 +354,7 @@ namespace GameServer.Tests
                     ownerGuild = FoundGuild(owner);
                     attackGuild = FoundGuild(attacker);
 
-                    InStream partIn = Request(PartIn);
+                    InStream partIn = TestPlayers.Request(PartIn);
                     partIn.WriteInt(point);
                     partIn.WriteByte(2);   // main attack
                     partIn.WriteInt(0);
@@ -395,7 +365,7 @@ namespace GameServer.Tests
                 Assert.Equal(0, server.Stop());
             }
             DateTime start = DateTime.Now.AddSeconds(Lead);
-            Sql(database, string.Format("update strongpointinfo set OwnerGuildID = {0} where PointID = {1}; " +
+            ServerProcess.Sql(database, string.Format("update strongpointinfo set OwnerGuildID = {0} where PointID = {1}; " +
                 "delete from strongpointfighttime; insert into strongpointfighttime(LastStartTime, LastEndTime, NextStartTime, NextEndTime) values ('{2:yyyy-MM-dd HH:mm:ss}', '{3:yyyy-MM-dd HH:mm:ss}', '{4:yyyy-MM-dd HH:mm:ss}', '{5:yyyy-MM-dd HH:mm:ss}')",
                 ownerGuild, point, start.AddDays(-7), start.AddDays(-7).AddHours(1), start, start.AddHours(1)));
             DateTime next = DateTime.Now.Date.AddHours(20);   // the config: Thursday, 20:00
@@ -414,7 +384,7 @@ namespace GameServer.Tests
                     Assert.Equal(BeachHeadInfo, WaitFor(owner, TimeSpan.FromSeconds(10), BeachHeadInfo));
                     foreach (TestClient chairman in new TestClient[] { attacker, owner })
                     {
-                        InStream ready = Request(BattleReady);
+                        InStream ready = TestPlayers.Request(BattleReady);
                         ready.WriteInt(point);
                         GuildOrderList.Write(ready, new GuildOrderList());
                         PtBattleAlloSoldierInfoList.Write(ready, new PtBattleAlloSoldierInfoList());
@@ -457,7 +427,7 @@ namespace GameServer.Tests
         public void AVassalIsFreedWhenItsTimeComesAfterARestart()
         {
             int port = ServerFixture.FreePort();
-            string database = OwnDatabase("_jobsvassal");
+            string database = ServerProcess.OwnDatabase("_jobsvassal");
             string lairdName, vassalName;
             int lairdUserID, lairdCityID, vassalUserID, vassalCityID;
             using (ServerProcess server = new ServerProcess(port, database))
@@ -471,7 +441,7 @@ namespace GameServer.Tests
                 Assert.Equal(0, server.Stop());
             }
             DateTime enslaved = DateTime.Now.AddHours(-168).AddSeconds(Lead);
-            Sql(database, string.Format("insert into cityenslaveinfo(UserID, CityID, EnslaveTime, LastLevyTime, LairdUserID, LairdCityID) values ({0}, {1}, '{2:yyyy-MM-dd HH:mm:ss}', '{2:yyyy-MM-dd HH:mm:ss}', {3}, {4})",
+            ServerProcess.Sql(database, string.Format("insert into cityenslaveinfo(UserID, CityID, EnslaveTime, LastLevyTime, LairdUserID, LairdCityID) values ({0}, {1}, '{2:yyyy-MM-dd HH:mm:ss}', '{2:yyyy-MM-dd HH:mm:ss}', {3}, {4})",
                 vassalUserID, vassalCityID, enslaved, lairdUserID, lairdCityID));
             using (ServerProcess server = new ServerProcess(port, database))
             using (TestClient laird = server.Connect())
@@ -493,7 +463,7 @@ namespace GameServer.Tests
 
         private static bool HasGeneral(TestClient client, int cityID, string name)
         {
-            InStream enter = Request(TestPlayers.EnterCityRequest);
+            InStream enter = TestPlayers.Request(TestPlayers.EnterCityRequest);
             enter.WriteInt(cityID);
             PtCityInfo city;
             PtCityInfo.Read(TestPlayers.Expect(client, enter, TestPlayers.EnterCityOK, TestPlayers.EnterCityFail), out city);
@@ -513,7 +483,7 @@ namespace GameServer.Tests
         public void ACaptiveGeneralIsReleasedWhenHisTimeComesAfterARestart()
         {
             int port = ServerFixture.FreePort();
-            string database = OwnDatabase("_jobscaptive");
+            string database = ServerProcess.OwnDatabase("_jobscaptive");
             string loginName;
             int cityID;
             using (ServerProcess server = new ServerProcess(port, database))
@@ -527,7 +497,7 @@ namespace GameServer.Tests
             }
             string captive = TestPlayers.UniqueName("g");
             DateTime captured = DateTime.Now.AddDays(-7).AddSeconds(Lead);
-            Sql(database, string.Format("create temporary table g as select * from citygeneralinfo where CityID = {0} limit 1; " +
+            ServerProcess.Sql(database, string.Format("create temporary table g as select * from citygeneralinfo where CityID = {0} limit 1; " +
                 "update g set Name = '{1}', ShowName = '{1}', State = 2, RaptiveTime = '{2:yyyy-MM-dd HH:mm:ss}'; " +
                 "insert into citygeneralinfo select * from g", cityID, captive, captured));
             using (ServerProcess server = new ServerProcess(port, database))
@@ -562,7 +532,7 @@ namespace GameServer.Tests
         public void AnUnsoldBourseListingExpiresAtItsTimeAfterARestart()
         {
             int port = ServerFixture.FreePort();
-            string database = OwnDatabase("_jobsbourse");
+            string database = ServerProcess.OwnDatabase("_jobsbourse");
             string loginName;
             int userID;
             using (ServerProcess server = new ServerProcess(port, database))
@@ -575,7 +545,7 @@ namespace GameServer.Tests
                 Assert.Equal(0, server.Stop());
             }
             DateTime shown = DateTime.Now.AddHours(-1).AddSeconds(Lead);
-            Sql(database, string.Format("insert into boursemerchandise(BourseID, Type, GoodsID, Name, Bargainor, Num, Money, ShowTime, WaitTime) values (1, 1, 1, 'Drill', {0}, 2, 100, '{1:yyyy-MM-dd HH:mm:ss}', 1); " +
+            ServerProcess.Sql(database, string.Format("insert into boursemerchandise(BourseID, Type, GoodsID, Name, Bargainor, Num, Money, ShowTime, WaitTime) values (1, 1, 1, 'Drill', {0}, 2, 100, '{1:yyyy-MM-dd HH:mm:ss}', 1); " +
                 "insert into boursegoods(BourseID, GoodsID, Num) values (1, 1, 2)", userID, shown));
             using (ServerProcess server = new ServerProcess(port, database))
             {
@@ -587,7 +557,7 @@ namespace GameServer.Tests
                     Assert.True(DateTime.Now >= shown.AddHours(1));
                     Assert.Equal(1, notify.ReadInt());
                     Thread.Sleep(2000);   // the letter and the goods are saved on two database channels
-                    client.Send(Request(TestPlayers.LogoutRequest));
+                    client.Send(TestPlayers.Request(TestPlayers.LogoutRequest));
                 }
                 using (TestClient client = server.Connect())
                 {
@@ -604,7 +574,7 @@ namespace GameServer.Tests
 
         private static PtCityRefreshInfo Refresh(TestClient client, int cityID)
         {
-            InStream ins = Request(RefreshResource);
+            InStream ins = TestPlayers.Request(RefreshResource);
             ins.WriteInt(cityID);
             client.Send(ins);
             PtCityRefreshInfo info;
@@ -637,7 +607,7 @@ namespace GameServer.Tests
         public void AMerchantDealUnderWayAtARestartIsCompletedAtItsTime()
         {
             int port = ServerFixture.FreePort();
-            string database = OwnDatabase("_jobsdeal");
+            string database = ServerProcess.OwnDatabase("_jobsdeal");
             string sellerName, buyerName;
             int sellerUserID, sellerCityID, buyerUserID, buyerCityID;
             using (ServerProcess server = new ServerProcess(port, database))
@@ -652,7 +622,7 @@ namespace GameServer.Tests
             }
             DateTime dealTime = DateTime.Now.AddSeconds(Lead);
             // 5000 wood at 10 gold the hundred: 500 gold.
-            Sql(database, string.Format("insert into deal(dealID, userID, cityID, resource, amount, price, dealTime, maxDealSeconds, status, guildDeal, type, relativeID) values " +
+            ServerProcess.Sql(database, string.Format("insert into deal(dealID, userID, cityID, resource, amount, price, dealTime, maxDealSeconds, status, guildDeal, type, relativeID) values " +
                 "(1, {0}, {1}, {4}, 5000, 10, '{5:yyyy-MM-dd HH:mm:ss}', 3600, 1, 0, 1, 2), (2, {2}, {3}, {4}, 5000, 10, '{5:yyyy-MM-dd HH:mm:ss}', 60, 1, 0, 0, 1)",
                 sellerUserID, sellerCityID, buyerUserID, buyerCityID, Wood, dealTime));
             using (ServerProcess server = new ServerProcess(port, database))
@@ -678,7 +648,7 @@ namespace GameServer.Tests
         public void AnOnlineRewardIsAnnouncedWhenItsTimeComes()
         {
             int port = ServerFixture.FreePort();
-            string database = OwnDatabase("_jobsreward");
+            string database = ServerProcess.OwnDatabase("_jobsreward");
             using (ServerProcess server = new ServerProcess(port, database, "<HortatiOnLineSpeed>300</HortatiOnLineSpeed>"))
             {
                 string loginName;
@@ -701,10 +671,10 @@ namespace GameServer.Tests
         public void AScheduledBulletinIsSentFromItsStartTime()
         {
             int port = ServerFixture.FreePort();
-            string database = OwnDatabase("_jobsbulletin");
+            string database = ServerProcess.OwnDatabase("_jobsbulletin");
             string context = TestPlayers.UniqueName("bulletin");
             DateTime startTime = DateTime.Now.AddSeconds(Lead);
-            Sql(database, string.Format("insert into bulletininfo(BulletinID, IssueTime, IssueGm, Context, StartTime, EndTime, SendInterval) values (1, '{0:yyyy-MM-dd HH:mm:ss}', 'gm', '{1}', '{2:yyyy-MM-dd HH:mm:ss}', '{3:yyyy-MM-dd HH:mm:ss}', 5)",
+            ServerProcess.Sql(database, string.Format("insert into bulletininfo(BulletinID, IssueTime, IssueGm, Context, StartTime, EndTime, SendInterval) values (1, '{0:yyyy-MM-dd HH:mm:ss}', 'gm', '{1}', '{2:yyyy-MM-dd HH:mm:ss}', '{3:yyyy-MM-dd HH:mm:ss}', 5)",
                 DateTime.Now, context, startTime, startTime.AddHours(1)));
             VirtualWorld.SocketFramework.SocketServer chat = new VirtualWorld.SocketFramework.SocketServer();
             new ChatServer.ChatService(chat);

@@ -46,6 +46,36 @@ namespace GameServer.Tests
             return name;
         }
 
+        /// <summary>
+        /// A database of the test's own, named after the run's database.
+        /// </summary>
+        public static string OwnDatabase(string suffix)
+        {
+            return CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + suffix);
+        }
+
+        /// <summary>
+        /// SQL in a test's own database, through the client db/setup.sh uses (times set near now);
+        /// returns what it prints.
+        /// </summary>
+        public static string Sql(string database, string sql)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mariadb");
+            foreach (string arg in new string[] { "-h127.0.0.1", "-ugameserver", "-pgameserver", "-N", "-B", database, "-e", sql })
+                start.ArgumentList.Add(arg);
+            start.RedirectStandardOutput = true;
+            start.RedirectStandardError = true;
+            using (Process p = Process.Start(start))
+            {
+                string output = p.StandardOutput.ReadToEnd();
+                string err = p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                if (p.ExitCode != 0)
+                    throw new Exception(err);
+                return output.Trim();
+            }
+        }
+
         /// <param name="configInfo">ConfigInfo children put into the config file, e.g. "&lt;IsBourseSpeed&gt;1&lt;/IsBourseSpeed&gt;".</param>
         /// <param name="chatPort">the chat server's port, 0 for none.</param>
         public ServerProcess(int port, string database, string configInfo = "", int chatPort = 0)

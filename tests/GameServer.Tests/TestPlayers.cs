@@ -97,6 +97,18 @@ namespace GameServer.Tests
             return os;
         }
 
+        /// <summary>
+        /// A request frame: the id, then the ints.
+        /// </summary>
+        public static InStream Request(int id, params int[] ints)
+        {
+            InStream ins = new InStream();
+            ins.WriteInt(id);
+            foreach (int i in ints)
+                ins.WriteInt(i);
+            return ins;
+        }
+
         public static InStream Register(string loginName, string password, byte age = 20)
         {
             InStream ins = new InStream();

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Threading;
 using FengShenServer;
 using VirtualWorld;
@@ -19,45 +18,11 @@ namespace GameServer.Tests
         private const int VisitElfland = 1999093063, VisitElflandOK = 1727390587, VisitElflandFail = -1659664842;
 
         /// <summary>
-        /// SQL in a test's own database, through the client db/setup.sh uses.
-        /// </summary>
-        private static string Sql(string database, string sql)
-        {
-            ProcessStartInfo start = new ProcessStartInfo("mariadb");
-            foreach (string arg in new string[] { "-h127.0.0.1", "-ugameserver", "-pgameserver", "-N", database, "-e", sql })
-                start.ArgumentList.Add(arg);
-            start.RedirectStandardOutput = true;
-            start.RedirectStandardError = true;
-            using (Process p = Process.Start(start))
-            {
-                string output = p.StandardOutput.ReadToEnd();
-                string err = p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                Assert.True(p.ExitCode == 0, err);
-                return output.Trim();
-            }
-        }
-
-        private static string OwnDatabase(string suffix)
-        {
-            return ServerProcess.CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + suffix);
-        }
-
-        private static InStream Request(int id, params int[] ints)
-        {
-            InStream ins = new InStream();
-            ins.WriteInt(id);
-            foreach (int i in ints)
-                ins.WriteInt(i);
-            return ins;
-        }
-
-        /// <summary>
         /// The elite-field troops the map shows on the field at (x, y).
         /// </summary>
         private static int AdvFieldPopulation(TestClient client, int x, int y)
         {
-            client.Send(Request(MapData, x, y));
+            client.Send(TestPlayers.Request(MapData, x, y));
             OutStream os = client.Receive(MapDataDone);
             os.ReadInt();
             os.ReadInt();
@@ -80,8 +45,8 @@ namespace GameServer.Tests
         public void AnEliteFieldIsRefreshedFromItsHourOn()
         {
             int port = ServerFixture.FreePort();
-            string database = OwnDatabase("_dealsadv");
-            Sql(database, string.Format("insert into advfieldinfo(AdvFieldID, PosX, PosY, AdvFieldName, Area, LastRefreshTime) values (1, 5, 8, 'Elite', '1', '{0:yyyy-MM-dd HH:mm:ss}'); " +
+            string database = ServerProcess.OwnDatabase("_dealsadv");
+            ServerProcess.Sql(database, string.Format("insert into advfieldinfo(AdvFieldID, PosX, PosY, AdvFieldName, Area, LastRefreshTime) values (1, 5, 8, 'Elite', '1', '{0:yyyy-MM-dd HH:mm:ss}'); " +
                 "insert into advfieldgeneralinfo(AdvFieldID, GeneralName, LeadSoldierID, LeadSoldierNum, LeftSoldierNum) values (1, 'MountainGuard', 1, 10, 3)", DateTime.Now.AddDays(-1)));
             if (DateTime.Now.Minute == 59)   // the next hour must not come within the first run
                 Thread.Sleep(TimeSpan.FromSeconds(65 - DateTime.Now.Second));
@@ -101,7 +66,7 @@ namespace GameServer.Tests
                     Assert.Equal(10, AdvFieldPopulation(p.Client, 5, 8));
                 Assert.Equal(0, server.Stop());
             }
-            Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd") + "\t-1", Sql(database, "select date(LastRefreshTime), LeftSoldierNum from advfieldinfo join advfieldgeneralinfo using (AdvFieldID)"));
+            Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd") + "\t-1", ServerProcess.Sql(database, "select date(LastRefreshTime), LeftSoldierNum from advfieldinfo join advfieldgeneralinfo using (AdvFieldID)"));
         }
 
         /// <summary>
@@ -112,13 +77,13 @@ namespace GameServer.Tests
         public void AnElflandFloorIsGuardedFromTheStart()
         {
             int port = ServerFixture.FreePort();
-            string database = OwnDatabase("_dealself");
-            Sql(database, "update elflandfloorinfo set GeneralMinNum = 2, GeneralMaxNum = 2 where ElflandID = 1 and FloorID = 1");
+            string database = ServerProcess.OwnDatabase("_dealself");
+            ServerProcess.Sql(database, "update elflandfloorinfo set GeneralMinNum = 2, GeneralMaxNum = 2 where ElflandID = 1 and FloorID = 1");
             using (ServerProcess server = new ServerProcess(port, database, "<ArmyMoveAdjustValue>1</ArmyMoveAdjustValue>"))
             {
                 using (TestPlayer p = TestPlayers.New(server.Connect))
                 {
-                    InStream ins = Request(ExploreElflandByPos, p.CityID, 10, 31);
+                    InStream ins = TestPlayers.Request(ExploreElflandByPos, p.CityID, 10, 31);
                     PtArmyGeneralLeadList generals = new PtArmyGeneralLeadList();
                     generals.Add(new PtArmyGeneralLeadInfo { GeneralName = "_" + p.EmperorName, GeneralShowName = "", SoldierID = 1, TakeNum = 0, BlearNum = "" });
                     PtArmyGeneralLeadList.Write(ins, generals);
@@ -137,7 +102,7 @@ namespace GameServer.Tests
                     }
                     while (army.Status != EnumArmyStatus.Residence);
 
-                    os = TestPlayers.Expect(p.Client, Request(VisitElfland, 1), VisitElflandOK, VisitElflandFail);
+                    os = TestPlayers.Expect(p.Client, TestPlayers.Request(VisitElfland, 1), VisitElflandOK, VisitElflandFail);
                     os.ReadString();
                     PtElflandInfo elfland;
                     PtElflandInfo.Read(os, out elfland);
