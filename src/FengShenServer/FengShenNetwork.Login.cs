@@ -3,6 +3,7 @@ using System.Collections;
 using ServerUtility;
 using VirtualWorld;
 using FengShenServer.Game;
+using FengShenServer.Stat;
 using LoginCallback = FengShenProtocolServer.LoginCallback.SendCallback;
 
 namespace FengShenServer
@@ -81,7 +82,11 @@ namespace FengShenServer
                 delegate(ErrInfo ei)
                 {
                     if (ei.ErrCode == 0)
+                    {
+                        Singleton<GameStat>.Instance.NewCharStat(loginName, mainInfo.Password);
+                        Singleton<GameStat>.Instance.TotalCharStat(loginName, mainInfo.Password);
                         SvSendMsg(sessionID, LoginCallback.OnPlayerRegisterOK(loginName));
+                    }
                     else
                         SvSendMsg(sessionID, LoginCallback.OnPlayerRegisterFail(ei.ErrCode, ei.ErrMsg, loginName));
                 });

@@ -61,8 +61,9 @@ namespace GameServer.Tests
         }
 
         /// <summary>
-        /// At each whole minute the players active since the last check, and the accounts there
-        /// were at start-up, are counted by sign-up source and written to loginlog / totalcharlog.
+        /// At each whole minute the players active since the last check, the accounts registered
+        /// since the last save and all accounts are counted by sign-up source and written to
+        /// loginlog / newcharlog / totalcharlog.
         /// </summary>
         [Fact]
         public void TheActivePlayersAreLoggedEachMinute()
@@ -81,10 +82,11 @@ namespace GameServer.Tests
                         p.Client.Send(ping);
                         Thread.Sleep(5000);
                         amounts = ServerProcess.Sql(database, "select (select amount from loginlog where flag = 'Calvilia' limit 1),"
-                            + " (select amount from totalcharlog where flag = 'Calvilia' limit 1)");
+                            + " (select amount from newcharlog where flag = 'Calvilia' limit 1),"
+                            + " (select max(amount) from totalcharlog where flag = 'Calvilia')");
                     }
-                    // One player active; one account (the GM's) at start-up.
-                    Assert.Equal("1\t1", amounts);
+                    // One player active; one account registered; the GM's at start-up and the new one.
+                    Assert.Equal("1\t1\t2", amounts);
                 }
                 server.Stop();
             }

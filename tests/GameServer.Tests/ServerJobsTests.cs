@@ -190,7 +190,7 @@ namespace GameServer.Tests
                 while (!server.Log.Contains(started) && DateTime.Now < until)
                     Thread.Sleep(200);
                 Assert.Contains(started, server.Log);
-                Assert.True(DateTime.Now >= start);
+                Assert.True(DateTime.Now >= start.AddSeconds(-1));   // the database keeps whole seconds
 
                 DateTime next = DateTime.Now.Date.AddHours(20);
                 while (next.DayOfWeek != DayOfWeek.Thursday || next <= DateTime.Now)
@@ -451,7 +451,7 @@ namespace GameServer.Tests
                 TestPlayers.Expect(vassal, TestPlayers.Login(vassalName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
                 OutStream released;
                 Assert.Equal(EnslaveAutoRelease, WaitFor(laird, TimeSpan.FromSeconds(2 * Lead), out released, EnslaveAutoRelease));
-                Assert.True(DateTime.Now >= enslaved.AddHours(168));
+                Assert.True(DateTime.Now >= enslaved.AddHours(168).AddSeconds(-1));   // the database keeps whole seconds
                 Assert.Equal(lairdCityID, released.ReadInt());
                 Assert.Equal(vassalCityID, released.ReadInt());
                 Assert.Equal(EnslaveReleaseMe, WaitFor(vassal, TimeSpan.FromSeconds(10), out released, EnslaveReleaseMe));
@@ -509,7 +509,7 @@ namespace GameServer.Tests
                     DateTime until = DateTime.Now.AddSeconds(2 * Lead);
                     while (HasGeneral(client, cityID, captive) && DateTime.Now < until)
                         Thread.Sleep(2000);
-                    Assert.True(DateTime.Now >= captured.AddDays(7));
+                    Assert.True(DateTime.Now >= captured.AddDays(7).AddSeconds(-1));   // the database keeps whole seconds
                     Assert.False(HasGeneral(client, cityID, captive));
                 }
                 Assert.Equal(0, server.Stop());
@@ -554,7 +554,7 @@ namespace GameServer.Tests
                     TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
                     OutStream notify;
                     Assert.Equal(MailNotify, WaitFor(client, TimeSpan.FromSeconds(2 * Lead), out notify, MailNotify));
-                    Assert.True(DateTime.Now >= shown.AddHours(1));
+                    Assert.True(DateTime.Now >= shown.AddHours(1).AddSeconds(-1));   // the database keeps whole seconds
                     Assert.Equal(1, notify.ReadInt());
                     Thread.Sleep(2000);   // the letter and the goods are saved on two database channels
                     client.Send(TestPlayers.Request(TestPlayers.LogoutRequest));
@@ -634,7 +634,7 @@ namespace GameServer.Tests
                 int gold = Refresh(seller, sellerCityID).Gold;
                 int wood = Refresh(buyer, buyerCityID).CityResource.WoodNum;
                 WaitForRefresh(buyer, TimeSpan.FromSeconds(2 * Lead), r => r.CityResource.WoodNum >= wood + 5000);
-                Assert.True(DateTime.Now >= dealTime);
+                Assert.True(DateTime.Now >= dealTime.AddSeconds(-1));   // the database keeps whole seconds
                 WaitForRefresh(seller, TimeSpan.FromSeconds(10), r => r.Gold >= gold + 500);
                 server.Stop();
             }
@@ -703,7 +703,7 @@ namespace GameServer.Tests
                             os.ReadString();
                             text = os.ReadString();
                         }
-                        Assert.True(DateTime.Now >= startTime);
+                        Assert.True(DateTime.Now >= startTime.AddSeconds(-1));   // the database keeps whole seconds
                     }
                     server.Stop();
                 }
