@@ -18,20 +18,6 @@ namespace GameServer.Tests
             ReportContent = -781778868;
 
         /// <summary>
-        /// A player made in a first run of the server, which is then stopped.
-        /// </summary>
-        private static TestPlayer PlayerOfAFirstRun(int port, string database)
-        {
-            using (ServerProcess server = new ServerProcess(port, database))
-            {
-                TestPlayer p = TestPlayers.New(server.Connect);
-                p.Dispose();
-                Assert.Equal(0, server.Stop());
-                return p;
-            }
-        }
-
-        /// <summary>
         /// The ranking is served from the cache the start-up fills: a player saved before the start
         /// is found by name.
         /// </summary>
@@ -40,7 +26,7 @@ namespace GameServer.Tests
         {
             int port = ServerFixture.FreePort();
             string database = ServerProcess.OwnDatabase("_rank");
-            TestPlayer p = PlayerOfAFirstRun(port, database);
+            TestPlayer p = ServerProcess.PlayersOfAFirstRun(port, database, 1)[0];
             using (ServerProcess server = new ServerProcess(port, database))
             using (TestClient client = server.Connect())
             {
@@ -102,8 +88,8 @@ namespace GameServer.Tests
         {
             int port = ServerFixture.FreePort();
             string database = ServerProcess.OwnDatabase("_npc");
-            TestPlayer npc = PlayerOfAFirstRun(port, database);
-            TestPlayer scout = PlayerOfAFirstRun(port, database);
+            TestPlayer[] players = ServerProcess.PlayersOfAFirstRun(port, database, 2);
+            TestPlayer npc = players[0], scout = players[1];
             // Both out of the new-player status (no scouting there), one an NPC.
             ServerProcess.Sql(database, "update emperorinfo set PlayerStatus = 1; update emperorinfo set IsNPC = 1 where UserID = " + npc.UserID
                 + "; insert into citymanagebuildinfo (CityID, Position, NamedID, Level) values (" + scout.CityID + ", 9, 24, 1)"

@@ -328,18 +328,10 @@ namespace GameServer.Tests
             const int point = 1, soldierID = 1;
             int port = ServerFixture.FreePort();
             string database = ServerProcess.OwnDatabase("_jobspointfight");
-            string ownerName, attackerName;
-            int ownerCityID, attackerCityID, ownerGuild, attackGuild;
-            using (ServerProcess server = new ServerProcess(port, database))
-            {
-                using (TestPlayer owner = TestPlayers.New(server.Connect))
-                using (TestPlayer attacker = TestPlayers.New(server.Connect))
-                {
-                    ownerName = owner.LoginName; ownerCityID = owner.CityID;
-                    attackerName = attacker.LoginName; attackerCityID = attacker.CityID;
-                }
-                Assert.Equal(0, server.Stop());
-            }
+            int ownerGuild, attackGuild;
+            TestPlayer[] players = ServerProcess.PlayersOfAFirstRun(port, database, 2);
+            string ownerName = players[0].LoginName, attackerName = players[1].LoginName;
+            int ownerCityID = players[0].CityID, attackerCityID = players[1].CityID;
             // What founding a guild needs (a level-2 guild temple, 20000 gold), and soldiers to offer.
             ServerProcess.Sql(database, string.Format("insert into citymanagebuildinfo(CityID, Position, NamedID, Level) values ({0}, 99, 29, 2), ({1}, 99, 29, 2); " +
                 "update cityinfo set Gold = Gold + 20000 where CityID in ({0}, {1}); " +
@@ -428,18 +420,9 @@ namespace GameServer.Tests
         {
             int port = ServerFixture.FreePort();
             string database = ServerProcess.OwnDatabase("_jobsvassal");
-            string lairdName, vassalName;
-            int lairdUserID, lairdCityID, vassalUserID, vassalCityID;
-            using (ServerProcess server = new ServerProcess(port, database))
-            {
-                using (TestPlayer laird = TestPlayers.New(server.Connect))
-                using (TestPlayer vassal = TestPlayers.New(server.Connect))
-                {
-                    lairdName = laird.LoginName; lairdUserID = laird.UserID; lairdCityID = laird.CityID;
-                    vassalName = vassal.LoginName; vassalUserID = vassal.UserID; vassalCityID = vassal.CityID;
-                }
-                Assert.Equal(0, server.Stop());
-            }
+            TestPlayer[] players = ServerProcess.PlayersOfAFirstRun(port, database, 2);
+            string lairdName = players[0].LoginName, vassalName = players[1].LoginName;
+            int lairdUserID = players[0].UserID, lairdCityID = players[0].CityID, vassalUserID = players[1].UserID, vassalCityID = players[1].CityID;
             DateTime enslaved = DateTime.Now.AddHours(-168).AddSeconds(Lead);
             ServerProcess.Sql(database, string.Format("insert into cityenslaveinfo(UserID, CityID, EnslaveTime, LastLevyTime, LairdUserID, LairdCityID) values ({0}, {1}, '{2:yyyy-MM-dd HH:mm:ss}', '{2:yyyy-MM-dd HH:mm:ss}', {3}, {4})",
                 vassalUserID, vassalCityID, enslaved, lairdUserID, lairdCityID));
@@ -484,17 +467,9 @@ namespace GameServer.Tests
         {
             int port = ServerFixture.FreePort();
             string database = ServerProcess.OwnDatabase("_jobscaptive");
-            string loginName;
-            int cityID;
-            using (ServerProcess server = new ServerProcess(port, database))
-            {
-                using (TestPlayer p = TestPlayers.New(server.Connect))
-                {
-                    loginName = p.LoginName;
-                    cityID = p.CityID;
-                }
-                Assert.Equal(0, server.Stop());
-            }
+            TestPlayer first = ServerProcess.PlayersOfAFirstRun(port, database, 1)[0];
+            string loginName = first.LoginName;
+            int cityID = first.CityID;
             string captive = TestPlayers.UniqueName("g");
             DateTime captured = DateTime.Now.AddDays(-7).AddSeconds(Lead);
             ServerProcess.Sql(database, string.Format("create temporary table g as select * from citygeneralinfo where CityID = {0} limit 1; " +
@@ -533,17 +508,9 @@ namespace GameServer.Tests
         {
             int port = ServerFixture.FreePort();
             string database = ServerProcess.OwnDatabase("_jobsbourse");
-            string loginName;
-            int userID;
-            using (ServerProcess server = new ServerProcess(port, database))
-            {
-                using (TestPlayer p = TestPlayers.New(server.Connect))
-                {
-                    loginName = p.LoginName;
-                    userID = p.UserID;
-                }
-                Assert.Equal(0, server.Stop());
-            }
+            TestPlayer first = ServerProcess.PlayersOfAFirstRun(port, database, 1)[0];
+            string loginName = first.LoginName;
+            int userID = first.UserID;
             DateTime shown = DateTime.Now.AddHours(-1).AddSeconds(Lead);
             ServerProcess.Sql(database, string.Format("insert into boursemerchandise(BourseID, Type, GoodsID, Name, Bargainor, Num, Money, ShowTime, WaitTime) values (1, 1, 1, 'Drill', {0}, 2, 100, '{1:yyyy-MM-dd HH:mm:ss}', 1); " +
                 "insert into boursegoods(BourseID, GoodsID, Num) values (1, 1, 2)", userID, shown));
@@ -608,18 +575,9 @@ namespace GameServer.Tests
         {
             int port = ServerFixture.FreePort();
             string database = ServerProcess.OwnDatabase("_jobsdeal");
-            string sellerName, buyerName;
-            int sellerUserID, sellerCityID, buyerUserID, buyerCityID;
-            using (ServerProcess server = new ServerProcess(port, database))
-            {
-                using (TestPlayer seller = TestPlayers.New(server.Connect))
-                using (TestPlayer buyer = TestPlayers.New(server.Connect))
-                {
-                    sellerName = seller.LoginName; sellerUserID = seller.UserID; sellerCityID = seller.CityID;
-                    buyerName = buyer.LoginName; buyerUserID = buyer.UserID; buyerCityID = buyer.CityID;
-                }
-                Assert.Equal(0, server.Stop());
-            }
+            TestPlayer[] players = ServerProcess.PlayersOfAFirstRun(port, database, 2);
+            string sellerName = players[0].LoginName, buyerName = players[1].LoginName;
+            int sellerUserID = players[0].UserID, sellerCityID = players[0].CityID, buyerUserID = players[1].UserID, buyerCityID = players[1].CityID;
             DateTime dealTime = DateTime.Now.AddSeconds(Lead);
             // 5000 wood at 10 gold the hundred: 500 gold.
             ServerProcess.Sql(database, string.Format("insert into deal(dealID, userID, cityID, resource, amount, price, dealTime, maxDealSeconds, status, guildDeal, type, relativeID) values " +

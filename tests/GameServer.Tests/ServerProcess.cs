@@ -76,6 +76,27 @@ namespace GameServer.Tests
             }
         }
 
+        /// <summary>
+        /// Players made (emperor and first city) in a first run of a server process on the
+        /// database, which is then stopped; their names and ids stay readable.
+        /// </summary>
+        public static TestPlayer[] PlayersOfAFirstRun(int port, string database, int count)
+        {
+            TestPlayer[] players = new TestPlayer[count];
+            using (ServerProcess server = new ServerProcess(port, database))
+            {
+                for (int i = 0; i < count; i++)
+                {
+                    players[i] = TestPlayers.New(server.Connect);
+                    players[i].Dispose();
+                }
+                int exitCode = server.Stop();
+                if (exitCode != 0)
+                    throw new Exception("the first run ended with " + exitCode + ":\n" + server.Log);
+            }
+            return players;
+        }
+
         /// <param name="configInfo">ConfigInfo children put into the config file, e.g. "&lt;IsBourseSpeed&gt;1&lt;/IsBourseSpeed&gt;".</param>
         /// <param name="chatPort">the chat server's port, 0 for none.</param>
         public ServerProcess(int port, string database, string configInfo = "", int chatPort = 0)
