@@ -153,46 +153,11 @@ namespace GameServer.Tests
         }
 
         /// <summary>
-        /// Runs a change of the game state on the server's thread (the preconditions other jobs
-        /// or timers would make).
-        /// </summary>
-        private static void OnServer(System.Action action)
-        {
-            Exception error = null;
-            using (System.Threading.ManualResetEventSlim done = new System.Threading.ManualResetEventSlim())
-            {
-                AsyncQueue.Instance.AddJob(delegate(object state)
-                {
-                    try { action(); }
-                    catch (Exception e) { error = e; }
-                    finally { done.Set(); }
-                }, null);
-                Assert.True(done.Wait(20000));
-            }
-            if (error != null)
-                throw error;
-        }
-
-        /// <summary>
-        /// Soldiers of type 1 in the player's city (as training them would leave them).
-        /// </summary>
-        private static void GiveSoldiers(TestPlayer p, int num)
-        {
-            OnServer(delegate
-            {
-                PlayerCityInfo city = EmperorManager.Instance.GetEmperor(p.UserID).GetCity(p.CityID);
-                if (city.GetHoldedSoldier(1) == null)
-                    city.AddHoldedSoldier(new CitySoldierInfo { City = city, SoldierItem = SoldierInfoManager.Instance.GetItem(1) });
-                city.GetHoldedSoldier(1).Num += num;
-            });
-        }
-
-        /// <summary>
         /// Ends the new player's protection, as its timer does, so that he may attack players.
         /// </summary>
         private static void EndProtection(TestPlayer p)
         {
-            OnServer(delegate { EmperorManager.Instance.GetEmperor(p.UserID).PlayerStatusEndDone(0, 0, -1, null); });
+            ServerFixture.OnServer(delegate { EmperorManager.Instance.GetEmperor(p.UserID).PlayerStatusEndDone(0, 0, -1, null); });
         }
 
         /// <summary>
@@ -200,7 +165,7 @@ namespace GameServer.Tests
         /// </summary>
         private static string RecruitGeneral(TestPlayer p)
         {
-            OnServer(delegate
+            ServerFixture.OnServer(delegate
             {
                 PlayerCityInfo city = EmperorManager.Instance.GetEmperor(p.UserID).GetCity(p.CityID);
                 CityManageBuildInfo hotel = new CityManageBuildInfo { Position = 38, Level = 1, BuildItem = BuildItemInfoManager.Instance.GetManageBuild(EnumNamed.Hotel) };
@@ -226,7 +191,7 @@ namespace GameServer.Tests
         {
             field = Beside(p);
             OccupyField(p, field);
-            OnServer(delegate
+            ServerFixture.OnServer(delegate
             {
                 EmperorInfo emperor = EmperorManager.Instance.GetEmperor(p.UserID);
                 emperor.OfficialPos = OfficialPosInfoManager.Instance.GetItem(2);
@@ -418,7 +383,7 @@ namespace GameServer.Tests
                 Expect(p, TestPlayers.Request(AllArmyBack), AllArmyBackOK, AllArmyBackFail);
                 WaitHome(p, occupier.ArmyID);
 
-                GiveSoldiers(p, 20);
+                ServerFixture.GiveSoldiers(p, 20);
                 dispatch = TestPlayers.Request(Dispatch, p.CityID, field.X, field.Y);
                 WriteGenerals(dispatch, p, 10);
                 PtArmyResourceTakeList resources = new PtArmyResourceTakeList();
@@ -476,13 +441,13 @@ namespace GameServer.Tests
             using (TestPlayer holder = TestPlayers.New(_server))
             using (TestPlayer robber = TestPlayers.New(_server))
             {
-                GiveSoldiers(holder, 10);
+                ServerFixture.GiveSoldiers(holder, 10);
                 MapPosInfo field = Beside(holder);
                 OutStream os = Expect(holder, GoWar(Occupy, holder, field, 10), OccupyOK, OccupyFail);
                 os.ReadInt();
                 WaitArmy(holder, ReadArmy(os).ArmyID, EnumArmyStatus.Residence);
 
-                GiveSoldiers(robber, 30);
+                ServerFixture.GiveSoldiers(robber, 30);
                 // A new player is protected and may not attack other players.
                 Assert.Equal(109, ExpectFail(robber, GoWar(Rob, robber, field, 30), RobOK, RobFail));
                 EndProtection(robber);
@@ -587,7 +552,7 @@ namespace GameServer.Tests
             using (TestPlayer attacker = TestPlayers.New(_server))
             {
                 EndProtection(attacker);
-                GiveSoldiers(attacker, 30);
+                ServerFixture.GiveSoldiers(attacker, 30);
                 // The cities of a new player are protected.
                 Assert.Equal(108, ExpectFail(attacker, GoWar(Occupy, attacker, CityPos(holder), 30), OccupyOK, OccupyFail));
                 EndProtection(holder);
@@ -685,7 +650,7 @@ namespace GameServer.Tests
                 PtTimeSpend.Write(transit, new PtTimeSpend());
                 Assert.Equal(301, ExpectFail(p, transit, TransitOK, TransitFail));
 
-                GiveSoldiers(p, 10);
+                ServerFixture.GiveSoldiers(p, 10);
                 InStream translate = TestPlayers.Request(Translate, p.CityID, other.X, other.Y);
                 WriteGenerals(translate, p, 5);
                 PtArmyResourceTakeList.Write(translate, new PtArmyResourceTakeList());

@@ -51,38 +51,6 @@ namespace GameServer.Tests
         }
 
         /// <summary>
-        /// Runs a change of the game state on the server's thread (what training soldiers and the
-        /// end of the new player's protection would leave).
-        /// </summary>
-        private static void OnServer(Action action)
-        {
-            Exception error = null;
-            using (ManualResetEventSlim done = new ManualResetEventSlim())
-            {
-                AsyncQueue.Instance.AddJob(delegate(object state)
-                {
-                    try { action(); }
-                    catch (Exception e) { error = e; }
-                    finally { done.Set(); }
-                }, null);
-                Assert.True(done.Wait(20000));
-            }
-            if (error != null)
-                throw error;
-        }
-
-        private static void GiveSoldiers(TestPlayer p, int num)
-        {
-            OnServer(delegate
-            {
-                PlayerCityInfo city = EmperorManager.Instance.GetEmperor(p.UserID).GetCity(p.CityID);
-                if (city.GetHoldedSoldier(1) == null)
-                    city.AddHoldedSoldier(new CitySoldierInfo { City = city, SoldierItem = SoldierInfoManager.Instance.GetItem(1) });
-                city.GetHoldedSoldier(1).Num += num;
-            });
-        }
-
-        /// <summary>
         /// The nearest free flat field beside the player's city.
         /// </summary>
         private static MapPosInfo Beside(TestPlayer p)
@@ -139,11 +107,11 @@ namespace GameServer.Tests
         /// </summary>
         internal static string StartFight(TestPlayer holder, TestPlayer robber)
         {
-            GiveSoldiers(holder, 10);
+            ServerFixture.GiveSoldiers(holder, 10);
             MapPosInfo field = Beside(holder);
             WaitArmy(holder, GoWar(Occupy, OccupyOK, OccupyFail, holder, field, 10), EnumArmyStatus.Residence);
-            GiveSoldiers(robber, 30);
-            OnServer(delegate { EmperorManager.Instance.GetEmperor(robber.UserID).PlayerStatusEndDone(0, 0, -1, null); });
+            ServerFixture.GiveSoldiers(robber, 30);
+            ServerFixture.OnServer(delegate { EmperorManager.Instance.GetEmperor(robber.UserID).PlayerStatusEndDone(0, 0, -1, null); });
             string position = GoWar(Rob, RobOK, RobFail, robber, field, 30);
             WaitArmy(robber, position, EnumArmyStatus.Fight);
             return position;

@@ -311,7 +311,7 @@ namespace GameServer.Tests
             FengShenServer.Game.Guild g = null;
             for (int i = 0; i < 50; i++)
             {
-                PointTests.OnServer(delegate { g = DbAccess.Instance.LoadGuild(guildID); });
+                ServerFixture.OnServer(delegate { g = DbAccess.Instance.LoadGuild(guildID); });
                 if (g != null && done(g))
                     return g;
                 Thread.Sleep(100);
@@ -627,7 +627,7 @@ namespace GameServer.Tests
                     Join(c, players[i + 1], g.Id);
                 }
                 Assert.Equal(4, Ask(c, Request(METHOD.RequestID_GuildLevelUp), METHOD.CallbackID_GuildLevelUpResult).ReadInt());
-                PointTests.OnServer(delegate { ServerGuild(g.Id).Asset.Gold = 1500; ServerGuild(g.Id).Asset.Money = 100; });
+                ServerFixture.OnServer(delegate { ServerGuild(g.Id).Asset.Gold = 1500; ServerGuild(g.Id).Asset.Money = 100; });
                 Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildLevelUp), METHOD.CallbackID_GuildLevelUpResult).ReadInt());
                 GuildExtraInfo extra = Read<GuildExtraInfo>(Ask(players[1], Request(METHOD.RequestID_GetGuildExtraInfo), METHOD.CallbackID_GetGuildExtraInfoResult));
                 Assert.Equal(new object[] { 1, "500", 0, 10 }, new object[] { extra.Level, extra.Gold, extra.Money, extra.Cities });
@@ -650,9 +650,9 @@ namespace GameServer.Tests
                 Assert.Equal(-1, Ask(m, Request(METHOD.RequestID_GuildProfit, 0, 10000), METHOD.CallbackID_GuildProfitResult).ReadInt());
                 Assert.Equal(3, Ask(c, Request(METHOD.RequestID_GuildProfit, 0, 10), METHOD.CallbackID_GuildProfitResult).ReadInt());
                 Assert.Equal(5, Ask(c, Request(METHOD.RequestID_GuildProfit, 0, 10000), METHOD.CallbackID_GuildProfitResult).ReadInt());
-                PointTests.OnServer(delegate { ServerGuild(g.Id).Asset.Money = 10000; });
+                ServerFixture.OnServer(delegate { ServerGuild(g.Id).Asset.Money = 10000; });
                 Assert.Equal(6, Ask(c, Request(METHOD.RequestID_GuildProfit, 0, 10000), METHOD.CallbackID_GuildProfitResult).ReadInt());
-                PointTests.OnServer(delegate { ServerGuild(g.Id).Asset.ProfitTime = DateTime.Now.AddDays(-31); });
+                ServerFixture.OnServer(delegate { ServerGuild(g.Id).Asset.ProfitTime = DateTime.Now.AddDays(-31); });
                 Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildProfit, 0, 10000), METHOD.CallbackID_GuildProfitResult).ReadInt());
                 OblationExResourceInfo info;
                 OblationExResourceInfo.Read(Ask(c, Request(METHOD.RequestID_ShowOblationExInfo), METHOD.CallbackID_ShowOblationExInfoRsp), out info);
@@ -693,7 +693,7 @@ namespace GameServer.Tests
 
                 Assert.Equal(-1, Ask(m, Request(METHOD.RequestID_ResearchGuildSkill, 1), METHOD.CallbackID_ResearchGuildSkillResult).ReadInt());
                 Assert.Equal(4, Ask(c, Request(METHOD.RequestID_ResearchGuildSkill, 1), METHOD.CallbackID_ResearchGuildSkillResult).ReadInt());
-                PointTests.OnServer(delegate { ServerGuild(g.Id).Asset.Money = 100; });
+                ServerFixture.OnServer(delegate { ServerGuild(g.Id).Asset.Money = 100; });
                 Assert.Equal(0, Ask(c, Request(METHOD.RequestID_ResearchGuildSkill, 1), METHOD.CallbackID_ResearchGuildSkillResult).ReadInt());
                 Assert.Equal(5, Ask(c, Request(METHOD.RequestID_ResearchGuildSkill, 1), METHOD.CallbackID_ResearchGuildSkillResult).ReadInt());
                 FengShenServer.Game.GuildSkill saved = null;
@@ -701,18 +701,18 @@ namespace GameServer.Tests
                 Assert.InRange(saved.FinishTime, DateTime.Now.AddMinutes(55), DateTime.Now.AddMinutes(61));
 
                 Assert.Equal(1, Ask(m, Request(METHOD.RequestID_MakeGuildSkill, 1), METHOD.CallbackID_MakeGuildSkillResult).ReadInt());
-                PointTests.OnServer(delegate
+                ServerFixture.OnServer(delegate
                 {
                     ServerGuild(g.Id).Skills.Find(k => k.SkillId == 1).Status = 2;
                 });
                 Assert.Equal(5, Ask(m, Request(METHOD.RequestID_MakeGuildSkill, 1), METHOD.CallbackID_MakeGuildSkillResult).ReadInt());
-                PointTests.OnServer(delegate { PlayerManager.Instance.GetPlayer(m.UserID).Money += 120; });
+                ServerFixture.OnServer(delegate { PlayerManager.Instance.GetPlayer(m.UserID).Money += 120; });
                 Assert.Equal(0, Ask(m, Request(METHOD.RequestID_MakeGuildSkill, 1), METHOD.CallbackID_MakeGuildSkillResult).ReadInt());
                 Assert.Equal(4, Ask(m, Request(METHOD.RequestID_MakeGuildSkill, 1), METHOD.CallbackID_MakeGuildSkillResult).ReadInt());
                 Assert.Equal(120, Skill(m, METHOD.RequestID_GetMemberSkill, METHOD.CallbackID_GetMemberSkillResult, 1).Price);
                 FengShenServer.Game.MemberSkill made = null;
                 for (int i = 0; i < 20 && made == null; i++, Thread.Sleep(100))
-                    PointTests.OnServer(delegate { made = DbAccess.Instance.GetGuildMemberSkill(g.Id).Find(k => k.MemberId == m.UserID && k.Status == 1); });
+                    ServerFixture.OnServer(delegate { made = DbAccess.Instance.GetGuildMemberSkill(g.Id).Find(k => k.MemberId == m.UserID && k.Status == 1); });
                 Assert.InRange(made.Finish, DateTime.Now, DateTime.Now.AddMinutes(1.1));
                 GuildExtraInfo extra = Read<GuildExtraInfo>(Ask(c, Request(METHOD.RequestID_GetGuildExtraInfo), METHOD.CallbackID_GetGuildExtraInfoResult));
                 Assert.Equal(120, extra.Money);
@@ -732,7 +732,7 @@ namespace GameServer.Tests
                 Assert.Equal(0, os.ReadInt());
                 AssertSilent(c, Request(METHOD.RequestID_ViewGuildReport, 987654), METHOD.CallbackID_ViewGuildReportResult);
                 // Reports come from fights; one is put in the guild's list as a fight does.
-                PointTests.OnServer(delegate
+                ServerFixture.OnServer(delegate
                 {
                     ServerGuild(g.Id).Reports.Insert(0, new FengShenServer.Game.GuildReport { ReportId = 987655, GuildId = g.Id, Category = "1", Title = "siege",
                         Start = "a", StartPos = "1*1", Occur = "b", OccurPos = "2*2", Content = "<Report/>", CreateTime = DateTime.Now, StartUser = "x", OccurUser = "y", OpponentGuild = "z" });
@@ -778,7 +778,7 @@ namespace GameServer.Tests
             using (TestPlayer c = TestPlayers.New(_server))
             {
                 Guild g = Found(c);
-                PointTests.OnServer(delegate { PlayerManager.Instance.GetPlayer(c.UserID).Money += 10; });
+                ServerFixture.OnServer(delegate { PlayerManager.Instance.GetPlayer(c.UserID).Money += 10; });
                 OutStream os = Ask(c, Request(METHOD.RequestID_ExEloHimFriendData, 0, 10, 0, 0, 0, 0, -1), METHOD.CallbackID_UpdateElohimFriendValue);
                 Assert.Equal(1, os.ReadInt());
                 Assert.Equal("100", os.ReadString());

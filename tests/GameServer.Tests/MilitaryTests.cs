@@ -84,33 +84,11 @@ namespace GameServer.Tests
         }
 
         /// <summary>
-        /// Runs a set-up step on the server's own thread (its main loop runs AsyncQueue jobs), for
-        /// states a test cannot reach by requests: a vassal link comes from a won occupy fight, a
-        /// frozen city from one.
-        /// </summary>
-        private static void OnServer(System.Action action)
-        {
-            Exception error = null;
-            using (ManualResetEventSlim done = new ManualResetEventSlim())
-            {
-                AsyncQueue.Instance.AddJob(delegate(object state)
-                {
-                    try { action(); }
-                    catch (Exception e) { error = e; }
-                    finally { done.Set(); }
-                }, null);
-                Assert.True(done.Wait(20000));
-            }
-            if (error != null)
-                throw error;
-        }
-
-        /// <summary>
         /// The city of vassal becomes a vassal of the city of laird, enslaved hours ago.
         /// </summary>
         private static void Enslave(TestPlayer laird, TestPlayer vassal, int hours)
         {
-            OnServer(delegate
+            ServerFixture.OnServer(delegate
             {
                 PlayerCityInfo lairdCity = EmperorManager.Instance.GetEmperor(laird.UserID).GetCity(laird.CityID);
                 PlayerCityInfo city = EmperorManager.Instance.GetEmperor(vassal.UserID).GetCity(vassal.CityID);
@@ -132,7 +110,7 @@ namespace GameServer.Tests
         /// </summary>
         private static void GiveGoods(TestPlayer p, int goodsID)
         {
-            OnServer(delegate
+            ServerFixture.OnServer(delegate
             {
                 PlayerManager.Instance.GetPlayer(p.UserID).AddBagGoods(new PlayerBagGoodsInfo { GoodsID = goodsID, Goods = GoodsManager.Instance.GetGoods(goodsID), Num = 1 });
             });
@@ -240,7 +218,7 @@ namespace GameServer.Tests
                 Assert.Equal(3, Fail(p.Client, Request(BuildCity, 0, 0), BuildOK, BuildFail));
                 Assert.Equal(4, Fail(p.Client, Request(BuildCity, 1, 2), BuildOK, BuildFail));
                 MapPosInfo free = new MapPosInfo();
-                OnServer(delegate { free = MapManager.Instance.GetEmptyFlatFieldRandom("").MapPos; });
+                ServerFixture.OnServer(delegate { free = MapManager.Instance.GetEmptyFlatFieldRandom("").MapPos; });
                 Assert.Equal(5, Fail(p.Client, Request(BuildCity, free.X, free.Y), BuildOK, BuildFail));
                 Assert.Equal(3, Fail(p.Client, Request(GiveupCity, p.CityID), GiveupCityOK, GiveupCityFail));
                 Assert.Equal(2, Fail(p.Client, Request(GiveupCity, p.CityID + 100000), GiveupCityOK, GiveupCityFail));
@@ -254,7 +232,7 @@ namespace GameServer.Tests
             using (TestPlayer p = TestPlayers.New(_server))
             {
                 MapPosInfo pos = new MapPosInfo();
-                OnServer(delegate
+                ServerFixture.OnServer(delegate
                 {
                     // The city holds a free flat field where an army led by its emperor's general stays.
                     PlayerCityInfo city = EmperorManager.Instance.GetEmperor(p.UserID).GetCity(p.CityID);
@@ -273,7 +251,7 @@ namespace GameServer.Tests
                         city.BaseInfo.GetResource(resource.NamedID).Num = ConfigInfo.Instance.BuildCityNeedResourceNum;
                 });
                 Assert.Equal(8, Fail(p.Client, Request(BuildCity, pos.X, pos.Y), BuildOK, BuildFail));
-                OnServer(delegate { EmperorManager.Instance.GetEmperor(p.UserID).OfficialPos = OfficialPosInfoManager.Instance.GetItem(2); });
+                ServerFixture.OnServer(delegate { EmperorManager.Instance.GetEmperor(p.UserID).OfficialPos = OfficialPosInfoManager.Instance.GetItem(2); });
 
                 OutStream built = TestPlayers.Expect(p.Client, Request(BuildCity, pos.X, pos.Y), BuildOK, BuildFail);
                 Assert.Equal(p.CityID, built.ReadInt());
@@ -376,7 +354,7 @@ namespace GameServer.Tests
             {
                 Assert.Equal(3, Fail(p.Client, Request(UnFrozen, p.CityID), UnFrozenOK, UnFrozenFail));
                 Assert.Equal(3, Fail(p.Client, Request(FrozenExtension, p.CityID), FrozenExtOK, FrozenExtFail));
-                OnServer(delegate
+                ServerFixture.OnServer(delegate
                 {
                     PlayerCityInfo city = EmperorManager.Instance.GetEmperor(p.UserID).GetCity(p.CityID);
                     city.State = 1;

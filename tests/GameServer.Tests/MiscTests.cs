@@ -62,27 +62,6 @@ namespace GameServer.Tests
         }
 
         /// <summary>
-        /// A set-up step on the server's own thread, for states no request of this group reaches
-        /// (a market built, money got).
-        /// </summary>
-        private static void OnServer(System.Action action)
-        {
-            Exception error = null;
-            using (ManualResetEventSlim done = new ManualResetEventSlim())
-            {
-                AsyncQueue.Instance.AddJob(delegate(object state)
-                {
-                    try { action(); }
-                    catch (Exception e) { error = e; }
-                    finally { done.Set(); }
-                }, null);
-                Assert.True(done.Wait(20000));
-            }
-            if (error != null)
-                throw error;
-        }
-
-        /// <summary>
         /// The server answers the same request (same session, same fields) at most once a second.
         /// </summary>
         private static void Pause()
@@ -109,7 +88,7 @@ namespace GameServer.Tests
         /// </summary>
         private static void Build(TestPlayer p, EnumNamed named, int level)
         {
-            OnServer(delegate
+            ServerFixture.OnServer(delegate
             {
                 City(p).AddManageBuild(new CityManageBuildInfo { BuildItem = BuildItemInfoManager.Instance.GetManageBuild(named), Position = (int)named, Level = level, BuildSpend = new TimeSpendInfo() });
             });
@@ -122,7 +101,7 @@ namespace GameServer.Tests
         private static void Market(TestPlayer p, int level, int money)
         {
             Build(p, EnumNamed.Market, level);
-            OnServer(delegate { PlayerManager.Instance.GetPlayer(p.UserID).Money += money; });
+            ServerFixture.OnServer(delegate { PlayerManager.Instance.GetPlayer(p.UserID).Money += money; });
         }
 
         /// <summary>
@@ -132,7 +111,7 @@ namespace GameServer.Tests
         {
             using (ManualResetEventSlim done = new ManualResetEventSlim())
             {
-                OnServer(delegate
+                ServerFixture.OnServer(delegate
                 {
                     before();
                     channel.Push(DbAccessItemGen.Instance.GenGetAllRankItem(delegate(DbAccessItem item) { done.Set(); }, null, false));
@@ -260,7 +239,7 @@ namespace GameServer.Tests
             {
                 ReloadRanks(p);
                 string hero = null;
-                OnServer(delegate { foreach (GeneralInfo g in City(p).GeneralList.Values) hero = g.ShowName; });
+                ServerFixture.OnServer(delegate { foreach (GeneralInfo g in City(p).GeneralList.Values) hero = g.ShowName; });
                 int pages, page;
                 var found = Heroes(Ask(p, M.CallbackID_HeroRanksResult, byName, hero), out pages, out page);
                 Assert.Equal(1, pages);
@@ -282,7 +261,7 @@ namespace GameServer.Tests
             {
                 ReloadRanks(p);
                 string hero = null;
-                OnServer(delegate { foreach (GeneralInfo g in City(p).GeneralList.Values) hero = g.ShowName; });
+                ServerFixture.OnServer(delegate { foreach (GeneralInfo g in City(p).GeneralList.Values) hero = g.ShowName; });
                 int pages, page;
                 var found = Heroes(Ask(p, M.CallbackID_HeroRanksResult, M.RequestID_GetHeroRankLevelByNamePage, hero, 7), out pages, out page);
                 Assert.Equal(1, page);
@@ -634,11 +613,11 @@ namespace GameServer.Tests
             using (TestPlayer q = TestPlayers.New(_server))
             {
                 Assert.Equal(-1, Code(p, M.CallbackID_ApplyFriendResult, M.RequestID_ApplyFriend, 0));
-                OnServer(delegate { Singleton<Mail>.Instance.SendMail(EmperorManager.Instance.GetEmperor(q.UserID), EmperorManager.Instance.GetEmperor(p.UserID), "friend", "friend"); });
+                ServerFixture.OnServer(delegate { Singleton<Mail>.Instance.SendMail(EmperorManager.Instance.GetEmperor(q.UserID), EmperorManager.Instance.GetEmperor(p.UserID), "friend", "friend"); });
                 Letter letter = null;
                 Eventually(delegate
                 {
-                    OnServer(delegate { letter = Singleton<Mail>.Instance.GetLetters(p.UserID, (int)Mail.MailBoxType.ReceiveBox).Find(l => l.SenderId == q.UserID && l.Id > 0); });
+                    ServerFixture.OnServer(delegate { letter = Singleton<Mail>.Instance.GetLetters(p.UserID, (int)Mail.MailBoxType.ReceiveBox).Find(l => l.SenderId == q.UserID && l.Id > 0); });
                     return letter != null;
                 });
                 Assert.Equal(0, Code(p, M.CallbackID_ApplyFriendResult, M.RequestID_ApplyFriend, letter.Id));
@@ -664,7 +643,7 @@ namespace GameServer.Tests
             {
                 string name = TestPlayers.UniqueName("g");
                 Build(p, EnumNamed.LeagueTemple, 2);
-                OnServer(delegate { Singleton<GuildTable>.Instance.Create(p.UserID, name, (int)EnumFaction.Shu, ""); });
+                ServerFixture.OnServer(delegate { Singleton<GuildTable>.Instance.Create(p.UserID, name, (int)EnumFaction.Shu, ""); });
                 Eventually(() => Singleton<GuildTable>.Instance.GetGuild(name) != null);
                 int id = Singleton<GuildTable>.Instance.GetGuild(name).Id;
                 OutStream os = Ask(p, M.CallbackID_GetGuildResult, M.RequestID_GetGuild, name);
@@ -726,7 +705,7 @@ namespace GameServer.Tests
                 // Money as the server credits it: in memory and in the database (a negative charge).
                 using (ManualResetEventSlim paid = new ManualResetEventSlim())
                 {
-                    OnServer(delegate
+                    ServerFixture.OnServer(delegate
                     {
                         PlayerManager.Instance.GetPlayer(p.UserID).Money += 300;
                         DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.GenModifyMoneyItem(p.UserID, -300, DbAccess.MoneyLogOp.SysType, delegate(DbAccessItem item) { paid.Set(); }, null, false));
@@ -738,7 +717,7 @@ namespace GameServer.Tests
                 Letter gift = null;
                 Eventually(delegate
                 {
-                    OnServer(delegate { gift = Singleton<Mail>.Instance.GetLetters(q.UserID, (int)Mail.MailBoxType.ReceiveBox).Find(l => l.SenderId == p.UserID); });
+                    ServerFixture.OnServer(delegate { gift = Singleton<Mail>.Instance.GetLetters(q.UserID, (int)Mail.MailBoxType.ReceiveBox).Find(l => l.SenderId == p.UserID); });
                     return gift != null;
                 });
             }

@@ -89,43 +89,12 @@ namespace GameServer.Tests
             }
         }
 
-        private static void OnServer(Action action)
-        {
-            Exception error = null;
-            using (System.Threading.ManualResetEventSlim done = new System.Threading.ManualResetEventSlim())
-            {
-                AsyncQueue.Instance.AddJob(delegate(object state)
-                {
-                    try { action(); }
-                    catch (Exception e) { error = e; }
-                    finally { done.Set(); }
-                }, null);
-                Assert.True(done.Wait(20000));
-            }
-            if (error != null)
-                throw error;
-        }
-
-        /// <summary>
-        /// Soldiers of type 1 in the player's city (as training them would leave them).
-        /// </summary>
-        private static void GiveSoldiers(TestPlayer p, int num)
-        {
-            OnServer(delegate
-            {
-                PlayerCityInfo city = EmperorManager.Instance.GetEmperor(p.UserID).GetCity(p.CityID);
-                if (city.GetHoldedSoldier(1) == null)
-                    city.AddHoldedSoldier(new CitySoldierInfo { City = city, SoldierItem = SoldierInfoManager.Instance.GetItem(1) });
-                city.GetHoldedSoldier(1).Num += num;
-            });
-        }
-
         /// <summary>
         /// Sends the army up and waits until it stays on the mountain; returns its ID.
         /// </summary>
         private static string Climb(TestPlayer p, int num, int type = 0)
         {
-            GiveSoldiers(p, num);
+            ServerFixture.GiveSoldiers(p, num);
             OutStream os = Expect(p, GoUp(p, p.CityID, num, type), BuZhouMountainOK, BuZhouMountainFail);
             Assert.Equal(p.CityID, os.ReadInt());
             Assert.Equal(Mountain, os.ReadInt());
@@ -276,9 +245,9 @@ namespace GameServer.Tests
                 // Type 2: the floor fights of this climb yield equipment.
                 string armyID = Climb(p, 100, 2);
                 int type = -1;
-                OnServer(delegate { type = PlayerManager.Instance.GetPlayer(p.UserID).buzhoushanXiuLianType; });
+                ServerFixture.OnServer(delegate { type = PlayerManager.Instance.GetPlayer(p.UserID).buzhoushanXiuLianType; });
                 Assert.Equal(2, type);
-                GiveSoldiers(p, 10);
+                ServerFixture.GiveSoldiers(p, 10);
                 Assert.Equal(103, ExpectFail(p, GoUp(p, p.CityID, 10), BuZhouMountainOK, BuZhouMountainFail));
                 // Floor 2 is reached only after floor 1 is won; only the floor the army stays on is challenged.
                 Assert.Equal(104, ExpectFail(p, Floor(Goto, 2), GotoOK, GotoFail));

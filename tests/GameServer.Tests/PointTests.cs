@@ -89,27 +89,6 @@ namespace GameServer.Tests
             return os.ReadInt();
         }
 
-        /// <summary>
-        /// Runs a set-up step on the server's own thread, for states no request reaches: a city
-        /// with a guild temple, held soldiers, the owner of the point, a fought point.
-        /// </summary>
-        internal static void OnServer(System.Action action)
-        {
-            Exception error = null;
-            using (ManualResetEventSlim done = new ManualResetEventSlim())
-            {
-                AsyncQueue.Instance.AddJob(delegate(object state)
-                {
-                    try { action(); }
-                    catch (Exception e) { error = e; }
-                    finally { done.Set(); }
-                }, null);
-                Assert.True(done.Wait(20000));
-            }
-            if (error != null)
-                throw new Exception("on the server: " + error);
-        }
-
         private static PtGuildPointInfo ViewPointInfo(TestPlayer p)
         {
             OutStream os = Ok(p, Request(PointInfo), PointInfoOK, PointInfoFail);
@@ -129,7 +108,7 @@ namespace GameServer.Tests
         /// </summary>
         internal static void GiveTemple(TestPlayer p)
         {
-            OnServer(delegate
+            ServerFixture.OnServer(delegate
             {
                 PlayerCityInfo city = EmperorManager.Instance.GetEmperor(p.UserID).GetCity(p.CityID);
                 city.AddManageBuild(new CityManageBuildInfo { Position = 99, Level = 2, BuildItem = BuildItemInfoManager.Instance.GetManageBuild(EnumNamed.LeagueTemple) });
@@ -174,7 +153,7 @@ namespace GameServer.Tests
 
         private static void SetOwner(int guildID)
         {
-            OnServer(delegate
+            ServerFixture.OnServer(delegate
             {
                 StrongPointInfo point = StrongPointManager.Instance.GetStrongPointInfo(Point);
                 point.OwnerGuildID = guildID;
@@ -267,7 +246,7 @@ namespace GameServer.Tests
                 int guildID = CreateGuild(c);
                 SetOwner(CreateGuild(d));
                 SignUp(c, MainAttack, 0);
-                OnServer(delegate
+                ServerFixture.OnServer(delegate
                 {
                     StrongPointInfo point = StrongPointManager.Instance.GetStrongPointInfo(Point);
                     System.Collections.Generic.List<GuildPointInfo> attackers = new System.Collections.Generic.List<GuildPointInfo> { GuildPointManager.Instance.GetGuildPointInfo(guildID) };
@@ -393,7 +372,7 @@ namespace GameServer.Tests
                 SetOwner(0);
                 SignUp(c, MainAttack, 0);
                 string general = null;
-                OnServer(delegate
+                ServerFixture.OnServer(delegate
                 {
                     PlayerCityInfo city = EmperorManager.Instance.GetEmperor(c.UserID).GetCity(c.CityID);
                     foreach (GeneralInfo g in city.GeneralList.Values)
@@ -459,7 +438,7 @@ namespace GameServer.Tests
                 Assert.Contains(rank.ToArray(), s => ((PtGuildSoldierInfo)s).GuildID == guildID && ((PtGuildSoldierInfo)s).Num == 49);
 
                 Assert.Equal(5, Fail(c, Request(Award, Point), AwardOK, AwardFail));
-                OnServer(delegate { PointFightManager.Instance.OnePointFightOver(Point, guildID, true); });
+                ServerFixture.OnServer(delegate { PointFightManager.Instance.OnePointFightOver(Point, guildID, true); });
                 os = Ok(c, Request(Award, Point), AwardOK, AwardFail);
                 Assert.Equal(Point, os.ReadInt());
                 os.ReadString();

@@ -84,6 +84,41 @@ namespace GameServer.Tests
             return port;
         }
 
+        /// <summary>
+        /// Runs a set-up step on the server's own thread, for states no request reaches (the
+        /// preconditions other jobs or timers would make).
+        /// </summary>
+        public static void OnServer(Action action)
+        {
+            Exception error = null;
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                AsyncQueue.Instance.AddJob(delegate(object state)
+                {
+                    try { action(); }
+                    catch (Exception e) { error = e; }
+                    finally { done.Set(); }
+                }, null);
+                Assert.True(done.Wait(20000));
+            }
+            if (error != null)
+                throw new Exception("on the server: " + error);
+        }
+
+        /// <summary>
+        /// Soldiers of type 1 in the player's city (as training them would leave them).
+        /// </summary>
+        public static void GiveSoldiers(TestPlayer p, int num)
+        {
+            OnServer(delegate
+            {
+                PlayerCityInfo city = EmperorManager.Instance.GetEmperor(p.UserID).GetCity(p.CityID);
+                if (city.GetHoldedSoldier(1) == null)
+                    city.AddHoldedSoldier(new CitySoldierInfo { City = city, SoldierItem = SoldierInfoManager.Instance.GetItem(1) });
+                city.GetHoldedSoldier(1).Num += num;
+            });
+        }
+
         public TestClient Connect()
         {
             return new TestClient(Port);
