@@ -2097,7 +2097,7 @@ BEGIN
     INSERT INTO onlineuserhistory (UserID, LoginTime, LogoutTime, LoginIP, OnlineTime, Remark)
     VALUES (p_userID, v_loginTime, p_lastSaveExpTime, v_loginIP, p_onlineTime, IFNULL(p_remark, ''));
     -- A newer session of the same user (a login that squeezed this one out) stays online.
-    DELETE FROM onlineuser WHERE UserID = p_userID AND LoginTime <= p_lastSaveExpTime;
+    DELETE FROM onlineuser WHERE UserID = p_userID AND LoginTime <= v_loginTime;
     UPDATE alluser SET OnlineTime = OnlineTime + p_onlineTime WHERE UserID = p_userID;
 
     SET v_rest = IFNULL(p_cityGuardExpStr, '');

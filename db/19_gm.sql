@@ -3,12 +3,6 @@
 -- onlineuserhistory, playerbaggoodsinfo and goodsinfo, and the procedures xsp_ReceiptBagGoodsByAccount
 -- (db/15_mall.sql) and xsp_SaveReleaseCaptivedGeneral (db/12_general.sql).
 
--- The GM account the GM tool and the pay server sign in with (login name in gmuser; IsGM 2 may
--- send system mail). Its password is the MD5 of 'gamemaster' as a client sends it: change it on a
--- server in use.
-INSERT INTO alluser (LoginName, Password, IsGM) VALUES ('gm', MD5('gamemaster'), 2);
-INSERT INTO gmuser (loginname) VALUES ('gm');
-
 -- The pay server's orders (xspp_SavePlayerPayLog / xspp_UpdatePlayerPayStatus); an order is
 -- taken once (pay type, source, order id).
 DROP TABLE IF EXISTS playerpaylog;

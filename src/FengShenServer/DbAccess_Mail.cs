@@ -962,7 +962,7 @@ namespace FengShenServer
                         foreach (DataRow memberData in dataSet.Tables[13].Rows)
                         {
                             GuildContributorHistory history = DataMapping.RowMapping<GuildContributorHistory>(memberData);
-                            // History rows are attached by matching UserID to a member Id. This
+                            // History rows are attached by matching UserId to a member's UserId. This
                             // step must run after the members table has been read, and rows whose
                             // user is not among the members are dropped.
                             Member member = guild.Members.Find(m=>m.UserId==history.UserId);

@@ -30,7 +30,6 @@ namespace FengShenServer
             ArmyCannotReturn = 9,
             NoSuchGeneral = 10,
             GeneralNotInArmy = 11,
-            NotCaptive = 12,
             InvalidGoods = 13,
             LoadFail = 14,
         }
@@ -41,9 +40,6 @@ namespace FengShenServer
         /// </summary>
         private enum PayStatus
         {
-            Done = 0,
-            NoSuchAccount = 1,
-            DuplicateOrder = 2,
             InvalidAmount = 3,
             InvalidGoods = 4,
         }
@@ -690,19 +686,17 @@ namespace FengShenServer
 
         /// <summary>
         /// The goods from index on go into the account's bag one after the other (xspz_PresendGoods,
-        /// code 1 = no such account); a player online has his bag loaded again.
+        /// code 1 = no such account); a player online gets each in his bag.
         /// </summary>
         private void PresendGoods(string account, List<int[]> list, int index, System.Action<int> done)
         {
             DbAccessPool.MainDbAccess.Push(DbAccessItemGen.Instance.DoPresendGoods(account, list[index][0], list[index][1], delegate(DbAccessItem item)
             {
+                PlayerInfo player = PlayerManager.Instance.GetPlayer(account);
+                if (player != null && item.Result.ErrCode == 0)
+                    player.AfterReceiptBagGoodsSucc(new object[] { GoodsManager.Instance.GetGoods(list[index][0]), list[index][1], 0, false });
                 if (item.Result.ErrCode != 0 || index + 1 == list.Count)
-                {
-                    PlayerInfo player = PlayerManager.Instance.GetPlayer(account);
-                    if (player != null && (index > 0 || item.Result.ErrCode == 0))
-                        player.LoadBagGoods();
                     done(item.Result.ErrCode);
-                }
                 else
                     PresendGoods(account, list, index + 1, done);
             }, null, false));
@@ -757,7 +751,7 @@ namespace FengShenServer
                     }
                     PlayerInfo player = PlayerManager.Instance.GetPlayer(accountName);
                     if (player != null)
-                        player.LoadBagGoods();
+                        player.AfterReceiptBagGoodsSucc(new object[] { GoodsManager.Instance.GetGoods(goodsID), num, 0, false });
                     SvSendMsg(sessionID, GmCallback.OnPresendGoodsOK(accountName, goodsID, num));
                 }, null, false));
             }

@@ -29,7 +29,7 @@ namespace FengShenServer
                 return;
             Console.WriteLine("InitInstance ...");
             // With no argument, the config is taken from the process name with ".vshost" removed,
-            // e.g. "GameServer.vshost" gives "Config\GameServer.exe.xml".
+            // e.g. "GameServer.vshost" gives "Config/GameServer.exe.xml".
             if (args.Length == 0)
                 FengShenNetwork.Instance.InitInstance(this, "Config/" + Process.GetCurrentProcess().ProcessName.Replace(".vshost", "") + ".exe.xml");
             else

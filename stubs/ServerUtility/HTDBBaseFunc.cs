@@ -20,20 +20,14 @@ namespace ServerUtility
     {
         public class StoredProcedureParam
         {
-            internal StoredProcedureParam(string name, string typeName, object value, bool isOutput)
+            internal StoredProcedureParam(string name, object value, bool isOutput)
             {
                 Name = name;
-                TypeName = typeName;
                 Value = value;
                 IsOutput = isOutput;
             }
 
             internal string Name { get; private set; }
-
-            /// <summary>
-            /// The type named by the caller ("int", "varchar" ...); only a hint, the value's own type is sent.
-            /// </summary>
-            internal string TypeName { get; private set; }
 
             internal bool IsOutput { get; private set; }
 
@@ -217,7 +211,7 @@ namespace ServerUtility
 
         public StoredProcedureParam GenStoredProcedureParam(string name, string typeName, object value, bool isOutput)
         {
-            return new StoredProcedureParam(name, typeName, value, isOutput);
+            return new StoredProcedureParam(name, value, isOutput);
         }
 
         /// <summary>

@@ -9,8 +9,8 @@ using Xunit;
 namespace GameServer.Tests
 {
     /// <summary>
-    /// The GM tool's and the pay server's requests, sent from a session signed in with the GM
-    /// account db/19_gm.sql makes ('gm').
+    /// The GM tool's and the pay server's requests, sent from a session signed in with a GM
+    /// account made as the README tells an operator (a login name in gmuser).
     /// </summary>
     [Collection("server")]
     public class GmTests
@@ -37,14 +37,19 @@ namespace GameServer.Tests
 
         private static TestClient Gm(ServerFixture server)
         {
-            return Gm(server.Connect);
+            return Gm(server.Connect, Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver");
         }
 
-        internal static TestClient Gm(Func<TestClient> connect)
+        /// <summary>
+        /// A new account, made a GM in the server's database (its login name in gmuser), signed in.
+        /// </summary>
+        internal static TestClient Gm(Func<TestClient> connect, string database)
         {
             TestClient gm = connect();
-            string password = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("gamemaster"))).ToLower();
-            TestPlayers.Expect(gm, TestPlayers.Login("gm", password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+            string name = TestPlayers.UniqueName("gm");
+            TestPlayers.Expect(gm, TestPlayers.Register(name, TestPlayers.Password), TestPlayers.RegisterOK, TestPlayers.RegisterFail);
+            ServerProcess.Sql(database, "INSERT INTO gmuser (loginname) VALUES ('" + name + "')");
+            TestPlayers.Expect(gm, TestPlayers.Login(name, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
             return gm;
         }
 
@@ -66,6 +71,17 @@ namespace GameServer.Tests
             {
                 Assert.Equal(1, FailCode(p.Client, SendBulletin, s => { s.WriteString("x"); s.WriteString(""); s.WriteString(""); s.WriteInt(0); }, MsgCode.SendBulletinOK, MsgCode.SendBulletinFail));
                 Assert.Equal(1, FailCode(p.Client, KickOff, s => s.WriteString(p.EmperorName), MsgCode.KickOffOK, MsgCode.KickOffFail));
+            }
+        }
+
+        [Fact]
+        public void TheShippedDatabaseHasNoGmAccount()
+        {
+            using (TestClient client = _server.Connect())
+            {
+                client.Send(TestPlayers.Login("gm", Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("gamemaster"))).ToLower()));
+                client.Receive(out _, TestPlayers.LoginOK, TestPlayers.LoginFail);
+                Assert.Equal(1, FailCode(client, SendBulletin, s => { s.WriteString("x"); s.WriteString(""); s.WriteString(""); s.WriteInt(0); }, MsgCode.SendBulletinOK, MsgCode.SendBulletinFail));
             }
         }
 
@@ -99,7 +115,7 @@ namespace GameServer.Tests
                 PtBulletinInfo bulletin;
                 PtBulletinInfo.Read(ok, out bulletin);
                 Assert.Equal(text, bulletin.Context);
-                Assert.Equal("gm", bulletin.IssueGm);
+                Assert.StartsWith("gm", bulletin.IssueGm);
                 PtBulletinList list;
                 PtBulletinList.Read(Ask(gm, GetBulletins, s => { }, (int)MsgCode.SendBulletinList), out list);
                 Assert.Contains(list.ToArray(), b => ((PtBulletinInfo)b).BulletinID == bulletin.BulletinID);
@@ -257,6 +273,19 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void PresentedGoodsAreAddedOnceToTheBagOfAPlayerOnline()
+        {
+            using (TestClient gm = Gm(_server))
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                Ask(gm, PresendGoods, s => { s.WriteString(p.LoginName); s.WriteString("9001=2"); }, (int)MsgCode.PresentGoodsByAccountOK);
+                Ask(gm, PresendGoods2, s => { s.WriteString(p.LoginName); s.WriteString("9001=1"); }, (int)MsgCode.PresentGoodsByAccount2OK);
+                Ask(gm, PresendGoods, s => { s.WriteString(p.LoginName); s.WriteString("9001=1"); }, (int)MsgCode.PresentGoodsByAccountOK);
+                Assert.Equal(4, MallTests.Bag(p)[9001]);
+            }
+        }
+
+        [Fact]
         public void CheckAccountAndPingAnswerFromThisServer()
         {
             using (TestClient gm = Gm(_server))
@@ -405,7 +434,7 @@ namespace GameServer.Tests
             using (ServerProcess server = new ServerProcess(port, database))
             {
                 using (TestPlayer p = TestPlayers.New(server.Connect))
-                using (TestClient gm = GmTests.Gm(server.Connect))
+                using (TestClient gm = GmTests.Gm(server.Connect, database))
                 {
                     loginName = p.LoginName;
                     emperorName = p.EmperorName;
@@ -425,7 +454,7 @@ namespace GameServer.Tests
                 Assert.Equal(0, server.Stop());
             }
             using (ServerProcess server = new ServerProcess(port, database))
-            using (TestClient gm = GmTests.Gm(server.Connect))
+            using (TestClient gm = GmTests.Gm(server.Connect, database))
             using (TestClient client = server.Connect())
             {
                 PtBulletinList bulletins;

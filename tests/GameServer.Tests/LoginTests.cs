@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Threading;
 using System.Web;
 using FengShenServer;
 using ServerUtility;
@@ -154,6 +155,25 @@ namespace GameServer.Tests
                 p.Client.Receive(SqueezedOut);
                 Assert.Equal(p.CityID, TestPlayers.ReadCurrentCityID(second.Receive(TestPlayers.RefreshEmperorAndCityList)));
                 Assert.Equal(p.CityID, EnterCity(second, p.CityID).CityID);
+            }
+        }
+
+        [Fact]
+        public void TheSqueezingSessionKeepsItsOnlineRow()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            using (TestClient second = _server.Connect())
+            {
+                // The first session has been online for a minute when the second login squeezes it out.
+                ServerFixture.OnServer(delegate { PlayerManager.Instance.GetPlayer(p.UserID).LoginTime = DateTime.Now.AddMinutes(-1); });
+                TestPlayers.Expect(second, TestPlayers.Login(p.LoginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                p.Client.Receive(SqueezedOut);
+                second.Send(Request(TestPlayers.LogoutRequest));
+                string db = Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver", sessions = "select count(*) from onlineuserhistory where UserID = " + p.UserID;
+                for (DateTime until = DateTime.Now.AddSeconds(10); ServerProcess.Sql(db, sessions) != "2" && DateTime.Now < until; )
+                    Thread.Sleep(100);
+                // The second session's row was there until its own logout, which took its login IP.
+                Assert.NotEqual("", ServerProcess.Sql(db, "select LoginIP from onlineuserhistory where UserID = " + p.UserID + " order by ID desc limit 1"));
             }
         }
 

@@ -275,6 +275,18 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void TheFightResultsRecordIDOpensTheRecord()
+        {
+            using (TestPlayer a = TestPlayers.New(_server))
+            using (TestPlayer b = TestPlayers.New(_server))
+            {
+                Enter(a);
+                Enter(b);
+                Ok(b, FightRecord, CB.CallbackID_OnRequestFightRecordOK, CB.CallbackID_OnRequestFightRecordFail, Gen(b), Fight(b, a).RecordID);
+            }
+        }
+
+        [Fact]
         public void CreditBuysSealedBooksAndTowerEquipment()
         {
             using (TestPlayer a = TestPlayers.New(_server))

@@ -84,7 +84,6 @@ namespace FengShenServer.InfoDefine
                 ClearGeneralTactic(p_RightPVPGeneral);
 
                 //第一步：添加战斗记录
-                t_FightInfo.RecordID = (p_LeftPVPGeneral.BaseInfo.Name + "_" + p_RightPVPGeneral.BaseInfo.Name + "_" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff")).GetHashCode();
                 FengShenTowerManager.Instance.AddHadFightInfo(p_LeftPVPGeneral.BaseInfo.UserID, p_LeftPVPGeneral.BaseInfo.Name, t_FightInfo);
                 FengShenTowerManager.Instance.AddHadBeFightInfo(p_RightPVPGeneral.BaseInfo.UserID, p_RightPVPGeneral.BaseInfo.Name, t_FightInfo);
                 if (t_FightInfo.Result == 1)
@@ -996,8 +995,8 @@ namespace FengShenServer.InfoDefine
             t_FightInfo.FightTime = DateTime.Now;
 
             t_FightInfo.FightProcess = t_FightMsg;
-            // This ID is a string hash, so it can collide. FightInit replaces it with its own
-            // hash.
+            // This ID is a string hash, so it can collide. The result sent and the record
+            // FightInit saves both carry it.
             t_FightInfo.RecordID = string.Format(t_FightInfo.SName + "-" + t_FightInfo.EName + t_FightInfo.FightTime).GetHashCode();
 
             string t_SkillList = "";
