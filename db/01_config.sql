@@ -489,6 +489,8 @@ INSERT INTO goodsinfo (GoodsID, GoodsName, GoodsClass, Price, GiftCertificateBuy
     (301, 'SpeedUp', 1, 10, 1, 1, 1, '1', '300', '1', '', '', '', '', '', '', '', 1),
     -- medicine: recover strength by 20
     (302, 'Medicine', 4, 10, 1, 1, 1, '1', '1', '20', '1', '', '', '', '', '', '', 1),
+    -- march speed-up (立即出征, used by the army orders): the march time cut by 50 percent
+    (4933, 'MarchSpeedUp', 0, 10, 1, 1, 2, '50', '', '', '', '', '', '', '', '', '', 1),
     -- theurgy card: effect 50, 1 hour, level 1, 5 uses a day, no cool-down
     (51, 'Theurgy', 26, 10, 1, 1, 2, '', '50', '1', '1', '0', '5', '0', '', '', '', 0);
 

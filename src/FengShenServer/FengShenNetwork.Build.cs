@@ -244,6 +244,8 @@ namespace FengShenServer
                     }
                     build.Position = buildPos;
                     build.BuildItem = buildItem;
+                    if ((build is CityResourceBuildInfo ? city.GetResourceBuildNum(buildItem.NamedID) : city.GetManageBuildNum(buildItem.NamedID)) >= buildItem.BuildLimit)
+                        return new ErrInfo(BuildErrRequire, "the city holds " + buildItem.BuildLimit + " of building " + buildNamedID);
                 }
                 else if ((int)build.BuildItem.NamedID != buildNamedID)
                     return new ErrInfo(BuildErrParam, "position " + buildPos + " holds another building");

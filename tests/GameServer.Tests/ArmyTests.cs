@@ -143,12 +143,12 @@ namespace GameServer.Tests
         /// <summary>
         /// Rob / occupy / revolt: city, target, generals, encampment time, speed-up.
         /// </summary>
-        private static InStream GoWar(int id, TestPlayer p, MapPosInfo target, int num = 0, string general = null)
+        private static InStream GoWar(int id, TestPlayer p, MapPosInfo target, int num = 0, string general = null, bool speedUp = false)
         {
             InStream ins = TestPlayers.Request(id, p.CityID, target.X, target.Y);
             WriteGenerals(ins, p, num, general);
             PtTimeSpend.Write(ins, new PtTimeSpend());
-            ins.WriteBool(false);
+            ins.WriteBool(speedUp);
             return ins;
         }
 
@@ -460,6 +460,22 @@ namespace GameServer.Tests
                 // Nobody steers the fight: it runs on by its timers.
                 robber.Client.Send(TestPlayers.Request(AutoFight));
                 WaitHome(robber, army.ArmyID);
+            }
+        }
+
+        [Fact]
+        public void RobWithSpeedUpUsesTheGoodsAndMarchesFaster()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                MapPosInfo field = Beside(p);
+                Assert.Equal(501, ExpectFail(p, GoWar(Rob, p, field, 0, null, true), RobOK, RobFail));   // no goods in the bag
+                MallTests.ExchangeCard(p, 4933, 0);
+                OutStream os = Expect(p, GoWar(Rob, p, field, 0, null, true), RobOK, RobFail);
+                os.ReadInt();
+                Assert.Equal(0, ReadArmy(os).TaskTimeSpend.Second);   // the march of 1 s (no soldiers), cut
+                Assert.Equal(4933, os.ReadInt());
+                Assert.False(MallTests.Bag(p).ContainsKey(4933));
             }
         }
 

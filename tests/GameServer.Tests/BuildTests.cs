@@ -225,6 +225,17 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void ABuildingKindIsKeptToItsBuildLimit()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                // One barrack a city (BuildLimit 1): the one under construction counts.
+                Assert.Equal(0, Ask(p.Client, Upgrade(p.CityID, Barrack, 4, 1), BuildUpgradeOK, BuildUpgradeFail));
+                Assert.Equal(204, Ask(p.Client, Upgrade(p.CityID, Barrack, 6, 1), BuildUpgradeOK, BuildUpgradeFail));
+            }
+        }
+
+        [Fact]
         public void JobsOnAnotherPlayersCityFail()
         {
             using (TestPlayer p = TestPlayers.New(_server))
