@@ -437,10 +437,10 @@ namespace FengShenServer
 
                 //目标地是否为自己或联盟成员的城池
                 MapFieldInfo field = MapManager.Instance.GetField(targetPos);
-                EmperorInfo holdEmperor = EmperorManager.Instance.GetEmperor(field.OwnerID);
+                EmperorInfo holdEmperor = field != null ? EmperorManager.Instance.GetEmperor(field.OwnerID) : null;
                 // The stable bonus only counts for the player's own city or a city of a fellow
                 // league member; an empty league name never matches.
-                if (field.HasBuildCity && (field.OwnerID == city.Emperor.UserID || (field.OwnerID != city.Emperor.UserID && holdEmperor != null && holdEmperor.League == city.Emperor.League && city.Emperor.League != "")))
+                if (field != null && field.HasBuildCity && (field.OwnerID == city.Emperor.UserID || (field.OwnerID != city.Emperor.UserID && holdEmperor != null && holdEmperor.League == city.Emperor.League && city.Emperor.League != "")))
                 {
                     targetIsSelfOrLeagueCity = true;
                 }

@@ -153,6 +153,19 @@ namespace GameServer.Tests
         }
 
         /// <summary>
+        /// Dispatch: city, target, generals, the resources taken (none when null), encampment time, speed-up.
+        /// </summary>
+        private static InStream DispatchTo(TestPlayer p, MapPosInfo target, int num, PtArmyResourceTakeList resources = null)
+        {
+            InStream ins = TestPlayers.Request(Dispatch, p.CityID, target.X, target.Y);
+            WriteGenerals(ins, p, num);
+            PtArmyResourceTakeList.Write(ins, resources ?? new PtArmyResourceTakeList());
+            PtTimeSpend.Write(ins, new PtTimeSpend());
+            ins.WriteBool(false);
+            return ins;
+        }
+
+        /// <summary>
         /// Ends the new player's protection, as its timer does, so that he may attack players.
         /// </summary>
         private static void EndProtection(TestPlayer p)
@@ -374,24 +387,14 @@ namespace GameServer.Tests
                 MapPosInfo field = Beside(p);
                 PtArmyInfo occupier = OccupyField(p, field);
                 // The emperor stays with the occupying army and cannot be sent twice.
-                InStream dispatch = TestPlayers.Request(Dispatch, p.CityID, field.X, field.Y);
-                WriteGenerals(dispatch, p, 0);
-                PtArmyResourceTakeList.Write(dispatch, new PtArmyResourceTakeList());
-                PtTimeSpend.Write(dispatch, new PtTimeSpend());
-                dispatch.WriteBool(false);
-                Assert.Equal(101, ExpectFail(p, dispatch, DispatchOK, DispatchFail));
+                Assert.Equal(101, ExpectFail(p, DispatchTo(p, field, 0), DispatchOK, DispatchFail));
                 Expect(p, TestPlayers.Request(AllArmyBack), AllArmyBackOK, AllArmyBackFail);
                 WaitHome(p, occupier.ArmyID);
 
                 ServerFixture.GiveSoldiers(p, 20);
-                dispatch = TestPlayers.Request(Dispatch, p.CityID, field.X, field.Y);
-                WriteGenerals(dispatch, p, 10);
                 PtArmyResourceTakeList resources = new PtArmyResourceTakeList();
                 resources.Add(new PtArmyResourceTakeInfo { ResourceNamedID = EnumNamed.Gold, TakeNum = 100 });
-                PtArmyResourceTakeList.Write(dispatch, resources);
-                PtTimeSpend.Write(dispatch, new PtTimeSpend());
-                dispatch.WriteBool(false);
-                OutStream os = Expect(p, dispatch, DispatchOK, DispatchFail);
+                OutStream os = Expect(p, DispatchTo(p, field, 10, resources), DispatchOK, DispatchFail);
                 Assert.Equal(p.CityID, os.ReadInt());
                 PtArmyInfo army = ReadArmy(os);
                 Assert.Equal(EnumArmyTask.Dispatch, army.Task);
@@ -412,12 +415,7 @@ namespace GameServer.Tests
             using (TestPlayer p = TestPlayers.New(_server))
             {
                 MapPosInfo wild = Beside(p);
-                InStream dispatch = TestPlayers.Request(Dispatch, p.CityID, wild.X, wild.Y);
-                WriteGenerals(dispatch, p, 0);
-                PtArmyResourceTakeList.Write(dispatch, new PtArmyResourceTakeList());
-                PtTimeSpend.Write(dispatch, new PtTimeSpend());
-                dispatch.WriteBool(false);
-                Assert.Equal(105, ExpectFail(p, dispatch, DispatchOK, DispatchFail));
+                Assert.Equal(105, ExpectFail(p, DispatchTo(p, wild, 0), DispatchOK, DispatchFail));
 
                 MapPosInfo home = CityPos(p);
                 InStream transit = TestPlayers.Request(Transit, p.CityID, home.X, home.Y);
@@ -476,6 +474,19 @@ namespace GameServer.Tests
                 Assert.Equal(0, ReadArmy(os).TaskTimeSpend.Second);   // the march of 1 s (no soldiers), cut
                 Assert.Equal(4933, os.ReadInt());
                 Assert.False(MallTests.Bag(p).ContainsKey(4933));
+            }
+        }
+
+        [Fact]
+        public void OrdersToATileOffTheMapAreRefused()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                MapPosInfo off = new MapPosInfo(500, 500);
+                Assert.Equal(102, ExpectFail(p, GoWar(Rob, p, off), RobOK, RobFail));
+                Assert.Equal(102, ExpectFail(p, DispatchTo(p, off, 0), DispatchOK, DispatchFail));
+                // The emperor named in both is free for the next order.
+                Expect(p, GoWar(Rob, p, Beside(p)), RobOK, RobFail);
             }
         }
 
