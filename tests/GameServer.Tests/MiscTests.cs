@@ -321,6 +321,20 @@ namespace GameServer.Tests
             }
         }
 
+        [Fact]
+        public void UserDetailShowsTheCityCoordinates()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                OutStream os = Ask(p, M.CallbackID_GetUserDetailResult, M.RequestID_GetUserDetail, p.EmperorName);
+                for (int i = 0; i < 9; i++) os.ReadString();
+                Assert.Equal(1, os.ReadInt());
+                os.ReadString();
+                PlayerCityInfo city = City(p);
+                Assert.Equal("CoordinateFormat3 " + city.Position.X + " " + city.Position.Y, os.ReadString());
+            }
+        }
+
         #endregion
 
         #region Trade

@@ -25,7 +25,7 @@ namespace GameServer.Tests
             Assert.True(ds.Tables.Count >= 2 && ds.Tables[0].Rows.Count > 0);
             Assert.NotNull(SoldierInfoManager.Instance.GetItem(Convert.ToInt32(ds.Tables[0].Rows[0]["SoldierID"])));
             Assert.NotNull(MapManager.Instance.GetArea("1"));
-            Assert.Equal("Join", FengShenServer.Game.ResourceManager.GetString("Join"));
+            Assert.Equal("Join {0}", FengShenServer.Game.ResourceManager.GetString("Join"));
         }
 
         [Fact]
