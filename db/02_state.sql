@@ -649,7 +649,7 @@ CREATE TABLE armytakeresource (
 DROP TABLE IF EXISTS guild;
 CREATE TABLE guild (
     id INT NOT NULL AUTO_INCREMENT,
-    name VARCHAR(50) NOT NULL,
+    name VARCHAR(50) COLLATE utf8mb4_bin NOT NULL,       -- compared as GuildTable.Create does: case-sensitive
     chairman INT NOT NULL DEFAULT 0,
     creator INT NOT NULL DEFAULT 0,
     guilderQQ VARCHAR(50) NOT NULL DEFAULT '',

@@ -72,4 +72,17 @@ BEGIN
     ON DUPLICATE KEY UPDATE Num = Num + VALUES(Num);
 END $$
 
+-- QuestTable (a gift-certificate reward, or a condition that consumes them; DbAccessItemGen.GenAddGiftItem)
+-- and DbAccess.AddGift: p_gift (negative to take) joins alluser.GiftCertificate; p_type is the
+-- MoneyLogOp. Code 1: fewer gift certificates than would be taken.
+DROP PROCEDURE IF EXISTS xsp_AddGift $$
+CREATE PROCEDURE xsp_AddGift(p_userid INT, p_gift INT, p_type INT)
+BEGIN
+    IF (SELECT GiftCertificate FROM alluser WHERE UserID = p_userid) + p_gift < 0 THEN
+        SET @ret = 1;
+    ELSE
+        UPDATE alluser SET GiftCertificate = GiftCertificate + p_gift WHERE UserID = p_userid;
+    END IF;
+END $$
+
 DELIMITER ;

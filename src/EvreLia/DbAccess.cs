@@ -763,7 +763,7 @@ namespace FengShenServer
             {
                 try
                 {
-                    this._htdbf.ExecuteNoQuery(string.Format("update guild set elohimID={1}, elohimFriendValue={2}, elohimLev={3} where id={0}", new object[]
+                    this._htdbf.ExecuteNoQuery(string.Format("update guild set elohimID={1}, elohimFriendValue={3}, elohimLev={2} where id={0}", new object[]
                     {
                         guildid,
                         elohimID,

@@ -258,7 +258,7 @@ namespace FengShenServer
         /// <summary>
         /// A unique id for the index-th piece of equipment one player receives at this moment.
         /// </summary>
-        private int NewEquipUniqueID(PlayerInfo player, int goodsID, int index)
+        internal int NewEquipUniqueID(PlayerInfo player, int goodsID, int index)
         {
             return (player.UserID.ToString() + "-" + goodsID.ToString() + "-" + GetTime().ToString("yyyyMMddHHmmssfff") + "-" + index.ToString()).GetHashCode();
         }

@@ -278,12 +278,13 @@ namespace GameServer.Tests
         }
 
         /// <summary>
-        /// p gets a level-2 temple and 20000 gold, then founds a Shu guild through GuildCreate.
+        /// p gets a level-2 temple and 20000 gold, then founds a Shu guild (of a new name when none
+        /// is given) through GuildCreate.
         /// </summary>
-        private static Guild Found(TestPlayer p)
+        private static Guild Found(TestPlayer p, string name = null)
         {
             PointTests.GiveTemple(p);
-            Assert.Equal(0, Ask(p, Request(METHOD.RequestID_GuildCreate, TestPlayers.UniqueName("g"), 0, "qq"), METHOD.CallbackID_GuildCreateResult).ReadInt());
+            Assert.Equal(0, Ask(p, Request(METHOD.RequestID_GuildCreate, name ?? TestPlayers.UniqueName("g"), 0, "qq"), METHOD.CallbackID_GuildCreateResult).ReadInt());
             return WaitLevel(p, GuildLevel.GuildLevel_Chairman);
         }
 
@@ -386,6 +387,17 @@ namespace GameServer.Tests
             }
         }
 
+        [Fact]
+        public void AGuildNameTakenInAnotherLetterCaseFoundsAGuild()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            using (TestPlayer other = TestPlayers.New(_server))
+            {
+                string name = Found(p).Name;
+                Assert.Equal(name.ToUpper(), Found(other, name.ToUpper()).Name);
+            }
+        }
+
         // ---- joining: apply / accept / reject, invite / accept / reject ----
 
         [Fact]
@@ -469,6 +481,22 @@ namespace GameServer.Tests
                 Assert.Equal(0, Ask(r, Request(METHOD.RequestID_GuildUserInviteListView), METHOD.CallbackID_GuildUserInviteListRetrieve).ReadInt());
                 PointTests.GiveTemple(r);
                 Assert.Equal(2, Ask(r, Request(METHOD.RequestID_GuildInviteAccept, g.Id), METHOD.CallbackID_GuildInviteAcceptResult).ReadInt());
+            }
+        }
+
+        [Fact]
+        public void JoiningByApplicationDropsTheInvitationsOfOtherGuilds()
+        {
+            using (TestPlayer a = TestPlayers.New(_server))
+            using (TestPlayer b = TestPlayers.New(_server))
+            using (TestPlayer m = TestPlayers.New(_server))
+            {
+                Found(a);
+                Guild gb = Found(b);
+                Assert.Equal(0, Ask(a, Request(METHOD.RequestID_GuildInvite, m.EmperorName), METHOD.CallbackID_GuildInviteResult).ReadInt());
+                Join(b, m, gb.Id);
+                Assert.Equal(0, Ask(m, Request(METHOD.RequestID_GuildUserInviteListView), METHOD.CallbackID_GuildUserInviteListRetrieve).ReadInt());
+                Assert.Equal(0, Ask(a, Request(METHOD.RequestID_GuildInviteListView), METHOD.CallbackID_GuildInviteListRetrieve).ReadInt());
             }
         }
 
@@ -769,6 +797,18 @@ namespace GameServer.Tests
                 GuildElohimBuffInfo.Read(Ask(m, Request(METHOD.RequestID_GetGuilEloHimInfo), METHOD.CallbackID_GetGuidElohimRsp), out info);
                 Assert.Equal((int)EnumElohim.XianWen, info.elohimInfo.id);
                 Assert.Equal((int)EnumElohim.XianWen, Saved(g.Id, s => s.ElohimID == (int)EnumElohim.XianWen).ElohimID);
+            }
+        }
+
+        [Fact]
+        public void AChangedElohimIsSavedAtLevelOneWithNoFriendship()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            {
+                Guild g = Found(c);
+                Assert.Equal(8016, Ask(c, Request(METHOD.RequestID_ChangeGuildElohimReq, EnumElohim.XianWen), METHOD.CallbackID_ChangeGuildElohimRsp).ReadInt());
+                FengShenServer.Game.Guild saved = Saved(g.Id, s => s.ElohimID == (int)EnumElohim.XianWen);
+                Assert.Equal(new long[] { 1, 0 }, new long[] { saved.ElohimLev, saved.ElohimFriendValue });
             }
         }
 

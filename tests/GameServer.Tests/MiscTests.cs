@@ -736,6 +736,26 @@ namespace GameServer.Tests
             }
         }
 
+        [Fact]
+        public void BuyGoodsOfEquipmentPutsItIntoTheReceiversBagOnlineOrNot()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                TestPlayer q = TestPlayers.New(_server);
+                OperTests.Sql("update alluser set Money = 300 where UserID = @p0", p.UserID);
+                ServerFixture.OnServer(delegate { PlayerManager.Instance.GetPlayer(p.UserID).Money = 300; });
+                string database = Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver";
+                System.Func<string> pieces = () => ServerProcess.Sql(database, "select count(*) from playerbagequipinfo where UserID = " + q.UserID);
+                Assert.Equal(0, Code(p, M.CallbackID_BuyGoodsResult, M.RequestID_BuyGoods, 101, 2, false, q.EmperorName));
+                Eventually(() => pieces() == "2");
+                Assert.Equal(2, PlayerManager.Instance.GetPlayer(q.UserID).BagEquipList.Count);
+                q.Dispose();
+                Eventually(() => PlayerManager.Instance.GetPlayer(q.UserID) == null);
+                Assert.Equal(0, Code(p, M.CallbackID_BuyGoodsResult, M.RequestID_BuyGoods, 101, 1, false, q.EmperorName));
+                Eventually(() => pieces() == "3");
+            }
+        }
+
         [Theory]
         [InlineData(M.CallbackID_TalkIResult, M.RequestID_TalkI)]
         [InlineData(M.CallbackID_TalkIIResult, M.RequestID_TalkII)]

@@ -98,6 +98,19 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void TheGiftCertificatesOfAQuestAreSaved()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                Thread.Sleep(300);
+                Assert.True(Listed(p, 1));
+                Assert.Equal(0, Complete(p, 1));
+                string database = Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver";
+                MallTests.Until(() => ServerProcess.Sql(database, "select GiftCertificate from alluser where UserID = " + p.UserID) == "10");
+            }
+        }
+
+        [Fact]
         public void UnknownQuestCannotBeCompleted()
         {
             using (TestPlayer p = TestPlayers.New(_server))

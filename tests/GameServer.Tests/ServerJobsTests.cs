@@ -500,8 +500,8 @@ namespace GameServer.Tests
 
         /// <summary>
         /// A bourse listing not sold within its wait time (hours, the config's IsBourseSpeed 0) is
-        /// taken back when the time comes, also when it was listed before a restart: the seller
-        /// gets a letter and the goods back.
+        /// taken back when the time comes, also when it was listed before a restart (the seller
+        /// online, his bag empty): he gets a letter and the goods back, and it leaves his listings.
         /// </summary>
         [Fact]
         public void AnUnsoldBourseListingExpiresAtItsTimeAfterARestart()
@@ -534,6 +534,8 @@ namespace GameServer.Tests
                     while (!MallTests.Bag(seller).ContainsKey(1) && DateTime.Now < until)
                         Thread.Sleep(500);
                     Assert.Equal(2, MallTests.Bag(seller)[1]);   // the 2 Drills are back
+                    OutStream os = MallTests.Ask(seller, MallTests.Request(MallTests.UserMerchandiseList, first.CityID, 0), (FengShenProtocolServer.MallCallback.EnumProtocol)MallTests.UserListOK);
+                    Assert.Equal(0, os.Skip(8));   // and gone from his listings
                 }
                 server.Stop();
             }

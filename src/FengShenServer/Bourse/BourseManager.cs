@@ -880,22 +880,12 @@ namespace FengShenServer.Bourse
                     if (player != null &&
                         m.type == (int)EnumPtBourseType.goods) // 回复物品给拍卖者
                     {
-                        if (player.BagGoodsList.Contains(m.goodsID))
-                            ((PlayerBagGoodsInfo)player.BagGoodsList[m.goodsID]).Num += m.num;
-                        else
-                        {
-                            BourseGoods bg = Instance.GetGoodsInfo(m.bourseID);
-                            player.BagGoodsList.Add(m.goodsID, bg.goods);
-                        }
+                        player.AddBagGoods(Instance.GetGoodsInfo(m.bourseID).goods);
                     }
                     else if (player != null &&
                         m.type == (int)EnumPtBourseType.equipment)
                     {
-                        if (!player.BagEquipList.Contains(m.equipGoodsID))
-                        {
-                            BourseEquip be = Instance.GetEquipInfo(m.bourseID);
-                            player.BagEquipList.Add(be.equip.EquipUniqueID, be.equip);
-                        }
+                        player.AddBagEquip(Instance.GetEquipInfo(m.bourseID).equip);
                     }
                 }
                 else

@@ -306,7 +306,7 @@ namespace FengShenServer.Game
             DbAccessPool.MainDbAccess.Push(dba);
             foreach (Guild g in guilds.Values)
             {
-                g.Invites.RemoveAll((it) => it.InviteId == userid);
+                g.Invites.RemoveAll((it) => it.UserId == userid);
                 g.Audits.RemoveAll((ai) => ai.UserId == userid);
             }
             Member m = new Member();

@@ -986,9 +986,20 @@ namespace FengShenServer.Game
                         pbg.GiftCertificateBuyNum = 0;
 
                     // The in-memory bag is updated only if the recipient is loaded. Otherwise the
-                    // item is present only through the database write made by BuyGoodsItem.
+                    // item is present only through the database write made by BuyGoodsItem; that
+                    // write leaves equipment to the caller, one row a piece (xsp_ReceiptBagEquip),
+                    // made for an offline recipient through a PlayerInfo that carries his id only.
                     var p = PlayerManager.Instance.GetPlayer(e.UserID);
-                    if (p != null)
+                    if (goods.GoodsClass == EnumGoodsClass.Equip)
+                    {
+                        PlayerInfo receiver = p ?? new PlayerInfo { UserID = e.UserID };
+                        for (int i = 0; i < buyNum; i++)
+                        {
+                            PlayerBagEquipInfo bagEquip;
+                            receiver.AsyncReceiptBagEquip(goods.GoodsID, FengShenNetwork.Instance.NewEquipUniqueID(receiver, goods.GoodsID, i), useGiftCertificate, 0, 0, out bagEquip, true);
+                        }
+                    }
+                    else if (p != null)
                     {
                         p.AddBagGoods(pbg);
                     }
