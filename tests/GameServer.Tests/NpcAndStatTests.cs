@@ -71,8 +71,8 @@ namespace GameServer.Tests
                             + " (select amount from newcharlog where flag = 'Calvilia' limit 1),"
                             + " (select max(amount) from totalcharlog where flag = 'Calvilia')");
                     }
-                    // One player active; one account registered; the GM's at start-up and the new one.
-                    Assert.Equal("1\t1\t2", amounts);
+                    // One player active; one account registered; one account in all.
+                    Assert.Equal("1\t1\t1", amounts);
                 }
                 server.Stop();
             }
