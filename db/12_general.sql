@@ -200,7 +200,7 @@ CREATE PROCEDURE xspz_SaveGeneralMetempsychosisState(p_Name VARCHAR(50), p_CityI
     p_InitForce INT, p_InitBrains INT, p_LastLevel INT, p_UpdAddPotential INT, p_UpdDelExp INT, p_LastInterior INT,
     p_LastForce INT, p_LastBrains INT, p_MetempsychosisState INT, p_InitGenGu INT, p_FavorName VARCHAR(50),
     p_TransformWorkTimes INT, p_ReinforceSoldierID INT, p_ReinforceScale INT, p_LevelBeforeTransformWork INT,
-    p_PotentialAddByTransformWork INT, p_MoneyTransformWork INT, p_AddPoint INT)
+    p_PotentialAddByTransformWork INT, p_MoneyTransformWork INT, p_AddPoint INT, p_ProfessionType INT)
 BEGIN
     UPDATE citygeneralinfo SET Level = p_Level, Pay = p_Pay, GenGu = p_GenGu, CurrExp = p_CurrExp,
         CurrStrength = p_CurrStrength, Strength = p_Strength, CurrEnergy = p_CurrEnergy, Energy = p_Energy,
@@ -212,7 +212,7 @@ BEGIN
         TransformWorkTimes = p_TransformWorkTimes, ReinforceSoldierID = p_ReinforceSoldierID,
         ReinforceScale = p_ReinforceScale, LevelBeforeTransformWork = p_LevelBeforeTransformWork,
         PotentialAddByTransformWork = p_PotentialAddByTransformWork, MoneyTransformWork = p_MoneyTransformWork,
-        AddPoint = p_AddPoint
+        AddPoint = p_AddPoint, ProfessionType = p_ProfessionType
     WHERE Name = p_Name AND CityID = p_CityID;
 END $$
 

@@ -394,6 +394,8 @@ namespace FengShenServer
             arr.Add(p);
             p = DbAccessPool.MainDbAccess.DbComponent.GenStoredProcedureParam("p_AddPoint", "int", general.AddPoint, false);
             arr.Add(p);
+            p = DbAccessPool.MainDbAccess.DbComponent.GenStoredProcedureParam("p_ProfessionType", "int", general.ProfessionType, false);
+            arr.Add(p);
             DbAccessItem item = new DbAccessItem("xspz_SaveGeneralMetempsychosisState", arr, onFinish, finishParam, onFinishOnlyDealError);
             return item;
         }

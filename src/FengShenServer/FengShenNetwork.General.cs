@@ -249,14 +249,14 @@ namespace FengShenServer
         /// <summary>
         /// A chest-list gain into the bag: equipment one piece at a time, other goods by number.
         /// </summary>
-        private static ErrInfo ReceiptGeneralGain(PlayerInfo player, GoodsChestListInfo gain)
+        private ErrInfo ReceiptGeneralGain(PlayerInfo player, GoodsChestListInfo gain)
         {
             if (gain.Goods.GoodsClass != EnumGoodsClass.Equip)
                 return player.AsyncReceiptBagGoods(gain.Goods.GoodsID, gain.Num, false, 2, true);
             ErrInfo err = new ErrInfo();
             PlayerBagEquipInfo bagEquip;
             for (int i = 0; i < gain.Num && err.ErrCode == 0; i++)
-                err = player.AsyncReceiptBagEquip(gain.Goods.GoodsID, 0, false, 0, 2, out bagEquip, true);
+                err = player.AsyncReceiptBagEquip(gain.Goods.GoodsID, NewEquipUniqueID(player, gain.Goods.GoodsID, i), false, 0, 2, out bagEquip, true);
             return err;
         }
         #endregion
@@ -433,9 +433,9 @@ namespace FengShenServer
                 return;
             }
             general.RaptiveGeneralEquipToBag();
-            city.RemoveGeneral(general, false);
             general.State = EnumGeneralStatus.None;
             general.DeelRaptiveGeneralTimer();
+            city.RemoveGeneral(general, false);
             general.UserID = 0;
             general.CityID = 0;
             FengShenTowerManager.Instance.DeleteGeneral(general.Name);
@@ -744,7 +744,7 @@ namespace FengShenServer
             if (err.ErrCode == 0)
             {
                 SpecialGenGuGeneralInfo special = SpecialGenGuGeneralDic.Instance.GetSpecialInfo(general.ShowName);
-                maxGenGu = goods != null ? HTBaseFunc.StringToInt32(goods.Data4) : 0;
+                maxGenGu = goods != null && goods.GoodsClass == EnumGoodsClass.GenGuModify ? HTBaseFunc.StringToInt32(goods.Data4) : 0;
                 if (special != null)
                     maxGenGu = special.MaxGenGu;
                 if (goods == null || goods.GoodsClass != EnumGoodsClass.GenGuModify)

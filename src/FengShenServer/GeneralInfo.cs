@@ -2126,9 +2126,7 @@ namespace FengShenServer
         {
             PlayerCityInfo city = (PlayerCityInfo)dbAccessItem.FinishParams[0];
             GeneralInfo general = (GeneralInfo)dbAccessItem.FinishParams[1];
-            // A direct unbox to byte works only if the boxed value really is a byte. Any other
-            // numeric type throws InvalidCastException.
-            byte equipPos = (byte)dbAccessItem.FinishParams[2];
+            int equipPos = (int)dbAccessItem.FinishParams[2];
             GeneralEquipInfo oldGeneralEquip = (GeneralEquipInfo)dbAccessItem.FinishParams[3];
             if (dbAccessItem.Result.ErrCode != 0)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using FengShenServer;
 using VirtualWorld;
 using Xunit;
@@ -52,6 +53,19 @@ namespace GameServer.Tests
             PtGeneralInfo general;
             PtGeneralInfo.Read(os, out general);
             return general;
+        }
+
+        /// <summary>
+        /// What the SQL reads from the run's database once the server's queued saves have reached
+        /// it (up to 5 s).
+        /// </summary>
+        private static string Saved(string sql, string expected)
+        {
+            string database = Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver";
+            string read = ServerProcess.Sql(database, sql);
+            for (int i = 0; i < 50 && read != expected; i++, Thread.Sleep(100))
+                read = ServerProcess.Sql(database, sql);
+            return read;
         }
 
         private static PtGeneralInfo EmperorGeneral(TestPlayer p)
@@ -145,6 +159,7 @@ namespace GameServer.Tests
                 string name = "_" + p.EmperorName;
                 Assert.Equal(11, Fails(p, Req(-2041973557, p.CityID, name, 1101), 93479736, -2060519859));  // GenGu
                 Assert.Equal(7, Fails(p, Req(-2041973557, p.CityID, name, 101), 93479736, -2060519859));
+                Assert.Equal(7, Fails(p, Req(-2041973557, p.CityID, name, 1102), 93479736, -2060519859)); // no Data4
                 Assert.Equal(11, Fails(p, Req(-497293364, p.CityID, name, 1103), 935564671, 345208200));    // medicine
                 Assert.Equal(7, Fails(p, Req(-497293364, p.CityID, name, 1102), 935564671, 345208200));
                 Assert.Equal(4, Fails(p, Req(1668662957, p.CityID, name, 1102), 91920483, 412628325));      // devotion full
@@ -400,6 +415,13 @@ namespace GameServer.Tests
                 TestPlayers.Expect(p.Client, Req(2085089377, p.LoginName), -1273481480, 711960464);
                 Assert.Equal(0, EmperorGeneral(p).CurrEnergy);
                 Assert.Equal(5, Fails(p, Req(-2132053035, p.CityID, general.Name), 1617044205, -1299803599));
+                GoodsChestListInfoManager.Instance.AddItem(new GoodsChestListInfo { ListID = 2, Goods = GoodsManager.Instance.GetGoods(101), Num = 2 });
+                general.Level = 11;   // box 2: two swords in one entry, each a piece of its own
+                general.LastSaveCurrTime = Convert.ToDateTime("1900-01-01");
+                os = TestPlayers.Expect(p.Client, Req(-2132053035, p.CityID, general.Name), 1617044205, -1299803599);
+                Assert.Equal("Swordx2", os.ReadString());
+                Assert.Equal(3, player.BagEquipList.Count);
+                Assert.Equal("3", Saved("select count(*) from playerbagequipinfo where UserID = " + p.UserID, "3"));
             }
         }
 
@@ -490,6 +512,7 @@ namespace GameServer.Tests
                 Assert.Equal(1, g.TransformWorkTimes);
                 Assert.Equal(2, g.ProfessionType);
                 Assert.Equal(20, g.LevelBeforeTransfromWork);
+                Assert.Equal("2", Saved("select ProfessionType from citygeneralinfo where Name = '" + name + "'", "2"));
                 general.Level = 10;
                 os = TestPlayers.Expect(p.Client, Req(-91404827, p.CityID, name, 2, 0, 0, 0), 435637520, -1532820985);
                 bool succ = os.ReadBool();

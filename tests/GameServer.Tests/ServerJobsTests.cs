@@ -27,6 +27,7 @@ namespace GameServer.Tests
         private const int MailNotify = 708157572, UpdateHortationClue = -726455117, ChatMessage = -766932369;
         private const int RefreshResource = -751737688, RefreshResourceReply = -1106786255, Wood = 6;
         private const int EnslaveAutoRelease = 1252409646, EnslaveReleaseMe = 1074593162;
+        private const int ReleaseCaptive = -1858897040, ReleaseCaptiveOK = 1553810902, ReleaseCaptiveFail = -761563697;
 
         private readonly ServerFixture _server;
 
@@ -460,7 +461,8 @@ namespace GameServer.Tests
 
         /// <summary>
         /// A captive general is released seven days after his capture, also when he was taken
-        /// before a restart; the release is saved (he is gone after the next restart too).
+        /// before a restart; the release is saved (he is gone after the next restart too), as is one
+        /// his captor releases (his equipment to the bag first, no exception in the log).
         /// </summary>
         [Fact]
         public void ACaptiveGeneralIsReleasedWhenHisTimeComesAfterARestart()
@@ -470,17 +472,23 @@ namespace GameServer.Tests
             TestPlayer first = ServerProcess.PlayersOfAFirstRun(port, database, 1)[0];
             string loginName = first.LoginName;
             int cityID = first.CityID;
-            string captive = TestPlayers.UniqueName("g");
+            string captive = TestPlayers.UniqueName("g"), released = TestPlayers.UniqueName("g");
             DateTime captured = DateTime.Now.AddDays(-7).AddSeconds(Lead);
             ServerProcess.Sql(database, string.Format("create temporary table g as select * from citygeneralinfo where CityID = {0} limit 1; " +
                 "update g set Name = '{1}', ShowName = '{1}', State = 2, RaptiveTime = '{2:yyyy-MM-dd HH:mm:ss}'; " +
-                "insert into citygeneralinfo select * from g", cityID, captive, captured));
+                "insert into citygeneralinfo select * from g; update g set Name = '{3}', ShowName = '{3}', RaptiveTime = now(); " +
+                "insert into citygeneralinfo select * from g; insert into citygeneralequipinfo (EquipUniqueID, GoodsID, EquipPos, isTie, GeneralName) " +
+                "values ({0}, 101, 3, 1, '{3}')", cityID, captive, captured, released));
             using (ServerProcess server = new ServerProcess(port, database))
             {
                 using (TestClient client = server.Connect())
                 {
                     TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
                     Assert.True(HasGeneral(client, cityID, captive));
+                    InStream release = TestPlayers.Request(ReleaseCaptive, cityID);   // a second one, released by his captor
+                    release.WriteString(released);
+                    TestPlayers.Expect(client, release, ReleaseCaptiveOK, ReleaseCaptiveFail);
+                    Assert.False(HasGeneral(client, cityID, released));
                     DateTime until = DateTime.Now.AddSeconds(2 * Lead);
                     while (HasGeneral(client, cityID, captive) && DateTime.Now < until)
                         Thread.Sleep(2000);
@@ -488,12 +496,14 @@ namespace GameServer.Tests
                     Assert.False(HasGeneral(client, cityID, captive));
                 }
                 Assert.Equal(0, server.Stop());
+                Assert.DoesNotContain("Exception", server.Log);
             }
             using (ServerProcess server = new ServerProcess(port, database))
             using (TestClient client = server.Connect())
             {
                 TestPlayers.Expect(client, TestPlayers.Login(loginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
                 Assert.False(HasGeneral(client, cityID, captive));
+                Assert.False(HasGeneral(client, cityID, released));
                 server.Stop();
             }
         }
