@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using FengShenServer;
 using VirtualWorld;
 using Xunit;
@@ -53,19 +52,6 @@ namespace GameServer.Tests
             PtGeneralInfo general;
             PtGeneralInfo.Read(os, out general);
             return general;
-        }
-
-        /// <summary>
-        /// What the SQL reads from the run's database once the server's queued saves have reached
-        /// it (up to 5 s).
-        /// </summary>
-        private static string Saved(string sql, string expected)
-        {
-            string database = Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver";
-            string read = ServerProcess.Sql(database, sql);
-            for (int i = 0; i < 50 && read != expected; i++, Thread.Sleep(100))
-                read = ServerProcess.Sql(database, sql);
-            return read;
         }
 
         private static PtGeneralInfo EmperorGeneral(TestPlayer p)
@@ -421,7 +407,7 @@ namespace GameServer.Tests
                 os = TestPlayers.Expect(p.Client, Req(-2132053035, p.CityID, general.Name), 1617044205, -1299803599);
                 Assert.Equal("Swordx2", os.ReadString());
                 Assert.Equal(3, player.BagEquipList.Count);
-                Assert.Equal("3", Saved("select count(*) from playerbagequipinfo where UserID = " + p.UserID, "3"));
+                MallTests.Until(() => ServerProcess.Sql(ServerFixture.Database, "select count(*) from playerbagequipinfo where UserID = " + p.UserID) == "3");
             }
         }
 
@@ -512,7 +498,7 @@ namespace GameServer.Tests
                 Assert.Equal(1, g.TransformWorkTimes);
                 Assert.Equal(2, g.ProfessionType);
                 Assert.Equal(20, g.LevelBeforeTransfromWork);
-                Assert.Equal("2", Saved("select ProfessionType from citygeneralinfo where Name = '" + name + "'", "2"));
+                MallTests.Until(() => ServerProcess.Sql(ServerFixture.Database, "select ProfessionType from citygeneralinfo where Name = '" + name + "'") == "2");
                 general.Level = 10;
                 os = TestPlayers.Expect(p.Client, Req(-91404827, p.CityID, name, 2, 0, 0, 0), 435637520, -1532820985);
                 bool succ = os.ReadBool();

@@ -37,7 +37,7 @@ namespace GameServer.Tests
 
         private static TestClient Gm(ServerFixture server)
         {
-            return Gm(server.Connect, Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver");
+            return Gm(server.Connect, ServerFixture.Database);
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using System.Threading;
 using System.Web;
 using FengShenServer;
 using ServerUtility;
@@ -169,11 +168,9 @@ namespace GameServer.Tests
                 TestPlayers.Expect(second, TestPlayers.Login(p.LoginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
                 p.Client.Receive(SqueezedOut);
                 second.Send(Request(TestPlayers.LogoutRequest));
-                string db = Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver", sessions = "select count(*) from onlineuserhistory where UserID = " + p.UserID;
-                for (DateTime until = DateTime.Now.AddSeconds(10); ServerProcess.Sql(db, sessions) != "2" && DateTime.Now < until; )
-                    Thread.Sleep(100);
+                MallTests.Until(() => ServerProcess.Sql(ServerFixture.Database, "select count(*) from onlineuserhistory where UserID = " + p.UserID) == "2");
                 // The second session's row was there until its own logout, which took its login IP.
-                Assert.NotEqual("", ServerProcess.Sql(db, "select LoginIP from onlineuserhistory where UserID = " + p.UserID + " order by ID desc limit 1"));
+                Assert.NotEqual("", ServerProcess.Sql(ServerFixture.Database, "select LoginIP from onlineuserhistory where UserID = " + p.UserID + " order by ID desc limit 1"));
             }
         }
 

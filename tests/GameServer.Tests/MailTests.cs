@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using MailProtocolServer;
-using MySqlConnector;
 using VirtualWorld;
 using Xunit;
 
@@ -25,19 +24,6 @@ namespace GameServer.Tests
         public MailTests(ServerFixture server)
         {
             _server = server;
-        }
-
-        internal static void Sql(string sql, params object[] args)
-        {
-            string db = Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver";
-            using (MySqlConnection c = new MySqlConnection("Server=127.0.0.1;Port=3306;User ID=gameserver;Password=gameserver;Database=" + db))
-            {
-                c.Open();
-                MySqlCommand cmd = new MySqlCommand(sql, c);
-                for (int i = 0; i < args.Length; i++)
-                    cmd.Parameters.AddWithValue("@p" + i, args[i]);
-                cmd.ExecuteNonQuery();
-            }
         }
 
         private static int Send(TestPlayer from, string receiver, string title, EnumLetterType type = EnumLetterType.Normal)
@@ -244,7 +230,7 @@ namespace GameServer.Tests
                     Assert.Equal(0, Send(a, b.EmperorName, title));
                     int id = Find(b, 0, title).Value.MailId;
                     // The back office puts goods into a letter.
-                    Sql("INSERT INTO mailattachments (id, itemId, itemCount) VALUES (@p0, @p1, 2)", id, Horn);
+                    OperTests.Sql("INSERT INTO mailattachments (id, itemId, itemCount) VALUES (@p0, @p1, 2)", id, Horn);
                     b = Relogin(b);
                     Assert.True(Find(b, 0, title).Value.HasAtt);
 
@@ -308,7 +294,7 @@ namespace GameServer.Tests
             using (TestPlayer a = TestPlayers.New(_server))
             {
                 string title = TestPlayers.UniqueName("s");
-                Sql("INSERT INTO systemmail (Receiver, Title, Contents, StartTime, EndTime, SendTime, GMName) " +
+                OperTests.Sql("INSERT INTO systemmail (Receiver, Title, Contents, StartTime, EndTime, SendTime, GMName) " +
                     "VALUES ('', @p0, 'all', NOW() - INTERVAL 1 HOUR, NOW() + INTERVAL 1 HOUR, NOW(), 'staff')", title);
                 try
                 {
@@ -326,7 +312,7 @@ namespace GameServer.Tests
                 finally
                 {
                     // The letter is for every player: the other tests' players do not get it.
-                    Sql("DELETE FROM systemmail WHERE Title = @p0", title);
+                    OperTests.Sql("DELETE FROM systemmail WHERE Title = @p0", title);
                 }
             }
         }

@@ -758,8 +758,7 @@ namespace GameServer.Tests
                 TestPlayer q = TestPlayers.New(_server);
                 OperTests.Sql("update alluser set Money = 300 where UserID = @p0", p.UserID);
                 ServerFixture.OnServer(delegate { PlayerManager.Instance.GetPlayer(p.UserID).Money = 300; });
-                string database = Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver";
-                System.Func<string> pieces = () => ServerProcess.Sql(database, "select count(*) from playerbagequipinfo where UserID = " + q.UserID);
+                System.Func<string> pieces = () => ServerProcess.Sql(ServerFixture.Database, "select count(*) from playerbagequipinfo where UserID = " + q.UserID);
                 Assert.Equal(0, Code(p, M.CallbackID_BuyGoodsResult, M.RequestID_BuyGoods, 101, 2, false, q.EmperorName));
                 Eventually(() => pieces() == "2");
                 Assert.Equal(2, PlayerManager.Instance.GetPlayer(q.UserID).BagEquipList.Count);

@@ -37,8 +37,7 @@ namespace GameServer.Tests
 
         internal static void Sql(string sql, params object[] args)
         {
-            string db = Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver";
-            using (MySqlConnection c = new MySqlConnection("Server=127.0.0.1;Port=3306;User ID=gameserver;Password=gameserver;Database=" + db))
+            using (MySqlConnection c = new MySqlConnection("Server=127.0.0.1;Port=3306;User ID=gameserver;Password=gameserver;Database=" + ServerFixture.Database))
             {
                 c.Open();
                 MySqlCommand cmd = new MySqlCommand(sql, c);

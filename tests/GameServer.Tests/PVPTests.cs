@@ -254,6 +254,7 @@ namespace GameServer.Tests
                 PtPVPSimpleFightResultList.Read(os, out fights);
                 PtPVPSimpleFightResultInfo fight = (PtPVPSimpleFightResultInfo)Assert.Single(fights);
                 Assert.Equal(result.AttIsWinner, fight.AttIsWinner);
+                Assert.Equal(result.RecordID, fight.RecordID);   // the result sent names the record saved
                 os = Ok(a, HadFightRecordList, CB.CallbackID_OnRequestHadFightRecordListOK, CB.CallbackID_OnRequestHadFightRecordListFail, Gen(a));
                 os.ReadString();
                 PtPVPSimpleFightResultList.Read(os, out fights);
@@ -271,18 +272,6 @@ namespace GameServer.Tests
                 Assert.Equal(101, Fail(a, HadFightRecordList, CB.CallbackID_OnRequestHadFightRecordListOK, CB.CallbackID_OnRequestHadFightRecordListFail, Gen(b)));
 
                 Assert.Equal(4, Fail(b, FightWith, CB.CallbackID_OnRequsetFightWithOK, CB.CallbackID_OnRequsetFightWithFail, b.CityID, Gen(b), Gen(a), false));
-            }
-        }
-
-        [Fact]
-        public void TheFightResultsRecordIDOpensTheRecord()
-        {
-            using (TestPlayer a = TestPlayers.New(_server))
-            using (TestPlayer b = TestPlayers.New(_server))
-            {
-                Enter(a);
-                Enter(b);
-                Ok(b, FightRecord, CB.CallbackID_OnRequestFightRecordOK, CB.CallbackID_OnRequestFightRecordFail, Gen(b), Fight(b, a).RecordID);
             }
         }
 

@@ -105,8 +105,7 @@ namespace GameServer.Tests
                 Thread.Sleep(300);
                 Assert.True(Listed(p, 1));
                 Assert.Equal(0, Complete(p, 1));
-                string database = Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver";
-                MallTests.Until(() => ServerProcess.Sql(database, "select GiftCertificate from alluser where UserID = " + p.UserID) == "10");
+                MallTests.Until(() => ServerProcess.Sql(ServerFixture.Database, "select GiftCertificate from alluser where UserID = " + p.UserID) == "10");
             }
         }
 

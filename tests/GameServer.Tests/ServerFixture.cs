@@ -17,6 +17,14 @@ namespace GameServer.Tests
     public sealed class ServerFixture : IDisposable
     {
         public int Port { get; private set; }
+
+        /// <summary>
+        /// The run's database: GAMESERVER_DB when set, as db/setup.sh takes it.
+        /// </summary>
+        public static string Database
+        {
+            get { return Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver"; }
+        }
         private readonly BasicServiceRunner _runner;
         private readonly Thread _thread;
         private volatile bool _chatRunning = true;
@@ -30,7 +38,7 @@ namespace GameServer.Tests
                 .Replace("Port=\"7001\"", "Port=\"" + Port + "\"")
                 .Replace("Port=\"7010\"", "Port=\"" + chatPort + "\"")
                 .Replace("<ConfigInfo>", "<ConfigInfo><ConsumeGoodsInWorldChat>0</ConsumeGoodsInWorldChat>")
-                .Replace("Database=\"gameserver\"", "Database=\"" + (Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + "\"");
+                .Replace("Database=\"gameserver\"", "Database=\"" + Database + "\"");
             string path = Path.Combine(Path.GetTempPath(), "GameServer.Tests." + Port + ".xml");
             File.WriteAllText(path, config);
             _runner = new BasicServiceRunner(new FengShenService(), new string[] { path });

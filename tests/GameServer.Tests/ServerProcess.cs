@@ -51,7 +51,7 @@ namespace GameServer.Tests
         /// </summary>
         public static string OwnDatabase(string suffix)
         {
-            return CreateDatabase((Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver") + suffix);
+            return CreateDatabase(ServerFixture.Database + suffix);
         }
 
         /// <summary>
