@@ -75,7 +75,7 @@ namespace GameServer.Tests
         /// <summary>
         /// The n-th nearest free flat field around home (no owner, city, elfland, point or mountain).
         /// </summary>
-        private static MapPosInfo FreeField(MapPosInfo home, int n = 0)
+        internal static MapPosInfo FreeField(MapPosInfo home, int n = 0)
         {
             List<MapPosInfo> free = new List<MapPosInfo>();
             for (int d = 1; free.Count <= n; d++)

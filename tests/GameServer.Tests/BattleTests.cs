@@ -51,21 +51,6 @@ namespace GameServer.Tests
         }
 
         /// <summary>
-        /// The nearest free flat field beside the player's city.
-        /// </summary>
-        private static MapPosInfo Beside(TestPlayer p)
-        {
-            MapPosInfo home = EmperorManager.Instance.GetEmperor(p.UserID).GetCity(p.CityID).Position;
-            for (int d = 1; ; d++)
-                foreach (MapPosInfo pos in new MapPosInfo[] { new MapPosInfo(home.X + d, home.Y), new MapPosInfo(home.X - d, home.Y), new MapPosInfo(home.X, home.Y + d), new MapPosInfo(home.X, home.Y - d) })
-                {
-                    MapFieldInfo f = MapManager.Instance.GetField(pos);
-                    if (f != null && f.FieldType == EnumMapFieldType.Flat && f.OwnerID == 0 && !f.HasBuildCity && f.ElflandID == 0 && f.PointID == 0 && !f.bMountain)
-                        return pos;
-                }
-        }
-
-        /// <summary>
         /// Rob / occupy: city, target, the emperor leading soldiers of type 1, encampment time,
         /// speed-up; returns the army id of the OK reply.
         /// </summary>
@@ -108,7 +93,7 @@ namespace GameServer.Tests
         internal static string StartFight(TestPlayer holder, TestPlayer robber)
         {
             ServerFixture.GiveSoldiers(holder, 10);
-            MapPosInfo field = Beside(holder);
+            MapPosInfo field = ArmyTests.FreeField(EmperorManager.Instance.GetEmperor(holder.UserID).GetCity(holder.CityID).Position);
             WaitArmy(holder, GoWar(Occupy, OccupyOK, OccupyFail, holder, field, 10), EnumArmyStatus.Residence);
             ServerFixture.GiveSoldiers(robber, 30);
             ServerFixture.OnServer(delegate { EmperorManager.Instance.GetEmperor(robber.UserID).PlayerStatusEndDone(0, 0, -1, null); });

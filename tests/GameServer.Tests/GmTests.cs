@@ -365,13 +365,7 @@ namespace GameServer.Tests
             using (TestClient gm = Gm(_server))
             using (TestPlayer p = TestPlayers.New(_server))
             {
-                MapPosInfo home = EmperorManager.Instance.GetEmperor(p.UserID).GetCity(p.CityID).Position, target = home;
-                for (int d = 1; target.X == home.X && target.Y == home.Y; d++)
-                {
-                    MapFieldInfo f = MapManager.Instance.GetField(new MapPosInfo(home.X + d, home.Y));
-                    if (f != null && f.FieldType == EnumMapFieldType.Flat && f.OwnerID == 0 && !f.HasBuildCity && f.ElflandID == 0 && f.PointID == 0 && !f.bMountain)
-                        target = new MapPosInfo(home.X + d, home.Y);
-                }
+                MapPosInfo target = ArmyTests.FreeField(EmperorManager.Instance.GetEmperor(p.UserID).GetCity(p.CityID).Position);
                 OutStream os = TestPlayers.Expect(p.Client, Request(-1977919485, s => { s.WriteInt(p.CityID); s.WriteInt(target.X); s.WriteInt(target.Y); }), -763352347, -1220748478);
                 os.ReadInt();
                 PtArmyInfo spy;
