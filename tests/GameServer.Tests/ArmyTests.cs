@@ -75,7 +75,7 @@ namespace GameServer.Tests
         /// <summary>
         /// The n-th nearest free flat field around home (no owner, city, elfland, point or mountain).
         /// </summary>
-        internal static MapPosInfo FreeField(MapPosInfo home, int n = 0)
+        private static MapPosInfo FreeField(MapPosInfo home, int n = 0)
         {
             List<MapPosInfo> free = new List<MapPosInfo>();
             for (int d = 1; free.Count <= n; d++)
@@ -88,7 +88,7 @@ namespace GameServer.Tests
             return free[n];
         }
 
-        private static MapPosInfo Beside(TestPlayer p, int n = 0)
+        internal static MapPosInfo Beside(TestPlayer p, int n = 0)
         {
             return FreeField(CityPos(p), n);
         }

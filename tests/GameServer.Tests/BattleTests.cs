@@ -93,7 +93,7 @@ namespace GameServer.Tests
         internal static string StartFight(TestPlayer holder, TestPlayer robber)
         {
             ServerFixture.GiveSoldiers(holder, 10);
-            MapPosInfo field = ArmyTests.FreeField(EmperorManager.Instance.GetEmperor(holder.UserID).GetCity(holder.CityID).Position);
+            MapPosInfo field = ArmyTests.Beside(holder);
             WaitArmy(holder, GoWar(Occupy, OccupyOK, OccupyFail, holder, field, 10), EnumArmyStatus.Residence);
             ServerFixture.GiveSoldiers(robber, 30);
             ServerFixture.OnServer(delegate { EmperorManager.Instance.GetEmperor(robber.UserID).PlayerStatusEndDone(0, 0, -1, null); });

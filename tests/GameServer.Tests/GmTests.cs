@@ -365,7 +365,7 @@ namespace GameServer.Tests
             using (TestClient gm = Gm(_server))
             using (TestPlayer p = TestPlayers.New(_server))
             {
-                MapPosInfo target = ArmyTests.FreeField(EmperorManager.Instance.GetEmperor(p.UserID).GetCity(p.CityID).Position);
+                MapPosInfo target = ArmyTests.Beside(p);
                 OutStream os = TestPlayers.Expect(p.Client, Request(-1977919485, s => { s.WriteInt(p.CityID); s.WriteInt(target.X); s.WriteInt(target.Y); }), -763352347, -1220748478);
                 os.ReadInt();
                 PtArmyInfo spy;
