@@ -279,6 +279,7 @@ namespace FengShenServer
 				}
 				army.TaskTimeSpend = TimeSpendInfo.ConvertTimeSpendInfoFromMilliseconds(buffTime);
 			}
+			army.ArriveTime = army.TaskTimeSpend.CalcTargetTime(army.TaskStartTime);
 				return army;
 		}
 
@@ -407,7 +408,7 @@ namespace FengShenServer
 					if (citySoldier == null || generalLead.Num < 0 || citySoldier.Num < generalLead.Num)
 					{
 						errInfo.ErrCode = 201;
-                        errInfo.ErrMsg = String.Format(StringConfig.Instance.GetString("104"), citySoldier.SoldierItem.Name);
+                        errInfo.ErrMsg = String.Format(StringConfig.Instance.GetString("104"), citySoldier != null ? citySoldier.SoldierItem.Name : generalLead.ExpectLeadSoldier.Name);
 						break;
 					}
 					else if (removeSoldierList.Contains(citySoldier.SoldierItem.SoldierID))
@@ -675,8 +676,8 @@ namespace FengShenServer
 				EmperorInfo targetEmperor;
 
 				targetField = MapManager.Instance.GetField(targetPos);
-				targetEmperor = EmperorManager.Instance.GetEmperor(targetField.OwnerID);
-				if (targetField.HasBuildCity && (targetField.OwnerID == city.Emperor.UserID  ||
+				targetEmperor = targetField == null ? null : EmperorManager.Instance.GetEmperor(targetField.OwnerID);
+				if (targetField != null && targetField.HasBuildCity && (targetField.OwnerID == city.Emperor.UserID  ||
 					(targetField.OwnerID != city.Emperor.UserID && targetEmperor != null && 
 					targetEmperor.League == city.Emperor.League && city.Emperor.League != ""))) 
 					b = true;
