@@ -2217,12 +2217,12 @@ namespace FengShenServer.Game
                                     case MoneyType.Money:
                                         {
                                             // 金钱
-                                            DbAccessItem dbAccessItemmo = DbAccessItemGen.Instance.GenModifyMoneyItem(userid, cm.Amount,
+                                            DbAccessItem dbAccessItemmo = DbAccessItemGen.Instance.GenModifyMoneyItem(userid, -cm.Amount,
                                                 DbAccess.MoneyLogOp.QuestType, this.OnModifyMoneyInFinishQuestFinish, new object[] { userid, cm, DbAccess.MoneyLogOp.QuestType }, true);
                                             
                                             DbAccessPool.MainDbAccess.Push(dbAccessItemmo);
 
-                                            PlayerManager.Instance.GetPlayer(userid).Money -= cm.Amount;
+                                            PlayerManager.Instance.GetPlayer(userid).Money += cm.Amount;
 
                                             reward.Type = EnumRewardType.Money;
                                             reward.Value = Convert.ToString(cm.Amount) + ":";
@@ -2580,6 +2580,12 @@ namespace FengShenServer.Game
 
             int TotalPage = 0;
 
+            if (!userquests.ContainsKey(p.UserID))
+            {
+                FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.GetQuestsList(0, 0, qlist));
+                return;
+            }
+
             // Listing runs the precondition checks, so records may be created or switched to
             // Accept here too. Only accepted quests picked by title or by id range become
             // candidates.
@@ -2873,7 +2879,7 @@ namespace FengShenServer.Game
                     }
 
                     // The low item is granted before the high one. If the second grant fails, the
-                    // first is not taken back and the state stays 4.
+                    // first is taken back and the state stays 4.
                     ErrInfo err = p.AsyncReceiptBagGoods(HortationLowID, 1, false, 1, true);
                     if (err.ErrCode != 0)
                     {
@@ -2886,6 +2892,7 @@ namespace FengShenServer.Game
                     err = p.AsyncReceiptBagGoods(HortationHighID, 1, false, 1, true);
                     if (err.ErrCode != 0)
                     {
+                        p.AsyncConsumeBagGoods(HortationLowID, 1, (int)EnumCreateItemType.CoseType, string.Empty, true);
                         SvLogger.Info("OnGetHortation Fail by user {0}.", p.UserID);
                         FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
                             CompleteHortationResult(ltbortation.ComHortation, err.ErrMsg));
