@@ -825,6 +825,7 @@ namespace FengShenServer.Game
         {
             PlayerInfo player = PlayerManager.Instance.GetPlayer(sessionID);
             if (player == null) return;
+            if (!reports.ContainsKey(player.UserID)) return;
             Report report = null;
             foreach (Report r in reports[player.UserID])
             {
