@@ -633,11 +633,11 @@ namespace FengShenServer
 					SvLogger.Debug("RefreshMapFieldToPlayer Done : UserID = {0}, PosX = {1}, PosY = {2}.",
 						city.Emperor.UserID, armyInfo.TargetPos.X, armyInfo.TargetPos.Y);
 				}
-				// TimeSpan.Hours is the hour component of the span, not TotalHours.
+				// TotalHours is the whole span in hours, truncated, days included.
 				TimeSpan span = DateTime.Now - armyInfo.WorkStartTime;
-				int timeSpan = span.Hours;
+				int timeSpan = (int)span.TotalHours;
 				span = armyInfo.WorkEndTime - armyInfo.WorkStartTime;
-				int allTime = span.Hours;
+				int allTime = (int)span.TotalHours;
 				int totalExp = 0;
 				string expText = "";
 				foreach (ArmyGeneralLeadInfo generalLead in armyInfo.GeneralLeadList.Values)
@@ -681,6 +681,7 @@ namespace FengShenServer
 				}
 				reportText = "<GatherFieldReport>" + reportText + "\n</GatherFieldReport>";
                 string fieldPosText = string.Format("{0},{1}", fieldPos.X, fieldPos.Y);
+                if (cityFieldInfo != null)
                 FengShenServer.Game.ReportTable.Instance.AddReport(city.Emperor.UserID, "4",
 					StringConfig.Instance.GetString("114"),
 					cityFieldInfo.MapField.FieldTypeName,
