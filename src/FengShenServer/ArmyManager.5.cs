@@ -90,13 +90,12 @@ namespace FengShenServer
 				
 				//得到相应的经验
 				TimeSpan nowWorkTime = DateTime.Now - armyInfo.WorkStartTime;
-				// TimeSpan.Hours is only the hours component (0-23), not the total, so a run of 25
-				// hours counts as 1 here; the look-for tasks allowed are at most 24 hours, so only
-				// a full 24 falls back to 0.
-				int workHours = nowWorkTime.Hours;
+				// TotalHours is the whole span in hours, truncated, so a full 24-hour run counts
+				// as 24 here.
+				int workHours = (int)nowWorkTime.TotalHours;
 				
 				TimeSpan planWorkTime = armyInfo.WorkEndTime - armyInfo.WorkStartTime;
-				int planWorkHours = planWorkTime.Hours;
+				int planWorkHours = (int)planWorkTime.TotalHours;
 				
 				int get_exp_total = 0;
 				string expDesc = "";
@@ -145,13 +144,16 @@ namespace FengShenServer
 				
 				//发送报告
 				string posStr = string.Format("{0},{1}", fieldPos.X, fieldPos.Y);
-				// The report reads cityField.MapField without a null check, so this branch expects
-				// the army's target field to belong to the city.
+				// The report reads cityField.MapField, so it is sent only when the army's target
+				// field belongs to the city.
+				if (cityField != null)
+				{
 				Singleton< FengShenServer.Game.ReportTable >.Instance.AddReport(armyInfo.City.Emperor.UserID, "4", StringConfig.Instance.GetString("118"),
 				                                                                cityField.MapField.FieldTypeName, posStr,
 				                                                                cityField.MapField.FieldTypeName + 
 				                                                                string.Format(ConfigInfo.Instance.FieldLevelFmtStrInReport, cityField.MapField.Level, StringConfig.Instance.GetString("4018")),
 				                                                                posStr, result);
+				}
 				SvLogger.Debug("SendReport : 寻访中断, UserID = {0}, TargetFieldPosX = {1}, TargetFieldPosY = {2}.", city.Emperor.UserID, armyInfo.MapPos.X, armyInfo.MapPos.Y);
 			}
 			
@@ -342,18 +344,17 @@ namespace FengShenServer
 				
 				//得到相应的经验
 				TimeSpan nowWorkTime = DateTime.Now - armyInfo.WorkStartTime;
-				int workHours = nowWorkTime.Hours;
+				int workHours = (int)nowWorkTime.TotalHours;
 				
 				TimeSpan planWorkTime = armyInfo.WorkEndTime - armyInfo.WorkStartTime;
-				int planWorkHours = planWorkTime.Hours;
+				int planWorkHours = (int)planWorkTime.TotalHours;
 				
 				int get_exp_total = 0;
 				string expDesc = "";
 				foreach (ArmyGeneralLeadInfo armyGLInfo in armyInfo.GeneralLeadList.Values)
 				{
 					int level = armyGLInfo.General.Level;
-					// Cultivating uses 100 instead of 50 and drops the 0.2 factor; with the Hours
-					// component, anything past 23 hours wraps back toward 0.
+					// Cultivating uses 100 instead of 50 and drops the 0.2 factor.
 					int exp = (int)((level * level * 100 /(20 + level / 2)) * (0.3 + workHours * 0.1) * workHours * 0.7);
 					if (city.Emperor.PlayerStatus == EnumPlayerStatus.New)
 					{
@@ -393,6 +394,7 @@ namespace FengShenServer
 				
 				//发送报告
 				string posStr = string.Format("{0},{1}", fieldPos.X, fieldPos.Y);
+				if (cityField != null)
 				Singleton< FengShenServer.Game.ReportTable >.Instance.AddReport(armyInfo.City.Emperor.UserID, "4", StringConfig.Instance.GetString("123"),
 				                                                                cityField.MapField.FieldTypeName, posStr,
 				                                                                cityField.MapField.FieldTypeName + 
@@ -539,6 +541,7 @@ namespace FengShenServer
 				
 				//发送报告
 				string posStr = string.Format("{0},{1}", fieldPos.X, fieldPos.Y);
+				if (cityField != null)
 				Singleton< FengShenServer.Game.ReportTable >.Instance.AddReport(armyInfo.City.Emperor.UserID, "4", StringConfig.Instance.GetString("123"),
 				                                                                cityField.MapField.FieldTypeName, posStr,
 				                                                                cityField.MapField.FieldTypeName + 
