@@ -1023,10 +1023,9 @@ namespace FengShenServer
             {
                 if (army.City != null && army.City.CityID == city.CityID)
                 {
-                    // The key check uses City.Position but the list is read by MapPos. The move of
-                    // the belong list is done once per position, after which that entry no longer
-                    // exists for the next army with the same city.
-                    if (this._armyBelongList.ContainsKey(army.City.Position) && ((System.Collections.ArrayList)_armyBelongList[army.MapPos]).Count > 0)
+                    // Each army's ID is moved on its own from the belong list under its MapPos to
+                    // the belong list of the emperor's main city.
+                    if (this._armyBelongList.ContainsKey(army.MapPos) && ((System.Collections.ArrayList)_armyBelongList[army.MapPos]).Contains(army.ArmyID))
                     {
                         System.Collections.ArrayList sourceList = (System.Collections.ArrayList)this._armyBelongList[army.MapPos];
 
@@ -1041,11 +1040,8 @@ namespace FengShenServer
                             this._armyBelongList.Add(emperor.MainCity.Position, targetList);
                         }
 
-                        foreach (string armyID in sourceList)
-                        {
-                            targetList.Add(armyID);
-                        }
-                        this._armyBelongList.Remove(army.MapPos);
+                        sourceList.Remove(army.ArmyID);
+                        targetList.Add(army.ArmyID);
                     }
                     // Every army of the given city is reassigned to the emperor's main city and
                     // rebased there. The goto index is not touched.
