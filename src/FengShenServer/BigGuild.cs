@@ -214,7 +214,7 @@ namespace FengShenServer
                         GuildTeam gt = guildCheckList[i];
                         if (State.Defeated != gt.GuildState)
                         {
-                            if (-1 == i)
+                            if (-1 == iIndex)
                             {
                                 iIndex = i;
                             }
@@ -222,7 +222,7 @@ namespace FengShenServer
                         // 频死战队
                         else
                         {
-                            if (-1 != i)
+                            if (-1 == iIndex)
                             {
                                 bReplace = false;
                                 return;
@@ -276,7 +276,7 @@ namespace FengShenServer
             for (int i = 0; i < guildTeams.Count; i++)
             {
                 GuildTeam tmpGT = guildTeams[i];
-                int man = tmpGT.GuildInfo.Chairman;
+                int man = tmpGT.GuildInfo != null ? tmpGT.GuildInfo.Chairman : 0;
                 // A fill-in leader, when set, stands in for the chairman as the team's recognised
                 // leader.
                 if (tmpGT.fillinMan != 0) man = tmpGT.fillinMan;
