@@ -994,7 +994,7 @@ namespace FengShenServer.Bourse
             switch (type)
             {
                 case 1:
-                    foreach (object o in goodsTable.Keys)
+                    foreach (object o in new ArrayList(goodsTable.Keys))
                     {
                         int key = (int)o;
                         BourseGoods good = (BourseGoods)goodsTable[key];
@@ -1110,7 +1110,7 @@ namespace FengShenServer.Bourse
                     count = goodsTable.Count;
                     break;
                 case 2:
-                    foreach (object o in equipTable.Keys)
+                    foreach (object o in new ArrayList(equipTable.Keys))
                     {
                         int key = (int)o;
                         BourseEquip equip = (BourseEquip)equipTable[key];
