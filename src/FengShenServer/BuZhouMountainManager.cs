@@ -85,7 +85,7 @@ namespace FengShenServer
 
                         if (!map.AddFloor(floor))
                         {
-                            SvLogger.Error("BuZhouMountainManager Init Fail : BuZhouMountainFloorInfo  define error, ID = {0}, FloorID = {2}.", map.mountainID, floor.floorID);
+                            SvLogger.Error("BuZhouMountainManager Init Fail : BuZhouMountainFloorInfo  define error, ID = {0}, FloorID = {1}.", map.mountainID, floor.floorID);
                         }
                     }
                 }
@@ -120,7 +120,7 @@ namespace FengShenServer
 
                             if (!floor.AddFloorGeneral(floorGeneral))
                             {
-                                SvLogger.Error("BuZhouMountainManager Init Fail : BuZhouMountain floor general define error, ID = {0}, PosX = {1}, PosY = {2}, FloorID = {3}, General = {4}.", map.mountainID, floor.floorID, floorGeneral.generalName);
+                                SvLogger.Error("BuZhouMountainManager Init Fail : BuZhouMountain floor general define error, ID = {0}, FloorID = {1}, General = {2}.", map.mountainID, floor.floorID, floorGeneral.generalName);
                             }
                         }
                     }
