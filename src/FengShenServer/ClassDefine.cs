@@ -830,7 +830,7 @@ namespace FengShenServer.Game {
 		public static void Init()
 		{
 			configs = DbAccess.Instance.LoadSlotMachineConfig();
-			rewards = DbAccess.Instance.LoadSlotMachineReward();
+			rewards = DbAccess.Instance.LoadSlotMachineReward() ?? new List<Reward>();
 			rewards.Sort((Reward r1,Reward r2)=> {
 				return r2.Prob.CompareTo(r1.Prob);
 			});
@@ -1074,12 +1074,12 @@ namespace FengShenServer.Game {
 			result = new 八卦[4];
 			var found = false;
 			foreach (var reward in rewards) {
-				if (r >= reward.Prob) {
+				if (reward.Type == (int)type && r >= reward.Prob) {
 					// Entries sharing the chosen Prob form one tier, and one of them is picked
 					// uniformly so duplicates of a threshold split the win instead of the first
 					// loaded row always winning.
 					var rs = rewards.FindAll(r1 => {
-						return r1.Prob == reward.Prob;
+						return r1.Prob == reward.Prob && r1.Type == reward.Type;
 					});
 					var find = reward;
 					if (rs.Count > 1) {
