@@ -290,7 +290,7 @@ namespace FengShenServer
         #endregion
         /// <summary>
         /// Maps every row of slotmachinereward onto a Reward. Returns an empty list when there are
-        /// no rows, and null only on an exception, which is logged as fatal.
+        /// no rows, and null when the query fails or on an exception, which is logged as fatal.
         /// </summary>
         public List<Reward> LoadSlotMachineReward()
         {
@@ -299,7 +299,11 @@ namespace FengShenServer
                 try
                 {
                     DataTable dt = new DataTable();
-                    _htdbf.OpenDataTable(ref dt, string.Format("select * from slotmachinereward"), string.Empty);
+                    if (!_htdbf.OpenDataTable(ref dt, string.Format("select * from slotmachinereward"), string.Empty))
+                    {
+                        SvLogger.Error("LoadSlotMachineReward query failed: {0}", _htdbf.GetLastError());
+                        return null;
+                    }
 
                     List<Reward> list = new List<Reward>();
                     foreach (DataRow dr in dt.Rows)
@@ -388,7 +392,11 @@ namespace FengShenServer
                     DataTable dt = new DataTable();
                     // Only goods flagged canpresent=1 are loaded, and only their goodsid column,
                     // so Gift receives that single field.
-                    _htdbf.OpenDataTable(ref dt, string.Format("select goodsid from goodsinfo where canpresent=1"), string.Empty);
+                    if (!_htdbf.OpenDataTable(ref dt, string.Format("select goodsid from goodsinfo where canpresent=1"), string.Empty))
+                    {
+                        SvLogger.Error("LoadGiftTable query failed: {0}", _htdbf.GetLastError());
+                        return null;
+                    }
 
                     List<Gift> list = new List<Gift>();
                     foreach (DataRow dr in dt.Rows)
@@ -406,7 +414,7 @@ namespace FengShenServer
             }
         }
         /// <summary>
-        /// Loads all dialogue rows from the talk table. Returns null on exception and an empty list
+        /// Loads all dialogue rows from the talk table. Returns null when the query fails or on an exception, and an empty list
         /// when the table is empty.
         /// </summary>
         public List<Message> LoadMessage()
@@ -416,7 +424,11 @@ namespace FengShenServer
                 try
                 {
                     DataTable dt = new DataTable();
-                    _htdbf.OpenDataTable(ref dt, string.Format("select * from talk"), string.Empty);
+                    if (!_htdbf.OpenDataTable(ref dt, string.Format("select * from talk"), string.Empty))
+                    {
+                        SvLogger.Error("LoadMessage query failed: {0}", _htdbf.GetLastError());
+                        return null;
+                    }
 
                     List<Message> list = new List<Message>();
                     foreach (DataRow dr in dt.Rows)
@@ -443,7 +455,11 @@ namespace FengShenServer
                 try
                 {
                     DataTable dt = new DataTable();
-                    _htdbf.OpenDataTable(ref dt, string.Format("select * from herotalk"), string.Empty);
+                    if (!_htdbf.OpenDataTable(ref dt, string.Format("select * from herotalk"), string.Empty))
+                    {
+                        SvLogger.Error("LoadHeroMessage query failed: {0}", _htdbf.GetLastError());
+                        return null;
+                    }
 
                     List<HeroMessage> list = new List<HeroMessage>();
                     foreach (DataRow dr in dt.Rows)
@@ -470,7 +486,11 @@ namespace FengShenServer
                 try
                 {
                     DataTable dt = new DataTable();
-                    _htdbf.OpenDataTable(ref dt, string.Format("select * from heroquesttalk"), string.Empty);
+                    if (!_htdbf.OpenDataTable(ref dt, string.Format("select * from heroquesttalk"), string.Empty))
+                    {
+                        SvLogger.Error("LoadHeroQuestMessage query failed: {0}", _htdbf.GetLastError());
+                        return null;
+                    }
 
                     List<HeroQuestMessage> list = new List<HeroQuestMessage>();
                     foreach (DataRow dr in dt.Rows)
@@ -505,7 +525,7 @@ namespace FengShenServer
 
         /// <summary>
         /// Loads every row of the named table and maps each row onto a new T. Returns an empty list
-        /// when the table has no rows, and null only when an exception is thrown inside the lock.
+        /// when the table has no rows, and null when the query fails or an exception is thrown inside the lock.
         /// </summary>
         public List<T> LoadTable<T>(string tableName) where T : new()
         {
@@ -524,7 +544,11 @@ namespace FengShenServer
                     // Builds "select * from <tableName>" from the name. The check above only lets
                     // letters, digits, '_' and '.' reach it, so the text can't carry spaces,
                     // quotes or ';'.
-                    _htdbf.OpenDataTable(ref dt, string.Format("select * from {0}", tableName), string.Empty);
+                    if (!_htdbf.OpenDataTable(ref dt, string.Format("select * from {0}", tableName), string.Empty))
+                    {
+                        SvLogger.Error("LoadTable {0} query failed: {1}", tableName, _htdbf.GetLastError());
+                        return null;
+                    }
 
                     List<T> list = new List<T>();
                     foreach (DataRow dr in dt.Rows)
