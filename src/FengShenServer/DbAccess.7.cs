@@ -111,9 +111,10 @@ namespace FengShenServer
                 }
                 catch (Exception ex)
                 {
-                    // On an exception the error is logged and the result keeps the default ErrCode
-                    // of a new ErrInfo, so callers cannot tell it apart from a normal result.
+                    // On an exception the error is logged and the result carries an error code.
                     SvLogger.Fatal(ex, "xspp_CheckAccount Exception");
+                    result.ErrCode = -9999;
+                    result.ErrMsg = ex.Message;
                 }
                 return result;
             }
