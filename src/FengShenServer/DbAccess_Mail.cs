@@ -300,12 +300,13 @@ namespace FengShenServer
                             arrayList.Add(parameter);
 
                             retval = _htdbf.ExecStoredProcedure("xsp_SaveMailAttachments", ref arrayList, string.Empty);
-                            // An attachment that fails to save is only logged. The loop goes on
-                            // with the next attachment and the method still returns true, so the
-                            // caller cannot tell that a letter was stored with fewer attachments.
+                            // An attachment that fails to save stops the loop and the method
+                            // returns false. The letter and any attachments saved before it stay
+                            // stored.
                             if (retval != 0)
                             {
                                 SvLogger.Error("xsp_SaveMailAttachments Fail:{0}", _htdbf.GetLastError());
+                                throw new Exception("xsp_SaveMailAttachments Fail");
                             }
                         }
 
