@@ -136,12 +136,12 @@ namespace FengShenServer
                         agli.MagicUse = 0;
                         agli.Num = general.LeadSoldierNum;
 
-                        // The suffix hashes only the map position and the task start time, so
-                        // every general in one call gets the same number, and only ShowName tells
-                        // their names apart. A positive hash gets a "+" so the sign is always
+                        // The suffix hashes the map position, the task start time and the
+                        // general's OrderID, so generals sharing a ShowName in one call still get
+                        // different names. A positive hash gets a "+" so the sign is always
                         // visible: ShowName "A" with hash 123 becomes "A+123", and with hash -45
                         // it becomes "A-45".
-                        int uniqueID = (MapPos.X.ToString() + "_" + MapPos.Y.ToString() + "_" + armyInfo.TaskStartTime.ToString("yyyyMMddHHmmssfff")).GetHashCode();
+                        int uniqueID = (MapPos.X.ToString() + "_" + MapPos.Y.ToString() + "_" + armyInfo.TaskStartTime.ToString("yyyyMMddHHmmssfff") + "_" + agli.OrderID.ToString()).GetHashCode();
                         if (uniqueID > 0)
                             agli.General.Name = agli.General.ShowName + "+" + uniqueID.ToString();
                         else
@@ -619,13 +619,13 @@ namespace FengShenServer
                         agli.OrderID = orderID++;
                         //加成保存
                         agli.General = general.DbSaveClone();
-                        // These are int fields, and each factor is integer division by 100. A
-                        // value of 150 gives a factor of 1, and anything from 0 to 99 gives 0.
-                        agli.General.Interior *= (buZhouMountainInfo.adddaofa / 100);
-                        agli.General.Force *= (buZhouMountainInfo.addyongwu / 100);
-                        agli.General.Brains *= (buZhouMountainInfo.addmouliu / 100);
-                        agli.General.BaseStrength *= (buZhouMountainInfo.addCurrStrength / 100);
-                        agli.General.BaseEnergy *= (buZhouMountainInfo.addInterior / 100);
+                        // These are int fields, each scaled by its value as a percentage. A
+                        // value of 150 gives one and a half times, and 50 gives half.
+                        agli.General.Interior = agli.General.Interior * buZhouMountainInfo.adddaofa / 100;
+                        agli.General.Force = agli.General.Force * buZhouMountainInfo.addyongwu / 100;
+                        agli.General.Brains = agli.General.Brains * buZhouMountainInfo.addmouliu / 100;
+                        agli.General.BaseStrength = agli.General.BaseStrength * buZhouMountainInfo.addCurrStrength / 100;
+                        agli.General.BaseEnergy = agli.General.BaseEnergy * buZhouMountainInfo.addInterior / 100;
                         agli.ExpectLeadSoldier = general.LeadSoldier;
                         agli.InjuredNum = 0;
                         agli.InjuredRate = 0;
@@ -635,10 +635,10 @@ namespace FengShenServer
                         agli.Num = general.LeadSoldierNum;
 
 
-                        // The suffix is the same for every general in this call because its inputs
-                        // don't change per general. If two generals share a ShowName they get the
-                        // same Name, and the collision branch below handles that case.
-                        int uniqueID = (mapPos.X.ToString() + "_" + mapPos.Y.ToString() + "_" + armyInfo.TaskStartTime.ToString("yyyyMMddHHmmssfff")).GetHashCode();
+                        // The suffix hashes the map position, the task start time and the
+                        // general's OrderID, so generals sharing a ShowName in one call still get
+                        // different names; the collision branch below handles a hash clash.
+                        int uniqueID = (mapPos.X.ToString() + "_" + mapPos.Y.ToString() + "_" + armyInfo.TaskStartTime.ToString("yyyyMMddHHmmssfff") + "_" + agli.OrderID.ToString()).GetHashCode();
                         if (uniqueID > 0)
                             agli.General.Name = agli.General.ShowName + "+" + uniqueID.ToString();
                         else
