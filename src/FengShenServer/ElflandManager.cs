@@ -332,7 +332,7 @@ namespace FengShenServer
 								floor.IsFight == 0)
 								floor.HoldedGeneralList.Add(onlyGeneral.Name, onlyGeneral);
 
-								if (onlyGeneral.Name == genName)
+								if (onlyGeneral.Name == genName && floor.HoldedGeneralList.ContainsKey(genName))
 								{
 									RevertGeneralInfo rInfo = Instance.RevertGeneral;
 									rInfo.ElflandID = elfland.ElflandID;
@@ -357,8 +357,8 @@ namespace FengShenServer
 									{
 										rInfo._revertgeneral.LeadSoldierNum = 0;
 									}
-									floor.HoldedGeneralList.Add(rInfo._revertgeneral.Name, rInfo._revertgeneral);
 									floor.HoldedGeneralList.Remove(rInfo._general.Name);
+									floor.HoldedGeneralList.Add(rInfo._revertgeneral.Name, rInfo._revertgeneral);
 									
 									SvLogger.Info("OnlyGeneral Elfland MapPos: X={0}, Y={1}. FloorID={2}", 
 									               elfland.MapPos.X, elfland.MapPos.Y, floor.FloorID);
