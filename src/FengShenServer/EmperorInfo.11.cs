@@ -181,7 +181,7 @@ namespace FengShenServer
                 }
                 else   //如果目标土地不是我的
                 {
-                    CityManageBuildInfo targetLeagueTemple = MyTargetCity.GetManageBuild(EnumNamed.LeagueTemple);
+                    CityManageBuildInfo targetLeagueTemple = MyTargetCity != null ? MyTargetCity.GetManageBuild(EnumNamed.LeagueTemple) : null;
                     // A target owner who is on vacation cannot receive garrisons.
                     if (targetEmperor != null && targetEmperor.PlayerStatus == EnumPlayerStatus.Vacation)
                     {
@@ -193,7 +193,7 @@ namespace FengShenServer
                         MyArmy.ArriveTime = MyArmy.TaskStartTime.AddMilliseconds(TimeSpendInfo.ConvertTimeSpendInfoToMilliseconds(MyArmy.TaskTimeSpend));
 
                     }
-                    else if (MyTargetCity.State != 0)
+                    else if (MyTargetCity == null || MyTargetCity.State != 0)
                     {
                         reportContent += "\n<Result Value=\"2\">" + StringConfig.Instance.GetString("190") + "</Result>";
                         //返回请求
