@@ -114,7 +114,7 @@ namespace FengShenServer
                     }
                     // A field with no city. An AdvField with zero population skips the residence
                     // lookup, so its list stays empty and the army plunders without a fight.
-                    if (!isExistFight && !targetField.HasBuildCity)
+                    else if (!targetField.HasBuildCity)
                     {
                         if (targetAdvField == null || targetAdvField.CurrTotalPopulation > 0)
                             tArmyList = ArmyManager.Instance.GetFieldResidenceArmyList(targetField.MapPos);
@@ -218,6 +218,8 @@ namespace FengShenServer
                             isLoadResidenceArmy = true;
                         if (isLoadResidenceArmy)
                         {
+                            if (tArmyList.Count == 0)
+                                tArmyList = ArmyManager.Instance.GetCityResidenceArmyList(targetCityInfo);
                             // No residence army and no built defender means an undefended city:
                             // the raid becomes a plunder with morale and complaint changes.
                             if (tArmyList.Count == 0)
