@@ -205,7 +205,8 @@ namespace FengShenServer
                                 else
                                 { 
                                     CityResourceInfo cityResource = city.BaseInfo.GetResource(kvp.Key);
-                                    cityResource.Num -= robbedValue;
+                                    if (cityResource != null)
+                                        cityResource.Num -= robbedValue;
                                 }
                             }    
 
