@@ -112,10 +112,19 @@ namespace FengShenServer
                     todayRobbedCount = targetCity.GetRobbedCountToday(army.City.Emperor.UserID, nowTime);
 
                 // After the configured number of raids on this city by this attacker's user in one
-                // day, the method returns here. The army keeps the Return status set above, and
-                // nothing is saved, reported or scheduled for it.
+                // day, the method returns here. The army keeps the Return status set above, is
+                // saved and sent home without taking anything.
                 if (todayRobbedCount >= ConfigInfo.Instance.CityRobbedCountEveryDay)
+                {
+                    army.TaskStartTime = army.ArriveTime;
+                    army.TaskTimeSpend = ArmyManager.Instance.CalcArmyGoWarTimeSpend(army, ArmyManager.Instance.GetArmyGoWarSpeed(army.City, army.TargetPos, army.GeneralLeadList));
+                    ArrayList returnCmdList = new ArrayList();
+                    ArmyManager.Instance.SaveArmyInfoAsyncDeal(returnCmdList, army, new DbAccessItem.OnFinishAsync(OnSaveArmyOccupyArriaveFinish), new object[] { army });
+                    DbAccessPool.MainDbAccess.Push(returnCmdList);
+                    AddArmyReturnTimer(army, false);
+                    ArmyManager.Instance.SendArmyInformation(army.City.Emperor, army);
                     return;
+                }
                 double reputationRate = 0;
 				if (targetEmperor != null)
 					reputationRate = (targetEmperor.Reputation + 1) * 1.0 / (army.City.Emperor.Reputation + 1);
