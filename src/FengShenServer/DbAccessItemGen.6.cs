@@ -146,7 +146,7 @@ namespace FengShenServer
 			ArrayList paramList = new ArrayList();
 			ServerUtility.HTDBBaseFunc.StoredProcedureParam param = DbAccessPool.MainDbAccess.DbComponent.GenStoredProcedureParam( "p_cityID", "int", city.CityID, false );
 			paramList.Add( param );
-			param = DbAccessPool.MainDbAccess.DbComponent.GenStoredProcedureParam( "p_lairdCityID", "int", targetCity.CityID, false );
+			param = DbAccessPool.MainDbAccess.DbComponent.GenStoredProcedureParam( "p_lairdCityID", "int", targetCity != null ? targetCity.CityID : city.LairdCityID, false );
 			paramList.Add( param );
 			param = DbAccessPool.MainDbAccess.DbComponent.GenStoredProcedureParam( "p_revoltTime", "datetime", revoltTime, false );
 			paramList.Add( param );

@@ -222,8 +222,8 @@ namespace FengShenServer
                 {
                     // cityEnslave is read before RemoveEnslaveCity drops the entry from the
                     // overlord city.
-                    CityEnslaveInfo cityEnslave = lairdCity.GetEnslaveCity(a.City.CityID);
-                    lairdCity.RemoveEnslaveCity(a.City.CityID);
+                    CityEnslaveInfo cityEnslave = lairdCity != null ? lairdCity.GetEnslaveCity(a.City.CityID) : null;
+                    if (lairdCity != null) lairdCity.RemoveEnslaveCity(a.City.CityID);
                     a.City.LairdUserID = 0;
                     a.City.LairdEmperorName = "";
                     a.City.LairdCityID = 0;
