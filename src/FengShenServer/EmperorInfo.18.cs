@@ -1054,10 +1054,9 @@ namespace FengShenServer
                         oldGatherStatus = cityField.GatherStatus;
                         cityField.GatherStatus = EnumGatherStatus.Normal;
                     }
-                    // TimeSpan.Hours is only the hour component, 0 to 23. A 26 hour span gives 2
-                    // here, while the paid cultivation branch below counts Days * 24 + Hours and
-                    // gives 26.
-                    int workHours = (DateTime.Now - targetArmy.WorkStartTime).Hours;
+                    // TotalHours is the whole span in hours, truncated. A 26 hour span gives 26
+                    // here, as the paid cultivation branch below does with Days * 24 + Hours.
+                    int workHours = (int)(DateTime.Now - targetArmy.WorkStartTime).TotalHours;
 
                     int totalGatherExp = 0;
                     string gatherExpInfo = "";
@@ -1849,7 +1848,7 @@ namespace FengShenServer
                 InitArmyBeforeFight(army);
                 targetDefArmy.FightOrder = 1;//被迫防守，重新开始
                 InitArmyBeforeFight(targetDefArmy);
-                Singleton<FightManager>.Instance.InitFight(army.City.Emperor.UserID, army, targetArmy.City != null ? targetArmy.City.Emperor.UserID : 0, targetDefArmy);
+                Singleton<FightManager>.Instance.InitFight(army.City.Emperor.UserID, army, targetDefArmy.City != null ? targetDefArmy.City.Emperor.UserID : 0, targetDefArmy);
             }
             else if (army.FightResult == 1 && targetDefArmy == null)
             {
