@@ -973,12 +973,12 @@ namespace FengShenServer
                         workingfield.GatherStatus = EnumGatherStatus.Normal;
                     }
                     TimeSpan timeSpan = DateTime.Now - targetArmy.WorkStartTime;
-                    // TimeSpan.Hours is only the hours part of the span, from 0 to 23, not the
-                    // total hours. A span of 26 hours gives 2 here, so interrupted explore,
-                    // look-for and plain cultivate pay for at most 23 hours.
-                    int hour = timeSpan.Hours;
+                    // TotalHours is the whole span in hours, truncated. A span of 26 hours gives
+                    // 26 here, so interrupted explore, look-for and plain cultivate pay for every
+                    // full hour worked.
+                    int hour = (int)timeSpan.TotalHours;
                     timeSpan = army.WorkEndTime - targetArmy.WorkStartTime;
-                    int hour1 = timeSpan.Hours;
+                    int hour1 = (int)timeSpan.TotalHours;
 
                     int giveExp = 0;
                     string tipsContent = "";
@@ -1016,7 +1016,7 @@ namespace FengShenServer
                                 double allDivision = 0;
                                 double allComplexFunction = 0;
                                 // Paid cultivation counts whole elapsed hours as days*24 plus
-                                // hours, so it is not capped the way the Hours-only spans are. For
+                                // hours. For
                                 // level 10: 100*100 / 25.0 = 400, and 400*2.7*3 hours = 3240.
                                 divisionResult = generalLevel / 2.00000000000;
                                 allDivision = 20 + divisionResult;
@@ -2086,7 +2086,7 @@ namespace FengShenServer
                 InitArmyBeforeFight(army);
                 previousArmy.FightOrder = 1;
                 InitArmyBeforeFight(previousArmy);
-                Singleton<FightManager>.Instance.InitFight(army.City.Emperor.UserID, army, targetArmy.City != null ? targetArmy.City.Emperor.UserID : 0, previousArmy);
+                Singleton<FightManager>.Instance.InitFight(army.City.Emperor.UserID, army, previousArmy.City != null ? previousArmy.City.Emperor.UserID : 0, previousArmy);
             }
             else if (army.FightResult == EnumArmyCombatResult.Win && previousArmy == null)
             {

@@ -68,11 +68,10 @@ namespace FengShenServer
             int ExtraAllExp = 0;
             string ExploreExpInReport = "";
             TimeSpan ts = army.WorkEndTime - army.WorkStartTime;
-            // This is TimeSpan.Hours, the hours component only, in the range -23..23. A span of a
-            // day or more loses its whole days here. For example, 25 hours gives 1. Every later
-            // rule that depends on hours (experience, the hours == 12 double drop, the hours >= 8
-            // resources, the event chance) uses this truncated value.
-            int hours = ts.Hours;
+            // TotalHours is the whole span in hours, truncated, days included. For example, 25
+            // hours gives 25. Every later rule that depends on hours (experience, the hours == 12
+            // double drop, the hours >= 8 resources, the event chance) uses this truncated value.
+            int hours = (int)ts.TotalHours;
             foreach (ArmyGeneralLeadInfo leadInfo in army.GeneralLeadList.Values)
             {
                 int GenGu = leadInfo.General.GenGu;

@@ -82,9 +82,9 @@ namespace FengShenServer
             //计算采集时间
 
             TimeSpan ts = army.WorkEndTime - army.WorkStartTime;
-            // Hours component of the span, stored as GatherHoldTime and carried in the timer
-            // payload.
-            int hours = ts.Hours;
+            // Whole hours of the span, truncated, stored as GatherHoldTime and carried in the
+            // timer payload.
+            int hours = (int)ts.TotalHours;
             if (army.Status == EnumArmyStatus.CultivateField)
             {
                 // A timer is scheduled when the end time is still in the future or immediate
@@ -179,7 +179,7 @@ namespace FengShenServer
             //计算采集时间
 
             TimeSpan ts = army.WorkEndTime - army.WorkStartTime;
-            int hours = ts.Hours;
+            int hours = (int)ts.TotalHours;
             if (army.Status == EnumArmyStatus.PayMoneyCultivateField)
             {
                 if (army.WorkEndTime > FengShenNetwork.Instance.GetTime() || canImmediateFinish == false)
@@ -450,9 +450,8 @@ namespace FengShenServer
                 totalNum += leadInfo.Num;
                 int generalLevel = leadInfo.General.Level;
                 TimeSpan ts = army.WorkEndTime - army.WorkStartTime;
-                // Only the hours component of the span (0 to 23 for a positive span) is used here,
-                // unlike the paid handler, which adds days * 24.
-                int hours = ts.Hours;
+                // Whole hours of the span, truncated, as the paid handler counts with days * 24.
+                int hours = (int)ts.TotalHours;
                 if (hours < 0)
                 {
                     SvLogger.Error("ArmyCultivateFinish Error: time < 0: startTime = {0}, EndTime = {1}.", army.WorkStartTime, army.WorkEndTime);
