@@ -865,8 +865,8 @@ namespace FengShenServer
                 army.Status = EnumArmyStatus.Residence;
                 
                 // 保存选择本层挑战数据
+                dbList = new ArrayList();
                 ArmyManager.Instance.SaveArmyInfoAsyncDeal(dbList, army, this.OnSaveArmyChallengeFightFinish, new object[2] { army, targetArmy_1 });
-                dbList.Add(dbi);
                 DbAccessPool.MainDbAccess.Push(dbList);
 
                 //客户端显示用
