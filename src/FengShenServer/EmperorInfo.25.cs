@@ -360,8 +360,8 @@ namespace FengShenServer
                     }
 
             // Dismissal or the return timer is triggered from the status set just above. After
-            // that, the status is overwritten with Residence/Explore before it is sent to the
-            // client.
+            // that, a status other than Disband is overwritten with Residence/Explore before it is
+            // sent to the client.
             if (army.Status == EnumArmyStatus.Disband)
                 ArmyManager.Instance.DismissCityArmy(army);
             else
@@ -370,7 +370,8 @@ namespace FengShenServer
                     AddArmyReturnTimer(army, false);
                 }
 
-            army.Status = EnumArmyStatus.Residence;            
+            if (army.Status != EnumArmyStatus.Disband)
+                army.Status = EnumArmyStatus.Residence;            
             army.Task = EnumArmyTask.Explore;
             ArmyManager.Instance.SendArmyInformation(army.City.Emperor, army);
             RefreshEmperorAndCityInfoAfterFightToClient(army.City.Emperor, army.City);
@@ -400,7 +401,7 @@ namespace FengShenServer
             PlayerInfo playerInfo = PlayerManager.Instance.GetPlayer(army.City.Emperor.UserID);
             // Capture and reward generals are handled only in training type 1, and not when the
             // limit state is Dead.
-            if (playerInfo.buzhoushanXiuLianType == 1 && limitstate != (int)EnumCaptermLimitState.Dead)
+            if (playerInfo != null && playerInfo.buzhoushanXiuLianType == 1 && limitstate != (int)EnumCaptermLimitState.Dead)
             {
                 String raptiveGenMark = "";
 
@@ -447,11 +448,11 @@ namespace FengShenServer
                                         // The captured general's stats are divided by the floor's
                                         // percentage settings, which reverses the floor's boost.
                                         // The equipment is cleared.
-                                        genInfo.General.BaseInterior = genInfo.General.BaseInterior / (bzsadd.adddaofa / 100);
-                                        genInfo.General.BaseForce = genInfo.General.BaseForce / (bzsadd.addyongwu / 100);
-                                        genInfo.General.BaseBrains = genInfo.General.BaseBrains / (bzsadd.addmouliu / 100);
-                                        genInfo.General.CurrStrength = genInfo.General.CurrStrength / (bzsadd.addCurrStrength / 100);
-                                        genInfo.General.CurrEnergy = genInfo.General.CurrEnergy / (bzsadd.addInterior / 100);
+                                        genInfo.General.BaseInterior = genInfo.General.BaseInterior * 100 / bzsadd.adddaofa;
+                                        genInfo.General.BaseForce = genInfo.General.BaseForce * 100 / bzsadd.addyongwu;
+                                        genInfo.General.BaseBrains = genInfo.General.BaseBrains * 100 / bzsadd.addmouliu;
+                                        genInfo.General.CurrStrength = genInfo.General.CurrStrength * 100 / bzsadd.addCurrStrength;
+                                        genInfo.General.CurrEnergy = genInfo.General.CurrEnergy * 100 / bzsadd.addInterior;
                                         if (genInfo.General.EquipList != null)
                                             genInfo.General.EquipList.Clear();
                                         if (buZhouMountainExplore.ResidenceFloor == 1)
@@ -543,6 +544,7 @@ namespace FengShenServer
                         // what UserID receives.
                         captivateGenInfo.UserID = normalRaptiveGenList.Add(captivateGenInfo);
                         army.City.AddGeneral(captivateGenInfo);
+                        raptiveGenCount++;
                     }
                 }     
             }
@@ -559,7 +561,7 @@ namespace FengShenServer
                 // Saturday, Sunday and Monday count as special days for the normal drop table.
                 bool isSpecialDay = ((currTime.DayOfWeek == DayOfWeek.Saturday || currTime.DayOfWeek == DayOfWeek.Sunday || currTime.DayOfWeek == DayOfWeek.Monday));
                 int specialrateadd = 0;
-                if (playerInfo.buzhoushanXiuLianType == 0)
+                if (playerInfo != null && playerInfo.buzhoushanXiuLianType == 0)
                 {
                     //战役获得物品（当前层；当前时间）val
                     BuZhouMountainFightGetGoodsCfgInfo normalItem = new BuZhouMountainFightGetGoodsCfgInfo();
@@ -568,7 +570,7 @@ namespace FengShenServer
                     // this is the only entry.
                     guaiWuDiaoLuo.Add(normalItem.goodsId, 1);
                 }
-                if (playerInfo.buzhoushanXiuLianType == 2)
+                if (playerInfo != null && playerInfo.buzhoushanXiuLianType == 2)
                 {
                     BuZhouMountainFightGetEquipmentCfgInfo specialItem;
                     specialItem = BuZhouMountainFightGetEquipmentCfgInfoManager.Instance.GetSpecialItem(0, buZhouMountainExplore.ResidenceFloor);
@@ -666,7 +668,7 @@ namespace FengShenServer
             if (army.City.Emperor != null)
                 army.City.Emperor.RegularityCalc(army.City, currTime);    //计算遭遇系数和闲散系数
             SvLogger.Debug("ArmyChallengerFightOverBybzm  ResidenceFloor: player={0},ResidenceFloor={1}",
-                     playerInfo.LoginName, buZhouMountainExplore.ResidenceFloor);
+                     (playerInfo != null ? playerInfo.LoginName : ""), buZhouMountainExplore.ResidenceFloor);
 
             ErrInfo returnCityErr = null;
             // Floor 5 is the last floor. The army is called back to the city, dismissed, and the
@@ -678,7 +680,7 @@ namespace FengShenServer
                 ArmyManager.Instance.DismissCityArmy(army);
                 army.City.Emperor.DelBuZhouMountainExplore(1);
                 SvLogger.Debug("ArmyChallengerFightOverBybzm  ReturnCity: player={0},ResidenceFloor={1}",
-                       playerInfo.LoginName, buZhouMountainExplore.ResidenceFloor);
+                       (playerInfo != null ? playerInfo.LoginName : ""), buZhouMountainExplore.ResidenceFloor);
             }
 
             //保存到数据库
