@@ -232,6 +232,11 @@ namespace FengShenServer {
                 foreach(ArmyGeneralLeadInfo generalLead in army.GeneralLeadList.Values) {
                     if(generalLead.General != null) {
                         SoldierInfo soldier = generalLead.General.LeadSoldier;
+                        if(soldier == null) {
+                            soldier = new SoldierInfo();
+                            soldier.SoldierID = 1001;
+                            soldier.Population = 1;
+                        }
                         armyFightRecord.beKillNum += (generalLead.LossNum * soldier.Population);
                         armyFightRecord.killsList += string.Format("{0}={1};", soldier.SoldierID, generalLead.LossNum);
                     }
@@ -281,6 +286,11 @@ namespace FengShenServer {
                 foreach(ArmyGeneralLeadInfo generalLead in targetArmy.GeneralLeadList.Values) {
                     if(generalLead.General != null) {
                         SoldierInfo soldier = generalLead.General.LeadSoldier;
+                        if(soldier == null) {
+                            soldier = new SoldierInfo();
+                            soldier.SoldierID = 1001;
+                            soldier.Population = 1;
+                        }
                         targetArmyFightRecord.beKillNum += (generalLead.LossNum * soldier.Population);
                         targetArmyFightRecord.killsList += string.Format("{0}={1};", soldier.SoldierID, generalLead.LossNum);
                     }
@@ -317,8 +327,9 @@ namespace FengShenServer {
             if (mapFieldCity != null)
             {
                 TimeSpan span = army.WorkEndTime - army.WorkStartTime;
-                // TimeSpan.Hours is only the hours component. A span of 2h30m gives 2.
-                int gatherTime = span.Hours;
+                // TotalHours is the whole span in hours, truncated. A span of 2h30m gives 2, and
+                // one of 26h gives 26.
+                int gatherTime = (int)span.TotalHours;
 
                 if (army.Status == EnumArmyStatus.ExploreField)
                 {
