@@ -184,9 +184,9 @@ namespace FengShenServer
             if (playerCity != null)
             {
                 TimeSpan ts = army.WorkEndTime - army.WorkStartTime;
-                // TimeSpan.Hours is only the hours component, so a span of 1 day 2 hours gives 2,
-                // and any span under one hour gives 0.
-                int gatherHoldTime = (int)ts.Hours;
+                // TotalHours is the whole span in hours, truncated, so a span of 1 day 2 hours
+                // gives 26, and any span under one hour gives 0.
+                int gatherHoldTime = (int)ts.TotalHours;
 
                 if (army.Status == EnumArmyStatus.LookForField)
                 {

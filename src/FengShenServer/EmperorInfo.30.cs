@@ -72,10 +72,10 @@ namespace FengShenServer
                 double totalBrains = 0;
                 string msg = "";
                 TimeSpan ts = armyItem.WorkEndTime - armyItem.WorkStartTime;
-                // Only the Hours component of the span is used, so whole days are dropped and a
-                // 25-hour search counts as 1. A negative span is logged below but still flows into
+                // The whole hours of the span are used, days included, so a 25-hour search counts
+                // as 25. A negative span is logged below but still flows into
                 // the formula.
-                int config = ts.Hours;
+                int config = (int)ts.TotalHours;
                 foreach (ArmyGeneralLeadInfo item2 in armyItem.GeneralLeadList.Values)
                 {
                     soldierNum += item2.Num;
