@@ -372,6 +372,7 @@ namespace FengShenServer
                     if (tech.ResearchTimerID >= 0 && tech.ResearchCityID == city.CityID)
                     {
                         SortedParamTimer.GetInstance().KillTimer(tech.ResearchTimerID);
+                        city.CurrTechnologyResearchNum--;
                     }
                 }
             }
