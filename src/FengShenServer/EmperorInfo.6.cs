@@ -260,9 +260,8 @@ namespace FengShenServer
                 if (cityGuard != null && cityGuardExp != 0)
                     cityGuard.CurrExp += cityGuardExp;
 
-                // Unlike the other upgrade paths, the live guard object is passed here rather than
-                // a DbSaveClone.
-                DbAccessItem dbItem = DbAccessItemGen.Instance.GenSaveGeneralBuildUpgradeDealItem(city, cityResourceBuild, cityGuard, OnSaveResourceBuildUpgradeFinishFinish, new object[] { city, cityResourceBuild, cityGuard, cityGuardExp, cityResourceBuild.Level }, true);
+                // As in the other upgrade paths, the guard is passed as a DbSaveClone.
+                DbAccessItem dbItem = DbAccessItemGen.Instance.GenSaveGeneralBuildUpgradeDealItem(city, cityResourceBuild, (cityGuard != null ? cityGuard.DbSaveClone() : null), OnSaveResourceBuildUpgradeFinishFinish, new object[] { city, cityResourceBuild, cityGuard, cityGuardExp, cityResourceBuild.Level }, true);
                 DbAccessPool.MainDbAccess.Push(dbItem);
 
                 PlayerInfo player = PlayerManager.Instance.GetPlayer(city.Emperor.UserID);
