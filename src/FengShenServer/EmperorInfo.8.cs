@@ -46,6 +46,9 @@ namespace FengShenServer
                         continue;
                     }
 
+                    if (leadInfo.General != null && leadInfo.General.State != EnumGeneralStatus.Captive)//叛逃的武将状态不用调整
+                        leadInfo.General.State = EnumGeneralStatus.Idle;
+
                     // Several lead entries can carry the same soldier type, so they share one city
                     // soldier record and the numbers add up.
                     CitySoldierInfo soldier = army.City.GetHoldedSoldier(leadInfo.ExpectLeadSoldier.SoldierID);//注意存在相同兵种的情况
