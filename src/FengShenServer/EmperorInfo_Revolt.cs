@@ -1177,7 +1177,7 @@ namespace FengShenServer
                 InitArmyBeforeFight(army);
                 targetOccupyArmy.FightOrder = 1;
                 InitArmyBeforeFight(targetOccupyArmy);
-                Singleton<FightManager>.Instance.InitFight(army.City.Emperor.UserID, army, targetArmy.City != null ? targetArmy.City.Emperor.UserID : 0, targetOccupyArmy);
+                Singleton<FightManager>.Instance.InitFight(army.City.Emperor.UserID, army, targetOccupyArmy.City != null ? targetOccupyArmy.City.Emperor.UserID : 0, targetOccupyArmy);
             }
             else if ((army.FightResult == (int)EnumBattleFieldFightResult.Success || army.FightResult == (int)EnumBattleFieldFightResult.Faild) && targetOccupyArmy == null)
             {
