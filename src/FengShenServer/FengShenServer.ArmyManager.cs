@@ -896,7 +896,7 @@ namespace FengShenServer
 				// Brains adds one percent of base defence per point: with Brains 40 and Def 50
 				// that adds 20.
 				soldierDef += def * general.Brains * 1 / 100.0;
-				double buffValue = soldierDef * general.AddRateSkill(101);
+				double buffValue = general.AddRateSkill(101);
 				soldierDef += def * buffValue / 1000.0;
 				if (general.TransformWorkTimes == 2 && general.ProfessionType == 0) soldierDef += def / 10.0;	//兵战武将
 			}
