@@ -274,11 +274,12 @@ namespace FengShenServer{
         public GoodsInfo HoleGemGoods1{
             get{
                 // Cached goods are reloaded only when the socketed gem ID changes, and anything
-                // that is not an EquipGem is dropped to null.
+                // that is not an EquipGem is dropped to null. An empty socket clears the cache.
                 if(this.HoleGem1>0&&(this._holeGemGoods1==null||this._holeGemGoods1.GoodsID!=this.HoleGem1)){
                     this._holeGemGoods1=GoodsManager.Instance.GetGoods(this.HoleGem1);
                     if(this._holeGemGoods1!=null&&this._holeGemGoods1.GoodsClass!=EnumGoodsClass.EquipGem)this._holeGemGoods1=null;
                 }
+                if(this.HoleGem1<=0)this._holeGemGoods1=null;
                 return this._holeGemGoods1;
             }
         }
@@ -291,6 +292,7 @@ namespace FengShenServer{
                     this._holeGemGoods2=GoodsManager.Instance.GetGoods(this.HoleGem2);
                     if(this._holeGemGoods2!=null&&this._holeGemGoods2.GoodsClass!=EnumGoodsClass.EquipGem)this._holeGemGoods2=null;
                 }
+                if(this.HoleGem2<=0)this._holeGemGoods2=null;
                 return this._holeGemGoods2;
             }
         }
@@ -303,6 +305,7 @@ namespace FengShenServer{
                     this._holeGemGoods3=GoodsManager.Instance.GetGoods(this.HoleGem3);
                     if(this._holeGemGoods3!=null&&this._holeGemGoods3.GoodsClass!=EnumGoodsClass.EquipGem)this._holeGemGoods3=null;
                 }
+                if(this.HoleGem3<=0)this._holeGemGoods3=null;
                 return this._holeGemGoods3;
             }
         }
