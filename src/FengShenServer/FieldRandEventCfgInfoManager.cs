@@ -116,9 +116,9 @@ namespace FengShenServer
                                 return info;
                             }
                         }
-                        // A matching type 0 row that fits none of the roll cases ends the search
-                        // with null; later rows are not tried.
-                        return null;
+                        // A matching type 0 row that fits none of the roll cases is skipped;
+                        // later rows are tried.
+                        continue;
                     }
                     return info;
                 }
