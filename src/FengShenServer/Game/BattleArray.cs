@@ -384,9 +384,9 @@ namespace FengShenServer.Game
             if (MainTeam.IsDefeated)
             {
                 int oldIndex = MainIndex;
-                // A chosen next team is used up even if that team is already defeated. In that
-                // case the main team stays as it is for this call.
-                if (nextIndex >= 0)
+                // A chosen next team is used only while it still stands. Otherwise the choice is
+                // dropped and the first standing team is taken.
+                if (nextIndex >= 0 && !this[nextIndex].IsDefeated)
                 {
                     int target = nextIndex;
                     nextIndex = -1;
@@ -397,6 +397,7 @@ namespace FengShenServer.Game
                 }
                 else
                 {
+                    nextIndex = -1;
                     // 自动寻找下个存活的队伍
                     for (int i = 0; i < Count; i++)
                     {
