@@ -144,13 +144,16 @@ namespace FengShenServer.Game
             {
                 outM.RecordTime = ResourceManager.GetString("Online");
             }
-            // The result is dereferenced with no null check, so a missing record throws here.
+            // With no emperor record, the emperor fields are left as they were.
             EmperorInfo2 emperor = Singleton<Misc>.Instance.GetEmperor2(inM.UserId);
-            outM.Lands = (int)emperor.CityCount;
-            outM.Name = emperor.EmperorName;
             outM.Rank = (int)Singleton<Misc>.Instance.GetUserRank(outM.UserId);
-            outM.Reputation = emperor.Reputation.ToString();
-            outM.Title = emperor.Title;
+            if (emperor != null)
+            {
+                outM.Lands = (int)emperor.CityCount;
+                outM.Name = emperor.EmperorName;
+                outM.Reputation = emperor.Reputation.ToString();
+                outM.Title = emperor.Title;
+            }
         }
 
         public static void ReportConvertor(Report inR,
@@ -203,9 +206,9 @@ namespace FengShenServer.Game
             ref MiscProtocolServer.DealItem outD)
         {
             outD.DealID = inD.DealID;
-            // The emperor lookup is dereferenced directly, so a deal from a user with no record
-            // throws.
-            outD.User = EmperorManager.Instance.GetEmperor(inD.UserID).EmperorName;
+            // A deal from a user with no emperor record gets an empty user name.
+            FengShenServer.EmperorInfo dealer = EmperorManager.Instance.GetEmperor(inD.UserID);
+            outD.User = dealer != null ? dealer.EmperorName : string.Empty;
             outD.Resource = inD.Resource;
             outD.Price = inD.Price;
             outD.Amount = inD.Amount;
