@@ -349,7 +349,7 @@ namespace FengShenServer.Game
             if (dbAccessItem.Result.ErrCode == 0)
             {
                 DataSet set = dbAccessItem.OutDs;
-                if (set == null || set.Tables.Count <= 0)
+                if (set == null || set.Tables.Count <= 0 || !mailbox.ContainsKey(userid))
                     return;
                 List<SystemLetter> l = new List<SystemLetter>();
                 foreach (DataRow r in set.Tables[0].Rows)
@@ -448,13 +448,14 @@ namespace FengShenServer.Game
                 List<Letter> l = mailbox[userid];
                 if (l == null)
                     return null;
+                l.Sort(delegate(Letter l1, Letter l2) { return l2.Time.CompareTo(l1.Time); });
                 //去除50条以外的邮件
                 for (int i = 50; i < l.Count; i++)
                 {
                     list.Add(l[i].Id);
                 }
-                // Only the first 50 entries of the cached list are returned, in the order they are
-                // stored. The sort by time happens later and only on those 50. The ids past index
+                // Only the first 50 entries of the cached list, sorted newest first above, are
+                // returned. The ids past index
                 // 50 are collected in list so they can be deleted below.
                 letters = l.GetRange(0, Math.Min(50, l.Count));
             }
@@ -482,12 +483,14 @@ namespace FengShenServer.Game
 
             foreach (int id in list)
             {
-                // Every queued id is deleted as a SendBox id, even when the list came from the
-                // receive box. Delete removes the entry from whichever in-memory list matches the
+                // Every queued id is deleted from the box it was read from. Delete removes the
+                // entry from whichever in-memory list matches the
                 // type and then queues the database delete.
-                Delete(userid, id, (int)MailBoxType.SendBox);
+                Delete(userid, id, type);
             }
 
+            if (letters == null)
+                return null;
             //按时间排序
             letters.Sort(delegate(Letter l1, Letter l2) { return l2.Time.CompareTo(l1.Time); });
             return letters;
