@@ -105,6 +105,12 @@ namespace FengShenServer.Game
                 return reader.ReadInt32();
             else if (t == typeof(long))
                 return reader.ReadInt64();
+            else if (t == typeof(ushort))
+                return reader.ReadUInt16();
+            else if (t == typeof(uint))
+                return reader.ReadUInt32();
+            else if (t == typeof(ulong))
+                return reader.ReadUInt64();
             else if (t == typeof(float))
                 return reader.ReadSingle();
             else if (t == typeof(double))
@@ -119,7 +125,7 @@ namespace FengShenServer.Game
                 FieldInfo[] fs = t.GetFields();
                 foreach (FieldInfo fi in fs)
                 {
-                    if (name == fi.Name.GetHashCode())
+                    if (name == OperationContractAttribute.StableHash(fi.Name))
                         return Enum.Parse(t, fi.Name);
                 }
 
@@ -155,7 +161,7 @@ namespace FengShenServer.Game
 
                 for (int i = 0; i < count; i++)
                 {
-                    FieldInfo[] fs = t.GetFields();
+                    FieldInfo[] fs = t.GetFields(BindingFlags.Public | BindingFlags.Instance);
                     foreach (FieldInfo fi in fs)
                     {
                         if (t.IsAssignableFrom(typeof(IList)))
