@@ -412,9 +412,8 @@ namespace FengShenServer.Game
                 return;
 
             // Friends that are online (SessionID not -1) sort first, then offline friends by
-            // emperor name. An id with no emperor record sorts before any named one. The comparer
-            // checks the left side first, so two online friends or two unknown ids are not ordered
-            // consistently, and List.Sort may throw or order them arbitrarily.
+            // emperor name. An id with no emperor record sorts before any named one. Online
+            // friends are ordered among themselves by name, and unknown ids by id.
             friends.Sort(delegate(int f1, int f2) 
             {
                 if (f1 == f2)
@@ -423,19 +422,18 @@ namespace FengShenServer.Game
                 FengShenServer.PlayerInfo player1 = PlayerManager.Instance.GetPlayer(f1);
                 FengShenServer.PlayerInfo player2 = PlayerManager.Instance.GetPlayer(f2);
 
-                // Returning -1 whenever f1 is online ignores whether f2 is online too.
-                if (player1 != null && player1.SessionID != -1)
+                // Only a difference in online state decides the order here.
+                bool online1 = player1 != null && player1.SessionID != -1;
+                bool online2 = player2 != null && player2.SessionID != -1;
+                if (online1 != online2)
                 {
-                    return -1;
-                }
-                else if (player2 != null && player2.SessionID != -1)
-                {
-                    return 1;
+                    return online1 ? -1 : 1;
                 }
 
                 FengShenServer.EmperorInfo emperor1 = EmperorManager.Instance.GetEmperor(f1);
                 FengShenServer.EmperorInfo emperor2 = EmperorManager.Instance.GetEmperor(f2);
 
+                if (emperor1 == null && emperor2 == null) return f1.CompareTo(f2);
                 if (emperor1 == null) return -1;
                 if (emperor2 == null) return 1;
 
