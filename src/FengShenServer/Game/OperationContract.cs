@@ -28,9 +28,9 @@ namespace FengShenServer.Game
         #region public method
 
         /// <summary>
-        /// Uses the state cached for this method if it is non-zero. Otherwise it uses the string
-        /// hash of "RequestID_Name" or "CallbackID_Name". String.GetHashCode can differ between
-        /// runtimes and processes, so both ends must compute it the same way.
+        /// Uses the state cached for this method if it is non-zero. Otherwise it uses the 32-bit
+        /// .NET Framework string hash of "RequestID_Name" or "CallbackID_Name", the same on every
+        /// runtime and process, from which the protocol's ids are made.
         /// </summary>
         public int GetHashCode(object o, System.Reflection.MethodInfo method)
         {
@@ -39,10 +39,26 @@ namespace FengShenServer.Game
 
             if ((int)HashCode == 0)
             {
-                HashCode = String.Format("{0}_{1}", IsCallback ? Response : Request, method.Name).GetHashCode();
+                HashCode = StableHash(String.Format("{0}_{1}", IsCallback ? Response : Request, method.Name));
             }
 
             return (int)HashCode;
+        }
+
+        internal static int StableHash(string s)
+        {
+            unchecked
+            {
+                int hash1 = (5381 << 16) + 5381;
+                int hash2 = hash1;
+                for (int i = 0; i < s.Length; i += 4)
+                {
+                    hash1 = ((hash1 << 5) + hash1 + (hash1 >> 27)) ^ (s[i] | (i + 1 < s.Length ? s[i + 1] << 16 : 0));
+                    if (i + 2 < s.Length)
+                        hash2 = ((hash2 << 5) + hash2 + (hash2 >> 27)) ^ (s[i + 2] | (i + 3 < s.Length ? s[i + 3] << 16 : 0));
+                }
+                return hash1 + hash2 * 1566083941;
+            }
         }
 
         #endregion
