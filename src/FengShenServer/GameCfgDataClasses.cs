@@ -231,6 +231,44 @@ namespace FengShenServer
 
             int num = 0;
 
+            // The target is capped at the distinct goods that some roll can reach and the player
+            // may get, so the loop below can always finish.
+            int[] lootableAll = null;
+            try
+            {
+                lootableAll = Singleton<QuestTable>.Instance.GetLootableList(emperor.UserID);
+            }
+            catch { }
+            if (null == lootableAll)
+            {
+                lootableAll = new int[1] { 0 };
+            }
+            HashSet<int> dropIds = new HashSet<int>();
+            for (int k = 0; k < this.GoodsChestRdmList.Count; k++)
+            {
+                int p = Math.Max(this.GoodsChestRdmList[k].StartRate - adjustRate, 1);
+                int e = Math.Min(this.GoodsChestRdmList[k].EndRate + adjustRate, RandBaseNum);
+                bool moved = true;
+                while (p <= e && moved)
+                {
+                    moved = false;
+                    for (int j = 0; j < k; j++)
+                    {
+                        int sj = Math.Max(this.GoodsChestRdmList[j].StartRate - adjustRate, 1);
+                        int ej = Math.Min(this.GoodsChestRdmList[j].EndRate + adjustRate, RandBaseNum);
+                        if (p >= sj && p <= ej) { p = ej + 1; moved = true; }
+                    }
+                }
+                if (p > e) continue;
+                foreach (GoodsChestListInfo chestInfo in this.GoodsChestRdmList[k].ChestList)
+                {
+                    if (EnumGoodsClass.Loot != chestInfo.Goods.GoodsClass
+                        || Array.IndexOf<int>(lootableAll, chestInfo.Goods.GoodsID) >= 0)
+                        dropIds.Add(chestInfo.Goods.GoodsID);
+                }
+            }
+            if (cimeliaOpenNum > dropIds.Count) cimeliaOpenNum = dropIds.Count;
+
             // num only grows when a new goods ID is added, so misses, repeats and unlootable picks
             // all cost another roll.
             while (num<cimeliaOpenNum)
