@@ -85,10 +85,11 @@ namespace FengShenServer
         /// <summary>
         /// Data7 holds entries separated by ";" in the form "type-amount", and the first entry
         /// whose type matches wins. The loop stops at the first empty entry, so an empty segment in
-        /// the middle cuts the scan short. This method does not check Goods for null.
+        /// the middle cuts the scan short. This method returns 0 when Goods is null or the endurance is zero.
         /// </summary>
         public int GetMagicEquipAdd(int addType)
         {
+            if (this.Goods == null || this.Endure <= 0) return 0;
             string data7 = Goods.Data7;
             int currPos = 0;
             string currAttr = "";
