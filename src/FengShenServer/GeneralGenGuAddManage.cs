@@ -32,9 +32,9 @@ namespace FengShenServer
             {
                 GeneralGenGuAddInfo genGuAddInfo = new GeneralGenGuAddInfo();
                 genGuAddInfo._name = t_dt.Rows[index]["name"].ToString();
-                // int.Parse is used for a double field, so a stored value with a fractional part
-                // throws here.
-                genGuAddInfo._addPotential = int.Parse(t_dt.Rows[index]["AddPotential"].ToString());
+                // This is a double field, so a stored value with a fractional part is parsed as a
+                // double here.
+                genGuAddInfo._addPotential = double.Parse(t_dt.Rows[index]["AddPotential"].ToString());
                 genGuAddInfo._genGu = int.Parse(t_dt.Rows[index]["GenGu"].ToString());
                 genGuAddInfo._level = int.Parse(t_dt.Rows[index]["Level"].ToString());
                 genGuAddInfo._money = int.Parse(t_dt.Rows[index]["Money"].ToString());
