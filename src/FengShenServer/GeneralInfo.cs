@@ -296,7 +296,7 @@ namespace FengShenServer
         public int GetBuffValueByKey(EnumBuffType _eKey)
         {
             // Only keys 1 and 2 are read. Every other key gives 0.
-            if (1 == Convert.ToInt32(_eKey) || 2 == Convert.ToInt32(_eKey))
+            if (_hBuff != null && (1 == Convert.ToInt32(_eKey) || 2 == Convert.ToInt32(_eKey)))
             {
                 return _hBuff[Convert.ToInt32(_eKey)];
             }
@@ -918,7 +918,7 @@ namespace FengShenServer
                 {
                     _hBuff = new int[4];
                 }
-                if (_hBuff[Convert.ToInt32(EnumBuffType.Att)].Equals(Convert.ToInt32(EnumBuffType.Att)))
+                if (_hBuff[Convert.ToInt32(EnumBuffType.Att)] != 0)
                 {
                     int _iValue = _hBuff[Convert.ToInt32(EnumBuffType.Att)];
                     return result + result * _iValue / 100;
