@@ -108,8 +108,9 @@ namespace FengShenServer
                     Data16 = "列表10=起始概率10,截止概率10"; 
                     break;
                 case EnumGoodsClass.MoreEquipChest: //装备宝箱
+                    string moreOpenType = Data3;
                      Data3 = "开启类型;List;0-指定物品/1-随机选择";
-                    if (Data3 == "0") //根据指定物品
+                    if (moreOpenType == "0") //根据指定物品
                     {
                         Data7 = "列表1" ;
                         Data8 = "列表2" ;
@@ -142,8 +143,9 @@ namespace FengShenServer
                 case EnumGoodsClass.CimeliaChest:   //宝物宝箱
                     Data1="需要钥匙;List;0-不需要/1-需要";
                     Data2="钥匙代码;Int" ;
+                    string cimeliaOpenType = Data3;
                     Data3="开启类型;List;0-指定物品/1-随机选择";
-                    if (Data3=="0")     //根据指定物品
+                    if (cimeliaOpenType=="0")     //根据指定物品
                         {
                         Data7="列表1";
                         Data8="列表2";
@@ -156,7 +158,7 @@ namespace FengShenServer
                         Data15="列表9";
                         Data16="列表10";
                         }
-                    else if (Data3 == "1") //根据概率随机
+                    else if (cimeliaOpenType == "1") //根据概率随机
                     {
                         Data4 = "最小随机数量;Int";
                         Data5 = "最大随机数量;Int";
@@ -178,6 +180,7 @@ namespace FengShenServer
                     break;
                      
                 case EnumGoodsClass.Equip: //装备
+                    string equipPart = Data1;
                     Data1 = "装备部位;List;1-头/2-身/3-腰/4-足/5-坐骑/6-法宝";
                     Data2 = "装备品质;List;1-白色/2-绿色/3-蓝色/4-紫色/5-橙色";
                     Data3 = "装备职业;List;0-甲士/1-真人/2-道士/9-全部";
@@ -187,9 +190,9 @@ namespace FengShenServer
                      // Part 6 gets base stats plus forging formulas. Part 5 gets a free-form bonus
                      // list. Every other part gets five object/value pairs plus a suit ID. Slots
                      // 18 to 20 are set for all parts.
-                     if (Data1 != "6")
+                     if (equipPart != "6")
                     {
-                        if (Data1 == "5")
+                        if (equipPart == "5")
                         {
                             Data7 ="提升1对象=提升值1;提升2对象=提升值2...//1-道法/2-谋略/3-勇武/4-速度";
                             Data8 ="起始概率;终止概率//获取概率范围";
