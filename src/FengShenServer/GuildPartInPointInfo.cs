@@ -72,7 +72,7 @@ namespace FengShenServer
         /// </summary>
         public EmperorInfo FillinMan
         {
-            // Returns the stored fill-in emperor only if they still belong to a guild. If this
+            // Returns the stored fill-in emperor only if they still belong to this guild. If this
             // guild is gone, the emperor must instead be in a guild whose ID still equals GuildID.
             // Otherwise it falls back to the chairman, and returns null if there is no chairman
             // either.
@@ -83,9 +83,9 @@ namespace FengShenServer
                 {
                     if (Guild != null)
                     {
-                        // Checks only that the emperor is a member of some guild; it does not
-                        // check which guild.
-                        if (Singleton<GuildTable>.Instance.GetMember(_emperor.UserID) != null)
+                        // Checks that the emperor is a guild member and that the guild is
+                        // this one.
+                        if (Singleton<GuildTable>.Instance.GetMember(_emperor.UserID) != null && Singleton<GuildTable>.Instance.GetGuildId(_emperor.UserID) == GuildID)
                             return _emperor;
                     }
                     else
