@@ -119,6 +119,7 @@ namespace FengShenServer
             GuildSoldierInfo stakeSoldier;
             if (generalName == "")
             {
+                GetGuildGeneralSortList();
                 _guildGeneralList.Remove(userID);
                 // The sorted list is walked backward so RemoveAt does not skip the entries that
                 // follow.
@@ -166,6 +167,7 @@ namespace FengShenServer
                 // untouched.
                 if (userGeneralMap != null)
                 {
+                    GetGuildGeneralSortList();
                     userGeneralMap.Remove(generalName);
                     for (int i = _guildGeneralSortList.Count - 1; i >= 0; i--)
                     {
@@ -842,11 +844,11 @@ namespace FengShenServer
                 addNum = 0;
                 if (soldierAddList.ContainsKey(soldier.SoldierID))
                     addNum = soldierAddList[soldier.SoldierID];
-                // The stored Num includes those added troops, but the in-memory pool is not
-                // increased by them. From here on the database and the memory disagree by addNum
-                // until the next load.
+                // The added troops go back into the in-memory pool, and the stored Num is written
+                // from that total.
+                soldier.Num += addNum;
                 sql += string.Format("insert into guildsoldier(GuildID, SoldierID, Num) select {0}, {1}, {2} on duplicate key update Num={2};",
-                    soldier.GuildID, soldier.SoldierID, soldier.Num + addNum);
+                    soldier.GuildID, soldier.SoldierID, soldier.Num);
             }
             
             GuildPartInPointInfo partin = null;
