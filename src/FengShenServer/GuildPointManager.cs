@@ -371,7 +371,7 @@ namespace FengShenServer
         public List<List<GuildPointInfo>> GetPointFightAttackList(StrongPointInfo point)
         {
             List<List<GuildPointInfo>> returnList = new List<List<GuildPointInfo>>();
-            foreach (GuildPointInfo info in _guildPointList.Values)
+            foreach (GuildPointInfo info in new List<GuildPointInfo>(_guildPointList.Values))
             {
                 if (info.Guild != null)
                 {
@@ -521,7 +521,7 @@ namespace FengShenServer
         {
             if (IsGuildDefencePoint(g))
                 return false;
-            GuildPointInfo info = GetGuildPointInfo(g.Id);
+            GuildPointInfo info = g != null ? GetGuildPointInfo(g.Id) : null;
             if (info != null)
             {
                 string sql = "";
@@ -549,6 +549,7 @@ namespace FengShenServer
                 if (sql != "")
                 {
                     DbAccessItem dbi = new DbAccessItem(sql, onFinish);
+                    DbAccessPool.MainDbAccess.Push(dbi);//not wait
                 }
             }
             return true;
@@ -714,6 +715,7 @@ namespace FengShenServer
                     if (sql != "")
                     {
                         DbAccessItem dbi = new DbAccessItem(sql, onFinish);
+                        DbAccessPool.MainDbAccess.Push(dbi);//not wait
                     }
                 }
             }
