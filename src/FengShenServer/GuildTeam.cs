@@ -603,19 +603,20 @@ namespace FengShenServer
             foreach (GuildTeam curGuildTeam in this.BigGuild.guildTeams)
             {
                 PtBattleGuildInfo man_gti = new PtBattleGuildInfo();
-                int no_fill_man = curGuildTeam.GuildInfo.Chairman;
+                int no_fill_man = curGuildTeam.GuildInfo == null ? 0 : curGuildTeam.GuildInfo.Chairman;
                 if (curGuildTeam.fillinMan != 0)
                     no_fill_man = curGuildTeam.fillinMan;
+                if (curGuildTeam.GuildInfo != null)
                 SvLogger.Debug("BeachheadInfo EmperorID 2: PointID = {0}, guildID = {4}, Chairman = {1}, man = {2}, guildName = {3}.",
                 this.BigGuild.Battle.Point.PointID, curGuildTeam.GuildInfo.Chairman, no_fill_man, curGuildTeam.GuildInfo.Name, curGuildTeam.GuildInfo.Id);
                 man_gti.ChairManId = no_fill_man;
                 man_gti.generals = new PtBattleGeneralInfoList();
-                foreach (GeneralInfo curGeneral in generals.Values)
+                foreach (GeneralInfo curGeneral in curGuildTeam.generals.Values)
                 {
                     PtBattleMyGeneralInfo gl = new PtBattleMyGeneralInfo();
-                    if (army.GeneralLeadList.ContainsKey(curGeneral.Name))
+                    if (curGuildTeam.army.GeneralLeadList.ContainsKey(curGeneral.Name))
                     {
-                        ArmyGeneralLeadInfo aggl = (ArmyGeneralLeadInfo)army.GeneralLeadList[curGeneral.Name];
+                        ArmyGeneralLeadInfo aggl = (ArmyGeneralLeadInfo)curGuildTeam.army.GeneralLeadList[curGeneral.Name];
                         gl.CurrentMagic = aggl.MagicUse;
                     }
                     else
@@ -642,7 +643,7 @@ namespace FengShenServer
                     }
                     // The same capacity formula as CheckAllocateInfo, but before dividing by
                     // Population.
-                    gl.MaxPopulation = curGeneral.Command * (10 + this.GuildInfo.Level);
+                    gl.MaxPopulation = curGeneral.Command * (10 + (curGuildTeam.GuildInfo == null ? 0 : curGuildTeam.GuildInfo.Level));
                     gl.SoldierID = curGeneral.LeadSoldier == null ? -1 : curGeneral.LeadSoldier.SoldierID;
                     // Generals with no troop type are left out of the list entirely.
                     if (gl.SoldierID == -1)
@@ -664,9 +665,9 @@ namespace FengShenServer
                 man_gti.OrderId = curGuildTeam.OrderID;
 
                 man_gti.Soldiers = new PtBattleSoldierInfoList();
-                if (this.soldier != null)
+                if (curGuildTeam.soldier != null)
                 {
-                    foreach (GuildSoldierInfo curSoldier in this.soldier.Values)
+                    foreach (GuildSoldierInfo curSoldier in curGuildTeam.soldier.Values)
                     {
                         PtBattleMySoldierInfo si = new PtBattleMySoldierInfo();
                         si.Id = curSoldier.SoldierID;
