@@ -363,7 +363,7 @@ namespace FengShenServer
                         // The saved message has the form "date;s1;s2;s3;s4;s5". A date from
                         // another day resets all slots to state 1. On the same day, each slot
                         // keeps its saved state.
-                        if (DateTime.Parse(HTBaseFunc.DepartStr(date, ";", 0)).Day != DateTime.Now.Day)
+                        if (DateTime.Parse(HTBaseFunc.DepartStr(date, ";", 0)).Date != DateTime.Now.Date)
                         {
                             hour05 = 1;
                             hour1 = 1;

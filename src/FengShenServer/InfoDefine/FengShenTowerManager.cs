@@ -323,6 +323,8 @@ namespace FengShenServer.InfoDefine
                 return goalGeneralList;
             ReflashCanFightGeneralList(p_name, p_type);
             FightObjectInfo info = (FightObjectInfo)_generalFightObjectDic[p_name];
+            if(info == null)
+                return goalGeneralList;
 
             if(p_type == 0)
                 goalGeneralList = info.LevelGeneralNodeList;
@@ -646,7 +648,7 @@ namespace FengShenServer.InfoDefine
             {
 
                 _generalBounsList.AddLast(generalInTower);
-                generalInTower.CreditOrder = _generalLevelList.Count;
+                generalInTower.CreditOrder = _generalBounsList.Count;
                 newNode = _generalBounsList.Last;
                 _generalBounsDic.Add(generalInTower.GeneralName, newNode);
             }
@@ -744,7 +746,7 @@ namespace FengShenServer.InfoDefine
             {
 
                 _generalBounsList.AddLast(generalInTower);
-                generalInTower.CreditOrder = _generalLevelList.Count;
+                generalInTower.CreditOrder = _generalBounsList.Count;
                 newNode = _generalBounsList.Last;
                 _generalBounsDic.Add(generalInTower.GeneralName, newNode);
             }
@@ -944,7 +946,7 @@ namespace FengShenServer.InfoDefine
         private void OnSavePVPDeleteGeneralFinish(DbAccessItem dbAccessItem)
         {
             LinkedListNode<GeneralInTowerInfo> generalNode = (LinkedListNode<GeneralInTowerInfo>)dbAccessItem.FinishParams[0];
-            if (dbAccessItem.Result.ErrCode != 0)
+            if (dbAccessItem.Result.ErrCode != 0 && generalNode != null)
             {
                 GeneralInTowerInfo generalInTower = generalNode.Value;
                 SvLogger.Error("SavePVPDeleteGeneral Error : GeneralName={0}, Credit={1}, FightTimes={2}, SkillNum={3}.",
@@ -1181,7 +1183,7 @@ namespace FengShenServer.InfoDefine
             }
 
             // A new calendar day resets the free-fight counter before the limit of 10 is checked.
-            if(emperorInfo.PVPLastFightTime.Day == DateTime.Now.Day)
+            if(emperorInfo.PVPLastFightTime.Date == DateTime.Now.Date)
             {
                 if(emperorInfo.PVPFightTimes >= 10)
                 {
@@ -1287,6 +1289,7 @@ namespace FengShenServer.InfoDefine
                     auxInfo.PVPStartFightTime = DateTime.Now;
                     return 0;
                 }
+                rtn = 2;
             }
             else
                 rtn = 2;
@@ -1781,10 +1784,10 @@ namespace FengShenServer.InfoDefine
                 if(hashTable.ContainsKey(p_GeneralName))
                 {
                     ArrayList fightInfo = (ArrayList)hashTable[p_GeneralName];
-                    for(int i = 0; i < fightInfo.Count; i++)
+                    for(int i = fightInfo.Count - 1; i >= 0; i--)
                     {
                         PVPFightInfo info = (PVPFightInfo)fightInfo[i];
-                        if(info.FightTime.Day < DateTime.Now.Day)
+                        if(info.FightTime.Date < DateTime.Now.Date)
                             fightInfo.Remove(info);
                     }
                     return fightInfo;
@@ -1809,10 +1812,10 @@ namespace FengShenServer.InfoDefine
                 if(hashTable.ContainsKey(p_GeneralName))
                 {
                     ArrayList fightInfo = (ArrayList)hashTable[p_GeneralName];
-                    for(int i = 0; i < fightInfo.Count; i++)
+                    for(int i = fightInfo.Count - 1; i >= 0; i--)
                     {
                         PVPFightInfo info = (PVPFightInfo)fightInfo[i];
-                        if(info.FightTime.Day < DateTime.Now.Day)
+                        if(info.FightTime.Date < DateTime.Now.Date)
                             fightInfo.Remove(info);
                     }
                     return fightInfo;
