@@ -298,9 +298,9 @@ namespace FengShenServer.InfoDefine
 				PVPSkillInfo tmpInfo2 = PVPProperSkillManager.Instance.GetProperSkill(BaseInfo.ShowName);
 				if (tmpInfo2 != null)
 				{
-					if (tmpInfo2.Effect1.EffectObject == 20)
+					if (tmpInfo2.Effect1.EffectObject == 19)
 						totalMagic += tmpInfo2.Effect1.EffectNum;
-					if (tmpInfo2.Effect2.EffectObject == 20)
+					if (tmpInfo2.Effect2.EffectObject == 19)
 						totalMagic += tmpInfo2.Effect2.EffectNum;			
 				}
 					
@@ -388,8 +388,8 @@ namespace FengShenServer.InfoDefine
 						// bound here is exclusive.
 						if (totalMagic + endValue > 1000)
 						{
-							endValue = 1000;
 							beginValue -= totalMagic + endValue - 1000;
+							endValue = 1000;
 						}
 						else
 						{
