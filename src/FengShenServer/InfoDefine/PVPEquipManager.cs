@@ -173,8 +173,8 @@ namespace FengShenServer.InfoDefine
         public void AccountProbability(ref ArrayList p_PVPEquipList)
         {
             // Overwrites MinNum and MaxNum in place to split 0..1000 into one trigger range per
-            // item. On entry MinNum is read as a weight, so a second call on the same list gives a
-            // different split. Example: two items with MinNum and SpringScale of 2 and 3 give a
+            // item. SpringScale is read as the weight, so a second call on the same list gives the
+            // same split. Example: two items with SpringScale of 2 and 3 give a
             // sum of 5 and a factor of 200. The ranges come out as 0-399 and 400-999, and the last
             // is then raised to 1000.
             if (p_PVPEquipList == null) return;
@@ -183,7 +183,7 @@ namespace FengShenServer.InfoDefine
             for (; index < p_PVPEquipList.Count; index++)
             {
                 PVPGeneralEquipInfo pvpgeneInfo = (PVPGeneralEquipInfo)p_PVPEquipList[index];
-                springSum += pvpgeneInfo.SkillInfo.MinNum;
+                springSum += pvpgeneInfo.SkillInfo.SpringScale;
             }
 
             // springSum is a float, so this is float division and the factor keeps its fraction.
