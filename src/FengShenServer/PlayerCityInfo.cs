@@ -2497,7 +2497,9 @@ namespace FengShenServer
                     {
                         // The sum walks every vassal entry and reads each vassal city's own
                         // SlaveGold through the emperor manager.
-                        sum += EmperorManager.Instance.GetEmperor(enslaveCity.UserID).GetCity(enslaveCity.CityID).SlaveGold;
+                        EmperorInfo enslaveEmperor = EmperorManager.Instance.GetEmperor(enslaveCity.UserID);
+                        PlayerCityInfo enslaveCityInfo = enslaveEmperor != null ? enslaveEmperor.GetCity(enslaveCity.CityID) : null;
+                        if (enslaveCityInfo != null) sum += enslaveCityInfo.SlaveGold;
                     }
                 }
                 return sum;
@@ -3281,7 +3283,7 @@ namespace FengShenServer
                     int per = 0;
                     int flat = 0;
                     generalItem.GetGemSuitEffectAdd(311, "", "", out per, out flat);
-                    add2 += per;
+                    add2 += per / 100d;
                 }
                 // Build time divides the base milliseconds by (1 + tech bonus + guard bonus). The
                 // guard bonus is Interior × 0.5 / 100, so Interior 40 gives 0.2. The result is
@@ -3356,7 +3358,7 @@ namespace FengShenServer
                     int per = 0;
                     int flat = 0;
                     generalItem.GetGemSuitEffectAdd(311, "", "", out per, out flat);
-                    add2 += per;
+                    add2 += per / 100d;
                 }
                 if ((1d + add1 + add2) != 0) seconds = (int)((double)seconds / (1d + add1 + add2));
                 if (doubleNum != 0) seconds = seconds / doubleNum;
@@ -3420,7 +3422,7 @@ namespace FengShenServer
                     int per = 0;
                     int flat = 0;
                     generalItem.GetGemSuitEffectAdd(311, "", "", out per, out flat);
-                    add2 += per;
+                    add2 += per / 100d;
                 }
                 if ((1d + add1 + add2) != 0) seconds = (int)((double)seconds / (1d + add1 + add2));
                 if (doubleNum != 0) seconds = seconds / doubleNum;
