@@ -92,7 +92,7 @@ namespace FengShenServer
             else if (now.DayOfWeek < ConfigInfo.Instance.PointFightStartWeekDay ||
                 (now.DayOfWeek == ConfigInfo.Instance.PointFightStartWeekDay && now < now.Date.AddHours(ConfigInfo.Instance.PointFightStartHour)))
             {
-                subDays = 2 + (int)now.DayOfWeek + 1;
+                subDays = 6 - (int)ConfigInfo.Instance.PointFightStartWeekDay + (int)now.DayOfWeek + 1;
             }
             DateTime ret = (now.Date.AddDays(-subDays)).AddHours(ConfigInfo.Instance.PointFightStartHour);
 
