@@ -167,9 +167,9 @@ namespace FengShenServer
                     gt.GuildState = State.Ready;
                     gt.IsReady = true;
 
-                    this.smallRoundinfo.LeftGuildName = this.BigGuildsTeam[0].CurrentTeam.GuildInfo.Name;
+                    this.smallRoundinfo.LeftGuildName = this.BigGuildsTeam[0].CurrentTeam.GuildInfo != null ? this.BigGuildsTeam[0].CurrentTeam.GuildInfo.Name : "野军";
                     this.smallRoundinfo.LeftMain = this.BigGuildsTeam[0].CurrentTeam.MainTeam;
-                    this.smallRoundinfo.RightGuildName = this.BigGuildsTeam[1].CurrentTeam.GuildInfo.Name;
+                    this.smallRoundinfo.RightGuildName = this.BigGuildsTeam[1].CurrentTeam.GuildInfo != null ? this.BigGuildsTeam[1].CurrentTeam.GuildInfo.Name : "野军";
                     this.smallRoundinfo.RightMain = this.BigGuildsTeam[1].CurrentTeam.MainTeam;
                     
                     gt.BroadcastBattleInfoToPlayer();
@@ -708,8 +708,9 @@ namespace FengShenServer
             EmperorInfo rightEI = EmperorManager.Instance.GetEmperor(rightUserID);
 
 
-            // For an NPC side, the point's name is used as the city name.
-            if (!leftEI.IsNPC)
+            // For an NPC side, or one whose emperor is not found, the point's name is used as the
+            // city name.
+            if (leftEI != null && !leftEI.IsNPC)
             {
                 sourceCity = leftEI.MainCity.CityName;
             }
@@ -718,7 +719,7 @@ namespace FengShenServer
                 sourceCity = this.battle.Point.PointName;
             }
 
-            if (!rightEI.IsNPC)
+            if (rightEI != null && !rightEI.IsNPC)
             {
                 targetCity = rightEI.MainCity.CityName;
             }
