@@ -176,10 +176,10 @@ namespace FengShenServer{
                     agLead.LossNum=0;
                     agLead.MagicUse=0;
                     agLead.Num=agen.LeadSoldierNum;
-                    // The suffix depends only on position and start time, so every general in this
-                    // army gets the same suffix, and the result is only as unique as the string
-                    // hash.
-                    int index=(this.MapPos.X.ToString()+"_"+this.MapPos.Y.ToString()+"_"+aArmy.TaskStartTime.ToString("yyyyMMddHHmmssfff")).GetHashCode();
+                    // The suffix depends on position, start time and order in the army, so each
+                    // general in this army gets its own suffix, and the result is only as unique
+                    // as the string hash.
+                    int index=(this.MapPos.X.ToString()+"_"+this.MapPos.Y.ToString()+"_"+aArmy.TaskStartTime.ToString("yyyyMMddHHmmssfff")+"_"+agLead.OrderID.ToString()).GetHashCode();
                     //关平军队中英雄的显示名称，当名将与其子父同在一军中同时回据点留守时，造成名称冲突
                     if(index>0)agLead.General.Name=agLead.General.ShowName+"+"+index.ToString();
                     else agLead.General.Name=agLead.General.ShowName+index.ToString();
