@@ -2648,15 +2648,15 @@ namespace FengShenServer
 
         public bool IsCannotUseTrumpTheurgy(int userID)
         {
-            if (_diCannotTranslateUserList.ContainsKey(userID))
+            if (_diCannotUseTrumpUserList.ContainsKey(userID))
             {
-                if (_diCannotTranslateUserList[userID] > FengShenNetwork.Instance.GetTime(0))
+                if (_diCannotUseTrumpUserList[userID] > FengShenNetwork.Instance.GetTime(0))
                 {
                     return true;
                 }
                 else
                 {
-                    _diCannotTranslateUserList.Remove(userID);
+                    _diCannotUseTrumpUserList.Remove(userID);
                 }
             }
             return false;
