@@ -144,6 +144,8 @@ namespace FengShenServer
         /// <returns></returns>
         public bool Fetch(string srcStr, string keyStr, out string webuserid, out string loginName, out string loginPass, out string cardID, out DateTime loginTime)
         {
+            try
+            {
             //将带过来的字符串变回来
             srcStr = System.Web.HttpUtility.UrlDecode(srcStr);
             //获取密钥
@@ -164,8 +166,6 @@ namespace FengShenServer
                card="";
             }
 
-            try
-            {
                 webuserid = id;
                 loginName = name;
                 loginPass = pwd;
