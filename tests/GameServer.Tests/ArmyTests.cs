@@ -462,6 +462,44 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void OccupyRaidOverTheDailyLimitStillComesHome()
+        {
+            int robbedCount = ConfigInfo.Instance.CityRobbedCountEveryDay;
+            ConfigInfo.Instance.CityRobbedCountEveryDay = 0;
+            try
+            {
+                using (TestPlayer holder = TestPlayers.New(_server))
+                using (TestPlayer robber = TestPlayers.New(_server))
+                using (TestPlayer raider = TestPlayers.New(_server))
+                {
+                    ServerFixture.GiveSoldiers(holder, 10);
+                    MapPosInfo field = Beside(holder);
+                    OutStream os = Expect(holder, GoWar(Occupy, holder, field, 10), OccupyOK, OccupyFail);
+                    os.ReadInt();
+                    WaitArmy(holder, ReadArmy(os).ArmyID, EnumArmyStatus.Residence);
+                    ServerFixture.GiveSoldiers(robber, 30);
+                    EndProtection(robber);
+                    EndProtection(raider);
+                    os = Expect(robber, GoWar(Rob, robber, field, 30), RobOK, RobFail);
+                    os.ReadInt();
+                    PtArmyInfo fighter = ReadArmy(os);
+                    WaitArmy(robber, fighter.ArmyID, EnumArmyStatus.Fight);
+                    robber.Client.Send(TestPlayers.Request(AutoFight));
+
+                    // An occupy order meeting the running fight turns into a raid, over the limit here.
+                    os = Expect(raider, GoWar(Occupy, raider, field), OccupyOK, OccupyFail);
+                    os.ReadInt();
+                    WaitHome(raider, ReadArmy(os).ArmyID);
+                    WaitHome(robber, fighter.ArmyID);
+                }
+            }
+            finally
+            {
+                ConfigInfo.Instance.CityRobbedCountEveryDay = robbedCount;
+            }
+        }
+
+        [Fact]
         public void RobWithSpeedUpUsesTheGoodsAndMarchesFaster()
         {
             using (TestPlayer p = TestPlayers.New(_server))
@@ -487,6 +525,23 @@ namespace GameServer.Tests
                 Assert.Equal(102, ExpectFail(p, DispatchTo(p, off, 0), DispatchOK, DispatchFail));
                 // The emperor named in both is free for the next order.
                 Expect(p, GoWar(Rob, p, Beside(p)), RobOK, RobFail);
+            }
+        }
+
+        [Fact]
+        public void TranslateToATileOffTheMapIsRefused()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                ServerFixture.GiveSoldiers(p, 10);
+                MapPosInfo off = new MapPosInfo(500, 500);
+                InStream translate = TestPlayers.Request(Translate, p.CityID, off.X, off.Y);
+                WriteGenerals(translate, p, 5);
+                PtArmyResourceTakeList.Write(translate, new PtArmyResourceTakeList());
+                PtTimeSpend.Write(translate, new PtTimeSpend());
+                translate.WriteBool(false);
+                Assert.Equal(102, ExpectFail(p, translate, TranslateOK, TranslateFail));
+                Assert.Empty(ArmyList(p, EnumArmyTask.Idle));
             }
         }
 

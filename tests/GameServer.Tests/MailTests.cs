@@ -275,6 +275,39 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void ABoxOfAnUnknownTypeIsEmpty()
+        {
+            using (TestPlayer a = TestPlayers.New(_server))
+                Assert.Empty(Box(a, 2));
+        }
+
+        [Fact]
+        public void TheNewestLetterShowsWhenTheInboxHoldsMoreThanFifty()
+        {
+            using (TestPlayer a = TestPlayers.New(_server))
+            using (TestPlayer b = TestPlayers.New(_server))
+            {
+                try
+                {
+                    string title = TestPlayers.UniqueName("t");
+                    for (int i = 0; i <= 50; i++)
+                        Assert.Equal(0, Send(a, b.EmperorName, title + "_" + i));
+
+                    Assert.NotNull(Find(b, 0, title + "_50"));
+                    Thread.Sleep(1100);
+                    MailBox box = Box(b, 0);
+                    Assert.Equal(50, box.Count);
+                    Assert.Equal(title + "_50", ((MailProtocolServer.Mail)box[0]).Title);
+                }
+                finally
+                {
+                    OperTests.Sql("DELETE FROM mail WHERE receiverId = @p0", b.UserID);
+                    OperTests.Sql("DELETE FROM mailsenderbox WHERE senderId = @p0", a.UserID);
+                }
+            }
+        }
+
+        [Fact]
         public void SendMailRefusesAnEmptyTitleAnUnknownReceiverAndASystemLetter()
         {
             using (TestPlayer a = TestPlayers.New(_server))

@@ -701,6 +701,21 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void ASpinPaysOnlyTheRewardsOfItsMachineType()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                OperTests.Sql("update alluser set Money = 10 where UserID = @p0", p.UserID);
+                ServerFixture.OnServer(delegate { PlayerManager.Instance.GetPlayer(p.UserID).Money = 10; });
+                OutStream os = Ask(p, M.CallbackID_PlayResult, M.RequestID_Play, 1);
+                Assert.Equal(3, os.ReadInt());
+                MiscProtocolServer.SlotResult result;
+                MiscProtocolServer.SlotResult.Read(os, out result);
+                Assert.Equal(0, result.Award);
+            }
+        }
+
+        [Fact]
         public void CanGiftTellsGiftableGoods()
         {
             using (TestPlayer p = TestPlayers.New(_server))

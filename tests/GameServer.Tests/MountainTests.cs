@@ -197,6 +197,27 @@ namespace GameServer.Tests
             }
         }
 
+        [Fact]
+        public void AFloorFightSettlesWhileThePlayerIsAway()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                Climb(p, 100);
+                Expect(p, Floor(Challenge, 1), ChallengeOK, ChallengeFail);
+                // Away before the fight is joined: it is fought when its first ready phase (30 s)
+                // runs out, with the player offline.
+                p.Client.Send(TestPlayers.Request(TestPlayers.LogoutRequest));
+                System.Threading.Thread.Sleep(32000);
+                p.Client.Dispose();
+                p.Client = _server.Connect();
+                TestPlayers.Expect(p.Client, TestPlayers.Login(p.LoginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                TestPlayers.Expect(p.Client, TestPlayers.Request(TestPlayers.EnterCityRequest, p.CityID), TestPlayers.EnterCityOK, TestPlayers.EnterCityFail);
+                GotoWhenWon(p, 2);
+                // Settled to the end: the fight left its campaign report.
+                Assert.NotEmpty(ReportTests.Page(p, ((int)EnumReportType.CampaignLog).ToString()));
+            }
+        }
+
         private static bool IsOut(TestPlayer p, string armyID)
         {
             InStream ins = new InStream();

@@ -276,6 +276,42 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void FightRecordsOfEarlierDaysAreNotListed()
+        {
+            using (TestPlayer a = TestPlayers.New(_server))
+            using (TestPlayer b = TestPlayers.New(_server))
+            using (TestPlayer c = TestPlayers.New(_server))
+            {
+                Enter(a);
+                Enter(b);
+                Enter(c);
+                Fight(b, a);
+                ServerFixture.OnServer(delegate { EmperorManager.Instance.GetEmperor(a.UserID).PVPStartFightTime = DateTime.Now.AddMinutes(-3); });
+                Fight(c, a);
+                int aged = 0;
+                ServerFixture.OnServer(delegate
+                {
+                    // The tower keeps the records in memory only (internal types): dated a year
+                    // back, the same day of the month, two records in a row.
+                    Type tower = typeof(EmperorManager).Assembly.GetType("FengShenServer.InfoDefine.FengShenTowerManager");
+                    object records = tower.GetMethod("GetGeneralBeFightRecordList").Invoke(tower.GetProperty("Instance").GetValue(null), new object[] { Gen(a) });
+                    foreach (object r in (System.Collections.IEnumerable)records)
+                    {
+                        r.GetType().GetField("FightTime").SetValue(r, DateTime.Now.AddYears(-1));
+                        aged++;
+                    }
+                });
+                Assert.Equal(2, aged);
+                OutStream os = Ok(a, HadFightRecordList, CB.CallbackID_OnRequestHadFightRecordListOK, CB.CallbackID_OnRequestHadFightRecordListFail, Gen(a));
+                os.ReadString();
+                PtPVPSimpleFightResultList fights;
+                PtPVPSimpleFightResultList.Read(os, out fights);
+                PtPVPSimpleFightResultList.Read(os, out fights);
+                Assert.Empty(fights);
+            }
+        }
+
+        [Fact]
         public void CreditBuysSealedBooksAndTowerEquipment()
         {
             using (TestPlayer a = TestPlayers.New(_server))

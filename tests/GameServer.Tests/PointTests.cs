@@ -358,6 +358,35 @@ namespace GameServer.Tests
         }
 
         /// <summary>
+        /// A fill-in who leaves for another guild is no longer the attacker's fill-in; the chairman
+        /// is shown instead.
+        /// </summary>
+        [Fact]
+        public void AFillInWhoLeftForAnotherGuildFallsBackToTheChairman()
+        {
+            using (TestPlayer attacker = TestPlayers.New(_server))
+            using (TestPlayer other = TestPlayers.New(_server))
+            using (TestPlayer member = TestPlayers.New(_server))
+            {
+                int attackGuild = CreateGuild(attacker);
+                int otherGuild = CreateGuild(other);
+                Join(attacker, member, attackGuild);
+                SetOwner(0);
+                SignUp(attacker, MainAttack, 0);
+                Ok(attacker, Request(Controller, Point, member.UserID), ControllerOK, ControllerFail);
+                Assert.Equal(member.UserID, ((PtGuildPartInPointInfo)ViewPointInfo(attacker).GuildPartInPointList[0]).FillinManID);
+
+                member.Client.Send(Request(METHOD.RequestID_GuildQuit));
+                Assert.Equal(0, member.Client.Receive(METHOD.CallbackID_GuildQuitResult).ReadInt());
+                Join(other, member, otherGuild);
+
+                PtGuildPartInPointInfo partin = (PtGuildPartInPointInfo)ViewPointInfo(attacker).GuildPartInPointList[0];
+                Assert.Equal(attacker.UserID, partin.FillinManID);
+                Ok(attacker, Request(PartInRemove, Point), RemoveOK, RemoveFail);
+            }
+        }
+
+        /// <summary>
         /// A member offers a general and soldiers, the chairman places the general on the point with
         /// soldiers from the pool, the fight is settled and the winner collects his award and buys
         /// bonus goods.

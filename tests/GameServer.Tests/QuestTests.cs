@@ -3,6 +3,7 @@ using System.Threading;
 using QuestProtocolServer;
 using VirtualWorld;
 using Xunit;
+using Mall = FengShenProtocolServer.MallCallback.EnumProtocol;
 
 namespace GameServer.Tests
 {
@@ -26,11 +27,11 @@ namespace GameServer.Tests
             _server = server;
         }
 
-        private static bool Listed(TestPlayer p, int questId)
+        private static bool Listed(TestPlayer p, int questId, EnumQuestType type = EnumQuestType.Newbie)
         {
             InStream ins = new InStream();
             ins.WriteInt(GetQuests);
-            METHOD.EnumQuestType_Write(ins, EnumQuestType.Newbie);
+            METHOD.EnumQuestType_Write(ins, type);
             p.Client.Send(ins);
             QuestList list;
             QuestList.Read(p.Client.Receive(GetQuestsResult), out list);
@@ -106,6 +107,48 @@ namespace GameServer.Tests
                 Assert.True(Listed(p, 1));
                 Assert.Equal(0, Complete(p, 1));
                 MallTests.Until(() => ServerProcess.Sql(ServerFixture.Database, "select GiftCertificate from alluser where UserID = " + p.UserID) == "10");
+            }
+        }
+
+        [Fact]
+        public void TheMoneyOfAQuestRewardIsPaidAndSaved()
+        {
+            string db = ServerFixture.Database;
+            ServerProcess.Sql(db, "insert into quest (id, title, content, brief, target, type) values (900, 'Pay', 'x', 'x', 'x', 7); " +
+                "insert into questcondition (questId, title, type, data0, data1, data2, data3) values (900, 'Report', 1, 0, 8, 0, 0), (900, 'Money', 2, 0, 8, 100, 1)");
+            TestPlayer p = TestPlayers.New(_server);
+            ServerProcess.Sql(db, "insert into gmuser (loginname) values ('" + p.LoginName + "')");
+            try
+            {
+                GmTests.Ask(p.Client, GmTests.UpdateQuest, s => s.WriteString("gm"), (int)GmProtocolServer.MsgCode.GmUpdateQuestOK);
+                Thread.Sleep(300);
+                Assert.True(Listed(p, 900, EnumQuestType.Daily));
+                InStream ins = new InStream();
+                ins.WriteInt(CompleteQuest);
+                ins.WriteInt(900);
+                p.Client.Send(ins);
+                RewardList rewards;
+                RewardList.Read(p.Client.Receive(RspRewardList), out rewards);
+                Assert.Equal("100:", ((Reward)Assert.Single(rewards)).Value);
+                Assert.Equal(0, p.Client.Receive(CompleteQuestResult).ReadInt());
+                MallTests.Until(() => ServerProcess.Sql(db, "select Money from alluser where UserID = " + p.UserID) == "100");
+                p.Client.Send(MallTests.Request(MallTests.BuyGoods, 301, 1, false));
+                int reply;
+                OutStream bought = p.Client.Receive(out reply, (int)Mall.EnumProtocol_MallReceive_BugGoodsOK, (int)Mall.EnumProtocol_MallReceive_BugGoodsFail);
+                Assert.Equal((int)Mall.EnumProtocol_MallReceive_BugGoodsOK, reply);
+                Assert.Equal(301, bought.ReadInt());
+                bought.ReadInt();
+                bought.ReadBool();
+                FengShenServer.PtBagGoodsInfo goods;
+                FengShenServer.PtBagGoodsInfo.Read(bought, out goods);
+                Assert.Equal(90, bought.ReadInt());
+            }
+            finally
+            {
+                ServerProcess.Sql(db, "delete from questcondition where questId = 900; delete from quest where id = 900; delete from questuserdata where questId = 900");
+                GmTests.Ask(p.Client, GmTests.UpdateQuest, s => s.WriteString("gm"), (int)GmProtocolServer.MsgCode.GmUpdateQuestOK);
+                ServerProcess.Sql(db, "delete from gmuser where loginname = '" + p.LoginName + "'");
+                p.Dispose();
             }
         }
 
