@@ -642,7 +642,7 @@ CREATE TABLE armytakeresource (
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
 -- ---------------------------------------------------------------------------------------------
--- Guilds (xsp_LoadAllGuild, xsp_LoadGuild; the given SQL in DbAccess / EvreLia.DbAccess)
+-- Guilds (xsp_LoadAllGuild, xsp_LoadGuild; the given SQL in DbAccess)
 -- ---------------------------------------------------------------------------------------------
 
 -- Guild = GuildLite (id .. elohimLev) + brief, bulletin.
@@ -1759,7 +1759,7 @@ BEGIN
     DELETE FROM citygeneralequipinfo WHERE NOT EXISTS (SELECT 1 FROM citygeneralinfo AS g WHERE g.Name = citygeneralequipinfo.GeneralName);
 END $$
 
--- Async loads of one emperor's technologies / stacking effects (DbAccessItemGen.5).
+-- Async loads of one emperor's technologies / stacking effects (DbAccessItemGen.Army).
 DROP PROCEDURE IF EXISTS xsp_LoadEmperorTechnology $$
 CREATE PROCEDURE xsp_LoadEmperorTechnology(p_userid INT)
 BEGIN
@@ -2241,7 +2241,7 @@ BEGIN
     ON DUPLICATE KEY UPDATE Num = VALUES(Num), WorkOpenRate = VALUES(WorkOpenRate);
 END $$
 
--- DbAccessItemGen.3.GenSaveRecruitInHotelGeneralItem: a general joins the city (the init emperor's own
+-- DbAccessItemGen.GenSaveRecruitInHotelGeneralItem: a general joins the city (the init emperor's own
 -- general too). The general's name is its key, so a general already saved is moved and reset.
 DROP PROCEDURE IF EXISTS xsp_SaveRecruitInHotelGeneral $$
 CREATE PROCEDURE xsp_SaveRecruitInHotelGeneral(p_cityID INT, p_Name VARCHAR(50), p_ShowName VARCHAR(50),

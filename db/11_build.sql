@@ -1,5 +1,5 @@
 -- Buildings, research, soldiers and defences (BuildRequest group): the procedures the EmperorInfo
--- deals and their timer finishes call through DbAccessItemGen.2 / .3. Loaded after db/01..03.
+-- deals and their timer finishes call through DbAccessItemGen.BuildDeals / .Recruit. Loaded after db/01..03.
 -- Parameters in the order the C# ArrayList passes them; the rows are the ones the start-up loads
 -- read (cityinfo Official* / Rampart*, cityresourcebuildinfo, citymanagebuildinfo,
 -- emperortechnologyinfo, citysoldiertraininfo, citysoldierinfo, citydefencebuildinfo,

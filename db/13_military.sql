@@ -1,5 +1,5 @@
 -- Military: the procedures the MilitaryRequest jobs reach (FengShenNetwork.Military.cs through
--- DbAccessItemGen.4 / .5 / .6 / City) and the auto-free of vassal cities (MapManager): map favourites,
+-- DbAccessItemGen.General / .Army / .FightSave / City) and the auto-free of vassal cities (MapManager): map favourites,
 -- wounded and fled soldiers, defence tactics and allotted soldiers, the scout barrack and league
 -- temple flags, new and given-up cities and fields, vassal cities.
 -- Conventions as in db/02_state.sql (parameters in the C# ArrayList order, SET @ret = <code>).
@@ -21,7 +21,7 @@ INSERT INTO mallgoodsinfo (GoodsID, MallClass) VALUES
 DELIMITER $$
 
 -- ---------------------------------------------------------------------------------------------
--- Favourites (DbAccessItemGen.4.GenSaveFavoriteItem)
+-- Favourites (DbAccessItemGen.GenSaveFavoriteItem)
 -- ---------------------------------------------------------------------------------------------
 
 -- p_removeit 1 deletes the favourite, 0 adds or rewrites it.
@@ -39,7 +39,7 @@ BEGIN
 END $$
 
 -- ---------------------------------------------------------------------------------------------
--- Wounded and fled soldiers (DbAccessItemGen.6): p_treatStr / p_suasiveStr "SoldierID=Num;..." are
+-- Wounded and fled soldiers (DbAccessItemGen.FightSave): p_treatStr / p_suasiveStr "SoldierID=Num;..." are
 -- the soldiers that came back into the ranks; the city paid p_treatPay / p_suasivePay gold.
 -- ---------------------------------------------------------------------------------------------
 
@@ -80,7 +80,7 @@ BEGIN
 END $$
 
 -- ---------------------------------------------------------------------------------------------
--- Defence (DbAccessItemGen.5.GenSaveDefenceTacticsItem; the allotted soldiers are saved by
+-- Defence (DbAccessItemGen.GenSaveDefenceTacticsItem; the allotted soldiers are saved by
 -- xsp_SaveGeneralAllotSoldier of db/12_general.sql)
 -- ---------------------------------------------------------------------------------------------
 
@@ -99,7 +99,7 @@ BEGIN
 END $$
 
 -- ---------------------------------------------------------------------------------------------
--- Manage-build flags (DbAccessItemGen.5.GenSaveResumeSpyQueueItem, DbAccessItemGen.6.GenSaveManageBuildOperDataItem)
+-- Manage-build flags (DbAccessItemGen.GenSaveResumeSpyQueueItem, DbAccessItemGen.GenSaveManageBuildOperDataItem)
 -- ---------------------------------------------------------------------------------------------
 
 -- The scout barrack's lost-scout count (OperData) is cleared for p_consumeNum gold.
@@ -118,7 +118,7 @@ BEGIN
 END $$
 
 -- ---------------------------------------------------------------------------------------------
--- New and given-up cities and fields (DbAccessItemGen.5)
+-- New and given-up cities and fields (DbAccessItemGen.Army)
 -- ---------------------------------------------------------------------------------------------
 
 -- p_generalStr "Name;Name;...": the generals of the army that built the city move into it with the

@@ -1,9 +1,9 @@
--- Armies: the procedures the army orders reach (ArmyManager / EmperorInfo through DbAccessItemGen.5 / .6):
+-- Armies: the procedures the army orders reach (ArmyManager / EmperorInfo through DbAccessItemGen.Army / .FightSave):
 -- an army and its carried resources, the generals a march moves, the results of occupy / revolt /
 -- fights. (The army general rows, soldier adjustment, equipment wear, elfland exploration and money
 -- procedures are in db/12_general.sql.)
 -- Conventions as in db/02_state.sql (parameters in the C# ArrayList order, SET @ret = <code>).
--- Lists packed into one string (DbAccessItemGen.6) are parsed here: items split by ';', the key
+-- Lists packed into one string (DbAccessItemGen.FightSave) are parsed here: items split by ';', the key
 -- before '=', the values after it split by ','.
 
 DELIMITER $$

@@ -58,14 +58,14 @@ BEGIN
     END IF;
 END $$
 
--- DbAccessItemGen.2.GenSaveCityNameItem.
+-- DbAccessItemGen.GenSaveCityNameItem.
 DROP PROCEDURE IF EXISTS xsp_SaveCityName $$
 CREATE PROCEDURE xsp_SaveCityName(p_cityID INT, p_cityName VARCHAR(50))
 BEGIN
     UPDATE cityinfo SET CityName = p_cityName WHERE CityID = p_cityID;
 END $$
 
--- DbAccessItemGen.2.GenSaveCityDepotSaveRateItem: one row for each resource (EnumNamed Food 5,
+-- DbAccessItemGen.GenSaveCityDepotSaveRateItem: one row for each resource (EnumNamed Food 5,
 -- Wood 6, Stone 7, Iron 8).
 DROP PROCEDURE IF EXISTS xsp_SaveCityDepotSaveRate $$
 CREATE PROCEDURE xsp_SaveCityDepotSaveRate(p_cityID INT, p_foodSaveRate INT, p_woodSaveRate INT,
@@ -77,14 +77,14 @@ BEGIN
     ON DUPLICATE KEY UPDATE SaveRate = VALUES(SaveRate);
 END $$
 
--- DbAccessItemGen.2.GenSaveFeudNameItem: the feud name of a vassal city of the laird's city.
+-- DbAccessItemGen.GenSaveFeudNameItem: the feud name of a vassal city of the laird's city.
 DROP PROCEDURE IF EXISTS xsp_SaveFeudName $$
 CREATE PROCEDURE xsp_SaveFeudName(p_cityID INT, p_enslavedCityID INT, p_newFeudName VARCHAR(50))
 BEGIN
     UPDATE cityenslaveinfo SET FeudName = p_newFeudName WHERE CityID = p_enslavedCityID AND LairdCityID = p_cityID;
 END $$
 
--- DbAccessItemGen.2.GenSaveExchangeNewCardItem: records the exchange and gives the player the goods
+-- DbAccessItemGen.GenSaveExchangeNewCardItem: records the exchange and gives the player the goods
 -- chest (one, into the bag) and the gift certificates.
 DROP PROCEDURE IF EXISTS xsp_SaveExchangeNewCard $$
 CREATE PROCEDURE xsp_SaveExchangeNewCard(p_userID INT, p_cardNo VARCHAR(32), p_exchangeTime DATETIME,

@@ -1,7 +1,7 @@
 -- The guild group (src/FengShenServer/Game/GuildTable.cs, decoder src/GuildProtocolServer/GuildRequest):
 -- the procedures its jobs reach that db/01..03 and db/1x lack. The tables are those of db/02_state.sql
 -- (guild, guildmember, guildaudit, guildinvite, guildlog, guildlog2, guilddiplomatism, guildreport ...);
--- the given SQL of EvreLia/DbAccess.cs runs on them as it is. Return codes through SET @ret = <code>.
+-- the given SQL of DbAccess.GuildUser.cs runs on them as it is. Return codes through SET @ret = <code>.
 
 -- The guild skills of guildskillconfig (1 Drill, 2 Supply) are goods: OnGetGuildSkill shows their goods
 -- class and OnMakeGuildSkill puts one in the member's bag when it is made.
@@ -64,7 +64,7 @@ BEGIN
     WHERE id = p_guildid;
 END $$
 
--- DbAccess.2.SaveEmperorGuild: the emperor's guild name and his EnumLeagueOfficialPos.
+-- DbAccess.SaveEmperorGuild: the emperor's guild name and his EnumLeagueOfficialPos.
 DROP PROCEDURE IF EXISTS xsp_SaveEmperorGuild $$
 CREATE PROCEDURE xsp_SaveEmperorGuild(p_userid INT, p_guild VARCHAR(50), p_level INT)
 BEGIN
@@ -148,7 +148,7 @@ BEGIN
     INSERT INTO guildlog (guildId, name, logTime) VALUES (p_guildid, IFNULL(p_log, ''), NOW());
 END $$
 
--- EvreLia DbAccess.AddGuildHRLog (GuildTable.AddGuildHRLog): [0][0] = the new entry's id.
+-- DbAccess.AddGuildHRLog (GuildTable.AddGuildHRLog): [0][0] = the new entry's id.
 DROP PROCEDURE IF EXISTS xsp_AddGuildHRLog $$
 CREATE PROCEDURE xsp_AddGuildHRLog(p_guildid INT, p_log VARCHAR(1024))
 BEGIN

@@ -13,7 +13,7 @@
 
 ALTER TABLE buzhoumountaininfo DROP PRIMARY KEY, ADD PRIMARY KEY (MountainID, FloorID);
 
--- Mountain 1 (the one the fight code settles: EmperorInfo.23/25 use mountain 1), two floors.
+-- Mountain 1 (the one the fight code settles: EmperorInfo.MountainReport/MountainFight use mountain 1), two floors.
 -- Bonuses are percentages applied as whole factors (value / 100): 100 keeps a guard's own values.
 INSERT INTO buzhoumountaininfo (MountainID, FloorCnt, FloorID, `Describe`, AddDaoFa, AddMouLiu, Addyongwu,
                                 AddInterior, AddCurrStrength, fbTrumpId_1, fbTrumpId_2, fbTrumpId_3, fbTrumpId_4) VALUES
@@ -50,7 +50,7 @@ INSERT INTO buzhoumountainfightgetgoodscfginfo (CfgClass, buzhouMountainFloor, g
     (0, 1, 302),
     (0, 2, 302);
 
--- One floor fight of a player (EmperorInfo.23 FightBuZhouMoutaionReport, EmperorInfo.25
+-- One floor fight of a player (EmperorInfo.MountainReport FightBuZhouMoutaionReport, EmperorInfo.MountainFight
 -- ArmyChallengerFightOverBybzm): the floor, the attacker's result and when.
 DROP TABLE IF EXISTS bzmoperate;
 CREATE TABLE bzmoperate (

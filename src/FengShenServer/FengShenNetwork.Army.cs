@@ -634,7 +634,7 @@ namespace FengShenServer
         /// <summary>
         /// Start-up (LoadAll, after the armies): an army that stays on the mountain gets back its
         /// player's copy of the mountain and the floors its climb reached (db/1F_mountain2.sql). The
-        /// army row names no mountain: it is mountain 1, the one the floor fights settle (EmperorInfo.25).
+        /// army row names no mountain: it is mountain 1, the one the floor fights settle (EmperorInfo.MountainFight).
         /// </summary>
         private bool InitBuZhouMountainExplore(System.Data.DataTable dt)
         {

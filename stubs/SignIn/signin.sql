@@ -5,7 +5,7 @@
 -- on the web site of that service, here by the rows below.
 -- Loaded by db/setup.sh after the game database (it creates its own database and grants it to the
 -- user `gameserver`); the parameters are the MySQL ones of DbAccessItemGen.GenWebUserLoginItem,
--- GenWebUserLoginItemOld and DbAccessItemGen.2 GenSaveWebExchangeNewCardItem, in their order.
+-- GenWebUserLoginItemOld and DbAccessItemGen.GenSaveWebExchangeNewCardItem, in their order.
 -- Out parameters: ConfigInfo.IsOccurCardID = 0 (the default) passes the card id between the nick
 -- name and the recommender.
 
