@@ -9,7 +9,6 @@ namespace GuildProtocolServer
         XianWen = 2,//先闻
         ZhuJiao = 3,//珠角
         DaoRen = 4,//道人 
-        Unrei2 = TianZun, Unrei2Plus = XianWen, ElimDos = ZhuJiao, ElimDosPlus = DaoRen
     }
 
     public enum GuildDiplomatismType

@@ -3068,9 +3068,9 @@ namespace FengShenServer.Game
         {
             if (g.Faction == (int)EnumFaction.Wei)
             {
-                if ((g.ElohimID != (int)EnumElohim.ElimDos) && (g.ElohimID != (int)EnumElohim.ElimDosPlus))
+                if ((g.ElohimID != (int)EnumElohim.ZhuJiao) && (g.ElohimID != (int)EnumElohim.DaoRen))
                 {
-                    g.ElohimID = (int)EnumElohim.ElimDos;
+                    g.ElohimID = (int)EnumElohim.ZhuJiao;
                     g.ElohimLev = 1;
                     g.ElohimFriendValue = 0;
 
@@ -3083,9 +3083,9 @@ namespace FengShenServer.Game
             }
             else
             {
-                if ((g.ElohimID != (int)EnumElohim.Unrei2) && (g.ElohimID != (int)EnumElohim.Unrei2Plus))
+                if ((g.ElohimID != (int)EnumElohim.TianZun) && (g.ElohimID != (int)EnumElohim.XianWen))
                 {
-                    g.ElohimID = (int)EnumElohim.Unrei2;
+                    g.ElohimID = (int)EnumElohim.TianZun;
                     g.ElohimLev = 1;
                     g.ElohimFriendValue = 0;
 
@@ -3114,14 +3114,14 @@ namespace FengShenServer.Game
         {
             if (g.Faction == (int)EnumFaction.Wei)
             {
-                if ((ElohimID != (int)EnumElohim.ElimDos) && (ElohimID != (int)EnumElohim.ElimDosPlus))
+                if ((ElohimID != (int)EnumElohim.ZhuJiao) && (ElohimID != (int)EnumElohim.DaoRen))
                 {
                     return false;
                 }
             }
             else
             {
-                if ((ElohimID != (int)EnumElohim.Unrei2) && (ElohimID != (int)EnumElohim.Unrei2Plus))
+                if ((ElohimID != (int)EnumElohim.TianZun) && (ElohimID != (int)EnumElohim.XianWen))
                 {
                     return false;
                 }
