@@ -567,10 +567,10 @@ namespace FengShenServer
                     {
                         if(generalEquip.EquipPos == (int)EnumBagType.Horse)
                         {
-                            HorseInfo horqeInfo = HorseManager.Instance.GetHorseInfo(generalEquip.GoodsID);
+                            HorseInfo horseInfo = HorseManager.Instance.GetHorseInfo(generalEquip.GoodsID);
                             // If several horses were equipped, only the last one's bonus is kept.
                             // The horse gem percentage scales only the horse bonus.
-                            equipSpeed = marchSpeed * horqeInfo.speedAdd / 100.0;
+                            equipSpeed = marchSpeed * horseInfo.speedAdd / 100.0;
                             
                         }                            
                     }

@@ -696,14 +696,14 @@ namespace FengShenServer
                                     }
                                     foreach (ArmyGeneralLeadInfo item2 in armyItem.GeneralLeadList.Values)
                                     {
-                                        int vmemp = item2.General.Devotion + devotion;
-                                        if (vmemp > 100)
+                                        int devotionSum = item2.General.Devotion + devotion;
+                                        if (devotionSum > 100)
                                         {
                                             item2.General.Devotion = 100;
                                         }
                                         else
                                         {
-                                            item2.General.Devotion = vmemp;
+                                            item2.General.Devotion = devotionSum;
                                         }
                                         item2.General.CurrStrength = item2.General.CurrStrength;
                                         item2.General.LastSaveCurrTime = FengShenNetwork.Instance.GetTime();

@@ -1629,8 +1629,8 @@ namespace FengShenServer
                             // 将清除过后的Timer的Id
                             fromCity.StateChangeWarn2TimerID = -1;
                             string sql = string.Format("update cityinfo set State=0 where cityid={0};", fromCity.CityID);
-                            DbAccessItem _saveCityIfronuItem = new DbAccessItem(sql, new DbAccessItem.OnFinishAsync(OnSaveFrozenCityStateFinish), new object[] { fromCity }, true);
-                            DbAccessPool.MainDbAccess.Push(_saveCityIfronuItem);
+                            DbAccessItem _saveFrozenCityStateItem = new DbAccessItem(sql, new DbAccessItem.OnFinishAsync(OnSaveFrozenCityStateFinish), new object[] { fromCity }, true);
+                            DbAccessPool.MainDbAccess.Push(_saveFrozenCityStateItem);
                         }
                         // 冰封城池功能的相关处理
                         field.OwnerID = fromCity.Emperor.UserID;

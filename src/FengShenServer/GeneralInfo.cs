@@ -161,9 +161,9 @@ namespace FengShenServer
                 // Each item is cloned on its own and keyed by its unique id, so changes to the
                 // copy's equipment do not reach this commander.
                 result.EquipList = new Hashtable();
-                foreach (GeneralEquipInfo geneqi in this.EquipList.Values)
+                foreach (GeneralEquipInfo equip in this.EquipList.Values)
                 {
-                    result.EquipList.Add(geneqi.EquipUniqueID, geneqi.DbSaveClone());
+                    result.EquipList.Add(equip.EquipUniqueID, equip.DbSaveClone());
                 }
             }
             // State is assigned after IsCityGuard, and its setter may overwrite the flag for
@@ -264,11 +264,11 @@ namespace FengShenServer
             }
             // This returns the first item found at that position. Hashtable order is not fixed, so
             // with duplicates the pick is arbitrary.
-            foreach (GeneralEquipInfo geneqi in this.EquipList.Values)
+            foreach (GeneralEquipInfo equip in this.EquipList.Values)
             {
-                if (geneqi.EquipPos == pos)
+                if (equip.EquipPos == pos)
                 {
-                    return geneqi;
+                    return equip;
                 }
             }
             return null;
@@ -434,17 +434,17 @@ namespace FengShenServer
             int result = 0;
             if (this.EquipList != null)
             {
-                foreach (GeneralEquipInfo geneqi in this.EquipList.Values)
+                foreach (GeneralEquipInfo equip in this.EquipList.Values)
                 {
                     //通用装备
-                    if (geneqi.Goods.Data1 != "6" && geneqi.Goods.Data1 != "5")
+                    if (equip.Goods.Data1 != "6" && equip.Goods.Data1 != "5")
                     {
-                        result += geneqi.GetNormalEquipAdd(addType);
+                        result += equip.GetNormalEquipAdd(addType);
                     }
                     //法宝
                     else
                     {
-                        result += geneqi.GetTrumpEquipAdd(addType);
+                        result += equip.GetTrumpEquipAdd(addType);
                     }
                 }
             }
@@ -461,12 +461,12 @@ namespace FengShenServer
             int result = 0;
             if (this.EquipList != null)
             {
-                foreach (GeneralEquipInfo geneqi in this.EquipList.Values)
+                foreach (GeneralEquipInfo equip in this.EquipList.Values)
                 {
                     //魔法法宝
-                    if (geneqi.Goods.Data1 == "6")
+                    if (equip.Goods.Data1 == "6")
                     {
-                        result += geneqi.GetMagicEquipAdd(addType);
+                        result += equip.GetMagicEquipAdd(addType);
                     }
                 }
             }
@@ -821,14 +821,14 @@ namespace FengShenServer
             {
                 if (this.EquipList != null)
                 {
-                    foreach (GeneralEquipInfo geneqi in this.EquipList.Values)
+                    foreach (GeneralEquipInfo equip in this.EquipList.Values)
                     {
                         // Only the first equipped item in part 5 counts, and the mount table is
                         // keyed by its goods id. The Interior, Force and Brains mount bonuses
                         // below read the same item.
-                        if (geneqi.EquipPart == 5)
+                        if (equip.EquipPart == 5)
                         {
-                            HorseInfo HorseInfo = HorseManager.Instance.GetHorseInfo(geneqi.Goods.GoodsID);
+                            HorseInfo HorseInfo = HorseManager.Instance.GetHorseInfo(equip.Goods.GoodsID);
                             return HorseInfo.GeneralCommand;
                         }
                     }
@@ -1294,11 +1294,11 @@ namespace FengShenServer
             {
                 if (this.EquipList != null)
                 {
-                    foreach (GeneralEquipInfo geneqi in this.EquipList.Values)
+                    foreach (GeneralEquipInfo equip in this.EquipList.Values)
                     {
-                        if (geneqi.EquipPart == 5)
+                        if (equip.EquipPart == 5)
                         {
-                            HorseInfo HorseInfo = HorseManager.Instance.GetHorseInfo(geneqi.Goods.GoodsID);
+                            HorseInfo HorseInfo = HorseManager.Instance.GetHorseInfo(equip.Goods.GoodsID);
                             return HorseInfo.interiorAdd;
                         }
                     }
@@ -1420,11 +1420,11 @@ namespace FengShenServer
             {
                 if (this.EquipList != null)
                 {
-                    foreach (GeneralEquipInfo geneqi in this.EquipList.Values)
+                    foreach (GeneralEquipInfo equip in this.EquipList.Values)
                     {
-                        if (geneqi.EquipPart == 5)
+                        if (equip.EquipPart == 5)
                         {
-                            HorseInfo HorseInfo = HorseManager.Instance.GetHorseInfo(geneqi.Goods.GoodsID);
+                            HorseInfo HorseInfo = HorseManager.Instance.GetHorseInfo(equip.Goods.GoodsID);
                             return HorseInfo.forceAdd;
                         }
                     }
@@ -1573,11 +1573,11 @@ namespace FengShenServer
             {
                 if (this.EquipList != null)
                 {
-                    foreach (GeneralEquipInfo geneqi in this.EquipList.Values)
+                    foreach (GeneralEquipInfo equip in this.EquipList.Values)
                     {
-                        if (geneqi.EquipPart == 5)
+                        if (equip.EquipPart == 5)
                         {
-                            HorseInfo HorseInfo = HorseManager.Instance.GetHorseInfo(geneqi.Goods.GoodsID);
+                            HorseInfo HorseInfo = HorseManager.Instance.GetHorseInfo(equip.Goods.GoodsID);
                             return HorseInfo.brainsAdd;
                         }
                     }
@@ -1695,16 +1695,16 @@ namespace FengShenServer
             {
                 //初始化带有太古(帅才)套装的宝石
                 Dictionary<int, int> holeGemList = new Dictionary<int, int>();
-                foreach (GeneralEquipInfo geneqi in this.EquipList.Values)
+                foreach (GeneralEquipInfo equip in this.EquipList.Values)
                 {
                     //普通装备
-                    if (geneqi.Goods.Data1 != "6" && geneqi.Goods.Data1 != "5")
+                    if (equip.Goods.Data1 != "6" && equip.Goods.Data1 != "5")
                     {
                         int gemOwnGoodsID = 0;
                         try
                         {
                             // A "0" is put in front so an empty field parses to zero.
-                            gemOwnGoodsID = ServerUtility.HTBaseFunc.StringToInt32("0" + geneqi.Goods.Data17);
+                            gemOwnGoodsID = ServerUtility.HTBaseFunc.StringToInt32("0" + equip.Goods.Data17);
                         }
                         catch
                         {
@@ -1741,14 +1741,14 @@ namespace FengShenServer
                     int v;
                     // Socketed gems and built-in item effects are added for every item, including
                     // Data1 "5" and "6".
-                    geneqi.GetGemEffectProp(effectID, effectCond1, effectCond2, out k, out v);
+                    equip.GetGemEffectProp(effectID, effectCond1, effectCond2, out k, out v);
                     effectParam1 += k;
                     effectParam2 = v;
 
                     //装备自带宝石属性加成
                     k = 0;
                     v = 0;
-                    geneqi.GetEquipEffectProp(effectID, effectCond1, effectCond2, out k, out v);
+                    equip.GetEquipEffectProp(effectID, effectCond1, effectCond2, out k, out v);
                     effectParam1 += k;
                     if (v != 0)
                         effectParam2 = v;
@@ -1805,15 +1805,15 @@ namespace FengShenServer
             {
                 //带有太古(帅才)套装的宝石
                 Dictionary<int, int> gemList = new Dictionary<int, int>();
-                foreach (GeneralEquipInfo geneqi in this.EquipList.Values)
+                foreach (GeneralEquipInfo equip in this.EquipList.Values)
                 {
                     //普通装备
-                    if (geneqi.Goods.Data1 != "6")
+                    if (equip.Goods.Data1 != "6")
                     {
                         int gemOwnGoodsID = 0;
                         try
                         {
-                            gemOwnGoodsID = ServerUtility.HTBaseFunc.StringToInt32("0" + geneqi.Goods.Data17);
+                            gemOwnGoodsID = ServerUtility.HTBaseFunc.StringToInt32("0" + equip.Goods.Data17);
                         }
                         catch
                         {
@@ -1833,32 +1833,32 @@ namespace FengShenServer
                     //装备自带宝石属性加成
                     string effectType;
                     string effectValue;
-                    if (geneqi.Goods.Data19 != "")
+                    if (equip.Goods.Data19 != "")
                     {
                         // Data19 holds "type=value", split at the "=".
-                        effectType = ServerUtility.HTBaseFunc.DepartStr(geneqi.Goods.Data19, "=", 0);
-                        effectValue = ServerUtility.HTBaseFunc.DepartStr(geneqi.Goods.Data19, "=", 1);
+                        effectType = ServerUtility.HTBaseFunc.DepartStr(equip.Goods.Data19, "=", 0);
+                        effectValue = ServerUtility.HTBaseFunc.DepartStr(equip.Goods.Data19, "=", 1);
                         EquipEffectInfo tmpEffect = new EquipEffectInfo(ServerUtility.HTBaseFunc.StringToInt32("0" + effectType), "", "", ServerUtility.HTBaseFunc.StringToInt32("0" + effectValue), 0);
                         result.Add(tmpEffect);
                     }
 
                     //镶嵌的宝石
-                    if (geneqi.HoleGemGoods1 != null && ServerUtility.HTBaseFunc.StringToInt32("0" + geneqi.HoleGemGoods1.Data1) > 0)//一孔属性
+                    if (equip.HoleGemGoods1 != null && ServerUtility.HTBaseFunc.StringToInt32("0" + equip.HoleGemGoods1.Data1) > 0)//一孔属性
                     {
-                        EquipEffectInfo tmpEffect = new EquipEffectInfo(ServerUtility.HTBaseFunc.StringToInt32("0" + geneqi.HoleGemGoods1.Data1), ServerUtility.HTBaseFunc.NullToStr(geneqi.HoleGemGoods1.Data4), ServerUtility.HTBaseFunc.NullToStr(geneqi.HoleGemGoods1.Data5),
-                            ServerUtility.HTBaseFunc.StringToInt32("0" + geneqi.HoleGemGoods1.Data2), ServerUtility.HTBaseFunc.StringToInt32("0" + geneqi.HoleGemGoods1.Data3));
+                        EquipEffectInfo tmpEffect = new EquipEffectInfo(ServerUtility.HTBaseFunc.StringToInt32("0" + equip.HoleGemGoods1.Data1), ServerUtility.HTBaseFunc.NullToStr(equip.HoleGemGoods1.Data4), ServerUtility.HTBaseFunc.NullToStr(equip.HoleGemGoods1.Data5),
+                            ServerUtility.HTBaseFunc.StringToInt32("0" + equip.HoleGemGoods1.Data2), ServerUtility.HTBaseFunc.StringToInt32("0" + equip.HoleGemGoods1.Data3));
                         result.Add(tmpEffect);
                     }
-                    if (geneqi.HoleGemGoods2 != null && ServerUtility.HTBaseFunc.StringToInt32("0" + geneqi.HoleGemGoods2.Data1) > 0)
+                    if (equip.HoleGemGoods2 != null && ServerUtility.HTBaseFunc.StringToInt32("0" + equip.HoleGemGoods2.Data1) > 0)
                     {
-                        EquipEffectInfo tmpEffect = new EquipEffectInfo(ServerUtility.HTBaseFunc.StringToInt32("0" + geneqi.HoleGemGoods2.Data1), ServerUtility.HTBaseFunc.NullToStr(geneqi.HoleGemGoods2.Data4), ServerUtility.HTBaseFunc.NullToStr(geneqi.HoleGemGoods2.Data5),
-                            ServerUtility.HTBaseFunc.StringToInt32("0" + geneqi.HoleGemGoods2.Data2), ServerUtility.HTBaseFunc.StringToInt32("0" + geneqi.HoleGemGoods2.Data3));
+                        EquipEffectInfo tmpEffect = new EquipEffectInfo(ServerUtility.HTBaseFunc.StringToInt32("0" + equip.HoleGemGoods2.Data1), ServerUtility.HTBaseFunc.NullToStr(equip.HoleGemGoods2.Data4), ServerUtility.HTBaseFunc.NullToStr(equip.HoleGemGoods2.Data5),
+                            ServerUtility.HTBaseFunc.StringToInt32("0" + equip.HoleGemGoods2.Data2), ServerUtility.HTBaseFunc.StringToInt32("0" + equip.HoleGemGoods2.Data3));
                         result.Add(tmpEffect);
                     }
-                    if (geneqi.HoleGemGoods3 != null && ServerUtility.HTBaseFunc.StringToInt32("0" + geneqi.HoleGemGoods3.Data1) > 0)
+                    if (equip.HoleGemGoods3 != null && ServerUtility.HTBaseFunc.StringToInt32("0" + equip.HoleGemGoods3.Data1) > 0)
                     {
-                        EquipEffectInfo tmpEffect = new EquipEffectInfo(ServerUtility.HTBaseFunc.StringToInt32("0" + geneqi.HoleGemGoods3.Data1), ServerUtility.HTBaseFunc.NullToStr(geneqi.HoleGemGoods3.Data4), ServerUtility.HTBaseFunc.NullToStr(geneqi.HoleGemGoods3.Data5),
-                           ServerUtility.HTBaseFunc.StringToInt32("0" + geneqi.HoleGemGoods3.Data2), ServerUtility.HTBaseFunc.StringToInt32("0" + geneqi.HoleGemGoods3.Data3));
+                        EquipEffectInfo tmpEffect = new EquipEffectInfo(ServerUtility.HTBaseFunc.StringToInt32("0" + equip.HoleGemGoods3.Data1), ServerUtility.HTBaseFunc.NullToStr(equip.HoleGemGoods3.Data4), ServerUtility.HTBaseFunc.NullToStr(equip.HoleGemGoods3.Data5),
+                           ServerUtility.HTBaseFunc.StringToInt32("0" + equip.HoleGemGoods3.Data2), ServerUtility.HTBaseFunc.StringToInt32("0" + equip.HoleGemGoods3.Data3));
                         result.Add(tmpEffect);
                     }
                 }
@@ -2088,31 +2088,31 @@ namespace FengShenServer
             if (this.City == null || this.EquipList == null) return;
             // The loop runs over a copied list because DelEquip removes from EquipList during the
             // loop, and changing a Hashtable while enumerating it throws.
-            foreach (GeneralEquipInfo geneqi in new ArrayList(this.EquipList.Values))
+            foreach (GeneralEquipInfo equip in new ArrayList(this.EquipList.Values))
             {
                 //保存卸下的武器(防止崩溃，先保存数据库)
-                if (geneqi.isTie)
+                if (equip.isTie)
                 {
                     // The database write is queued before the in-memory unequip so the stored
                     // state is written first.
-                    DbAccessItem dbai = DbAccessItemGen.Instance.GenSaveGeneralEquipItem(this.City, this, null, geneqi,
-                        OnSaveGeneralUnEquipFinish, new object[] { this.City, this, geneqi.EquipPos, geneqi }, true);
+                    DbAccessItem dbai = DbAccessItemGen.Instance.GenSaveGeneralEquipItem(this.City, this, null, equip,
+                        OnSaveGeneralUnEquipFinish, new object[] { this.City, this, equip.EquipPos, equip }, true);
                     DbAccessPool.MainDbAccess.Push(dbai);
                     //卸下装备
-                    this.DelEquip(geneqi.EquipUniqueID);
+                    this.DelEquip(equip.EquipUniqueID);
                     //放入仓库
                     PlayerBagEquipInfo pbequip = new PlayerBagEquipInfo();
-                    pbequip.GoodsID = geneqi.GoodsID;
-                    pbequip.Goods = geneqi.Goods;
-                    pbequip.EquipUniqueID = geneqi.EquipUniqueID;
-                    pbequip.ForgeLevel = geneqi.ForgeLevel;
-                    pbequip.CurrMaxEndure = geneqi.CurrMaxEndure;
-                    pbequip.Endure = geneqi.Endure;
-                    pbequip.GiftCertificateOpen = geneqi.GiftCertificateOpen;//赠送宝石孔开启次数
-                    pbequip.HoleGem1 = geneqi.HoleGem1;//宝石镶孔
-                    pbequip.HoleGem2 = geneqi.HoleGem2;
-                    pbequip.HoleGem3 = geneqi.HoleGem3;
-                    pbequip.isTie = geneqi.isTie;//饰品条件标示
+                    pbequip.GoodsID = equip.GoodsID;
+                    pbequip.Goods = equip.Goods;
+                    pbequip.EquipUniqueID = equip.EquipUniqueID;
+                    pbequip.ForgeLevel = equip.ForgeLevel;
+                    pbequip.CurrMaxEndure = equip.CurrMaxEndure;
+                    pbequip.Endure = equip.Endure;
+                    pbequip.GiftCertificateOpen = equip.GiftCertificateOpen;//赠送宝石孔开启次数
+                    pbequip.HoleGem1 = equip.HoleGem1;//宝石镶孔
+                    pbequip.HoleGem2 = equip.HoleGem2;
+                    pbequip.HoleGem3 = equip.HoleGem3;
+                    pbequip.isTie = equip.isTie;//饰品条件标示
                     // The item reaches the bag only if the owning player is loaded. Otherwise it
                     // has already been taken off the commander and nothing is added.
                     PlayerInfo player = PlayerManager.Instance.GetPlayer(this.City.Emperor.UserID);

@@ -17,7 +17,7 @@ namespace FengShenServer
     /// </summary>
     public class PlayerManager
     {
-        #region GarvoFen BOf
+        #region 单件实例
         // 可以用这方式创建单例的前提是： happens-before. 含意是：该语句执行前发生的事情，对任何线程都是可见的
         // 那么在这里 _instance 对象，对各个线程来说都是可见的
         static PlayerManager _instance = new PlayerManager();
@@ -125,11 +125,11 @@ namespace FengShenServer
                     // 12:00:00;1;2;1;1;1".
                     for (int i = 1; i < 6; i++)
                     {
-                        LoginTimerHortation herter = (LoginTimerHortation)player.HortationList[i];
-                        if (herter.ComHortation != 2)
+                        LoginTimerHortation hortation = (LoginTimerHortation)player.HortationList[i];
+                        if (hortation.ComHortation != 2)
                             CmdList = CmdList + ";" + 1;
                         else
-                            CmdList = CmdList + ";" + herter.ComHortation;
+                            CmdList = CmdList + ";" + hortation.ComHortation;
                     }
 
                     player.Emperor.HortationMessage = CmdList;

@@ -2779,34 +2779,34 @@ namespace FengShenServer.Game
             // back to the client.
             if (p.HortationList.Contains(HortationID))
             {
-                LoginTimerHortation ltbortation = (LoginTimerHortation)p.HortationList[HortationID];
+                LoginTimerHortation hortation = (LoginTimerHortation)p.HortationList[HortationID];
 
                 //0:未接受 1：已接受未完成 2已接受完成 3：超时 4：可以奖励
-                if (ltbortation.ComHortation == 1)
+                if (hortation.ComHortation == 1)
                 {
                     SvLogger.Info("OnGetHortation Fail by user {0}.", p.UserID);
 
                     string sb = "";
                     FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
-                        CompleteHortationResult(ltbortation.ComHortation, sb));
+                        CompleteHortationResult(hortation.ComHortation, sb));
                 }
-                else if (ltbortation.ComHortation == 2)
+                else if (hortation.ComHortation == 2)
                 {
                     SvLogger.Info("OnGetHortation Fail by user {0}.", p.UserID);
 
                     string sb = "";
                     FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
-                        CompleteHortationResult(ltbortation.ComHortation, sb));
+                        CompleteHortationResult(hortation.ComHortation, sb));
                 }
-                else if (ltbortation.ComHortation == 3)
+                else if (hortation.ComHortation == 3)
                 {
                     SvLogger.Info("OnGetHortation Fail by user {0}.", p.UserID);
 
                     string sb = "";
                     FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
-                        CompleteHortationResult(ltbortation.ComHortation, sb));
+                        CompleteHortationResult(hortation.ComHortation, sb));
                 }
-                else if (ltbortation.ComHortation == 4)
+                else if (hortation.ComHortation == 4)
                 {
                     //检查当前的VIP等级 检查官品
 
@@ -2814,7 +2814,7 @@ namespace FengShenServer.Game
                     // The low reward depends on the tier: vip 0 gets one goods id, any other vip
                     // level gets another.
                     int vip = p.Emperor.Vip();
-                    switch (ltbortation.HortationID)
+                    switch (hortation.HortationID)
                     {
                         case 1:
                             if (vip == 0)
@@ -2874,7 +2874,7 @@ namespace FengShenServer.Game
 
                         string sb = string.Format(StringConfig.Instance.GetString("843"));
                         FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
-                            CompleteHortationResult(ltbortation.ComHortation, sb));
+                            CompleteHortationResult(hortation.ComHortation, sb));
                         return;
                     }
 
@@ -2885,7 +2885,7 @@ namespace FengShenServer.Game
                     {
                         SvLogger.Info("OnGetHortation Fail by user {0}.", p.UserID);
                         FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
-                         CompleteHortationResult(ltbortation.ComHortation, err.ErrMsg));
+                         CompleteHortationResult(hortation.ComHortation, err.ErrMsg));
                         return;
                     }
 
@@ -2895,27 +2895,27 @@ namespace FengShenServer.Game
                         p.AsyncConsumeBagGoods(HortationLowID, 1, (int)EnumCreateItemType.CoseType, string.Empty, true);
                         SvLogger.Info("OnGetHortation Fail by user {0}.", p.UserID);
                         FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
-                            CompleteHortationResult(ltbortation.ComHortation, err.ErrMsg));
+                            CompleteHortationResult(hortation.ComHortation, err.ErrMsg));
                         return;
                     }
 
-                    ltbortation.ComHortation = 2;
+                    hortation.ComHortation = 2;
                     SvLogger.Info("OnGetHortation Succ: by user {0} , Goods1 ={1} ,Goods2 = {2}.", p.UserID, HortationLowID, HortationHighID);
 
                     string sbcomplete = string.Format(StringConfig.Instance.GetString("12013"), goodslow.GoodsName, goodshigh.GoodsName);
                     FengShenNetwork.Instance.SvSendMsg(sessionID, QuestCallback.SendCallback.
-                        CompleteHortationResult(ltbortation.ComHortation, sbcomplete));
+                        CompleteHortationResult(hortation.ComHortation, sbcomplete));
 
                     //保存未领励快
                     string hortationMes = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
                     for (int i = 1; i < 6; i++)
                     {
-                        LoginTimerHortation pltbortation = (LoginTimerHortation)p.HortationList[i];
-                        if (pltbortation.ComHortation == 2)
+                        LoginTimerHortation slotHortation = (LoginTimerHortation)p.HortationList[i];
+                        if (slotHortation.ComHortation == 2)
                         {
 
-                            hortationMes += ";" + pltbortation.ComHortation;
+                            hortationMes += ";" + slotHortation.ComHortation;
                         }
                         else
                         {
@@ -2991,11 +2991,11 @@ namespace FengShenServer.Game
             {
                 foreach (object o in p.HortationList.Values)
                 {
-                    LoginTimerHortation ltbortation = (LoginTimerHortation)o;
-                    if (ltbortation.HortationID == 5)
-                        if (ltbortation.ComHortation != 2)
+                    LoginTimerHortation hortation = (LoginTimerHortation)o;
+                    if (hortation.HortationID == 5)
+                        if (hortation.ComHortation != 2)
                             //0:未接受 1：已接受未完成 2已接受完成 3：超时 4：可以奖励  1
-                            ltbortation.ComHortation = 4;
+                            hortation.ComHortation = 4;
 
                 }
             }
@@ -3003,43 +3003,43 @@ namespace FengShenServer.Game
             {
                 foreach (object o in p.HortationList.Values)
                 {
-                    LoginTimerHortation ltbortation = (LoginTimerHortation)o;
-                    if (ltbortation.HortationID == 4)
-                        if (ltbortation.ComHortation != 2)
+                    LoginTimerHortation hortation = (LoginTimerHortation)o;
+                    if (hortation.HortationID == 4)
+                        if (hortation.ComHortation != 2)
                         //0:未接受 1：已接受未完成 2已接受完成 3：超时 4：可以奖励  1
-                        ltbortation.ComHortation = 4;
+                        hortation.ComHortation = 4;
                 }
             }
             else if (addontime > 3600 / FastSpeed)
             {
                 foreach (object o in p.HortationList.Values)
                 {
-                    LoginTimerHortation ltbortation = (LoginTimerHortation)o;
-                    if (ltbortation.HortationID == 3)
-                        if (ltbortation.ComHortation != 2)
+                    LoginTimerHortation hortation = (LoginTimerHortation)o;
+                    if (hortation.HortationID == 3)
+                        if (hortation.ComHortation != 2)
                         //0:未接受 1：已接受未完成 2已接受完成 3：超时 4：可以奖励  1
-                        ltbortation.ComHortation = 4;
+                        hortation.ComHortation = 4;
                 }
             }
             else if (addontime > 1800 / FastSpeed)
             {
                 foreach (object o in p.HortationList.Values)
                 {
-                    LoginTimerHortation ltbortation = (LoginTimerHortation)o;
-                    if (ltbortation.HortationID == 2)
-                        if (ltbortation.ComHortation != 2)
+                    LoginTimerHortation hortation = (LoginTimerHortation)o;
+                    if (hortation.HortationID == 2)
+                        if (hortation.ComHortation != 2)
                         //0:未接受 1：已接受未完成 2已接受完成 3：超时 4：可以奖励  1
-                        ltbortation.ComHortation = 4;
+                        hortation.ComHortation = 4;
                 }
             }
             else if (addontime > 300 / FastSpeed)
             {
                 foreach (object o in p.HortationList.Values)
                 {
-                    LoginTimerHortation ltbortation = (LoginTimerHortation)o;
-                    if (ltbortation.HortationID == 1)
-                        if (ltbortation.ComHortation != 2)
-                        ltbortation.ComHortation = 4;
+                    LoginTimerHortation hortation = (LoginTimerHortation)o;
+                    if (hortation.HortationID == 1)
+                        if (hortation.ComHortation != 2)
+                        hortation.ComHortation = 4;
                 }
             }
             //是不是超时
@@ -3047,13 +3047,13 @@ namespace FengShenServer.Game
             {
                 foreach (object o in p.HortationList.Values)
                 {
-                    LoginTimerHortation ltbortation = (LoginTimerHortation)o;
-                    if (ltbortation.HortationID == 5)
-                        if (ltbortation.ComHortation != 2)
+                    LoginTimerHortation hortation = (LoginTimerHortation)o;
+                    if (hortation.HortationID == 5)
+                        if (hortation.ComHortation != 2)
                             //0:未接受 1：已接受未完成 2已接受完成 3：超时 4：可以奖励
-                            if (ltbortation.ComHortation == 4)
+                            if (hortation.ComHortation == 4)
                             {
-                                ltbortation.ComHortation = 3;
+                                hortation.ComHortation = 3;
                             }
 
                 }
@@ -3062,13 +3062,13 @@ namespace FengShenServer.Game
             {
                 foreach (object o in p.HortationList.Values)
                 {
-                    LoginTimerHortation ltbortation = (LoginTimerHortation)o;
-                    if (ltbortation.HortationID == 4)
-                        if (ltbortation.ComHortation != 2)
+                    LoginTimerHortation hortation = (LoginTimerHortation)o;
+                    if (hortation.HortationID == 4)
+                        if (hortation.ComHortation != 2)
                             //0:未接受 1：已接受未完成 2已接受完成 3：超时 4：可以奖励
-                            if (ltbortation.ComHortation == 4)
+                            if (hortation.ComHortation == 4)
                             {
-                                ltbortation.ComHortation = 3;
+                                hortation.ComHortation = 3;
                             }
                 }
             }
@@ -3076,13 +3076,13 @@ namespace FengShenServer.Game
             {
                 foreach (object o in p.HortationList.Values)
                 {
-                    LoginTimerHortation ltbortation = (LoginTimerHortation)o;
-                    if (ltbortation.HortationID == 3)
-                        if (ltbortation.ComHortation != 2)
+                    LoginTimerHortation hortation = (LoginTimerHortation)o;
+                    if (hortation.HortationID == 3)
+                        if (hortation.ComHortation != 2)
                             //0:未接受 1：已接受未完成 2已接受完成 3：超时 4：可以奖励
-                            if (ltbortation.ComHortation == 4)
+                            if (hortation.ComHortation == 4)
                             {
-                                ltbortation.ComHortation = 3;
+                                hortation.ComHortation = 3;
                             }
                 }
             }
@@ -3090,13 +3090,13 @@ namespace FengShenServer.Game
             {
                 foreach (object o in p.HortationList.Values)
                 {
-                    LoginTimerHortation ltbortation = (LoginTimerHortation)o;
-                    if (ltbortation.HortationID == 2)
-                        if (ltbortation.ComHortation != 2)
+                    LoginTimerHortation hortation = (LoginTimerHortation)o;
+                    if (hortation.HortationID == 2)
+                        if (hortation.ComHortation != 2)
                             //0:未接受 1：已接受未完成 2已接受完成 3：超时 4：可以奖励
-                            if (ltbortation.ComHortation == 4)
+                            if (hortation.ComHortation == 4)
                             {
-                                ltbortation.ComHortation = 3;
+                                hortation.ComHortation = 3;
                             }
                 }
             }
@@ -3104,19 +3104,19 @@ namespace FengShenServer.Game
             {
                 foreach (object o in p.HortationList.Values)
                 {
-                    LoginTimerHortation ltbortation = (LoginTimerHortation)o;
-                    if (ltbortation.HortationID == 1)
-                        if (ltbortation.ComHortation != 2)
-                            if (ltbortation.ComHortation == 4)
+                    LoginTimerHortation hortation = (LoginTimerHortation)o;
+                    if (hortation.HortationID == 1)
+                        if (hortation.ComHortation != 2)
+                            if (hortation.ComHortation == 4)
                             {
-                                ltbortation.ComHortation = 3;
+                                hortation.ComHortation = 3;
                             }
                 }
             }
             foreach (object o in p.HortationList.Values)
             {
-                LoginTimerHortation ltbortation = (LoginTimerHortation)o;
-                onlinehortation.Hortation = ltbortation.HortationID;
+                LoginTimerHortation hortation = (LoginTimerHortation)o;
+                onlinehortation.Hortation = hortation.HortationID;
                 int vip = p.Emperor.Vip();
                 int HortationHighID = 0;
                 int emperorHortation = p.Emperor.OfficialPos.Level;
@@ -3130,7 +3130,7 @@ namespace FengShenServer.Game
                     HortationHighID = 8764;
                 if (16 <= emperorHortation && emperorHortation <= 19)
                     HortationHighID = 8765;
-                switch (ltbortation.HortationID)
+                switch (hortation.HortationID)
                 {
                     case 1:
                         if (vip == 0)
@@ -3199,11 +3199,11 @@ namespace FengShenServer.Game
                         break;
                 }
 
-                onlinehortation.ComHortation = ltbortation.ComHortation;
-                onlinehortation.NeedTime = ltbortation.NeedTime;
+                onlinehortation.ComHortation = hortation.ComHortation;
+                onlinehortation.NeedTime = hortation.NeedTime;
                 // One protocol object is reused, so every entry added here refers to the same
                 // instance.
-                if (!onlinehortationlist.Contains(ltbortation.HortationID))
+                if (!onlinehortationlist.Contains(hortation.HortationID))
                    onlinehortationlist.Add(onlinehortation);
             }
 
