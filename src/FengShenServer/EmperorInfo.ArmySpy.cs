@@ -792,7 +792,7 @@ namespace FengShenServer
                 {
                     string reportTitle = text + "\n<Result Value=\"1\">" + StringConfig.Instance.GetString("175") + "</Result>\n";
                     reportTitle = "<SpyDefence>" + reportTitle + "</SpyDefence>";
-                    FengShenServer.Game.Singleton<FengShenServer.Game.ReportTable>.Instance.AddReport(targetCity.Emperor.UserID, "1",
+                    Game.Singleton<Game.ReportTable>.Instance.AddReport(targetCity.Emperor.UserID, "1",
                         StringConfig.Instance.GetString("176"), army.City.CityName, army.MapPos.X.ToString() + "," + army.MapPos.Y.ToString(),
                         ((targetField.HasBuildCity && targetCity != null) ? targetCity.CityName : (targetField.FieldTypeName + string.Format(ConfigInfo.Instance.FieldLevelFmtStrInReport, targetField.Level, StringConfig.Instance.GetString("4018")))),
                         army.TargetPos.X.ToString() + "," + army.TargetPos.Y.ToString(), reportTitle);
@@ -806,7 +806,7 @@ namespace FengShenServer
 
             // The sender always gets the full report, whether the scout returned, was lost, or was
             // blocked by the target check.
-            FengShenServer.Game.Singleton<FengShenServer.Game.ReportTable>.Instance.AddReport(army.City.Emperor.UserID, "1",
+            Game.Singleton<Game.ReportTable>.Instance.AddReport(army.City.Emperor.UserID, "1",
                 StringConfig.Instance.GetString("177"), army.City.CityName, army.MapPos.X.ToString() + "," + army.MapPos.Y.ToString(),
                 ((targetField.HasBuildCity && targetCity != null) ? targetCity.CityName : ((targetField.PointID > 0) ? targetField.PointName : ((advField != null) ? advField.AdvFieldName :
                 targetField.FieldTypeName + string.Format(ConfigInfo.Instance.FieldLevelFmtStrInReport, targetField.Level, StringConfig.Instance.GetString("4018"))))),

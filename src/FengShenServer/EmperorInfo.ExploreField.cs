@@ -57,7 +57,7 @@ namespace FengShenServer
             int LimitState = army.City.Emperor.GetLimitState(army.City.Emperor);
             RefreshMapFieldToPlayer(army.City.Emperor.UserID, field);
             SvLogger.Debug("RefreshMapFieldToPlayer Done : UserID = {0}, PosX = {1}, PosY = {2}.", army.City.Emperor.UserID, field.MapPos.X, field.MapPos.Y); 
-            FengShenServer.Game.Singleton<ArmyManager>.Instance.SendArmyInformation(army.City.Emperor, army);
+            Singleton<ArmyManager>.Instance.SendArmyInformation(army.City.Emperor, army);
 
             string str = "";
             int MaxGenGu = 0;

@@ -265,7 +265,7 @@ namespace FengShenServer
                 // For a rebel in a league, the report also names the overlord's user ID. This
                 // needs an overlord emperor, which is why targetEmperor is checked too.
                 if (targetEmperor != null && a.City.Emperor.League != "")
-                    FengShenServer.Game.Singleton<ReportTable>.Instance.AddReport(a.City.Emperor.UserID,
+                    Singleton<ReportTable>.Instance.AddReport(a.City.Emperor.UserID,
                     "1",
                     StringConfig.Instance.GetString("262"),
                     a.City.CityName,
@@ -275,7 +275,7 @@ namespace FengShenServer
                     a.TargetPos.X.ToString() + "," + a.TargetPos.Y.ToString(),
                     reportIntro, targetEmperor.UserID);
                 else
-                    FengShenServer.Game.Singleton<ReportTable>.Instance.AddReport(a.City.Emperor.UserID,
+                    Singleton<ReportTable>.Instance.AddReport(a.City.Emperor.UserID,
                     "1",
                     StringConfig.Instance.GetString("262"),
                     a.City.CityName,
@@ -290,7 +290,7 @@ namespace FengShenServer
                 if (targetEmperor != null && !targetEmperor.IsNPC && selfReportIntro != "")
                 {
                     if (targetEmperor.League != "")
-                    FengShenServer.Game.Singleton<ReportTable>.Instance.AddReport(targetEmperor.UserID,
+                    Singleton<ReportTable>.Instance.AddReport(targetEmperor.UserID,
                         "1",
                         StringConfig.Instance.GetString("263"),
                         a.City.CityName,
@@ -300,7 +300,7 @@ namespace FengShenServer
                         a.TargetPos.X.ToString() + "," + a.TargetPos.Y.ToString(),
                         selfReportIntro, a.City.Emperor.UserID);
                     else
-                    FengShenServer.Game.Singleton<ReportTable>.Instance.AddReport(targetEmperor.UserID,
+                    Singleton<ReportTable>.Instance.AddReport(targetEmperor.UserID,
                         "1",
                         StringConfig.Instance.GetString("263"),
                         a.City.CityName,
@@ -366,7 +366,7 @@ namespace FengShenServer
                 // state.
                 InitArmyBeforeFight(a);
                 InitArmyBeforeFight(defenceArmy);
-                FengShenServer.Game.Singleton<FightManager>.Instance.InitFight(
+                Singleton<FightManager>.Instance.InitFight(
                     a.City.Emperor.UserID,
                     a,
                     defenceArmy.City != null ? defenceArmy.City.Emperor.UserID : 0,
@@ -580,7 +580,7 @@ namespace FengShenServer
                     //向玩家返回信息
                     ArmyManager.Instance.SendArmyInformation(a.City.Emperor, a);
 
-                    FengShenServer.Game.Singleton<ReportTable>.Instance.AddReport(a.City.Emperor.UserID,
+                    Singleton<ReportTable>.Instance.AddReport(a.City.Emperor.UserID,
                         "1",
                         StringConfig.Instance.GetString("265"),
                         a.City.CityName,
@@ -653,7 +653,7 @@ namespace FengShenServer
 
                 InitArmyBeforeFight(army);
                 InitArmyBeforeFight(sideArmy);
-                FengShenServer.Game.Singleton<FightManager>.Instance.InitFight(army.City.Emperor.UserID, army, 0, sideArmy);
+                Singleton<FightManager>.Instance.InitFight(army.City.Emperor.UserID, army, 0, sideArmy);
             }
             else
             {

@@ -433,9 +433,8 @@ namespace FengShenServer
                     //司令部
                     if (this.BigGuildsTeam[0].CurrentTeam.generals != null)
                     {
-                        foreach (GeneralInfo gi in this.BigGuildsTeam[0].CurrentTeam.generals.Values)
+                        foreach (GeneralInfo generalInfo in this.BigGuildsTeam[0].CurrentTeam.generals.Values)
                         {
-                            GeneralInfo generalInfo = (GeneralInfo)gi;
                             if (generalInfo.LeadSoldier != null)
                             {
                                 leftPopulation += generalInfo.LeadSoldier.Population * generalInfo.LeadSoldierNum;
@@ -446,9 +445,8 @@ namespace FengShenServer
                     //小兵
                     if (this.BigGuildsTeam[0].CurrentTeam.soldier != null)
                     {
-                        foreach (GuildSoldierInfo gsi in this.BigGuildsTeam[0].CurrentTeam.soldier.Values)
+                        foreach (GuildSoldierInfo guildSoldierInfo in this.BigGuildsTeam[0].CurrentTeam.soldier.Values)
                         {
-                            GuildSoldierInfo guildSoldierInfo = (GuildSoldierInfo)gsi;
                             if (guildSoldierInfo.SoldierItem != null)
                             {
                                 leftPopulation += guildSoldierInfo.SoldierItem.Population * guildSoldierInfo.Num;
@@ -458,9 +456,8 @@ namespace FengShenServer
                     //司令部
                     if (this.BigGuildsTeam[1].CurrentTeam.generals != null)
                     {
-                        foreach (GeneralInfo gi in this.BigGuildsTeam[1].CurrentTeam.generals.Values)
+                        foreach (GeneralInfo generalInfo in this.BigGuildsTeam[1].CurrentTeam.generals.Values)
                         {
-                            GeneralInfo generalInfo = (GeneralInfo)gi;
                             if (generalInfo.LeadSoldier != null)
                             {
                                 rightPopulation += generalInfo.LeadSoldier.Population * generalInfo.LeadSoldierNum;
@@ -471,9 +468,8 @@ namespace FengShenServer
                     //小兵
                     if (this.BigGuildsTeam[1].CurrentTeam.soldier != null)
                     {
-                        foreach (GuildSoldierInfo gsi in this.BigGuildsTeam[1].CurrentTeam.soldier.Values)
+                        foreach (GuildSoldierInfo guildSoldierInfo in this.BigGuildsTeam[1].CurrentTeam.soldier.Values)
                         {
-                            GuildSoldierInfo guildSoldierInfo = (GuildSoldierInfo)gsi;
                             if (guildSoldierInfo.SoldierItem != null)
                             {
                                 rightPopulation += guildSoldierInfo.SoldierItem.Population * guildSoldierInfo.Num;
@@ -742,20 +738,18 @@ namespace FengShenServer
             Hashtable leftLeadMap = new Hashtable();
             if (this.BigGuildsTeam[0].CurrentTeam.Army != null)
             {
-                foreach (ArmyGeneralLeadInfo ceach in this.BigGuildsTeam[0].CurrentTeam.Army.GeneralLeadList.Values)
+                foreach (ArmyGeneralLeadInfo leadInfo in this.BigGuildsTeam[0].CurrentTeam.Army.GeneralLeadList.Values)
                 {
-                    ArmyGeneralLeadInfo bcEach = (ArmyGeneralLeadInfo)ceach;
-                    leftLeadMap.Add(bcEach.General.Name, bcEach.General.CurrExp);
+                    leftLeadMap.Add(leadInfo.General.Name, leadInfo.General.CurrExp);
                 }
             }
 
             Hashtable rightLeadMap = new Hashtable();
             if (this.BigGuildsTeam[1].CurrentTeam.Army != null)
             {
-                foreach (ArmyGeneralLeadInfo ceach in this.BigGuildsTeam[1].CurrentTeam.Army.GeneralLeadList.Values)
+                foreach (ArmyGeneralLeadInfo leadInfo in this.BigGuildsTeam[1].CurrentTeam.Army.GeneralLeadList.Values)
                 {
-                    ArmyGeneralLeadInfo bcEach = (ArmyGeneralLeadInfo)ceach;
-                    rightLeadMap.Add(bcEach.General.Name, bcEach.General.CurrExp);
+                    rightLeadMap.Add(leadInfo.General.Name, leadInfo.General.CurrExp);
                 }
             }
 
@@ -771,13 +765,12 @@ namespace FengShenServer
             bool reprort = true;
             if (leftArmy != null)
             {
-                foreach (ArmyGeneralLeadInfo ceach in leftArmy.GeneralLeadList.Values)
+                foreach (ArmyGeneralLeadInfo leadInfo in leftArmy.GeneralLeadList.Values)
                 {
-                    ArmyGeneralLeadInfo bcEach = (ArmyGeneralLeadInfo)ceach;
-                    if (bcEach.General != null)
-                        lGLevel += bcEach.General.Level * bcEach.General.Level;
+                    if (leadInfo.General != null)
+                        lGLevel += leadInfo.General.Level * leadInfo.General.Level;
 
-                    foreach (DictionaryEntry deEach in bcEach.KillList)
+                    foreach (DictionaryEntry deEach in leadInfo.KillList)
                     {
                         int sID = (int)deEach.Key;
                         int num = (int)deEach.Value;
@@ -789,23 +782,21 @@ namespace FengShenServer
                         }
                     }
                 }
-                foreach (ArmyGeneralLeadInfo ceach in leftArmy.GeneralLeadList.Values)
+                foreach (ArmyGeneralLeadInfo leadInfo in leftArmy.GeneralLeadList.Values)
                 {
-                    ArmyGeneralLeadInfo bcEach = (ArmyGeneralLeadInfo)ceach;
-
-                    if (bcEach.General != null)
+                    if (leadInfo.General != null)
                     {
                         // Experience is shared by level squared. With levels 2 and 4 the weights
                         // are 4 and 16 out of 20, so a pool of 30 gives 6 and 24 after integer
                         // division. TopExp can then lower the amount.
-                        int exp1 = (int)(lSoldierExp * bcEach.General.Level * bcEach.General.Level / lGLevel);
-                        exp1 = bcEach.General.TopExp(exp1);
+                        int exp1 = (int)(lSoldierExp * leadInfo.General.Level * leadInfo.General.Level / lGLevel);
+                        exp1 = leadInfo.General.TopExp(exp1);
                         // The same amount is added to the army's general and, through
                         // UpdatePointGeneralExp, to the copy held by GeneralManager, which is also
                         // written to the database.
-                        bcEach.General.CurrExp = bcEach.General.CurrExp + exp1;
+                        leadInfo.General.CurrExp = leadInfo.General.CurrExp + exp1;
 
-                        GeneralInfo generalInfo2 = GeneralManager.Instance.GetGeneral(bcEach.General.Name);
+                        GeneralInfo generalInfo2 = GeneralManager.Instance.GetGeneral(leadInfo.General.Name);
                         if (generalInfo2 != null)
                         {
                             UpdatePointGeneralExp(generalInfo2, exp1);
@@ -821,14 +812,12 @@ namespace FengShenServer
             long rSoldierExp = 0;
             if (rightArmy != null)
             {
-                foreach (ArmyGeneralLeadInfo ceach in rightArmy.GeneralLeadList.Values)
+                foreach (ArmyGeneralLeadInfo leadInfo in rightArmy.GeneralLeadList.Values)
                 {
-                    ArmyGeneralLeadInfo bcEach = (ArmyGeneralLeadInfo)ceach;
+                    if (leadInfo.General != null)
+                        rGLevel += leadInfo.General.Level * leadInfo.General.Level;
 
-                    if (bcEach.General != null)
-                        rGLevel += bcEach.General.Level * bcEach.General.Level;
-
-                    foreach (DictionaryEntry deEach in bcEach.KillList)
+                    foreach (DictionaryEntry deEach in leadInfo.KillList)
                     {
                         int sID = (int)deEach.Key;
                         int num = (int)deEach.Value;
@@ -840,17 +829,15 @@ namespace FengShenServer
                         }
                     }
                 }
-                foreach (ArmyGeneralLeadInfo ceach in rightArmy.GeneralLeadList.Values)
+                foreach (ArmyGeneralLeadInfo leadInfo in rightArmy.GeneralLeadList.Values)
                 {
-                    ArmyGeneralLeadInfo bcEach = (ArmyGeneralLeadInfo)ceach;
-
-                    if (bcEach.General != null)
+                    if (leadInfo.General != null)
                     {
-                        int exp1 = (int)(rSoldierExp * bcEach.General.Level * bcEach.General.Level / rGLevel);
-                        exp1 = bcEach.General.TopExp(exp1);
-                        bcEach.General.CurrExp = bcEach.General.CurrExp + exp1;
+                        int exp1 = (int)(rSoldierExp * leadInfo.General.Level * leadInfo.General.Level / rGLevel);
+                        exp1 = leadInfo.General.TopExp(exp1);
+                        leadInfo.General.CurrExp = leadInfo.General.CurrExp + exp1;
 
-                        GeneralInfo generalInfo2 = GeneralManager.Instance.GetGeneral(bcEach.General.Name);
+                        GeneralInfo generalInfo2 = GeneralManager.Instance.GetGeneral(leadInfo.General.Name);
                         if (generalInfo2 != null)
                         {
                             UpdatePointGeneralExp(generalInfo2, exp1);
@@ -872,26 +859,25 @@ namespace FengShenServer
             //左边数据
             if (leftArmy != null)
             {
-				foreach (ArmyGeneralLeadInfo ceach in leftArmy.GeneralLeadList.Values)
+				foreach (ArmyGeneralLeadInfo leadInfo in leftArmy.GeneralLeadList.Values)
 				{
-					ArmyGeneralLeadInfo bcEach = (ArmyGeneralLeadInfo)ceach;
 					foreach (string dic in leftLeadMap.Keys)
 					{
-						if (dic == bcEach.General.Name)
+						if (dic == leadInfo.General.Name)
 						{
 						    result += string.Format(
 								"\n<Item Name=\"{0}\" ShowName=\"{1}\" Level=\"{10}\" Icon=\"{11}\" OrderID = \"{12}\" Gender=\"{13}\" LeadSoldierID=\"{2}\" LeadSoldierName=\"{3}\" LeadNum=\"{4}\" LossNum=\"{5}\" InjuredRate=\"{6}\" InjuredNum=\"{7}\" LeftNum=\"{8}\" ExpAdd=\"{9}\" />",
-								bcEach.General.Name,
-                                FengShenNetwork.Instance.ConvertXmlSpecialChar(bcEach.General.ShowName),
-								bcEach.ExpectLeadSoldier != null ? bcEach.ExpectLeadSoldier.SoldierID : 0,
-								bcEach.ExpectLeadSoldier != null ? bcEach.ExpectLeadSoldier.Name : "",
-								bcEach.Num + bcEach.LossNum, bcEach.LossNum, bcEach.InjuredRate, bcEach.InjuredNum,
-								bcEach.Num,
-								(bcEach.General.CurrExp - Convert.ToInt64(leftLeadMap[dic])),
-								bcEach.General.Level,
-								bcEach.General.Icon,
-                                bcEach.OrderID,
-                                bcEach.General.Gender);
+								leadInfo.General.Name,
+                                FengShenNetwork.Instance.ConvertXmlSpecialChar(leadInfo.General.ShowName),
+								leadInfo.ExpectLeadSoldier != null ? leadInfo.ExpectLeadSoldier.SoldierID : 0,
+								leadInfo.ExpectLeadSoldier != null ? leadInfo.ExpectLeadSoldier.Name : "",
+								leadInfo.Num + leadInfo.LossNum, leadInfo.LossNum, leadInfo.InjuredRate, leadInfo.InjuredNum,
+								leadInfo.Num,
+								(leadInfo.General.CurrExp - Convert.ToInt64(leftLeadMap[dic])),
+								leadInfo.General.Level,
+								leadInfo.General.Icon,
+                                leadInfo.OrderID,
+                                leadInfo.General.Gender);
 						    break;
 						}
 					}
@@ -914,26 +900,25 @@ namespace FengShenServer
 			//右边数据
 			if (rightArmy != null)
 			{
-				foreach (ArmyGeneralLeadInfo ceach in rightArmy.GeneralLeadList.Values)
+				foreach (ArmyGeneralLeadInfo leadInfo in rightArmy.GeneralLeadList.Values)
 				{
-					ArmyGeneralLeadInfo bcEach = (ArmyGeneralLeadInfo)ceach;
 					foreach (string dic in rightLeadMap.Keys)
 					{
-					    if (dic == bcEach.General.Name)
+					    if (dic == leadInfo.General.Name)
 						{
 						    result += string.Format(
 								"\n<Item Name=\"{0}\" ShowName=\"{1}\" Level=\"{10}\" Icon=\"{11}\" OrderID = \"{12}\" Gender=\"{13}\" LeadSoldierID=\"{2}\" LeadSoldierName=\"{3}\" LeadNum=\"{4}\" LossNum=\"{5}\" InjuredRate=\"{6}\" InjuredNum=\"{7}\" LeftNum=\"{8}\" ExpAdd=\"{9}\" />",
-								bcEach.General.Name, 
-                                FengShenNetwork.Instance.ConvertXmlSpecialChar(bcEach.General.ShowName),
-								bcEach.ExpectLeadSoldier != null ? bcEach.ExpectLeadSoldier.SoldierID : 0,
-								bcEach.ExpectLeadSoldier != null ? bcEach.ExpectLeadSoldier.Name : "",
-								bcEach.Num + bcEach.LossNum, bcEach.LossNum, bcEach.InjuredRate, bcEach.InjuredNum,
-								bcEach.Num,
-								bcEach.General.CurrExp - Convert.ToInt64(rightLeadMap[dic]),
-								bcEach.General.Level,
-								bcEach.General.Icon,
-                                bcEach.OrderID,
-                                bcEach.General.Gender);
+								leadInfo.General.Name, 
+                                FengShenNetwork.Instance.ConvertXmlSpecialChar(leadInfo.General.ShowName),
+								leadInfo.ExpectLeadSoldier != null ? leadInfo.ExpectLeadSoldier.SoldierID : 0,
+								leadInfo.ExpectLeadSoldier != null ? leadInfo.ExpectLeadSoldier.Name : "",
+								leadInfo.Num + leadInfo.LossNum, leadInfo.LossNum, leadInfo.InjuredRate, leadInfo.InjuredNum,
+								leadInfo.Num,
+								leadInfo.General.CurrExp - Convert.ToInt64(rightLeadMap[dic]),
+								leadInfo.General.Level,
+								leadInfo.General.Icon,
+                                leadInfo.OrderID,
+                                leadInfo.General.Gender);
 						    break;
 						}
 					}

@@ -15,7 +15,7 @@ namespace FengShenServer
     /// <summary>
     /// 该类用于将服务器的一些统计数据存入web数据库
     /// </summary>
-    public class StatDataAccess : FengShenServer.Game.Singleton<StatDataAccess>
+    public class StatDataAccess : Singleton<StatDataAccess>
     {
         #region 数据
         /// <summary>
