@@ -101,25 +101,25 @@ namespace BattleProtocolServer
 				rid = os.ReadInt();
 				switch (rid)
 				{
-					case 1042309591:
+					case METHOD.RequestID_LeaveBattleField:
 						__parseLeaveBattleField(receiver, os,sessionID);
 						return true;
-					case -559383991:
+					case METHOD.RequestID_ChooseMagic:
 						__parseChooseMagic(receiver, os,sessionID);
 						return true;
-					case 297241069:
+					case METHOD.RequestID_TrunRoundOver:
 						__parseTrunRoundOver(receiver, os,sessionID);
 						return true;
-					case 1960904599:
+					case METHOD.RequestID_CancelNextAttack:
 						__parseCancelNextAttack(receiver, os,sessionID);
 						return true;
-					case -419878302:
+					case METHOD.RequestID_DuelEnd:
 						__parseDuelEnd(receiver, os,sessionID);
 						return true;
-					case -1144432705:
+					case METHOD.RequestID_EnterBattleField:
 						__parseEnterBattleField(receiver, os,sessionID);
 						return true;
-					case -1017378092:
+					case METHOD.RequestID_ForcingAttack:
 						__parseForcingAttack(receiver, os,sessionID);
 						return true;
 					default:

@@ -230,103 +230,103 @@ namespace GmProtocolServer
 				rid = os.ReadInt();
 				switch (rid)
 				{
-					case -1741384396:
+					case METHOD.RequestID_GMSendMail:
 						__parseGMSendMail(receiver, os,sessionID);
 						return true;
-					case 19240985:
+					case METHOD.RequestID_KickOff:
 						__parseKickOff(receiver, os,sessionID);
 						return true;
-					case -1337295983:
+					case METHOD.RequestID_RechargeGift:
 						__parseRechargeGift(receiver, os,sessionID);
 						return true;
-					case 1268744953:
+					case METHOD.RequestID_GmQueryGeneral:
 						__parseGmQueryGeneral(receiver, os,sessionID);
 						return true;
-					case -1966509981:
+					case METHOD.RequestID_SetConsumeGoodsInWorldChat:
 						__parseSetConsumeGoodsInWorldChat(receiver, os,sessionID);
 						return true;
-					case -769322453:
+					case METHOD.RequestID_GmCallbackArmy:
 						__parseGmCallbackArmy(receiver, os,sessionID);
 						return true;
-					case 1942683364:
+					case METHOD.RequestID_SendBulletin:
 						__parseSendBulletin(receiver, os,sessionID);
 						return true;
-					case 1669076272:
+					case METHOD.RequestID_QueryConsumeGoodsInWorldChat:
 						__parseQueryConsumeGoodsInWorldChat(receiver, os,sessionID);
 						return true;
-					case 900821145:
+					case METHOD.RequestID_RechargeMoney:
 						__parseRechargeMoney(receiver, os,sessionID);
 						return true;
-					case 1903296225:
+					case METHOD.RequestID_SetServerShutDownTime:
 						__parseSetServerShutDownTime(receiver, os,sessionID);
 						return true;
-					case 47340682:
+					case METHOD.RequestID_GmCallbackGeneral:
 						__parseGmCallbackGeneral(receiver, os,sessionID);
 						return true;
-					case -1907717530:
+					case METHOD.RequestID_PingPayServer:
 						__parsePingPayServer(receiver, os,sessionID);
 						return true;
-					case 2121804887:
+					case METHOD.RequestID_GmQueryEmperor:
 						__parseGmQueryEmperor(receiver, os,sessionID);
 						return true;
-					case 1647274932:
+					case METHOD.RequestID_CancelForbidChat:
 						__parseCancelForbidChat(receiver, os,sessionID);
 						return true;
-					case 825513368:
+					case METHOD.RequestID_RemoveBulletin:
 						__parseRemoveBulletin(receiver, os,sessionID);
 						return true;
-					case 32833439:
+					case METHOD.RequestID_SendInstantBulletin:
 						__parseSendInstantBulletin(receiver, os,sessionID);
 						return true;
-					case -293588644:
+					case METHOD.RequestID_ForbidChat:
 						__parseForbidChat(receiver, os,sessionID);
 						return true;
-					case -1705161181:
+					case METHOD.RequestID_GetBulletinList:
 						__parseGetBulletinList(receiver, os,sessionID);
 						return true;
-					case -1755277891:
+					case METHOD.RequestID_DelOutTimeReports:
 						__parseDelOutTimeReports(receiver, os,sessionID);
 						return true;
-					case 372437796:
+					case METHOD.RequestID_OnePlayerRecharge:
 						__parseOnePlayerRecharge(receiver, os,sessionID);
 						return true;
-					case 151886534:
+					case METHOD.RequestID_GmQueryArmy:
 						__parseGmQueryArmy(receiver, os,sessionID);
 						return true;
-					case 1718146870:
+					case METHOD.RequestID_GmUpdateQuest:
 						__parseGmUpdateQuest(receiver, os,sessionID);
 						return true;
-					case 1048092680:
+					case METHOD.RequestID_PresendGoods2:
 						__parsePresendGoods2(receiver, os,sessionID);
 						return true;
-					case 1865108887:
+					case METHOD.RequestID_GetGuildReputationList:
 						__parseGetGuildReputationList(receiver, os,sessionID);
 						return true;
-					case -2007718770:
+					case METHOD.RequestID_GetServerShutDownTime:
 						__parseGetServerShutDownTime(receiver, os,sessionID);
 						return true;
-					case -1783822517:
+					case METHOD.RequestID_ReloadDirtyWords:
 						__parseReloadDirtyWords(receiver, os,sessionID);
 						return true;
-					case -794241380:
+					case METHOD.RequestID_PresentGoods:
 						__parsePresentGoods(receiver, os,sessionID);
 						return true;
-					case -496485772:
+					case METHOD.RequestID_DelOfflineReports:
 						__parseDelOfflineReports(receiver, os,sessionID);
 						return true;
-					case -179488910:
+					case METHOD.RequestID_CheckAccount:
 						__parseCheckAccount(receiver, os,sessionID);
 						return true;
-					case 1452557529:
+					case METHOD.RequestID_ReloadGoods:
 						__parseReloadGoods(receiver, os,sessionID);
 						return true;
-					case -18922931:
+					case METHOD.RequestID_GmReleaseCaptiveGeneral:
 						__parseGmReleaseCaptiveGeneral(receiver, os,sessionID);
 						return true;
-					case -794240852:
+					case METHOD.RequestID_PresendGoods:
 						__parsePresendGoods(receiver, os,sessionID);
 						return true;
-					case 1121884718:
+					case METHOD.RequestID_GmUpdateUsersReputation:
 						__parseGmUpdateUsersReputation(receiver, os,sessionID);
 						return true;
 					default:

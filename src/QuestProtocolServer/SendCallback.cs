@@ -29,7 +29,7 @@ namespace QuestProtocolServer
 
                 // This message ID tells the receiver which decoder to use and must match the
                 // client's.
-                stream.WriteInt(1595395802);
+                stream.WriteInt(METHOD.CallbackID_GetQuestsResult);
 
 
                 QuestList.Write(stream, Quests);
@@ -47,7 +47,7 @@ namespace QuestProtocolServer
 
                 InStream stream = new InStream();
 
-                stream.WriteInt(-2041875134);
+                stream.WriteInt(METHOD.CallbackID_GetQuestsList);
 
 
                 // Page is written before Pages and both before the quest list; the client decodes
@@ -69,7 +69,7 @@ namespace QuestProtocolServer
 
                 InStream stream = new InStream();
 
-                stream.WriteInt(-1028899702);
+                stream.WriteInt(METHOD.CallbackID_CompleteQuestResult);
 
 
                 // Result comes before QuestId on the wire.
@@ -89,7 +89,7 @@ namespace QuestProtocolServer
 
                 InStream stream = new InStream();
 
-                stream.WriteInt(1914009285);
+                stream.WriteInt(METHOD.CallbackID_NewQuests);
 
 
                 QuestList.Write(stream, Quests);
@@ -106,7 +106,7 @@ namespace QuestProtocolServer
 
                 InStream stream = new InStream();
 
-                stream.WriteInt(911140142);
+                stream.WriteInt(METHOD.CallbackID_RspRewardList);
 
 
                 RewardList.Write(stream, Rewards);
@@ -126,7 +126,7 @@ namespace QuestProtocolServer
 
                 // The reward list is written before OnlineTime, unlike the other messages where
                 // ints lead.
-                stream.WriteInt(-677239442);
+                stream.WriteInt(METHOD.CallbackID_GetHortationResult);
 
 
                 OnLineHortationList.Write(stream, HortationList);
@@ -146,7 +146,7 @@ namespace QuestProtocolServer
 
                 InStream stream = new InStream();
 
-                stream.WriteInt(936525016);
+                stream.WriteInt(METHOD.CallbackID_GetGetHortationFail);
 
 
                 // Sent on failure with the failure code followed by the user ID.
@@ -162,7 +162,7 @@ namespace QuestProtocolServer
 
                 InStream stream = new InStream();
 
-                stream.WriteInt(-1247093435);
+                stream.WriteInt(METHOD.CallbackID_CompleteHortationResult);
 
 
                 stream.WriteInt(Result);
@@ -185,7 +185,7 @@ namespace QuestProtocolServer
                 InStream stream = new InStream();
 
                 // Only the message ID is written, so the message has a fixed length.
-                stream.WriteInt(-726455117);
+                stream.WriteInt(METHOD.CallbackID_UpdateHortationClue);
 
 
                 return stream.GetByteStream();

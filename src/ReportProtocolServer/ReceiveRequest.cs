@@ -82,19 +82,19 @@ namespace ReportProtocolServer
 				rid = os.ReadInt();
 				switch (rid)
 				{
-					case 1359634785:
+					case METHOD.RequestID_Clear:
 						__parseClear(receiver, os,sessionID);
 						return true;
-					case -1050171112:
+					case METHOD.RequestID_ReadReport:
 						__parseReadReport(receiver, os,sessionID);
 						return true;
-					case -307659197:
+					case METHOD.RequestID_GetUnreadReports:
 						__parseGetUnreadReports(receiver, os,sessionID);
 						return true;
-					case -249590801:
+					case METHOD.RequestID_RemoveReports:
 						__parseRemoveReports(receiver, os,sessionID);
 						return true;
-					case -333639066:
+					case METHOD.RequestID_GetReports:
 						__parseGetReports(receiver, os,sessionID);
 						return true;
 					default:

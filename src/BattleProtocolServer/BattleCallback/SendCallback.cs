@@ -63,7 +63,7 @@ namespace BattleProtocolServer.BattleCallback
             // The leading int identifies the message type; the client reads the fields in exactly
             // this order, so any reordering, insertion or removal must match on the receiving
             // side.
-            _stream.WriteInt(-1554628724);
+            _stream.WriteInt(METHOD.CallbackID_InitBattleFeildInfo);
             _stream.WriteInt(Type);
             _stream.WriteInt(Phase);
             _stream.WriteInt(Round);
@@ -100,7 +100,7 @@ namespace BattleProtocolServer.BattleCallback
 
             InStream _stream = new InStream();
             // Each message's leading constant must stay distinct from those of the others.
-            _stream.WriteInt(-2133437387);
+            _stream.WriteInt(METHOD.CallbackID_ForcingAttackCallback);
             _stream.WriteInt(AttackIndex);
             _stream.WriteInt(DefendIndex);
 
@@ -120,7 +120,7 @@ namespace BattleProtocolServer.BattleCallback
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Type, Index, succMagicChanged);
 
             InStream _stream = new InStream();
-            _stream.WriteInt(-1103224637);
+            _stream.WriteInt(METHOD.CallbackID_MagicChanged);
             _stream.WriteInt(Type);
             _stream.WriteInt(Index);
             _stream.WriteInt(succMagicChanged);
@@ -139,7 +139,7 @@ namespace BattleProtocolServer.BattleCallback
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Round);
 
             InStream _stream = new InStream();
-            _stream.WriteInt(-1781663995);
+            _stream.WriteInt(METHOD.CallbackID_ReadyPhase);
             _stream.WriteInt(Round);
 
             return _stream.GetByteStream();
@@ -167,7 +167,7 @@ namespace BattleProtocolServer.BattleCallback
             InStream _stream = new InStream();
             // DuelPhase is the only message here whose id is positive; the sign carries no
             // meaning, only the exact value matters.
-            _stream.WriteInt(113606844);
+            _stream.WriteInt(METHOD.CallbackID_DuelPhase);
             _stream.WriteInt(Round);
             DuelInfo.Write(_stream, Attacker);
             DuelInfo.Write(_stream, Defender);
@@ -191,7 +191,7 @@ namespace BattleProtocolServer.BattleCallback
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Type);
 
             InStream _stream = new InStream();
-            _stream.WriteInt(-2141198868);
+            _stream.WriteInt(METHOD.CallbackID_UserReady);
             _stream.WriteInt(Type);
 
             return _stream.GetByteStream();
@@ -209,7 +209,7 @@ namespace BattleProtocolServer.BattleCallback
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Result, Winner);
 
             InStream _stream = new InStream();
-            _stream.WriteInt(-1489518470);
+            _stream.WriteInt(METHOD.CallbackID_BattleEnd);
             _stream.WriteInt(Result);
             _stream.WriteString(Winner);
 
@@ -227,7 +227,7 @@ namespace BattleProtocolServer.BattleCallback
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), ErrorCode);
 
             InStream _stream = new InStream();
-            _stream.WriteInt(-1148073971);
+            _stream.WriteInt(METHOD.CallbackID_BattleError);
             _stream.WriteInt(ErrorCode);
 
             return _stream.GetByteStream();
@@ -245,7 +245,7 @@ namespace BattleProtocolServer.BattleCallback
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Position, Index);
 
             InStream _stream = new InStream();
-            _stream.WriteInt(-1728636935);
+            _stream.WriteInt(METHOD.CallbackID_CancelNextAttackOK);
             // Position is written as a string before the int index, the reverse of most messages,
             // and the reader must follow the same order.
             _stream.WriteString(Position);
@@ -269,7 +269,7 @@ namespace BattleProtocolServer.BattleCallback
             InStream _stream = new InStream();
             // Same layout as the success message plus a trailing error code, but with its own id
             // so the two can be told apart.
-            _stream.WriteInt(360380365);
+            _stream.WriteInt(METHOD.CallbackID_CancelNextAttackFail);
             _stream.WriteString(Position);
             _stream.WriteInt(Index);
             _stream.WriteInt(ErrCode);

@@ -16,7 +16,7 @@ namespace ChatProtocolClient.ChatRequest
         public static byte[] OnRegister(int UserId)
         {
             InStream ins = new VirtualWorld.InStream();
-            ins.WriteInt(1305734605);
+            ins.WriteInt(METHOD.RequestID_Register);
             ins.WriteInt(UserId);
             return ins.GetByteStream();
         }
@@ -28,7 +28,7 @@ namespace ChatProtocolClient.ChatRequest
         public static byte[] OnUnregister(int UserId)
         {
             InStream ins = new VirtualWorld.InStream();
-            ins.WriteInt(1294534781);
+            ins.WriteInt(METHOD.RequestID_Unregister);
             ins.WriteInt(UserId);
             return ins.GetByteStream();
         }
@@ -42,7 +42,7 @@ namespace ChatProtocolClient.ChatRequest
         public static byte[] OnJoinChannel(string Name, int UserId, string User)
         {
             InStream ins = new VirtualWorld.InStream();
-            ins.WriteInt(-889301558);
+            ins.WriteInt(METHOD.RequestID_JoinChannel);
             ins.WriteString(Name);
             ins.WriteInt(UserId);
             ins.WriteString(User);
@@ -56,7 +56,7 @@ namespace ChatProtocolClient.ChatRequest
         public static byte[] OnLeaveChannel(string Name)
         {
             InStream ins = new VirtualWorld.InStream();
-            ins.WriteInt(1701918174);
+            ins.WriteInt(METHOD.RequestID_LeaveChannel);
             ins.WriteString(Name);
             return ins.GetByteStream();
         }
@@ -70,7 +70,7 @@ namespace ChatProtocolClient.ChatRequest
         public static byte[] OnSendChat(string Name, int UserId, string Msg)
         {
             InStream ins = new VirtualWorld.InStream();
-            ins.WriteInt(-1838378207);
+            ins.WriteInt(METHOD.RequestID_SendChat);
             ins.WriteString(Name);
             // A negative UserId marks a system message; BulletinManager sends with -1.
             ins.WriteInt(UserId);

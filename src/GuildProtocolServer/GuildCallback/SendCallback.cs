@@ -24,7 +24,7 @@ namespace GuildProtocolServer.GuildCallback
             InStream o_Ret = new InStream();
             // This code identifies the message to the receiver. It must stay unique within this
             // class and match the receiver's table, or the reply gets routed to the wrong handler.
-            o_Ret.WriteInt(1306901904);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildCreateResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -32,7 +32,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), GuildInfo);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-232523029);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildInfoRetrieve);
             // Guild.Write decides the layout of the guild record. This method adds nothing around
             // it but the code.
             Guild.Write(o_Ret, GuildInfo);
@@ -42,7 +42,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Type, Diplomatisms);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-930603835);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildDiplomatismRetrieve);
             // The diplomacy type is written before the list so the receiver knows which kind of
             // relation the list holds.
             METHOD.GuildDiplomatismType_Write(o_Ret, Type);
@@ -53,7 +53,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Page, Logs);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-202214256);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildLogRetrieve);
             // Page goes ahead of the list, so the receiver reads the page number first and then
             // the entries.
             o_Ret.WriteInt(Page);
@@ -64,7 +64,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Page, Guilds);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(1645999224);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildListRetrieve);
             o_Ret.WriteInt(Page);
             GuildList.Write(o_Ret, Guilds);
             return o_Ret.GetByteStream();
@@ -73,7 +73,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Page, GuildMembers);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(382158819);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildMemberListRetrieve);
             o_Ret.WriteInt(Page);
             GuildMemberList.Write(o_Ret, GuildMembers);
             return o_Ret.GetByteStream();
@@ -86,7 +86,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Page, GuildMembers);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(1879217454);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildAuditListRetrieve);
             o_Ret.WriteInt(Page);
             GuildMemberList.Write(o_Ret, GuildMembers);
             return o_Ret.GetByteStream();
@@ -99,7 +99,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), GuildMembers);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(1001845008);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildInviteListRetrieve);
             GuildMemberList.Write(o_Ret, GuildMembers);
             return o_Ret.GetByteStream();
         }
@@ -107,7 +107,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Guilds);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-258959931);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildUserInviteListRetrieve);
             GuildList.Write(o_Ret, Guilds);
             return o_Ret.GetByteStream();
         }
@@ -115,7 +115,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-958631621);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildInviteResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -123,7 +123,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-883596613);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildInviteAcceptResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -131,7 +131,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-167022478);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildInviteRejectResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -139,7 +139,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(1853400285);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildApplyResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -147,7 +147,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-234205856);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildAcceptResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -155,7 +155,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(2020109427);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildRejectResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -163,7 +163,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-1881187522);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildChangeLevelResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -171,7 +171,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(782995008);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildGiveChairmanResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -179,7 +179,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(1491446031);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildRevokeResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -187,7 +187,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-743390840);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildQuitResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -195,7 +195,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-183652290);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildFireResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -203,7 +203,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(236304118);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildModifyInfoResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -211,7 +211,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(1834292127);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildAddRelationResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -219,7 +219,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-1184684121);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildRemoveRelationResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -231,7 +231,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod());
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(68339286);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildForbidden);
             return o_Ret.GetByteStream();
         }
         /// <summary>
@@ -242,7 +242,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), GuildId, GuildName);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(79990276);
+            o_Ret.WriteInt(METHOD.CallbackID_MyAuditResult);
             o_Ret.WriteInt(GuildId);
             o_Ret.WriteString(GuildName);
             return o_Ret.GetByteStream();
@@ -251,7 +251,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(454601996);
+            o_Ret.WriteInt(METHOD.CallbackID_CancelAuditResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -261,7 +261,7 @@ namespace GuildProtocolServer.GuildCallback
             InStream o_Ret = new InStream();
             // The guild record is written first and Level follows it, so the receiver can only
             // reach Level after reading the whole record.
-            o_Ret.WriteInt(268179916);
+            o_Ret.WriteInt(METHOD.CallbackID_MyGuildResult);
             Guild.Write(o_Ret, GuildInfo);
             o_Ret.WriteInt(Level);
             return o_Ret.GetByteStream();
@@ -274,7 +274,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Pages, Page, List);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(1522834622);
+            o_Ret.WriteInt(METHOD.CallbackID_GetGuildReportResult);
             o_Ret.WriteInt(Pages);
             o_Ret.WriteInt(Page);
             GuildReportList.Write(o_Ret, List);
@@ -284,7 +284,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(1741759026);
+            o_Ret.WriteInt(METHOD.CallbackID_ViewGuildReportResult);
             GuildReportDetail.Write(o_Ret, Result);
             return o_Ret.GetByteStream();
         }
@@ -292,7 +292,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(126452571);
+            o_Ret.WriteInt(METHOD.CallbackID_GetGuildExtraInfoResult);
             GuildExtraInfo.Write(o_Ret, Result);
             return o_Ret.GetByteStream();
         }
@@ -300,7 +300,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Pages, Page, List);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-817690277);
+            o_Ret.WriteInt(METHOD.CallbackID_GetGuildContributesResult);
             o_Ret.WriteInt(Pages);
             o_Ret.WriteInt(Page);
             GuildMemberContributeList.Write(o_Ret, List);
@@ -310,7 +310,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), List);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-1871043672);
+            o_Ret.WriteInt(METHOD.CallbackID_GetGuildUpResult);
             GuildUpList.Write(o_Ret, List);
             return o_Ret.GetByteStream();
         }
@@ -318,7 +318,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(485603947);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildLevelUpResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -326,7 +326,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(743404172);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildContributeResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -334,7 +334,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-229669695);
+            o_Ret.WriteInt(METHOD.CallbackID_GuildProfitResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -342,7 +342,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), List);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(1244971601);
+            o_Ret.WriteInt(METHOD.CallbackID_GetGuildSkillResult);
             GuildSkillList.Write(o_Ret, List);
             return o_Ret.GetByteStream();
         }
@@ -350,7 +350,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(1086698459);
+            o_Ret.WriteInt(METHOD.CallbackID_SetGuildSkillPriceResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -358,7 +358,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(1300974039);
+            o_Ret.WriteInt(METHOD.CallbackID_ResearchGuildSkillResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -366,7 +366,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Pages, Page, List);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-140228628);
+            o_Ret.WriteInt(METHOD.CallbackID_GetGuildManifestResult);
             o_Ret.WriteInt(Pages);
             o_Ret.WriteInt(Page);
             GuildManifestList.Write(o_Ret, List);
@@ -376,7 +376,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Pages, Page, List);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-341155093);
+            o_Ret.WriteInt(METHOD.CallbackID_GetGuildContributeHistoryResult);
             o_Ret.WriteInt(Pages);
             o_Ret.WriteInt(Page);
             GuildContributeHistoryList.Write(o_Ret, List);
@@ -386,7 +386,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-1164806959);
+            o_Ret.WriteInt(METHOD.CallbackID_MakeGuildSkillResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -398,7 +398,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), List);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(1734339433);
+            o_Ret.WriteInt(METHOD.CallbackID_GetMemberSkillResult);
             GuildSkillList.Write(o_Ret, List);
             return o_Ret.GetByteStream();
         }
@@ -406,7 +406,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), List);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(192335943);
+            o_Ret.WriteInt(METHOD.CallbackID_GetGuidElohimRsp);
             GuildElohimBuffInfo.Write(o_Ret, List);
             return o_Ret.GetByteStream();
         }
@@ -414,7 +414,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), ExInfo);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-1596716947);
+            o_Ret.WriteInt(METHOD.CallbackID_ShowOblationExInfoRsp);
             OblationExResourceInfo.Write(o_Ret, ExInfo);
             return o_Ret.GetByteStream();
         }
@@ -426,7 +426,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), lev, value, succMsg, money);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(1994502711);
+            o_Ret.WriteInt(METHOD.CallbackID_UpdateElohimFriendValue);
             o_Ret.WriteInt(lev);
             o_Ret.WriteString(value);
             o_Ret.WriteString(succMsg);
@@ -441,7 +441,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), errID, errMsg);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-1943220497);
+            o_Ret.WriteInt(METHOD.CallbackID_ExElohimFriendValueFail);
             o_Ret.WriteInt(errID);
             o_Ret.WriteString(errMsg);
             return o_Ret.GetByteStream();
@@ -450,7 +450,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), errID, errMsg);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(757241838);
+            o_Ret.WriteInt(METHOD.CallbackID_BuyElohimBuffFail);
             o_Ret.WriteInt(errID);
             o_Ret.WriteString(errMsg);
             return o_Ret.GetByteStream();
@@ -459,7 +459,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), succID, scuuMsg);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-1187444243);
+            o_Ret.WriteInt(METHOD.CallbackID_BuyElohimBuffSucc);
             o_Ret.WriteInt(succID);
             o_Ret.WriteString(scuuMsg);
             return o_Ret.GetByteStream();
@@ -468,7 +468,7 @@ namespace GuildProtocolServer.GuildCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), rspID, rspMsg);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(578756064);
+            o_Ret.WriteInt(METHOD.CallbackID_ChangeGuildElohimRsp);
             o_Ret.WriteInt(rspID);
             o_Ret.WriteString(rspMsg);
             return o_Ret.GetByteStream();

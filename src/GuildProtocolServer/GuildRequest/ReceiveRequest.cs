@@ -483,154 +483,154 @@ namespace GuildProtocolServer.GuildRequest {
 
             switch (id)
             {
-                case 526608702:
+                case METHOD.RequestID_ExEloHimFriendData:
                     __parseExEloHimFriendData(receiver, os, sessionID);
                     return true;
-                case -1865119142:
+                case METHOD.RequestID_ShowOblationExInfo:
                     __parseShowOblationExInfo(receiver, os, sessionID);
                     return true;
-                case 242006710:
+                case METHOD.RequestID_BuyElohimBuffRq:
                     __parseBuyElohimBuffRq(receiver, os, sessionID);
                     return true;
-                case -1312305563:
+                case METHOD.RequestID_GuildCreate:
                     __parseGuildCreate(receiver, os, sessionID);
                     return true;
-                case -1513850602:
+                case METHOD.RequestID_GuildEnter:
                     __parseGuildEnter(receiver, os, sessionID);
                     return true;
-                case -1212896253:
+                case METHOD.RequestID_GuildView:
                     __parseGuildView(receiver, os, sessionID);
                     return true;
-                case -650454670:
+                case METHOD.RequestID_GuildDiplomatismView:
                     __parseGuildDiplomatismView(receiver, os, sessionID);
                     return true;
-                case 8932351:
+                case METHOD.RequestID_GuildLogView:
                     __parseGuildLogView(receiver, os, sessionID);
                     return true;
-                case 1777837242:
+                case METHOD.RequestID_GuildListView:
                     __parseGuildListView(receiver, os, sessionID);
                     return true;
-                case -785882373:
+                case METHOD.RequestID_GuildMemberListView:
                     __parseGuildMemberListView(receiver, os, sessionID);
                     return true;
-                case 1829817502:
+                case METHOD.RequestID_GuildAuditListView:
                     __parseGuildAuditListView(receiver, os, sessionID);
                     return true;
-                case -2026259154:
+                case METHOD.RequestID_GuildInviteListView:
                     __parseGuildInviteListView(receiver, os, sessionID);
                     return true;
-                case 259907508:
+                case METHOD.RequestID_GuildUserInviteListView:
                     __parseGuildUserInviteListView(receiver, os, sessionID);
                     return true;
-                case 1222584329:
+                case METHOD.RequestID_GuildInvite:
                     __parseGuildInvite(receiver, os, sessionID);
                     return true;
-                case -1276561503:
+                case METHOD.RequestID_GuildInviteAccept:
                     __parseGuildInviteAccept(receiver, os, sessionID);
                     return true;
-                case -564497109:
+                case METHOD.RequestID_GuildInviteReject:
                     __parseGuildInviteReject(receiver, os, sessionID);
                     return true;
-                case -30515279:
+                case METHOD.RequestID_GuildApply:
                     __parseGuildApply(receiver, os, sessionID);
                     return true;
-                case -1025115655:
+                case METHOD.RequestID_GuildAccept:
                     __parseGuildAccept(receiver, os, sessionID);
                     return true;
-                case 1461123383:
+                case METHOD.RequestID_GuildReject:
                     __parseGuildReject(receiver, os, sessionID);
                     return true;
-                case 336605803:
+                case METHOD.RequestID_GuildChangeLevel:
                     __parseGuildChangeLevel(receiver, os, sessionID);
                     return true;
-                case 799571576:
+                case METHOD.RequestID_GuildGiveChairman:
                     __parseGuildGiveChairman(receiver, os, sessionID);
                     return true;
-                case -541180508:
+                case METHOD.RequestID_GuildRevoke:
                     __parseGuildRevoke(receiver, os, sessionID);
                     return true;
-                case -943239626:
+                case METHOD.RequestID_GuildQuit:
                     __parseGuildQuit(receiver, os, sessionID);
                     return true;
-                case -947422947:
+                case METHOD.RequestID_GuildFire:
                     __parseGuildFire(receiver, os, sessionID);
                     return true;
-                case 1517577956:
+                case METHOD.RequestID_GuildModifyInfo:
                     __parseGuildModifyInfo(receiver, os, sessionID);
                     return true;
-                case 2000871044:
+                case METHOD.RequestID_GuildAddRelation:
                     __parseGuildAddRelation(receiver, os, sessionID);
                     return true;
-                case 568046317:
+                case METHOD.RequestID_GuildRemoveRelation:
                     __parseGuildRemoveRelation(receiver, os, sessionID);
                     return true;
-                case -1820064352:
+                case METHOD.RequestID_MyAudit:
                     __parseMyAudit(receiver, os, sessionID);
                     return true;
-                case 1905699888:
+                case METHOD.RequestID_CancelAudit:
                     __parseCancelAudit(receiver, os, sessionID);
                     return true;
-                case 1236207643:
+                case METHOD.RequestID_MyGuild:
                     __parseMyGuild(receiver, os, sessionID);
                     return true;
-                case -1656304714:
+                case METHOD.RequestID_GetGuildReport:
                     __parseGetGuildReport(receiver, os, sessionID);
                     return true;
-                case -1656145544:
+                case METHOD.RequestID_ViewGuildReport:
                     __parseViewGuildReport(receiver, os, sessionID);
                     return true;
-                case -2009125167:
+                case METHOD.RequestID_GetGuildExtraInfo:
                     __parseGetGuildExtraInfo(receiver, os, sessionID);
                     return true;
-                case -597842549:
+                case METHOD.RequestID_GetGuildHRLog:
                     __parseGetGuildHRLog(receiver, os, sessionID);
                     return true;
-                case -2100363097:
+                case METHOD.RequestID_GetGuildContributes:
                     __parseGetGuildContributes(receiver, os, sessionID);
                     return true;
-                case 380368570:
+                case METHOD.RequestID_GetGuildUp:
                     __parseGetGuildUp(receiver, os, sessionID);
                     return true;
-                case 599128342:
+                case METHOD.RequestID_GuildLevelUp:
                     __parseGuildLevelUp(receiver, os, sessionID);
                     return true;
-                case -2134779509:
+                case METHOD.RequestID_GuildContribute:
                     __parseGuildContribute(receiver, os, sessionID);
                     return true;
-                case 785084579:
+                case METHOD.RequestID_GuildProfit:
                     __parseGuildProfit(receiver, os, sessionID);
                     return true;
-                case -1742147628:
+                case METHOD.RequestID_GetGuildSkill:
                     __parseGetGuildSkill(receiver, os, sessionID);
                     return true;
-                case 1922163903:
+                case METHOD.RequestID_SetGuildSkillPrice:
                     __parseSetGuildSkillPrice(receiver, os, sessionID);
                     return true;
-                case 432447091:
+                case METHOD.RequestID_ResearchGuildSkill:
                     __parseResearchGuildSkill(receiver, os, sessionID);
                     return true;
-                case -681438114:
+                case METHOD.RequestID_GetGuildIncomeManifest:
                     __parseGetGuildIncomeManifest(receiver, os, sessionID);
                     return true;
-                case 665416798:
+                case METHOD.RequestID_GetGuildPayoutManifest:
                     __parseGetGuildPayoutManifest(receiver, os, sessionID);
                     return true;
-                case 840847363:
+                case METHOD.RequestID_GetGuildContributeHistory:
                     __parseGetGuildContributeHistory(receiver, os, sessionID);
                     return true;
-                case -479442112:
+                case METHOD.RequestID_GetGuildMemberContributeHistory:
                     __parseGetGuildMemberContributeHistory(receiver, os, sessionID);
                     return true;
-                case -2040249731:
+                case METHOD.RequestID_MakeGuildSkill:
                     __parseMakeGuildSkill(receiver, os, sessionID);
                     return true;
-                case 226863287:
+                case METHOD.RequestID_GetMemberSkill:
                     __parseGetMemberSkill(receiver, os, sessionID);
                     return true;
-                case -937697056:
+                case METHOD.RequestID_GetGuilEloHimInfo:
                     __parseGetGuilEloHimInfo(receiver, os, sessionID);
                     return true;
-                case 327649140:
+                case METHOD.RequestID_ChangeGuildElohimReq:
                     __parseChangeGuildElohimReq(receiver, os, sessionID);
                     return true;
                 default:

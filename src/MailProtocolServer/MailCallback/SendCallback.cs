@@ -17,7 +17,7 @@ namespace MailProtocolServer.MailCallback
             // thrown by the hook stops the reply from being built.
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Count);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(708157572);
+            o_Ret.WriteInt(METHOD.CallbackID_MailNotify);
             o_Ret.WriteInt(Count);
             return o_Ret.GetByteStream();
         }
@@ -25,7 +25,7 @@ namespace MailProtocolServer.MailCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Type, Page, Pages, Box);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(524947108);
+            o_Ret.WriteInt(METHOD.CallbackID_MailList);
             // The order is Type, Page, Pages, so the current page comes before the total.
             // GetGuildReportResult uses the opposite order.
             o_Ret.WriteInt(Type);
@@ -40,7 +40,7 @@ namespace MailProtocolServer.MailCallback
             InStream o_Ret = new InStream();
             // Type is written before the letter so the receiver knows which box the letter came
             // from before it reads the letter.
-            o_Ret.WriteInt(-353226428);
+            o_Ret.WriteInt(METHOD.CallbackID_MailContent);
             o_Ret.WriteInt(Type);
             Letter.Write(o_Ret, Content);
             return o_Ret.GetByteStream();
@@ -49,7 +49,7 @@ namespace MailProtocolServer.MailCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(1127129505);
+            o_Ret.WriteInt(METHOD.CallbackID_SendMailResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -57,7 +57,7 @@ namespace MailProtocolServer.MailCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(683810050);
+            o_Ret.WriteInt(METHOD.CallbackID_DeleteMailResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -65,7 +65,7 @@ namespace MailProtocolServer.MailCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), Result);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(1297108750);
+            o_Ret.WriteInt(METHOD.CallbackID_PickResult);
             o_Ret.WriteInt(Result);
             return o_Ret.GetByteStream();
         }
@@ -74,7 +74,7 @@ namespace MailProtocolServer.MailCallback
         {
             if (BeforeCallback != null) BeforeCallback(MethodBase.GetCurrentMethod(), num);
             InStream o_Ret = new InStream();
-            o_Ret.WriteInt(-250573526);
+            o_Ret.WriteInt(METHOD.CallbackID_RereadMailResult);
             o_Ret.WriteInt(num);
             return o_Ret.GetByteStream();
         }

@@ -93,22 +93,22 @@ namespace MailProtocolServer.MailRequest {
 
             switch (id)
             {
-                case 296662148:
+                case METHOD.RequestID_OpenBox:
                     __parseOpenBox(receiver, os, sessionID);
                     return true;
-                case -1739832355:
+                case METHOD.RequestID_ReadMail:
                     __parseReadMail(receiver, os, sessionID);
                     return true;
-                case -1599784691:
+                case METHOD.RequestID_DeleteMail:
                     __parseDeleteMail(receiver, os, sessionID);
                     return true;
-                case 485009891:
+                case METHOD.RequestID_SendMail:
                     __parseSendMail(receiver, os, sessionID);
                     return true;
-                case -1632758157:
+                case METHOD.RequestID_Pick:
                     __parsePick(receiver, os, sessionID);
                     return true;
-                case 242804817:
+                case METHOD.RequestID_GetRereadMail:
                     __parseGetRereadMail(receiver, os, sessionID);
                     return true;
                 default:

@@ -24,7 +24,7 @@ namespace MiscProtocolServer.MiscCallback
             InStream instream = new InStream();
             // This leading int tells the client which message follows. Changing it or reusing it
             // for another method breaks the client's dispatch.
-            instream.WriteInt(-1632518459);
+            instream.WriteInt(METHOD.CallbackID_GetUserDetailResult);
             UserDetail.Write(instream, Detail);
             return instream.GetByteStream();
         }
@@ -33,7 +33,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Pages, Page, Ranks);
             InStream instream = new InStream();
-            instream.WriteInt(989581975);
+            instream.WriteInt(METHOD.CallbackID_RanksResult);
             // Pages and then Page come before the list. Swapping these two writes silently swaps
             // their values on the client, because both are plain ints.
             instream.WriteInt(Pages);
@@ -48,7 +48,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Pages, Page, Ranks);
             InStream instream = new InStream();
-            instream.WriteInt(-771905796);
+            instream.WriteInt(METHOD.CallbackID_GuildRanksResult);
             instream.WriteInt(Pages);
             instream.WriteInt(Page);
             GuildRankInfoList.Write(instream, Ranks);
@@ -59,7 +59,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Pages, Page, Ranks);
             InStream instream = new InStream();
-            instream.WriteInt(-540326307);
+            instream.WriteInt(METHOD.CallbackID_HeroRanksResult);
             instream.WriteInt(Pages);
             instream.WriteInt(Page);
             HeroRankInfoList.Write(instream, Ranks);
@@ -72,7 +72,7 @@ namespace MiscProtocolServer.MiscCallback
             InStream instream = new InStream();
             // Each rank message keeps the same layout of id, Pages, Page and list, and only the
             // list type differs.
-            instream.WriteInt(1702810462);
+            instream.WriteInt(METHOD.CallbackID_CityRanksResult);
             instream.WriteInt(Pages);
             instream.WriteInt(Page);
             CityRankInfoList.Write(instream, Ranks);
@@ -83,7 +83,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Config);
             InStream instream = new InStream();
-            instream.WriteInt(-543857298);
+            instream.WriteInt(METHOD.CallbackID_TradeConfigCallback);
             TradeConfig.Write(instream, Config);
             return instream.GetByteStream();
         }
@@ -96,7 +96,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), DealList);
             InStream instream = new InStream();
-            instream.WriteInt(1671904587);
+            instream.WriteInt(METHOD.CallbackID_SelfTradeListCallback);
             DealItems.Write(instream, DealList);
             return instream.GetByteStream();
         }
@@ -105,7 +105,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Pages, Page, DealList);
             InStream instream = new InStream();
-            instream.WriteInt(-1242996871);
+            instream.WriteInt(METHOD.CallbackID_TradeListCallback);
             instream.WriteInt(Pages);
             instream.WriteInt(Page);
             DealItems.Write(instream, DealList);
@@ -120,7 +120,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Result);
             InStream instream = new InStream();
-            instream.WriteInt(1346319713);
+            instream.WriteInt(METHOD.CallbackID_TradeResult);
             instream.WriteInt(Result);
             return instream.GetByteStream();
         }
@@ -129,7 +129,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Result);
             InStream instream = new InStream();
-            instream.WriteInt(-737190542);
+            instream.WriteInt(METHOD.CallbackID_CancelTradeResult);
             instream.WriteInt(Result);
             return instream.GetByteStream();
         }
@@ -138,7 +138,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Result);
             InStream instream = new InStream();
-            instream.WriteInt(457485285);
+            instream.WriteInt(METHOD.CallbackID_DealResult);
             instream.WriteInt(Result);
             return instream.GetByteStream();
         }
@@ -147,7 +147,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Result);
             InStream instream = new InStream();
-            instream.WriteInt(-417706971);
+            instream.WriteInt(METHOD.CallbackID_DirectBuyResult);
             instream.WriteInt(Result);
             return instream.GetByteStream();
         }
@@ -156,7 +156,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Result);
             InStream instream = new InStream();
-            instream.WriteInt(1583160613);
+            instream.WriteInt(METHOD.CallbackID_DirectSellResult);
             instream.WriteInt(Result);
             return instream.GetByteStream();
         }
@@ -165,7 +165,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Count);
             InStream instream = new InStream();
-            instream.WriteInt(1261974155);
+            instream.WriteInt(METHOD.CallbackID_GetFreeQueueResult);
             instream.WriteInt(Count);
             return instream.GetByteStream();
         }
@@ -174,7 +174,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Result);
             InStream instream = new InStream();
-            instream.WriteInt(1455360259);
+            instream.WriteInt(METHOD.CallbackID_UseItemResult);
             instream.WriteInt(Result);
             return instream.GetByteStream();
         }
@@ -187,7 +187,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Money, Reputation, Gift, Title);
             InStream instream = new InStream();
-            instream.WriteInt(-680579378);
+            instream.WriteInt(METHOD.CallbackID_RefreshEmperorInfo);
             instream.WriteInt(Money);
             instream.WriteString(Reputation);
             instream.WriteInt(Gift);
@@ -199,7 +199,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), CityID, SoldierID, SoldierAmount);
             InStream instream = new InStream();
-            instream.WriteInt(1776468402);
+            instream.WriteInt(METHOD.CallbackID_RefreshArmy);
             instream.WriteInt(CityID);
             instream.WriteInt(SoldierID);
             instream.WriteInt(SoldierAmount);
@@ -213,7 +213,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Pages, Page, FBList);
             InStream instream = new InStream();
-            instream.WriteInt(1196457837);
+            instream.WriteInt(METHOD.CallbackID_FBListResult);
             instream.WriteInt(Pages);
             instream.WriteInt(Page);
             FItems.Write(instream, FBList);
@@ -224,7 +224,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Result);
             InStream instream = new InStream();
-            instream.WriteInt(-2025887351);
+            instream.WriteInt(METHOD.CallbackID_AddFriendResult);
             instream.WriteInt(Result);
             return instream.GetByteStream();
         }
@@ -233,7 +233,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Result);
             InStream instream = new InStream();
-            instream.WriteInt(-81093257);
+            instream.WriteInt(METHOD.CallbackID_AddBlackResult);
             instream.WriteInt(Result);
             return instream.GetByteStream();
         }
@@ -242,7 +242,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Result);
             InStream instream = new InStream();
-            instream.WriteInt(1754897124);
+            instream.WriteInt(METHOD.CallbackID_RemoveFriendResult);
             instream.WriteInt(Result);
             return instream.GetByteStream();
         }
@@ -251,7 +251,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Result);
             InStream instream = new InStream();
-            instream.WriteInt(1564706385);
+            instream.WriteInt(METHOD.CallbackID_RemoveBlackResult);
             instream.WriteInt(Result);
             return instream.GetByteStream();
         }
@@ -260,7 +260,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Status);
             InStream instream = new InStream();
-            instream.WriteInt(-495212827);
+            instream.WriteInt(METHOD.CallbackID_Notify);
             instream.WriteString(Status);
             return instream.GetByteStream();
         }
@@ -269,7 +269,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), FBList);
             InStream instream = new InStream();
-            instream.WriteInt(860302384);
+            instream.WriteInt(METHOD.CallbackID_AllBlackList);
             FItems.Write(instream, FBList);
             return instream.GetByteStream();
         }
@@ -278,7 +278,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Result);
             InStream instream = new InStream();
-            instream.WriteInt(-881553307);
+            instream.WriteInt(METHOD.CallbackID_ApplyFriendResult);
             instream.WriteInt(Result);
             return instream.GetByteStream();
         }
@@ -287,7 +287,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Guild);
             InStream instream = new InStream();
-            instream.WriteInt(-361646084);
+            instream.WriteInt(METHOD.CallbackID_GetGuildResult);
             GuildDetail.Write(instream, Guild);
             return instream.GetByteStream();
         }
@@ -300,7 +300,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Result, Award);
             InStream instream = new InStream();
-            instream.WriteInt(-754053057);
+            instream.WriteInt(METHOD.CallbackID_PlayResult);
             instream.WriteInt(Result);
             SlotResult.Write(instream, Award);
             return instream.GetByteStream();
@@ -310,7 +310,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Result);
             InStream instream = new InStream();
-            instream.WriteInt(-532550905);
+            instream.WriteInt(METHOD.CallbackID_CanGiftResult);
             instream.WriteInt(Result);
             return instream.GetByteStream();
         }
@@ -319,7 +319,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Result);
             InStream instream = new InStream();
-            instream.WriteInt(-495922057);
+            instream.WriteInt(METHOD.CallbackID_BuyGoodsResult);
             instream.WriteInt(Result);
             return instream.GetByteStream();
         }
@@ -331,7 +331,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Result, Name, Message);
             InStream instream = new InStream();
-            instream.WriteInt(-408038761);
+            instream.WriteInt(METHOD.CallbackID_TalkIResult);
             instream.WriteInt(Result);
             instream.WriteString(Name);
             instream.WriteString(Message);
@@ -342,7 +342,7 @@ namespace MiscProtocolServer.MiscCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Result, Name, Message);
             InStream instream = new InStream();
-            instream.WriteInt(2004927598);
+            instream.WriteInt(METHOD.CallbackID_TalkIIResult);
             instream.WriteInt(Result);
             instream.WriteString(Name);
             instream.WriteString(Message);
@@ -380,7 +380,7 @@ namespace ReportProtocolServer.ReportCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Pages, Page, Reports);
             InStream instream = new InStream();
-            instream.WriteInt(1930678793);
+            instream.WriteInt(METHOD.CallbackID_ReportsPage);
             instream.WriteInt(Pages);
             instream.WriteInt(Page);
             ReportList.Write(instream, Reports);
@@ -394,7 +394,7 @@ namespace ReportProtocolServer.ReportCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod());
             InStream instream = new InStream();
-            instream.WriteInt(974078478);
+            instream.WriteInt(METHOD.CallbackID_NewReports);
             return instream.GetByteStream();
         }
         public static byte[] RemoveReportsResult(int Result)
@@ -402,7 +402,7 @@ namespace ReportProtocolServer.ReportCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Result);
             InStream instream = new InStream();
-            instream.WriteInt(-578595626);
+            instream.WriteInt(METHOD.CallbackID_RemoveReportsResult);
             instream.WriteInt(Result);
             return instream.GetByteStream();
         }
@@ -411,7 +411,7 @@ namespace ReportProtocolServer.ReportCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), ReportID, Content);
             InStream instream = new InStream();
-            instream.WriteInt(-781778868);
+            instream.WriteInt(METHOD.CallbackID_ReportContent);
             instream.WriteInt(ReportID);
             instream.WriteString(Content);
             return instream.GetByteStream();
@@ -425,7 +425,7 @@ namespace ReportProtocolServer.ReportCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), ReportID, BlobContent);
             InStream instream = new InStream();
-            instream.WriteInt(511768978);
+            instream.WriteInt(METHOD.CallbackID_ReportBlobContent);
             instream.WriteInt(ReportID);
             PtReportBytes.Write(instream, BlobContent);
             return instream.GetByteStream();
@@ -435,7 +435,7 @@ namespace ReportProtocolServer.ReportCallback
             if (BeforeCallback != null)
                 BeforeCallback(System.Reflection.MethodBase.GetCurrentMethod(), Result);
             InStream instream = new InStream();
-            instream.WriteInt(-23127306);
+            instream.WriteInt(METHOD.CallbackID_ClearResult);
             instream.WriteInt(Result);
             return instream.GetByteStream();
         }

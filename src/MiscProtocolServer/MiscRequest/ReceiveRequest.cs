@@ -483,151 +483,151 @@ namespace MiscProtocolServer.MiscRequest {
 
             switch (id)
             {
-                case -974456406:
+                case METHOD.RequestID_GetUserDetail:
                     __parseGetUserDetail(receiver, os, sessionID);
                     return true;
-                case 455430980:
+                case METHOD.RequestID_GetAllRank:
                     __parseGetAllRank(receiver, os, sessionID);
                     return true;
-                case 1741494250:
+                case METHOD.RequestID_GetSelfRank:
                     __parseGetSelfRank(receiver, os, sessionID);
                     return true;
-                case -949158313:
+                case METHOD.RequestID_GetRank:
                     __parseGetRank(receiver, os, sessionID);
                     return true;
-                case 1429796524:
+                case METHOD.RequestID_GetUserRank:
                     __parseGetUserRank(receiver, os, sessionID);
                     return true;
-                case -1538193006:
+                case METHOD.RequestID_GetGuildRankAll:
                     __parseGetGuildRankAll(receiver, os, sessionID);
                     return true;
-                case 476806084:
+                case METHOD.RequestID_GetGuildRankByRank:
                     __parseGetGuildRankByRank(receiver, os, sessionID);
                     return true;
-                case 883863420:
+                case METHOD.RequestID_GetGuildRankByGuild:
                     __parseGetGuildRankByGuild(receiver, os, sessionID);
                     return true;
-                case 1058813758:
+                case METHOD.RequestID_GetHeroRankLevel:
                     __parseGetHeroRankLevel(receiver, os, sessionID);
                     return true;
-                case 999289566:
+                case METHOD.RequestID_GetHeroRankForce:
                     __parseGetHeroRankForce(receiver, os, sessionID);
                     return true;
-                case -1646268375:
+                case METHOD.RequestID_GetHeroRankBrains:
                     __parseGetHeroRankBrains(receiver, os, sessionID);
                     return true;
-                case 994601054:
+                case METHOD.RequestID_GetHeroRankInterior:
                     __parseGetHeroRankInterior(receiver, os, sessionID);
                     return true;
-                case 1019700797:
+                case METHOD.RequestID_GetHeroRankLevelByRank:
                     __parseGetHeroRankLevelByRank(receiver, os, sessionID);
                     return true;
-                case -90574418:
+                case METHOD.RequestID_GetHeroRankLevelByName:
                     __parseGetHeroRankLevelByName(receiver, os, sessionID);
                     return true;
-                case 649632969:
+                case METHOD.RequestID_GetHeroRankForceByRank:
                     __parseGetHeroRankForceByRank(receiver, os, sessionID);
                     return true;
-                case -2136933722:
+                case METHOD.RequestID_GetHeroRankForceByName:
                     __parseGetHeroRankForceByName(receiver, os, sessionID);
                     return true;
-                case 971744778:
+                case METHOD.RequestID_GetHeroRankBrainsByRank:
                     __parseGetHeroRankBrainsByRank(receiver, os, sessionID);
                     return true;
-                case -576281080:
+                case METHOD.RequestID_GetHeroRankBrainsByName:
                     __parseGetHeroRankBrainsByName(receiver, os, sessionID);
                     return true;
-                case -1303959654:
+                case METHOD.RequestID_GetHeroRankInteriorByRank:
                     __parseGetHeroRankInteriorByRank(receiver, os, sessionID);
                     return true;
-                case 934184980:
+                case METHOD.RequestID_GetHeroRankInteriorByName:
                     __parseGetHeroRankInteriorByName(receiver, os, sessionID);
                     return true;
-                case -2087753053:
+                case METHOD.RequestID_GetHeroRankGenGuByRank:
                     __parseGetHeroRankGenGuByRank(receiver, os, sessionID);
                     return true;
-                case -139332084:
+                case METHOD.RequestID_GetHeroRankGenGuByName:
                     __parseGetHeroRankGenGuByName(receiver, os, sessionID);
                     return true;
-                case -1542653986:
+                case METHOD.RequestID_GetCityRank:
                     __parseGetCityRank(receiver, os, sessionID);
                     return true;
-                case -903962529:
+                case METHOD.RequestID_GetCityRankByRank:
                     __parseGetCityRankByRank(receiver, os, sessionID);
                     return true;
-                case 1865320853:
+                case METHOD.RequestID_GetCityRankByName:
                     __parseGetCityRankByName(receiver, os, sessionID);
                     return true;
-                case 1929384341:
+                case METHOD.RequestID_GetHeroRankLevelByNamePage:
                     __parseGetHeroRankLevelByNamePage(receiver, os, sessionID);
                     return true;
-                case -936244063:
+                case METHOD.RequestID_GetTradeConfig:
                     __parseGetTradeConfig(receiver, os, sessionID);
                     return true;
-                case -1767072480:
+                case METHOD.RequestID_SelfTradeList:
                     __parseSelfTradeList(receiver, os, sessionID);
                     return true;
-                case 879334634:
+                case METHOD.RequestID_TradeList:
                     __parseTradeList(receiver, os, sessionID);
                     return true;
-                case -837292581:
+                case METHOD.RequestID_Trade:
                     __parseTrade(receiver, os, sessionID);
                     return true;
-                case -1603073963:
+                case METHOD.RequestID_CancelTrade:
                     __parseCancelTrade(receiver, os, sessionID);
                     return true;
-                case -2124926319:
+                case METHOD.RequestID_Deal:
                     __parseDeal(receiver, os, sessionID);
                     return true;
-                case 1037774001:
+                case METHOD.RequestID_DirectBuy:
                     __parseDirectBuy(receiver, os, sessionID);
                     return true;
-                case 38444041:
+                case METHOD.RequestID_DirectSell:
                     __parseDirectSell(receiver, os, sessionID);
                     return true;
-                case -699817257:
+                case METHOD.RequestID_GetFreeQueue:
                     __parseGetFreeQueue(receiver, os, sessionID);
                     return true;
-                case -1578131835:
+                case METHOD.RequestID_UseItem:
                     __parseUseItem(receiver, os, sessionID);
                     return true;
-                case -921365175:
+                case METHOD.RequestID_FriendList:
                     __parseFriendList(receiver, os, sessionID);
                     return true;
-                case -117572570:
+                case METHOD.RequestID_BlackList:
                     __parseBlackList(receiver, os, sessionID);
                     return true;
-                case 523556543:
+                case METHOD.RequestID_AddFriend:
                     __parseAddFriend(receiver, os, sessionID);
                     return true;
-                case -1697308324:
+                case METHOD.RequestID_AddBlack:
                     __parseAddBlack(receiver, os, sessionID);
                     return true;
-                case -2053022431:
+                case METHOD.RequestID_RemoveFriend:
                     __parseRemoveFriend(receiver, os, sessionID);
                     return true;
-                case 1491927418:
+                case METHOD.RequestID_RemoveBlack:
                     __parseRemoveBlack(receiver, os, sessionID);
                     return true;
-                case -1711918316:
+                case METHOD.RequestID_ApplyFriend:
                     __parseApplyFriend(receiver, os, sessionID);
                     return true;
-                case -249793122:
+                case METHOD.RequestID_GetGuild:
                     __parseGetGuild(receiver, os, sessionID);
                     return true;
-                case -440199563:
+                case METHOD.RequestID_Play:
                     __parsePlay(receiver, os, sessionID);
                     return true;
-                case -191744004:
+                case METHOD.RequestID_CanGift:
                     __parseCanGift(receiver, os, sessionID);
                     return true;
-                case -1599923138:
+                case METHOD.RequestID_BuyGoods:
                     __parseBuyGoods(receiver, os, sessionID);
                     return true;
-                case 1447135250:
+                case METHOD.RequestID_TalkI:
                     __parseTalkI(receiver, os, sessionID);
                     return true;
-                case -12285934:
+                case METHOD.RequestID_TalkII:
                     __parseTalkII(receiver, os, sessionID);
                     return true;
                 default:

@@ -69,19 +69,19 @@ namespace QuestProtocolServer.QuestRequest {
 
             switch (id)
             {
-                case 1517014669:
+                case METHOD.RequestID_GetQuests:
                     __parseGetQuests(receiver, os, sessionID);
                     return true;
-                case -1006202202:
+                case METHOD.RequestID_GetFinishQuests:
                     __parseGetFinishQuests(receiver, os, sessionID);
                     return true;
-                case 827621631:
+                case METHOD.RequestID_CompleteQuest:
                     __parseCompleteQuest(receiver, os, sessionID);
                     return true;
-                case 126796925:
+                case METHOD.RequestID_CompleteHortation:
                     __parseCompleteHortation(receiver, os, sessionID);
                     return true;
-                case 1396615082:
+                case METHOD.RequestID_GetHortation:
                     __parseGetHortation(receiver, os, sessionID);
                     return true;
                 default:
