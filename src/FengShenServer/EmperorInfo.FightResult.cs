@@ -12,6 +12,20 @@ namespace FengShenServer {
     public partial class EmperorInfo {
 
         /// <summary>
+        /// The soldier a general's losses are counted by: his lead soldier, or for a general
+        /// without one a placeholder of population 1, so each of its losses counts as one.
+        /// </summary>
+        private static SoldierInfo CountedSoldier(GeneralInfo general) {
+            SoldierInfo soldier = general.LeadSoldier;
+            if(soldier == null) {
+                soldier = new SoldierInfo();
+                soldier.SoldierID = 1001;
+                soldier.Population = 1;
+            }
+            return soldier;
+        }
+
+        /// <summary>
         /// Completion callback for the army challenge fight save. FinishParams must hold the
         /// attacking army at index 0 and the target army at index 1. Only a nonzero ErrCode is
         /// acted on, and then it is only logged.
@@ -195,14 +209,7 @@ namespace FengShenServer {
 
                     foreach(ArmyGeneralLeadInfo generalLead in targetArmy.GeneralLeadList.Values) {
                         if(generalLead.General != null) {
-                            SoldierInfo soldier = generalLead.General.LeadSoldier;
-                            if(soldier == null) {
-                                // A general without a lead soldier is counted with a placeholder
-                                // of population 1, so each of its losses counts as one.
-                                soldier = new SoldierInfo();
-                                soldier.SoldierID = 1001;
-                                soldier.Population = 1;
-                            }
+                            SoldierInfo soldier = CountedSoldier(generalLead.General);
 
                             armyFightRecord.KillNum += (generalLead.LossNum * soldier.Population);
                             armyFightRecord.killsList += string.Format("{0}={1};", soldier.SoldierID, generalLead.LossNum);
@@ -231,12 +238,7 @@ namespace FengShenServer {
                 // are appended to the same killsList as any kill entries above.
                 foreach(ArmyGeneralLeadInfo generalLead in army.GeneralLeadList.Values) {
                     if(generalLead.General != null) {
-                        SoldierInfo soldier = generalLead.General.LeadSoldier;
-                        if(soldier == null) {
-                            soldier = new SoldierInfo();
-                            soldier.SoldierID = 1001;
-                            soldier.Population = 1;
-                        }
+                        SoldierInfo soldier = CountedSoldier(generalLead.General);
                         armyFightRecord.beKillNum += (generalLead.LossNum * soldier.Population);
                         armyFightRecord.killsList += string.Format("{0}={1};", soldier.SoldierID, generalLead.LossNum);
                     }
@@ -285,12 +287,7 @@ namespace FengShenServer {
                 targetArmyFightRecord.beKillNum = 0;
                 foreach(ArmyGeneralLeadInfo generalLead in targetArmy.GeneralLeadList.Values) {
                     if(generalLead.General != null) {
-                        SoldierInfo soldier = generalLead.General.LeadSoldier;
-                        if(soldier == null) {
-                            soldier = new SoldierInfo();
-                            soldier.SoldierID = 1001;
-                            soldier.Population = 1;
-                        }
+                        SoldierInfo soldier = CountedSoldier(generalLead.General);
                         targetArmyFightRecord.beKillNum += (generalLead.LossNum * soldier.Population);
                         targetArmyFightRecord.killsList += string.Format("{0}={1};", soldier.SoldierID, generalLead.LossNum);
                     }
