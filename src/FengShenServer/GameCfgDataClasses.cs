@@ -232,7 +232,8 @@ namespace FengShenServer
             int num = 0;
 
             // The target is capped at the distinct goods that some roll can reach and the player
-            // may get, so the loop below can always finish.
+            // may get, so the loop below can always finish. Any exception or null result of the
+            // lootable list becomes a one-element list holding 0.
             int[] lootableAll = null;
             try
             {
@@ -302,19 +303,8 @@ namespace FengShenServer
                     int getGoodsId = 0;
                     int getGoodsNum = 0;
 
-                    // 可掉落历练
-                    int[] lootable = null;
-                    // The lootable list is fetched again for every band tested; any exception or
-                    // null result becomes a one-element list holding 0.
-                    try
-                    {
-                        lootable = Singleton<QuestTable>.Instance.GetLootableList(emperor.UserID);
-                    }
-                    catch { }
-                    if (null == lootable)
-                    {
-                        lootable = new int[1] { 0 };
-                    }
+                    // 可掉落历练: the list fetched once above, before the cap.
+                    int[] lootable = lootableAll;
 
 
                     if ((openRdm >= startRate) && (openRdm <= endRate))
