@@ -414,8 +414,8 @@ namespace FengShenServer
             }
         }
         /// <summary>
-        /// Loads all dialogue rows from the talk table. Returns null when the query fails or on an exception, and an empty list
-        /// when the table is empty.
+        /// Loads all dialogue rows from the talk table. Returns null when the query fails or on an
+        /// exception, and an empty list when the table is empty.
         /// </summary>
         public List<Message> LoadMessage()
         {
@@ -525,7 +525,8 @@ namespace FengShenServer
 
         /// <summary>
         /// Loads every row of the named table and maps each row onto a new T. Returns an empty list
-        /// when the table has no rows, and null when the query fails or an exception is thrown inside the lock.
+        /// when the table has no rows, and null when the query fails or an exception is thrown
+        /// inside the lock.
         /// </summary>
         public List<T> LoadTable<T>(string tableName) where T : new()
         {

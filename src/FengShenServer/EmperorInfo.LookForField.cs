@@ -73,8 +73,7 @@ namespace FengShenServer
                 string msg = "";
                 TimeSpan ts = armyItem.WorkEndTime - armyItem.WorkStartTime;
                 // The whole hours of the span are used, days included, so a 25-hour search counts
-                // as 25. A negative span is logged below but still flows into
-                // the formula.
+                // as 25. A negative span is logged below but still flows into the formula.
                 int config = (int)ts.TotalHours;
                 foreach (ArmyGeneralLeadInfo item2 in armyItem.GeneralLeadList.Values)
                 {

@@ -1016,8 +1016,8 @@ namespace FengShenServer
                                 double allDivision = 0;
                                 double allComplexFunction = 0;
                                 // Paid cultivation counts whole elapsed hours as days*24 plus
-                                // hours. For
-                                // level 10: 100*100 / 25.0 = 400, and 400*2.7*3 hours = 3240.
+                                // hours. For level 10: 100*100 / 25.0 = 400, and 400*2.7*3 hours
+                                // = 3240.
                                 divisionResult = generalLevel / 2.00000000000;
                                 allDivision = 20 + divisionResult;
                                 allComplexFunction = generalLevel * generalLevel * 100 / allDivision;

@@ -455,8 +455,8 @@ namespace FengShenServer.Game
                     list.Add(l[i].Id);
                 }
                 // Only the first 50 entries of the cached list, sorted newest first above, are
-                // returned. The ids past index
-                // 50 are collected in list so they can be deleted below.
+                // returned. The ids past index 50 are collected in list so they can be deleted
+                // below.
                 letters = l.GetRange(0, Math.Min(50, l.Count));
             }
             else if (type == (int)MailBoxType.SendBox)
@@ -484,8 +484,8 @@ namespace FengShenServer.Game
             foreach (int id in list)
             {
                 // Every queued id is deleted from the box it was read from. Delete removes the
-                // entry from whichever in-memory list matches the
-                // type and then queues the database delete.
+                // entry from whichever in-memory list matches the type and then queues the
+                // database delete.
                 Delete(userid, id, type);
             }
 
