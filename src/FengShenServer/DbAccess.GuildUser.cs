@@ -648,7 +648,8 @@ namespace FengShenServer
                 {
                     List<Game.Report> list = new List<Game.Report>();
                     // Takes the row count first. The loop stops once that many rows have been
-                    // mapped, so rows added during the load beyond this count are not awaited.
+                    // mapped, so rows added during the load beyond this count are not awaited; it
+                    // also stops at an empty page, when rows were deleted after the count.
                     object obj = this._htdbf.ExecuteScalar("select count(1) from report;", "");
                     // A null or DBNull count becomes 0 here, and the loop then does not run,
                     // giving an empty list.
@@ -661,7 +662,10 @@ namespace FengShenServer
                         // then reportid so that each row keeps a fixed place between pages. The
                         // offset i advances once per mapped row. With 250000 rows the pages start
                         // at offsets 0, 100000 and 200000.
-                        this._htdbf.OpenDataTable(ref dataTable, "select * from report order by createTime desc, reportid desc limit " + i.ToString() + ", 100000;", string.Empty);
+                        if (!this._htdbf.OpenDataTable(ref dataTable, "select * from report order by createTime desc, reportid desc limit " + i.ToString() + ", 100000;", string.Empty))
+                            throw new Exception(this._htdbf.GetLastError());
+                        if (dataTable.Rows.Count == 0)
+                            break;
                         foreach (DataRow row in dataTable.Rows)
                         {
                             list.Add(DataMapping.RowMapping<Game.Report>(row));

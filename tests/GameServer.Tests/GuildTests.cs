@@ -349,6 +349,23 @@ namespace GameServer.Tests
             return list;
         }
 
+        /// <summary>
+        /// Runs the action on the server thread while the point fight's window holds the present
+        /// time; the window is put back in the same job, so no server job sees it.
+        /// </summary>
+        private static void DuringPointFight(Action action)
+        {
+            ServerFixture.OnServer(delegate
+            {
+                PointFightTimeInfo t = PointFightManager.Instance.GetPointFightTime();
+                DateTime start = t.NextStartTime, end = t.NextEndTime;
+                t.NextStartTime = FengShenNetwork.Instance.GetTime(0).AddHours(-1);
+                t.NextEndTime = FengShenNetwork.Instance.GetTime(0).AddHours(1);
+                try { action(); }
+                finally { t.NextStartTime = start; t.NextEndTime = end; }
+            });
+        }
+
         // ---- founding, viewing, lists ----
 
         [Fact]
@@ -443,6 +460,22 @@ namespace GameServer.Tests
                 Assert.Equal(0, Ask(m, Request(METHOD.RequestID_CancelAudit, g.Id), METHOD.CallbackID_CancelAuditResult).ReadInt());
                 Assert.Empty(Members(c, true));
                 AssertSilent(m, Request(METHOD.RequestID_MyAudit), METHOD.CallbackID_MyAuditResult);
+            }
+        }
+
+        [Fact]
+        public void AMemberWithoutAuditRightsCannotRejectAnApplication()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            using (TestPlayer m = TestPlayers.New(_server))
+            using (TestPlayer a = TestPlayers.New(_server))
+            {
+                Guild g = Found(c);
+                Join(c, m, g.Id);
+                PointTests.GiveTemple(a);
+                Assert.Equal(0, Ask(a, Request(METHOD.RequestID_GuildApply, g.Id), METHOD.CallbackID_GuildApplyResult).ReadInt());
+                Assert.Equal(1, Ask(m, Request(METHOD.RequestID_GuildReject, a.UserID), METHOD.CallbackID_GuildRejectResult).ReadInt());
+                Assert.Equal(a.UserID, Member(Members(c, true), a.UserID).UserId);
             }
         }
 
@@ -563,6 +596,47 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void FiringAndGivingTheChairmanAreRefusedDuringThePointFight()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            using (TestPlayer m = TestPlayers.New(_server))
+            {
+                Guild g = Found(c);
+                Join(c, m, g.Id);
+                DuringPointFight(delegate
+                {
+                    short session = PlayerManager.Instance.GetPlayer(c.UserID).SessionID;
+                    FengShenServer.Game.GuildTable.Instance.OnGuildFire(m.EmperorName, session);
+                    FengShenServer.Game.GuildTable.Instance.OnGuildGiveChairman(m.EmperorName, session);
+                });
+                Assert.Equal(-3, c.Client.Receive(METHOD.CallbackID_GuildFireResult).ReadInt());
+                Assert.Equal(-2, c.Client.Receive(METHOD.CallbackID_GuildGiveChairmanResult).ReadInt());
+                Assert.Equal(g.Id, WaitLevel(m, GuildLevel.GuildLevel_Member).Id);
+                WaitLevel(c, GuildLevel.GuildLevel_Chairman);
+            }
+        }
+
+        [Fact]
+        public void AnOfficerRefusedToQuitKeepsTheGeneralsOffered()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            using (TestPlayer m = TestPlayers.New(_server))
+            {
+                Guild g = Found(c);
+                Join(c, m, g.Id);
+                Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildChangeLevel, m.UserID, GuildLevel.GuildLevel_Official), METHOD.CallbackID_GuildChangeLevelResult).ReadInt());
+                ServerFixture.OnServer(delegate
+                {
+                    GuildPointManager.Instance.GetGuildPointInfo(g.Id).AddGuildGeneralInfo(new GuildGeneralInfo { GuildID = g.Id, UserID = m.UserID, GeneralName = "offered" });
+                });
+                Assert.Equal(3, Ask(m, Request(METHOD.RequestID_GuildQuit), METHOD.CallbackID_GuildQuitResult).ReadInt());
+                bool offered = false;
+                ServerFixture.OnServer(delegate { offered = GuildPointManager.Instance.IsUserOfferGeneral(EmperorManager.Instance.GetEmperor(m.UserID)); });
+                Assert.True(offered);
+            }
+        }
+
+        [Fact]
         public void TheGuildsInfoIsModifiedAndSaved()
         {
             using (TestPlayer c = TestPlayers.New(_server))
@@ -577,6 +651,25 @@ namespace GameServer.Tests
         }
 
         // ---- relations ----
+
+        [Fact]
+        public void ARenamedGuildKeepsItsMembersAndTakesNoDirtyOrTakenName()
+        {
+            using (TestPlayer c = TestPlayers.New(_server))
+            using (TestPlayer m = TestPlayers.New(_server))
+            using (TestPlayer o = TestPlayers.New(_server))
+            {
+                Guild g = Found(c);
+                Join(c, m, g.Id);
+                Guild other = Found(o);
+                Assert.Equal(1, Ask(c, Request(METHOD.RequestID_GuildModifyInfo, TestPlayers.UniqueName("dirtyword"), "b", "b"), METHOD.CallbackID_GuildModifyInfoResult).ReadInt());
+                Assert.Equal(1, Ask(c, Request(METHOD.RequestID_GuildModifyInfo, other.Name, "b", "b"), METHOD.CallbackID_GuildModifyInfoResult).ReadInt());
+                Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildModifyInfo, g.Name, "b", "b"), METHOD.CallbackID_GuildModifyInfoResult).ReadInt());
+                string name = TestPlayers.UniqueName("r");
+                Assert.Equal(0, Ask(c, Request(METHOD.RequestID_GuildModifyInfo, name, "b", "b"), METHOD.CallbackID_GuildModifyInfoResult).ReadInt());
+                Assert.Equal(0, Ask(m, Request(METHOD.RequestID_GuildQuit), METHOD.CallbackID_GuildQuitResult).ReadInt());
+            }
+        }
 
         [Fact]
         public void RelationsAreAddedViewedLoggedAndRemoved()
@@ -600,6 +693,29 @@ namespace GameServer.Tests
                 Assert.Empty(Relations(a, GuildDiplomatismType.GuildDiplomatismType_Friend));
                 Assert.Equal(0, Ask(a, Request(METHOD.RequestID_GuildAddRelation, gb.Name, GuildDiplomatismType.GuildDiplomatismType_Enemy), METHOD.CallbackID_GuildAddRelationResult).ReadInt());
                 Assert.Single(Relations(a, GuildDiplomatismType.GuildDiplomatismType_Enemy));
+            }
+        }
+
+        [Fact]
+        public void AFriendGuildIsListedWithItsOwnRank()
+        {
+            using (TestPlayer a = TestPlayers.New(_server))
+            using (TestPlayer b = TestPlayers.New(_server))
+            {
+                Guild ga = Found(a);
+                Guild gb = Found(b);
+                Assert.Equal(0, Ask(a, Request(METHOD.RequestID_GuildAddRelation, gb.Name, GuildDiplomatismType.GuildDiplomatismType_Friend), METHOD.CallbackID_GuildAddRelationResult).ReadInt());
+                FengShenServer.Game.GuildRank ra = new FengShenServer.Game.GuildRank { Id = ga.Id, Rank = 7 };
+                FengShenServer.Game.GuildRank rb = new FengShenServer.Game.GuildRank { Id = gb.Id, Rank = 3 };
+                ServerFixture.OnServer(delegate { FengShenServer.Game.Misc.Instance.GetGuildRankList().AddRange(new[] { ra, rb }); });
+                try
+                {
+                    Assert.Equal(3, Assert.Single(Relations(a, GuildDiplomatismType.GuildDiplomatismType_Friend)).Rank);
+                }
+                finally
+                {
+                    ServerFixture.OnServer(delegate { FengShenServer.Game.Misc.Instance.GetGuildRankList().RemoveAll(r => r == ra || r == rb); });
+                }
             }
         }
 

@@ -1019,6 +1019,22 @@ namespace FengShenServer.Game
                 return false;
             }
             Guild g = guilds[onlineUser[userid]];
+            if (g.Name != name)
+            {
+                if (DirtyWordsManager.Instance.CheckDirtyWord(name)) return false;
+                foreach (Guild guild in guilds.Values)
+                {
+                    if (guild.Name == name) return false;
+                }
+                foreach (Member m in g.Members)
+                {
+                    EmperorInfo emp = EmperorManager.Instance.GetEmperor(m.UserId);
+                    if (emp == null) continue;
+                    emp.League = name;
+                    Action dbm = delegate { DbAccess.Instance.SaveEmperorGuild(emp.UserID, name, (int)emp.LeagueOfficialPos); };
+                    DbAccessPool.MainDbAccess.Push(dbm);
+                }
+            }
             g.Name = name;
             g.Brief = brief;
             g.Bulletin = bulletin;
@@ -1383,11 +1399,11 @@ namespace FengShenServer.Game
                             continue;
                         }
                         GuildProtocolServer.Guild clientg = new GuildProtocolServer.Guild();
-                        GuildRank r = Misc.Instance.GetGuildRank(g.Id);
+                        GuildRank r = Misc.Instance.GetGuildRank(g2.Id);
                         if (r != null)
                         {
-                            gl.Rank = (int)r.Rank;
-                            gl.Reputation = (long)r.Reputation;
+                            g2.Rank = (int)r.Rank;
+                            g2.Reputation = (long)r.Reputation;
                         }
                         Convertor.GuildConvertor(guilds[gl.Id], ref clientg);
                         guildlist.Add(clientg);
@@ -1748,7 +1764,7 @@ namespace FengShenServer.Game
             PlayerInfo player = PlayerManager.Instance.GetPlayer(sessionID);
             if (player == null) return;
             Singleton<StatDataAccess>.Instance.SaveOperationLog(player.UserID, (int)EnumFunction.Guild, "GuildReject", DateTime.Now);
-            bool ret = Reject(player.UserID, UserId);
+            bool ret = Check(player.UserID, (int)GuildRightType.Right_AcceptInvite) && Reject(player.UserID, UserId);
             FengShenNetwork.Instance.SvSendMsg((ushort)sessionID, GuildProtocolServer.GuildCallback.SendCallback.GuildRejectResult(ret ? 0 : 1));
         }
 
@@ -1790,11 +1806,11 @@ namespace FengShenServer.Game
                 return;
             }
             int userid = emp.UserID;
-            if (userid != 0)
+            if (ret == 0 && userid != 0)
             {
                 ret = GiveChairman(player.UserID, userid);
             }
-            else
+            else if (ret == 0)
             {
                 ret = 1;
             }
@@ -1855,9 +1871,9 @@ namespace FengShenServer.Game
             if (ret == 0)
             {
                 ret = Quit(player.UserID);
-                if (player.UserID == g.Chairman)
+                if (ret == 0 && player.UserID == g.Chairman)
                     GuildPointManager.Instance.RemoveGuildAllPartInPoint(g);
-                else
+                else if (ret == 0)
                     GuildPointManager.Instance.RemoveUserOfferGeneral(player.Emperor, g);
             }
             FengShenNetwork.Instance.SvSendMsg((ushort)sessionID, GuildProtocolServer.GuildCallback.SendCallback.GuildQuitResult(ret));
@@ -1885,7 +1901,7 @@ namespace FengShenServer.Game
             }
             if (ret != 0 && ret != player.UserID)
             {
-                ret = Fire(ret, player.UserID);
+                ret = ret2 != 0 ? ret2 : Fire(ret, player.UserID);
             }
             else if (ret == 0)
             {
