@@ -45,6 +45,8 @@ namespace FengShenServer
         public Hashtable FamousCityList = new Hashtable();
         //要塞
         public Hashtable StrongPointList = new Hashtable();
+        //各地块上的皇帝名
+        private Hashtable _emperorFieldList = new Hashtable();
 
         /// <summary>
         /// Called once per field update; membership is kept in step both ways, so calling it again
@@ -52,9 +54,12 @@ namespace FengShenServer
         /// </summary>
         public void CalcAreaInfo(MapFieldInfo field)
         {
+            // The name the field carried before this update.
+            string oldName = (string)_emperorFieldList[field.MapPos];
             //有皇帝
             if (field.EmperorName != "")
             {
+                _emperorFieldList[field.MapPos] = field.EmperorName;
                 bool has_male = MaleEmperorList.Contains(field.EmperorName);
                 bool has_female = FemaleEmperorList.Contains(field.EmperorName);
                 // Gender 0 files under the female list and any other value under the male list; a
@@ -83,8 +88,13 @@ namespace FengShenServer
             }
             else
             {
-                MaleEmperorList.Remove(field.EmperorName);
-                FemaleEmperorList.Remove(field.EmperorName);
+                _emperorFieldList.Remove(field.MapPos);
+            }
+            // A former emperor leaves the lists once no field of the area carries his name.
+            if (oldName != null && oldName != field.EmperorName && !_emperorFieldList.ContainsValue(oldName))
+            {
+                MaleEmperorList.Remove(oldName);
+                FemaleEmperorList.Remove(oldName);
             }
            
             //平原

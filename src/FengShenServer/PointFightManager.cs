@@ -313,6 +313,8 @@ using PointCallback = FengShenProtocolServer.PointCallback;
                 Hashtable userBounsTable = new Hashtable();
                 foreach (GuildPointInfo info in defenceList)
                 {
+                    // Each guild's rows carry only its own members' bonuses.
+                    userBounsTable.Clear();
                     foreach (GuildGeneralInfo general in info.GetGuildSeledGeneralList(strongPoint))
                     {
                         GuildUserBounsInfo userBouns = info.GetGuildUserBouns(general.UserID);
@@ -374,6 +376,7 @@ using PointCallback = FengShenProtocolServer.PointCallback;
                     userBounsTable = new Hashtable();
                     foreach (GuildPointInfo info in attackGroup)
                     {
+                        userBounsTable.Clear();
                         foreach (GuildGeneralInfo general in info.GetGuildSeledGeneralList(strongPoint))
                         {
                             GuildUserBounsInfo userBouns = info.GetGuildUserBouns(general.UserID);

@@ -51,6 +51,8 @@ namespace GameServer.Tests
         const int AllExploreField = 1226178614, AllExploreFieldOK = -758005774, AllExploreFieldFail = 231571843;
         const int AllLookFor = 1077110018, AllLookForOK = -1693269762, AllLookForFail = 259953375;
         const int AllCultivate = 2038409548, AllCultivateOK = 411655602, AllCultivateFail = 1950683187;
+        const int GiveupCity = 578879188, GiveupCityOK = 259955110, GiveupCityFail = -247697821;
+        const int ChangeEmperorName = 449557001, ChangeEmperorNameOK = 1411788548, ChangeEmperorNameFail = 1623810871;
 
         private readonly ServerFixture _server;
         private readonly int _moveAdjust;
@@ -200,9 +202,9 @@ namespace GameServer.Tests
         /// A second city of the player, built on the field his army occupies (an office that
         /// allows two cities and the resources a city costs).
         /// </summary>
-        private static int SecondCity(TestPlayer p, out MapPosInfo field)
+        private static int SecondCity(TestPlayer p, out MapPosInfo field, MapPosInfo? at = null)
         {
-            field = Beside(p);
+            field = at ?? Beside(p);
             OccupyField(p, field);
             ServerFixture.OnServer(delegate
             {
@@ -814,6 +816,50 @@ namespace GameServer.Tests
                 p.Client.Send(TestPlayers.Request(AutoFight));
                 if (arrived.Status != EnumArmyStatus.Residence)
                     WaitHome(p, army.ArmyID);
+            }
+        }
+
+        private static bool Listed(FieldAreaInfo area, string emperorName)
+        {
+            bool listed = false;
+            ServerFixture.OnServer(delegate { listed = area.MaleEmperorList.Contains(emperorName) || area.FemaleEmperorList.Contains(emperorName); });
+            return listed;
+        }
+
+        /// <summary>
+        /// An area lists the emperors whose name one of its fields carries: giving up his only city
+        /// in the other area takes the emperor off its list, and a new name takes the old one's
+        /// place in his home area.
+        /// </summary>
+        [Fact]
+        public void AnAreaListsOnlyTheEmperorsItsFieldsCarry()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                MapPosInfo home = CityPos(p);
+                FieldAreaInfo homeArea = MapManager.Instance.GetField(home).AreaInfo;
+                FieldAreaInfo otherArea = MapManager.Instance.GetAreaList().Find(a => a != homeArea);
+                MapPosInfo? nearest = null;
+                for (int x = otherArea.MinX; x <= otherArea.MaxX; x++)
+                    for (int y = otherArea.MinY; y <= otherArea.MaxY; y++)
+                    {
+                        MapFieldInfo f = MapManager.Instance.GetField(new MapPosInfo(x, y));
+                        if (f != null && f.FieldType == EnumMapFieldType.Flat && f.OwnerID == 0 && !f.HasBuildCity && f.ElflandID == 0 && f.PointID == 0 && !f.bMountain
+                            && (nearest == null || Math.Abs(x - home.X) + Math.Abs(y - home.Y) < Math.Abs(nearest.Value.X - home.X) + Math.Abs(nearest.Value.Y - home.Y)))
+                            nearest = f.MapPos;
+                    }
+                MapPosInfo field;
+                int cityID = SecondCity(p, out field, nearest);
+                Assert.True(Listed(otherArea, p.EmperorName));
+                Assert.Equal(cityID, Expect(p, TestPlayers.Request(GiveupCity, cityID), GiveupCityOK, GiveupCityFail).ReadInt());
+                Assert.False(Listed(otherArea, p.EmperorName));
+
+                string name = TestPlayers.UniqueName("n");
+                InStream rename = TestPlayers.Request(ChangeEmperorName);
+                rename.WriteString(name);
+                Expect(p, rename, ChangeEmperorNameOK, ChangeEmperorNameFail);
+                Assert.True(Listed(homeArea, name));
+                Assert.False(Listed(homeArea, p.EmperorName));
             }
         }
     }

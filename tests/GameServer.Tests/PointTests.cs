@@ -43,7 +43,7 @@ namespace GameServer.Tests
         private const int Report = -537814583, ReportOK = -230933117, ReportFail = -1163682607;
         private const int Ready = 237076327, BattleInfo = -1144648620, RequestBattleFail = -677045870, BeachHeadInfo = -1554679461;
         private const int Point = 1;
-        private const byte MainAttack = 2, AssitAttack = 3;
+        private const byte AssitDefence = 1, MainAttack = 2, AssitAttack = 3;
 
         private readonly ServerFixture _server;
 
@@ -484,6 +484,68 @@ namespace GameServer.Tests
                 Assert.Equal("480", os.ReadString());
                 Assert.Equal(3, Fail(c, Request(BuyBouns, 302, 1), BuyOK, BuyFail));
                 Assert.Equal(6, Fail(c, Request(BuyBouns, 302, 100), BuyOK, BuyFail));
+            }
+        }
+
+        /// <summary>
+        /// p offers his emperor general to his guild and, as its chairman, places it on the point.
+        /// </summary>
+        private static void PlaceGeneral(TestPlayer p)
+        {
+            PtStringList generals = new PtStringList();
+            generals.Add("_" + p.EmperorName);
+            Ok(p, Request(Offer, p.CityID, generals, new PtGuildSoldierList(), new PtGuildGoodsTakeList()), OfferOK, OfferFail);
+            PtGuildGeneralSetList place = new PtGuildGeneralSetList();
+            place.Add(new PtGuildGeneralSetInfo { OrderID = 1, GeneralName = "_" + p.EmperorName, MagicUse = 0, SoldierID = 0, TakeNum = 0 });
+            Ok(p, Request(GeneralSet, Point, place, new PtGuildGoodsTakeList()), GeneralSetOK, GeneralSetFail);
+        }
+
+        /// <summary>
+        /// The chairman of the guild that asks makes the chairman of the other guild his friend.
+        /// </summary>
+        private static void Befriend(TestPlayer chairman, TestPlayer other)
+        {
+            chairman.Client.Send(Request(METHOD.RequestID_GuildAddRelation, ViewPointInfo(other).GuildName, GuildDiplomatismType.GuildDiplomatismType_Friend));
+            chairman.Client.Receive(METHOD.CallbackID_GuildAddRelationResult);
+        }
+
+        /// <summary>
+        /// A fight with an ally on each side is settled: every guild stores the bonuses of its own
+        /// members' generals only (100 for the losing defence, 500 for the winning attack).
+        /// </summary>
+        [Fact]
+        public void EachGuildOfASettledFightStoresOnlyItsOwnMembersBonuses()
+        {
+            using (TestPlayer owner = TestPlayers.New(_server))
+            using (TestPlayer defender = TestPlayers.New(_server))
+            using (TestPlayer attacker = TestPlayers.New(_server))
+            using (TestPlayer helper = TestPlayers.New(_server))
+            {
+                int ownerGuild = CreateGuild(owner);
+                int defendGuild = CreateGuild(defender);
+                int attackGuild = CreateGuild(attacker);
+                int helpGuild = CreateGuild(helper);
+                SetOwner(ownerGuild);
+                Befriend(defender, owner);
+                SignUp(defender, AssitDefence, ownerGuild);
+                SignUp(attacker, MainAttack, 0);
+                Befriend(helper, attacker);
+                SignUp(helper, AssitAttack, attackGuild);
+                PtIntList assits = new PtIntList();
+                assits.Add(defendGuild);
+                Ok(owner, Request(AssitSet, Point, assits, false), AssitOK, AssitFail);
+                assits[0] = helpGuild;
+                Ok(attacker, Request(AssitSet, Point, assits, true), AssitOK, AssitFail);
+                foreach (TestPlayer p in new TestPlayer[] { owner, defender, attacker, helper })
+                    PlaceGeneral(p);
+
+                ServerFixture.OnServer(delegate { PointFightManager.Instance.OnePointFightOver(Point, attackGuild, true); });
+                // The owner is written last in the same batch as the bonuses.
+                MallTests.Until(() => ServerProcess.Sql(ServerFixture.Database, "select OwnerGuildID from strongpointinfo where PointID = " + Point) == attackGuild.ToString());
+                string users = string.Join(",", owner.UserID, defender.UserID, attacker.UserID, helper.UserID);
+                Assert.Equal(new string[] { ownerGuild + "\t" + owner.UserID + "\t100", defendGuild + "\t" + defender.UserID + "\t100",
+                    attackGuild + "\t" + attacker.UserID + "\t500", helpGuild + "\t" + helper.UserID + "\t500" },
+                    ServerProcess.Sql(ServerFixture.Database, "select GuildID, UserID, Bouns from guilduserbouns where UserID in (" + users + ") order by field(UserID, " + users + "), GuildID").Split('\n'));
             }
         }
     }
