@@ -13,13 +13,13 @@ namespace FengShenServer
 
         /// <summary>
         /// Copies a city's resource buildings from famouscityresourcebuildinfo_unite back into
-        /// cityresourcebuildinfo for the given user and city. The delete runs now, but the insert
-        /// is only queued, so the returned ErrInfo says nothing about whether the copy succeeded;
-        /// that outcome is only logged by OnSaveFamousCityResBuildFinish.
+        /// cityresourcebuildinfo for the given user and city. The delete and the insert are queued
+        /// together as one transaction, so the returned ErrInfo says nothing about whether the copy
+        /// succeeded; that outcome is only logged by OnSaveFamousCityResBuildFinish.
         /// </summary>
         public ErrInfo LoadAndChangeFamousResBuildInfo(int the_UserID, int the_CityID, out DataTable dt)
         {
-            // Locks on the instance so that calls from different threads never run their delete
+            // Locks on the instance so that calls from different threads never run their read
             // and queue steps interleaved.
             lock (this)
             {
@@ -30,7 +30,7 @@ namespace FengShenServer
 
                 dt = new DataTable();
                 // A failed read only records the error and does not return. dt was already
-                // assigned a new table above, so the delete below still runs after a failed read.
+                // assigned a new table above, so the copy below is still queued after a failed read.
                 if (!_htdbf.OpenDataTable(ref dt, sSql, ""))
                 {
                     result.ErrCode = -9999;
@@ -38,31 +38,23 @@ namespace FengShenServer
                 }
                 if (dt != null)
                 {
-                    // Deletes every row for the city, not only the user's rows, before the copy is
-                    // queued. If the queued insert later fails, the city is left with no rows.
-                    sSql = string.Format("delete from cityresourcebuildinfo where cityid = {0}", the_CityID);
-                    if (_htdbf.ExecuteNoQuery(sSql, "") < 0)
-                    {
-                        result.ErrCode = -9999;
-                        result.ErrMsg = _htdbf.GetLastError();
-                    }
-                    else
-                    {
-                        ArrayList sqlList = new ArrayList();
-                        // Copies straight from table to table in SQL. The rows read into dt are
-                        // handed back to the caller and are not used for the copy.
-                        sSql = string.Format("insert into cityresourcebuildinfo(CityID,Position,NamedID,Level,BuildStatus,BuildStartTime,BuildSpendDay,BuildSpendHour,BuildSpendMinute,BuildSpendSecond) select CityID,Position,NamedID,Level,BuildStatus,BuildStartTime,BuildSpendDay,BuildSpendHour,BuildSpendMinute,BuildSpendSecond from famouscityresourcebuildinfo_unite where UserID = {0} and CityID = {1}",
-                            the_UserID,
-                            the_CityID);
-                        // Passes the user and city IDs as finish parameters, in that order, so the
-                        // callback can log them.
-                        DbAccessItem m_QueryExecutor = new DbAccessItem(sSql, OnSaveFamousCityResBuildFinish,
-                                new Object[] { the_UserID, the_CityID }, false);
-                        sqlList.Add(m_QueryExecutor);
-                        // Pushed to the shared main queue and runs later, after this method has
-                        // returned and released its lock.
-                        DbAccessPool.MainDbAccess.Push(sqlList);
-                    }
+                    // Deletes every row for the city, not only the user's rows, in the same queued
+                    // transaction as the copy, so a failed insert rolls the delete back.
+                    sSql = string.Format("delete from cityresourcebuildinfo where cityid = {0};", the_CityID);
+                    ArrayList sqlList = new ArrayList();
+                    // Copies straight from table to table in SQL. The rows read into dt are
+                    // handed back to the caller and are not used for the copy.
+                    sSql += string.Format("insert into cityresourcebuildinfo(CityID,Position,NamedID,Level,BuildStatus,BuildStartTime,BuildSpendDay,BuildSpendHour,BuildSpendMinute,BuildSpendSecond) select CityID,Position,NamedID,Level,BuildStatus,BuildStartTime,BuildSpendDay,BuildSpendHour,BuildSpendMinute,BuildSpendSecond from famouscityresourcebuildinfo_unite where UserID = {0} and CityID = {1}",
+                        the_UserID,
+                        the_CityID);
+                    // Passes the user and city IDs as finish parameters, in that order, so the
+                    // callback can log them.
+                    DbAccessItem m_QueryExecutor = new DbAccessItem(sSql, OnSaveFamousCityResBuildFinish,
+                            new Object[] { the_UserID, the_CityID }, true);
+                    sqlList.Add(m_QueryExecutor);
+                    // Pushed to the shared main queue and runs later, after this method has
+                    // returned and released its lock.
+                    DbAccessPool.MainDbAccess.Push(sqlList);
                 }
                 return result;
             }
@@ -70,8 +62,8 @@ namespace FengShenServer
 
 
         /// <summary>
-        /// Runs when the queued insert finishes. It only logs a failure and never retries or
-        /// restores the deleted rows.
+        /// Runs when the queued delete and insert finish. It only logs a failure (the transaction
+        /// has then been rolled back, so the old rows stay) and never retries.
         /// </summary>
         private void OnSaveFamousCityResBuildFinish(DbAccessItem dbAccessItem)
         {

@@ -198,6 +198,32 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void AFamousCitysRestoreKeepsItsBuildingsBehindASaveQueuedBefore()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                OperTests.Sql("INSERT INTO famouscityresourcebuildinfo_unite (UserID, CityID, Position, NamedID, Level) VALUES (@p0, @p1, 2, @p2, 3), (@p0, @p1, 3, @p3, 4)", p.UserID, p.CityID, Farm, Sawmill);
+                using (System.Threading.ManualResetEventSlim gate = new System.Threading.ManualResetEventSlim())
+                using (System.Threading.ManualResetEventSlim done = new System.Threading.ManualResetEventSlim())
+                {
+                    // The farm's save waits on the database queue while the city is restored.
+                    DbAccessPool.MainDbAccess.Push(new FengShenServer.Game.Action(delegate { gate.Wait(20000); }));
+                    Assert.Equal(0, Ask(p.Client, Upgrade(p.CityID, Farm, 2, 1), BuildUpgradeOK, BuildUpgradeFail));
+                    ServerFixture.OnServer(delegate
+                    {
+                        System.Data.DataTable table;
+                        DbAccess.Instance.LoadAndChangeFamousResBuildInfo(p.UserID, p.CityID, out table);
+                    });
+                    gate.Set();
+                    DbAccessPool.MainDbAccess.Push(new FengShenServer.Game.Action(delegate { done.Set(); }));
+                    Assert.True(done.Wait(20000));
+                }
+                Assert.Equal("2:" + Farm + ":3," + "3:" + Sawmill + ":4", ServerProcess.Sql(ServerFixture.Database,
+                    "select group_concat(concat(Position, ':', NamedID, ':', Level) order by Position) from cityresourcebuildinfo where CityID = " + p.CityID));
+            }
+        }
+
+        [Fact]
         public void BuildUpgradeRulesAndErrors()
         {
             using (TestPlayer p = TestPlayers.New(_server))

@@ -587,6 +587,55 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void AFriendHearsThatThePlayerLoggedOut()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            {
+                TestPlayer q = TestPlayers.New(_server);
+                Assert.Equal(0, Code(p, M.CallbackID_AddFriendResult, M.RequestID_AddFriend, q.EmperorName));
+                q.Dispose();
+                Eventually(() => PlayerManager.Instance.GetPlayer(q.UserID) == null);
+                ServerFixture.OnServer(delegate { });
+                // The notices sent up to the logout come before the answer to a CanGift asked after it.
+                InStream ins = new InStream();
+                ins.WriteInt(M.RequestID_CanGift);
+                ins.WriteInt(100000 + Interlocked.Increment(ref _polls));
+                p.Client.Send(ins);
+                List<string> notices = new List<string>();
+                int id;
+                for (OutStream os = p.Client.Receive(out id, M.CallbackID_Notify, M.CallbackID_CanGiftResult); id == M.CallbackID_Notify;
+                     os = p.Client.Receive(out id, M.CallbackID_Notify, M.CallbackID_CanGiftResult))
+                    notices.Add(os.ReadString());
+                Assert.Contains(string.Format(ResourceManager.GetString("UserNotify"), q.EmperorName, ResourceManager.GetString("UserOffline")), notices);
+            }
+        }
+
+        [Fact]
+        public void ListsLoadedForAPlayerWhoLoggedOutMeanwhileAreNotKept()
+        {
+            TestPlayer p = TestPlayers.New(_server);
+            p.Dispose();
+            Eventually(() => PlayerManager.Instance.GetPlayer(p.UserID) == null);
+            using (ManualResetEventSlim gate = new ManualResetEventSlim())
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                // The load of the lists at the next login waits on the database queue until he is gone again.
+                DbAccessPool.SecdDbAccess.Push(new FengShenServer.Game.Action(delegate { gate.Wait(20000); }));
+                p.Client = _server.Connect();
+                TestPlayers.Expect(p.Client, TestPlayers.Login(p.LoginName, TestPlayers.Password), TestPlayers.LoginOK, TestPlayers.LoginFail);
+                p.Dispose();
+                Eventually(() => PlayerManager.Instance.GetPlayer(p.UserID) == null);
+                ServerFixture.OnServer(delegate { });
+                gate.Set();
+                DbAccessPool.SecdDbAccess.Push(new FengShenServer.Game.Action(delegate { done.Set(); }));
+                Assert.True(done.Wait(20000));
+            }
+            List<int> friends = new List<int>();
+            ServerFixture.OnServer(delegate { friends = Singleton<FriendTable>.Instance.GetUserFriendList(p.UserID); });
+            Assert.Null(friends);
+        }
+
+        [Fact]
         public void RemoveFriendDropsOnlyTheCallersLink()
         {
             using (TestPlayer p = TestPlayers.New(_server))

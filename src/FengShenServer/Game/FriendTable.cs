@@ -133,14 +133,14 @@ namespace FengShenServer.Game {
             // The database read runs on the secondary database queue, and filling the lists is
             // handed back through AsyncQueue; until then the lists exist but are empty.
             if (!this.friendList.ContainsKey(userid) || !this.blackList.ContainsKey(userid)) {
+                if (!this.friendList.ContainsKey(userid)) {
+                    this.friendList[userid] = new List<int>();
+                }
+                if (!this.blackList.ContainsKey(userid)) {
+                    this.blackList[userid] = new List<int>();
+                }
                 Action ac = new Action(delegate {
                     List<UserItem> uilist = DbAccess.Instance.LoadUserItem(userid);
-                    if (!this.friendList.ContainsKey(userid)) {
-                        this.friendList[userid] = new List<int>();
-                    }
-                    if (!this.blackList.ContainsKey(userid)) {
-                        this.blackList[userid] = new List<int>();
-                    }
                     AsyncQueue.Instance.AddJob(delegate(object o) {
                         if (uilist != null && this.friendList.ContainsKey(userid) && this.blackList.ContainsKey(userid)) {
                             this.friendList[userid].Clear();
@@ -196,16 +196,16 @@ namespace FengShenServer.Game {
         }
         /// <summary>
         /// notifyList is kept, so friends who subscribe to this player stay subscribed after
-        /// logout; the offline notice is sent after the lists are removed.
+        /// logout; the offline notice is sent before the lists are removed.
         /// </summary>
         public void DisposeUserList(int userid) {
+            this.NotifyFriends(userid, NotifyStatus.Offline);
             if (this.friendList.ContainsKey(userid)) {
                 this.friendList.Remove(userid);
             }
             if (this.blackList.ContainsKey(userid)) {
                 this.blackList.Remove(userid);
             }
-            this.NotifyFriends(userid, NotifyStatus.Offline);
         }
 
         /// <summary>
