@@ -654,28 +654,19 @@ namespace FengShenServer
 				// several rows, cityinfo is left untouched.
 				if(dt != null && dt.Rows.Count == 1)
 				{
-					// The delete runs immediately under the lock, but the insert is queued. Until
-					// the queue runs it, the city has no cityinfo row, and if the insert fails,
-					// only a log line records it.
-					sql = string.Format("delete from cityinfo where cityid = {0}", the_CityID);
-					if(_htdbf.ExecuteNoQuery(sql, "") < 0)
-					{
-						ei.ErrCode = -9999;
-						ei.ErrMsg = _htdbf.GetLastError();
-					}
-					else
-					{
-						ArrayList arrDbItem = new ArrayList();
-						// "select *" copies by column position, so famouscityinfo_unite must keep
-						// the same column order and count as cityinfo.
-						sql = string.Format("insert into cityinfo select * from famouscityinfo_unite where UserID = {0} and CityID = {1}",
-							the_UserID, the_CityID);
-						DbAccessItem dbItem = new DbAccessItem(sql, 
-							new DbAccessItem.OnFinishAsync(OnSaveFamousCityFinish), 
-							new object[]{the_UserID, the_CityID}, false);
-						arrDbItem.Add(dbItem);
-						DbAccessPool.MainDbAccess.Push(arrDbItem);
-					}
+					// The delete and the insert are queued together as one transaction, so a failed
+					// insert rolls the delete back; a failure is only logged.
+					sql = string.Format("delete from cityinfo where cityid = {0};", the_CityID);
+					ArrayList arrDbItem = new ArrayList();
+					// "select *" copies by column position, so famouscityinfo_unite must keep
+					// the same column order and count as cityinfo.
+					sql += string.Format("insert into cityinfo select * from famouscityinfo_unite where UserID = {0} and CityID = {1}",
+						the_UserID, the_CityID);
+					DbAccessItem dbItem = new DbAccessItem(sql, 
+						new DbAccessItem.OnFinishAsync(OnSaveFamousCityFinish), 
+						new object[]{the_UserID, the_CityID}, true);
+					arrDbItem.Add(dbItem);
+					DbAccessPool.MainDbAccess.Push(arrDbItem);
 				}
 			}
 			return ei;
@@ -712,25 +703,18 @@ namespace FengShenServer
 				// resource rows.
 				if(dt != null)
 				{
-					sql = string.Format("delete from cityresourceinfo where cityid = {0}", the_CityID);
-					if(_htdbf.ExecuteNoQuery(sql, "") < 0)
-					{
-						ei.ErrCode = -9999;
-						ei.ErrMsg = _htdbf.GetLastError();
-					}
-					else
-					{
-						ArrayList arrDbItem = new ArrayList();
-						// The columns are listed explicitly, so only these four are copied, and
-						// the UserID column of the source table is not carried over.
-						sql = string.Format("insert into cityresourceinfo(CityID, NamedID, Num, WorkOpenRate) select CityID, NamedID, Num, WorkOpenRate from famouscityresourceinfo_unite where UserID = {0} and CityID = {1}",
-							the_UserID, the_CityID);
-						DbAccessItem dbItem = new DbAccessItem(sql, 
-							new DbAccessItem.OnFinishAsync(OnSaveFamousCityRseFinish), 
-							new object[]{the_UserID, the_CityID}, false);
-						arrDbItem.Add(dbItem);
-						DbAccessPool.MainDbAccess.Push(arrDbItem);
-					}
+					// The delete is queued with the insert as one transaction.
+					sql = string.Format("delete from cityresourceinfo where cityid = {0};", the_CityID);
+					ArrayList arrDbItem = new ArrayList();
+					// The columns are listed explicitly, so only these four are copied, and
+					// the UserID column of the source table is not carried over.
+					sql += string.Format("insert into cityresourceinfo(CityID, NamedID, Num, WorkOpenRate) select CityID, NamedID, Num, WorkOpenRate from famouscityresourceinfo_unite where UserID = {0} and CityID = {1}",
+						the_UserID, the_CityID);
+					DbAccessItem dbItem = new DbAccessItem(sql, 
+						new DbAccessItem.OnFinishAsync(OnSaveFamousCityRseFinish), 
+						new object[]{the_UserID, the_CityID}, true);
+					arrDbItem.Add(dbItem);
+					DbAccessPool.MainDbAccess.Push(arrDbItem);
 				}
 			}
 			return ei;
@@ -762,30 +746,23 @@ namespace FengShenServer
 					ei.ErrCode = -9999;
 					ei.ErrMsg = _htdbf.GetLastError();
 				}
-				// Existing buildings are deleted whatever the row count. The copy is queued
-				// afterwards and reports failure only through OnSaveFamousCityManageBuildFinish.
+				// Existing buildings are deleted whatever the row count, in the same queued
+				// transaction as the copy, which reports failure only through
+				// OnSaveFamousCityManageBuildFinish.
 				if(dt != null)
 				{
-					sql = string.Format("delete from citymanagebuildinfo where cityid = {0}", the_CityID);
-					if(_htdbf.ExecuteNoQuery(sql, "") < 0)
-					{
-						ei.ErrCode = -9999;
-						ei.ErrMsg = _htdbf.GetLastError();
-					}
-					else
-					{
-						ArrayList arrDbItem = new ArrayList();
-						sql = string.Format("insert into citymanagebuildinfo"+
-						"(CityID,Position,NamedID,Level,OperData,BuildStatus,BuildStartTime,BuildSpendDay,BuildSpendHour,BuildSpendMinute,BuildSpendSecond)"+
-						" select CityID,Position,NamedID,Level,OperData,BuildStatus,BuildStartTime,BuildSpendDay,BuildSpendHour,BuildSpendMinute,BuildSpendSecond"+
-						" from famouscitymanagebuildinfo_unite where UserID = {0} and CityID = {1}",
-							the_UserID, the_CityID);
-						DbAccessItem dbItem = new DbAccessItem(sql, 
-							new DbAccessItem.OnFinishAsync(OnSaveFamousCityManageBuildFinish), 
-							new object[]{the_UserID, the_CityID}, false);
-						arrDbItem.Add(dbItem);
-						DbAccessPool.MainDbAccess.Push(arrDbItem);
-					}
+					sql = string.Format("delete from citymanagebuildinfo where cityid = {0};", the_CityID);
+					ArrayList arrDbItem = new ArrayList();
+					sql += string.Format("insert into citymanagebuildinfo"+
+					"(CityID,Position,NamedID,Level,OperData,BuildStatus,BuildStartTime,BuildSpendDay,BuildSpendHour,BuildSpendMinute,BuildSpendSecond)"+
+					" select CityID,Position,NamedID,Level,OperData,BuildStatus,BuildStartTime,BuildSpendDay,BuildSpendHour,BuildSpendMinute,BuildSpendSecond"+
+					" from famouscitymanagebuildinfo_unite where UserID = {0} and CityID = {1}",
+						the_UserID, the_CityID);
+					DbAccessItem dbItem = new DbAccessItem(sql, 
+						new DbAccessItem.OnFinishAsync(OnSaveFamousCityManageBuildFinish), 
+						new object[]{the_UserID, the_CityID}, true);
+					arrDbItem.Add(dbItem);
+					DbAccessPool.MainDbAccess.Push(arrDbItem);
 				}
 			}
 			return ei;

@@ -203,16 +203,19 @@ namespace GameServer.Tests
             using (TestPlayer p = TestPlayers.New(_server))
             {
                 OperTests.Sql("INSERT INTO famouscityresourcebuildinfo_unite (UserID, CityID, Position, NamedID, Level) VALUES (@p0, @p1, 2, @p2, 3), (@p0, @p1, 3, @p3, 4)", p.UserID, p.CityID, Farm, Sawmill);
+                OperTests.Sql("INSERT INTO famouscitymanagebuildinfo_unite (UserID, CityID, Position, NamedID, Level) VALUES (@p0, @p1, 4, @p2, 5)", p.UserID, p.CityID, Barrack);
                 using (System.Threading.ManualResetEventSlim gate = new System.Threading.ManualResetEventSlim())
                 using (System.Threading.ManualResetEventSlim done = new System.Threading.ManualResetEventSlim())
                 {
                     // The farm's save waits on the database queue while the city is restored.
                     DbAccessPool.MainDbAccess.Push(new FengShenServer.Game.Action(delegate { gate.Wait(20000); }));
                     Assert.Equal(0, Ask(p.Client, Upgrade(p.CityID, Farm, 2, 1), BuildUpgradeOK, BuildUpgradeFail));
+                    Assert.Equal(0, Ask(p.Client, Upgrade(p.CityID, Barrack, 4, 1), BuildUpgradeOK, BuildUpgradeFail));
                     ServerFixture.OnServer(delegate
                     {
                         System.Data.DataTable table;
                         DbAccess.Instance.LoadAndChangeFamousResBuildInfo(p.UserID, p.CityID, out table);
+                        DbAccess.Instance.LoadAndChangeFamousCityManageBuildInfo(p.UserID, p.CityID, out table);
                     });
                     gate.Set();
                     DbAccessPool.MainDbAccess.Push(new FengShenServer.Game.Action(delegate { done.Set(); }));
@@ -220,6 +223,8 @@ namespace GameServer.Tests
                 }
                 Assert.Equal("2:" + Farm + ":3," + "3:" + Sawmill + ":4", ServerProcess.Sql(ServerFixture.Database,
                     "select group_concat(concat(Position, ':', NamedID, ':', Level) order by Position) from cityresourcebuildinfo where CityID = " + p.CityID));
+                Assert.Equal("4:" + Barrack + ":5", ServerProcess.Sql(ServerFixture.Database,
+                    "select group_concat(concat(Position, ':', NamedID, ':', Level) order by Position) from citymanagebuildinfo where CityID = " + p.CityID + " and Position = 4"));
             }
         }
 
