@@ -321,8 +321,8 @@ namespace FengShenServer
         /// <summary>
         /// Check for the must-fight spell. It runs the normal check against every city the target
         /// owns and refuses if any one of them is still limited, so one recent cast blocks the
-        /// spell on all of that player's cities. It returns 0 rather than a count, so the saved
-        /// count restarts at 1 after each successful cast.
+        /// spell on all of that player's cities. It returns today's count of the target city, as
+        /// the normal check does.
         /// </summary>
         private int CheckCanUserTheurgy_BZ(int targetUserID, int targetCityID, int theurgyID, ref ErrInfo err, int limitUseCnt, int frozenTime)
         {
@@ -332,7 +332,7 @@ namespace FengShenServer
                 if (-1 == CheckCanUserTheurgy(targetUserID, pci.CityID, theurgyID, ref err, limitUseCnt, frozenTime))
                     return -1;
             }
-            return 0;
+            return CheckCanUserTheurgy(targetUserID, targetCityID, theurgyID, ref err, limitUseCnt, frozenTime);
         }
 
         //从秘术buff表中获取城市的秘术效果

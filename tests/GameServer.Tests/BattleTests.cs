@@ -185,6 +185,48 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void AStratagemsSecondEffectTakesTheSignOfItsOwnParameter()
+        {
+            using (TestPlayer holder = TestPlayers.New(_server))
+            using (TestPlayer robber = TestPlayers.New(_server))
+            {
+                // The robber carries a stratagem (trump 1901, free): its first effect has the
+                // parameter -1 (the holder may not relieve his guard), its second 5 (on the robber,
+                // no change). The value sent for the second is 5 and the base (Interior 15 to 20: 1).
+                ServerFixture.OnServer(delegate
+                {
+                    GoodsTrumpInfoManager.Instance.AddItem(new GoodsTrumpInfo { TrumpID = 1901, ConsumeType = 1, ConsumeExpression = "0",
+                        ActObject1 = 53, EffectParamBaseNum1 = -1, EffectParamExpression1 = "0",
+                        ActObject2 = 3, EffectParamBaseNum2 = 5, EffectParamExpression2 = "0" });
+                    GoodsInfo goods = new GoodsInfo { GoodsID = 1901, GoodsName = "Stratagem", Data1 = "6", Data15 = "1901" };
+                    GoodsManager.Instance.AddGoods(goods);
+                    GeneralInfo general = GeneralManager.Instance.GetGeneral("_" + robber.EmperorName);
+                    if (general.EquipList == null)
+                        general.EquipList = new System.Collections.Hashtable();
+                    general.EquipList.Add(1901, new GeneralEquipInfo { EquipUniqueID = 1901, GoodsID = 1901, Goods = goods, EquipPos = 10 });
+                });
+                string position = StartFight(holder, robber);
+                robber.Client.Send(Request(EnterBattleField, position));
+                robber.Client.Receive(InitBattleFeildInfo);
+                robber.Client.Send(Request(ChooseMagic, position, 1));
+                OutStream os = robber.Client.Receive(MagicChanged);
+                os.ReadInt();
+                os.ReadInt();
+                Assert.Equal(1, os.ReadInt());
+                robber.Client.Send(Request(TrunRoundOver, position));
+                robber.Client.Receive(UserReady);
+                os = robber.Client.Receive(DuelPhase);
+                os.ReadInt();
+                BattleProtocolServer.DuelInfo attacker;
+                BattleProtocolServer.DuelInfo.Read(os, out attacker);
+                Assert.Equal(1901, attacker.Cast.MagicId);
+                Assert.Equal(-2, attacker.Cast.Value1);
+                Assert.Equal(6, attacker.Cast.Value2);
+                robber.Client.Send(Request(LeaveBattleField, position));
+            }
+        }
+
+        [Fact]
         public void BattleRequestsOfNoSuchFightOrOfAnOutsiderChangeNothing()
         {
             using (TestPlayer holder = TestPlayers.New(_server))

@@ -411,6 +411,43 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void TheMustFightSpellStopsAtItsDailyCount()
+        {
+            using (TestPlayer p = TestPlayers.New(_server))
+            using (TestPlayer q = TestPlayers.New(_server))
+            {
+                // The must-fight spell (TheurgyEnum.GuanMian) as a card like 51: 2 casts a day on a
+                // city, no cool-down; its target no longer new.
+                ServerFixture.OnServer(delegate
+                {
+                    if (!TheurgyManager.Instance.IsTheurgyCard(61))
+                    {
+                        System.Data.DataTable spells = new System.Data.DataTable();
+                        foreach (string column in new[] { "ID", "name", "level", "duration", "enegyNeed", "data1", "description" })
+                            spells.Columns.Add(column);
+                        spells.Rows.Add("61", "MustFight", "1", "1", "1", "0", "");
+                        TheurgyManager.Instance.InitTheurgyInfo(spells);
+                        GoodsInfo card = GoodsManager.Instance.GetGoods(51);
+                        GoodsManager.Instance.AddGoods(new GoodsInfo { GoodsID = 61, GoodsName = "MustFight", GoodsClass = card.GoodsClass,
+                            UseType = card.UseType, Data3 = "0", Data6 = "2", Data7 = "0" });
+                    }
+                    EmperorManager.Instance.GetEmperor(q.UserID).PlayerStatusEndDone(0, 0, -1, null);
+                });
+                for (int i = 0; i < 3; i++)
+                    ExchangeCard(p, 61, 0);
+                PtCityInfo target = EnterCity(q);
+                for (int i = 0; i < 2; i++)
+                    Assert.Equal(61, Ask(p, Request(UseTheurgy, 61, p.CityID, "_" + p.EmperorName, target.PosX, target.PosY),
+                        M.EnumProtocol_FieldReceive_UseTheurgySucceed).ReadInt());
+                p.Client.Send(Request(UseTheurgy, 61, p.CityID, "_" + p.EmperorName, target.PosX, target.PosY));
+                int id;
+                OutStream os = p.Client.Receive(out id, (int)M.EnumProtocol_FieldReceive_UseTheurgySucceed, (int)M.EnumProtocol_FieldReceive_UseTheurgyFailed);
+                Assert.Equal((int)M.EnumProtocol_FieldReceive_UseTheurgyFailed, id);
+                Assert.Equal(7, os.ReadInt());
+            }
+        }
+
+        [Fact]
         public void BourseListsAnswerAndUnknownListingsAreRefused()
         {
             using (TestPlayer p = TestPlayers.New(_server))

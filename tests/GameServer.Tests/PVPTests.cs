@@ -126,6 +126,66 @@ namespace GameServer.Tests
             return result;
         }
 
+        /// <summary>
+        /// The player's tower general wears the tower sword (bought with credit as a win gives).
+        /// </summary>
+        private static void WearSword(TestPlayer p)
+        {
+            ServerFixture.OnServer(delegate { EmperorManager.Instance.GetEmperor(p.UserID).PVPCredit += 60; });
+            OutStream os = Ok(p, BuyGoods, CB.CallbackID_OnRequestPVPBuyGoodsOK, CB.CallbackID_OnRequestPVPBuyGoodsFail, TowerSword, 1);
+            os.ReadInt(); os.ReadInt();
+            int sword = os.ReadInt();
+            Ok(p, GeneralEquip, CB.CallbackID_OnRequestPVPGeneralEquipOK, CB.CallbackID_OnRequestPVPGeneralEquipFail, Gen(p), sword, 0);
+        }
+
+        /// <summary>
+        /// A tower skill (internal types): "Equip" or "Random" by id.
+        /// </summary>
+        private static object TowerSkill(string kind, int id)
+        {
+            Type manager = typeof(EmperorManager).Assembly.GetType("FengShenServer.InfoDefine.PVPSkillManager");
+            return manager.GetMethod("Get" + kind + "SkillInfo").Invoke(manager.GetProperty("Instance").GetValue(null), new object[] { id });
+        }
+
+        private static object Get(object o, string field)
+        {
+            return o.GetType().GetField(field).GetValue(o);
+        }
+
+        private static void Set(object o, string field, object value)
+        {
+            o.GetType().GetField(field).SetValue(o, value);
+        }
+
+        /// <summary>
+        /// att challenges def while the sword's skill 101 has these effects (the second one
+        /// IsPercent percent2 and EffectNum num2) and the random skill 11 never fires; the tower
+        /// data is put back afterwards. Returns the fight process.
+        /// </summary>
+        private static string FightWithSwordSkill(TestPlayer att, TestPlayer def, int obj1, int obj2, bool percent2, int num2)
+        {
+            object skill = TowerSkill("Equip", 101), random = TowerSkill("Random", 11);
+            object e1 = Get(skill, "Effect1"), e2 = Get(skill, "Effect2");
+            object[] old = { Get(e1, "EffectObject"), Get(e2, "EffectObject"), Get(e2, "IsPercent"), Get(e2, "EffectNum"), Get(random, "MinNum"), Get(random, "MaxNum") };
+            ServerFixture.OnServer(delegate
+            {
+                Set(e1, "EffectObject", obj1); Set(e2, "EffectObject", obj2); Set(e2, "IsPercent", percent2); Set(e2, "EffectNum", num2);
+                Set(random, "MinNum", 1000); Set(random, "MaxNum", 1000);
+            });
+            try
+            {
+                return Fight(att, def).FightProcess;
+            }
+            finally
+            {
+                ServerFixture.OnServer(delegate
+                {
+                    Set(e1, "EffectObject", old[0]); Set(e2, "EffectObject", old[1]); Set(e2, "IsPercent", old[2]); Set(e2, "EffectNum", old[3]);
+                    Set(random, "MinNum", old[4]); Set(random, "MaxNum", old[5]);
+                });
+            }
+        }
+
         [Fact]
         public void SelfGeneralListPutsTheEmperorGeneralInTheTower()
         {
@@ -394,6 +454,42 @@ namespace GameServer.Tests
                 Assert.True(((PtPVPGeneralInfo)Assert.Single(Enter(b))).EffectLeaveTimes > 86000);
                 Assert.Equal(107, Fail(b, GeneralPVPEffect, CB.CallbackID_OnRequestGeneralPVPEffectOK, CB.CallbackID_OnRequestGeneralPVPEffectFail, Gen(b)));
                 Assert.Equal(101, Fail(b, GeneralPVPEffect, CB.CallbackID_OnRequestGeneralPVPEffectOK, CB.CallbackID_OnRequestGeneralPVPEffectFail, Gen(a)));
+            }
+        }
+
+        [Fact]
+        public void ASwordSkillWhoseSecondEffectFreezesIsFoughtAndReported()
+        {
+            using (TestPlayer a = TestPlayers.New(_server))
+            using (TestPlayer b = TestPlayers.New(_server))
+            {
+                Enter(a);
+                Enter(b);
+                WearSword(b);
+                // physical damage, then a freeze of multiplier 100 that lands on every roll
+                string process = FightWithSwordSkill(b, a, 26, 30, false, 100);
+                Assert.Contains("," + Gen(b) + ",101=", process);
+            }
+        }
+
+        [Fact]
+        public void AFreezeAsSecondEffectLandsByTheMagicAttackInHundreds()
+        {
+            using (TestPlayer a = TestPlayers.New(_server))
+            using (TestPlayer b = TestPlayers.New(_server))
+            {
+                Enter(a);
+                Enter(b);
+                WearSword(b);
+                // Both last the 10 bouts, b acting in 5. A new emperor general's magic attack (110
+                // to 125) gives the freeze (multiplier 0) a chance of 1 in 100: b mostly attacks.
+                ServerFixture.OnServer(delegate
+                {
+                    GeneralManager.Instance.GetGeneral(Gen(a)).BaseStrength += 100000;
+                    GeneralManager.Instance.GetGeneral(Gen(b)).BaseStrength += 100000;
+                });
+                string process = FightWithSwordSkill(b, a, 0, 30, true, 0);
+                Assert.Contains("," + Gen(b) + ",-1=1,", process);
             }
         }
     }

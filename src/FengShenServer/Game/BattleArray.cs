@@ -933,9 +933,8 @@ namespace FengShenServer.Game
                 // effect code is the value modulo 50. Example: 52 is code 2, army amount, on the
                 // opponent.
                 r.Effect1 = e.ActObject1 % 50;
-                // A negative base parameter flips the base's sign. The second target flips it
-                // again from the already flipped value, so two negative parameters leave it
-                // positive.
+                // A negative base parameter flips the base's sign. The second target takes its
+                // sign from its own base parameter only.
                 if (e.EffectParamBaseNum1 < 0) addMagicMaxBase = -addMagicMaxBase;
                 if (e.ActObject1 < 50) //计策加在自己身上
                 {
@@ -1040,7 +1039,7 @@ namespace FengShenServer.Game
 
             if (e.ActObject2 >= 0)
             {//本身释放兵书之前的状态
-                if (e.EffectParamBaseNum2 < 0) addMagicMaxBase = -addMagicMaxBase;
+                addMagicMaxBase = e.EffectParamBaseNum2 < 0 ? -Math.Abs(addMagicMaxBase) : Math.Abs(addMagicMaxBase);
                 if (e.ActObject2 < 50)
                 { //计策加在自己身上
                     switch (e.ActObject2)

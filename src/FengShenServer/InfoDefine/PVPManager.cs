@@ -475,11 +475,10 @@ namespace FengShenServer.InfoDefine
                                 break;
                             case (int)PVPSkillObject.FREEZE_COST_COOLDOWN://冰封术
                                 int t_RandNum = t_Random.Next(0, 100);
-                                if (t_RandNum < t_FirstGeneral.MagicAtt || t_RandNum < t_Perc2)
+                                if (t_RandNum < t_FirstGeneral.MagicAtt / 100 || t_RandNum < t_Perc2)
                                 {
                                     t_SecondGeneral.AddMagicEffect(t_EquipSkill);
                                     t_IsNotSkill = false;
-                                    t_EquipSkill = null;
                                 }
                                 break;
                             case (int)PVPSkillObject.MAGIC_TO_PHYSICS_COST_MANA://法术变物理
