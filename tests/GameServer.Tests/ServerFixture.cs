@@ -38,6 +38,8 @@ namespace GameServer.Tests
                 .Replace("Port=\"7001\"", "Port=\"" + Port + "\"")
                 .Replace("Port=\"7010\"", "Port=\"" + chatPort + "\"")
                 .Replace("<ConfigInfo>", "<ConfigInfo><ConsumeGoodsInWorldChat>0</ConsumeGoodsInWorldChat>")
+                // The point fight's weekday three days ahead, so that its sign-up is open whenever the tests run.
+                .Replace("<ConfigInfo>", "<ConfigInfo><PointFightStartWeekDay>" + DateTime.Now.AddDays(3).DayOfWeek + "</PointFightStartWeekDay>")
                 .Replace("Database=\"gameserver\"", "Database=\"" + Database + "\"");
             string path = Path.Combine(Path.GetTempPath(), "GameServer.Tests." + Port + ".xml");
             File.WriteAllText(path, config);
