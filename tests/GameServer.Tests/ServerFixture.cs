@@ -25,6 +25,11 @@ namespace GameServer.Tests
         {
             get { return Environment.GetEnvironmentVariable("GAMESERVER_DB") ?? "gameserver"; }
         }
+        /// <summary>
+        /// The point fight's week day, three days ahead, so that its sign-up is open whenever the tests run.
+        /// </summary>
+        public static readonly DayOfWeek PointFightWeekDay = DateTime.Now.AddDays(3).DayOfWeek;
+        public static readonly string PointFightDay = "<PointFightStartWeekDay>" + PointFightWeekDay + "</PointFightStartWeekDay>";
         private readonly BasicServiceRunner _runner;
         private readonly Thread _thread;
         private volatile bool _chatRunning = true;
@@ -38,8 +43,7 @@ namespace GameServer.Tests
                 .Replace("Port=\"7001\"", "Port=\"" + Port + "\"")
                 .Replace("Port=\"7010\"", "Port=\"" + chatPort + "\"")
                 .Replace("<ConfigInfo>", "<ConfigInfo><ConsumeGoodsInWorldChat>0</ConsumeGoodsInWorldChat>")
-                // The point fight's weekday three days ahead, so that its sign-up is open whenever the tests run.
-                .Replace("<ConfigInfo>", "<ConfigInfo><PointFightStartWeekDay>" + DateTime.Now.AddDays(3).DayOfWeek + "</PointFightStartWeekDay>")
+                .Replace("<ConfigInfo>", "<ConfigInfo>" + PointFightDay)
                 .Replace("Database=\"gameserver\"", "Database=\"" + Database + "\"");
             string path = Path.Combine(Path.GetTempPath(), "GameServer.Tests." + Port + ".xml");
             File.WriteAllText(path, config);

@@ -194,7 +194,7 @@ namespace GameServer.Tests
                 Assert.True(DateTime.Now >= start.AddSeconds(-1));   // the database keeps whole seconds
 
                 DateTime next = DateTime.Now.Date.AddHours(20);
-                while (next.DayOfWeek != DayOfWeek.Thursday || next <= DateTime.Now)
+                while (next.DayOfWeek != ServerFixture.PointFightWeekDay || next <= DateTime.Now)
                     next = next.AddDays(1);
                 until = DateTime.Now.AddSeconds(10);
                 string over = "AllPointFightOver : NextStartTime = " + next.ToString("yyyy-MM-dd HH:mm:ss");
@@ -361,8 +361,8 @@ namespace GameServer.Tests
             ServerProcess.Sql(database, string.Format("update strongpointinfo set OwnerGuildID = {0} where PointID = {1}; " +
                 "delete from strongpointfighttime; insert into strongpointfighttime(LastStartTime, LastEndTime, NextStartTime, NextEndTime) values ('{2:yyyy-MM-dd HH:mm:ss}', '{3:yyyy-MM-dd HH:mm:ss}', '{4:yyyy-MM-dd HH:mm:ss}', '{5:yyyy-MM-dd HH:mm:ss}')",
                 ownerGuild, point, start.AddDays(-7), start.AddDays(-7).AddHours(1), start, start.AddHours(1)));
-            DateTime next = DateTime.Now.Date.AddHours(20);   // the config: Thursday, 20:00
-            while (next.DayOfWeek != DayOfWeek.Thursday || next <= start)
+            DateTime next = DateTime.Now.Date.AddHours(20);   // the config: the tests' week day, 20:00
+            while (next.DayOfWeek != ServerFixture.PointFightWeekDay || next <= start)
                 next = next.AddDays(1);
             using (ServerProcess server = new ServerProcess(port, database))
             {

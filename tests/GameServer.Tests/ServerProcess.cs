@@ -106,7 +106,7 @@ namespace GameServer.Tests
                 .Replace("Port=\"7001\"", "Port=\"" + port + "\"")
                 .Replace("Port=\"7010\"", "Port=\"" + chatPort + "\"")
                 .Replace("Database=\"gameserver\"", "Database=\"" + database + "\"")
-                .Replace("<ConfigInfo>", "<ConfigInfo>" + configInfo);
+                .Replace("<ConfigInfo>", "<ConfigInfo>" + ServerFixture.PointFightDay + configInfo);
             string path = Path.Combine(Path.GetTempPath(), "GameServer.Process." + port + ".xml");
             File.WriteAllText(path, config);
             ProcessStartInfo start = new ProcessStartInfo("dotnet", "GameServer.dll " + path);
