@@ -75,6 +75,14 @@ namespace GameServer.Tests
         }
 
         /// <summary>
+        /// A free flat field: no owner, city, elfland, point or mountain.
+        /// </summary>
+        private static bool IsFree(MapFieldInfo f)
+        {
+            return f != null && f.FieldType == EnumMapFieldType.Flat && f.OwnerID == 0 && !f.HasBuildCity && f.ElflandID == 0 && f.PointID == 0 && !f.bMountain;
+        }
+
+        /// <summary>
         /// The n-th nearest free flat field around home (no owner, city, elfland, point or mountain).
         /// </summary>
         private static MapPosInfo FreeField(MapPosInfo home, int n = 0)
@@ -83,8 +91,7 @@ namespace GameServer.Tests
             for (int d = 1; free.Count <= n; d++)
                 foreach (MapPosInfo pos in new MapPosInfo[] { new MapPosInfo(home.X + d, home.Y), new MapPosInfo(home.X - d, home.Y), new MapPosInfo(home.X, home.Y + d), new MapPosInfo(home.X, home.Y - d) })
                 {
-                    MapFieldInfo f = MapManager.Instance.GetField(pos);
-                    if (f != null && f.FieldType == EnumMapFieldType.Flat && f.OwnerID == 0 && !f.HasBuildCity && f.ElflandID == 0 && f.PointID == 0 && !f.bMountain)
+                    if (IsFree(MapManager.Instance.GetField(pos)))
                         free.Add(pos);
                 }
             return free[n];
@@ -844,7 +851,7 @@ namespace GameServer.Tests
                     for (int y = otherArea.MinY; y <= otherArea.MaxY; y++)
                     {
                         MapFieldInfo f = MapManager.Instance.GetField(new MapPosInfo(x, y));
-                        if (f != null && f.FieldType == EnumMapFieldType.Flat && f.OwnerID == 0 && !f.HasBuildCity && f.ElflandID == 0 && f.PointID == 0 && !f.bMountain
+                        if (IsFree(f)
                             && (nearest == null || Math.Abs(x - home.X) + Math.Abs(y - home.Y) < Math.Abs(nearest.Value.X - home.X) + Math.Abs(nearest.Value.Y - home.Y)))
                             nearest = f.MapPos;
                     }

@@ -42,8 +42,7 @@ namespace GameServer.Tests
             string config = File.ReadAllText(Path.Combine("Config", "GameServer.exe.xml"))
                 .Replace("Port=\"7001\"", "Port=\"" + Port + "\"")
                 .Replace("Port=\"7010\"", "Port=\"" + chatPort + "\"")
-                .Replace("<ConfigInfo>", "<ConfigInfo><ConsumeGoodsInWorldChat>0</ConsumeGoodsInWorldChat>")
-                .Replace("<ConfigInfo>", "<ConfigInfo>" + PointFightDay)
+                .Replace("<ConfigInfo>", "<ConfigInfo><ConsumeGoodsInWorldChat>0</ConsumeGoodsInWorldChat>" + PointFightDay)
                 .Replace("Database=\"gameserver\"", "Database=\"" + Database + "\"");
             string path = Path.Combine(Path.GetTempPath(), "GameServer.Tests." + Port + ".xml");
             File.WriteAllText(path, config);
